@@ -1,0 +1,16 @@
+namespace ObroVik.SmartTag
+{
+	/// <summary>
+	/// Summary description for SmartTagGlobal.
+	/// </summary>
+	internal class OBDELIXSmartTagGlobal
+	{
+		public OBDELIXSmartTagGlobal()
+		{
+		}
+		/// <summary>
+		/// Set by the first recognizer created and shared by all later ones.
+		/// </summary>
+		public static OBDELIXSmartTagModule SmartTagModule;
+	}
+}
