@@ -11,7 +11,7 @@ namespace ObroVik.Tests
 
         static string FindRoot()
         {
-            var dir = AppDomain.CurrentDomain.BaseDirectory;
+            var dir = Path.GetDirectoryName(typeof(Repo).Assembly.Location);
             while (dir != null && !File.Exists(Path.Combine(dir, "ObroVik.sln")))
                 dir = Path.GetDirectoryName(dir.TrimEnd('/'));
             return dir ?? throw new InvalidOperationException("ObroVik.sln not found");

@@ -1,0 +1,121 @@
+/*
+ * Stand-in for kernel32.dll (Linux/Mono).
+ * Plain stand-ins (VDWTool, 012): AllocConsole and AttachConsole answer false, because the
+ * program already writes to the terminal it was started from; FreeConsole answers true.
+ * Real work (Vista patcher, 010): BeginUpdateResource/UpdateResource/EndUpdateResource write a
+ * resource of a PE file back where it stands in the resource directory; the new data must have
+ * the size of the old (adding, deleting or resizing resources is not done). GetLastError gives
+ * the error these calls set.
+ */
+#include <unistd.h>
+#include "pe.h"
+
+#define ERROR_SUCCESS 0u
+#define ERROR_FILE_NOT_FOUND 2u
+#define ERROR_NOT_ENOUGH_MEMORY 8u
+#define ERROR_BAD_FORMAT 11u
+#define ERROR_WRITE_FAULT 29u
+#define ERROR_NOT_SUPPORTED 50u
+#define ERROR_INVALID_PARAMETER 87u
+#define ERROR_CALL_NOT_IMPLEMENTED 120u
+#define ERROR_RESOURCE_NOT_FOUND 1814u
+
+static __thread uint32_t last_error;
+
+uint32_t GetLastError(void)
+{
+    return last_error;
+}
+
+int AllocConsole(void)
+{
+    return 0;
+}
+
+int AttachConsole(uint32_t process_id)
+{
+    (void)process_id;
+    return 0;
+}
+
+int FreeConsole(void)
+{
+    return 1;
+}
+
+struct update {
+    uintptr_t type, id;
+    uint16_t lang;
+    void *data;
+    uint32_t size;
+    struct update *next;
+};
+
+struct update_handle {
+    char *path;
+    struct update *updates;
+};
+
+void *BeginUpdateResource(const char *path, int delete_existing)
+{
+    struct update_handle *h;
+    struct pe pe;
+    if (delete_existing) { last_error = ERROR_CALL_NOT_IMPLEMENTED; return NULL; }
+    if (!path || access(path, R_OK | W_OK) != 0) { last_error = ERROR_FILE_NOT_FOUND; return NULL; }
+    if (pe_read_file(path, &pe) != 0) { last_error = ERROR_BAD_FORMAT; return NULL; }
+    free(pe.data);
+    h = calloc(1, sizeof *h);
+    h->path = strdup(path);
+    last_error = ERROR_SUCCESS;
+    return h;
+}
+
+int UpdateResource(void *handle, uintptr_t type, uintptr_t id, uint16_t lang, const void *data, uint32_t size)
+{
+    struct update_handle *h = handle;
+    struct update *u;
+    /* resources named by string, and deleting a resource (no data), are not done */
+    if (!h || type > 0xffff || id > 0xffff || !data || !size) { last_error = ERROR_INVALID_PARAMETER; return 0; }
+    u = calloc(1, sizeof *u);
+    u->data = malloc(size);
+    if (!u || !u->data) { last_error = ERROR_NOT_ENOUGH_MEMORY; return 0; }
+    memcpy(u->data, data, size);
+    u->type = type; u->id = id; u->lang = lang; u->size = size;
+    u->next = h->updates;
+    h->updates = u;
+    last_error = ERROR_SUCCESS;
+    return 1;
+}
+
+int EndUpdateResource(void *handle, int discard)
+{
+    struct update_handle *h = handle;
+    struct update *u, *next;
+    int ok = 1;
+    if (!h) { last_error = ERROR_INVALID_PARAMETER; return 0; }
+    if (!discard) {
+        struct pe pe;
+        if (pe_read_file(h->path, &pe) != 0) { last_error = ERROR_BAD_FORMAT; ok = 0; }
+        for (u = h->updates; ok && u; u = u->next) {
+            uint32_t off, size;
+            if (pe_find_resource(&pe, (long)u->type, (long)u->id, u->lang, &off, &size, NULL) != 0) {
+                last_error = ERROR_RESOURCE_NOT_FOUND; ok = 0;
+            } else if (size != u->size) {
+                last_error = ERROR_NOT_SUPPORTED; ok = 0;
+            } else {
+                memcpy(pe.data + off, u->data, size);
+            }
+        }
+        if (ok) {
+            FILE *f = fopen(h->path, "wb");
+            if (!f || fwrite(pe.data, 1, pe.size, f) != pe.size) { last_error = ERROR_WRITE_FAULT; ok = 0; }
+            if (f && fclose(f) != 0) { last_error = ERROR_WRITE_FAULT; ok = 0; }
+        }
+        if (pe.data) free(pe.data);
+    }
+    for (u = h->updates; u; u = next) { next = u->next; free(u->data); free(u); }
+    free(h->path);
+    free(h);
+    if (ok) last_error = ERROR_SUCCESS;
+    return ok;
+}
