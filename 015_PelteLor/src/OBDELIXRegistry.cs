@@ -3,14 +3,14 @@ using System.Collections;
 using System.Windows.Forms;
 using Microsoft.Win32;
 
-namespace PelteLor
+namespace ObroVik.Projects.Common
 {
 	/// <summary>
 	/// This wraps a path of nested keys. Each intermediate key it opens is kept in keys and closed
 	/// on Dispose or on the next OpenKey or CreateKey. The root hive is never added, so it is never
 	/// closed here.
 	/// </summary>
-	internal class OBDELIXRegistry : IDisposable
+	internal partial class OBDELIXRegistry : IDisposable
 	{
 		private ArrayList keys;
 		private RegistryKey rootKey;

@@ -119,3 +119,32 @@ int EndUpdateResource(void *handle, int discard)
     if (ok) last_error = ERROR_SUCCESS;
     return ok;
 }
+
+/*
+ * Plain stand-ins for the WOW64 queries (base library, Utilities.CheckSystemWow64Support):
+ * this is a 64-bit system running a 64-bit process, so there is a WOW64 directory and the
+ * current process is not under WOW64.
+ */
+void *GetCurrentProcess(void)
+{
+    return (void *)(intptr_t)-1;
+}
+
+uint32_t GetSystemWow64DirectoryW(uint16_t *buffer, uint32_t size)
+{
+    static const char dir[] = "C:\\Windows\\SysWOW64";
+    uint32_t n = sizeof dir - 1, i;
+    if (buffer == NULL || size <= n)
+        return n + 1;
+    for (i = 0; i <= n; i++)
+        buffer[i] = (uint16_t)dir[i];
+    return n;
+}
+
+int IsWow64Process(void *process, int *wow64)
+{
+    (void)process;
+    if (wow64 != NULL)
+        *wow64 = 0;
+    return 1;
+}

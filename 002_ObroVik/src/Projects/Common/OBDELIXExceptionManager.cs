@@ -9,12 +9,12 @@ using System.Security.Principal;
 using System.Text;
 using System.Windows.Forms;
 
-namespace ObroVik.ToolbarControls
+namespace ObroVik.Projects.Common
 {
 	/// <summary>
 	/// Shows error dialogs with detailed technical information.
 	/// </summary>
-	internal class OBDELIXExceptionManager
+	internal partial class OBDELIXExceptionManager
 	{
 		#region Fields
 		private static string _strExceptionType;
@@ -390,7 +390,7 @@ namespace ObroVik.ToolbarControls
 			return sb.ToString();
 		}
 
-		private static string ExceptionToString(Exception objException)
+		internal static string ExceptionToString(Exception objException)
 		{
 			StringBuilder sb = new StringBuilder();
 			// Inner exceptions are written first, recursively, so the deepest cause appears at the

@@ -482,7 +482,7 @@ namespace ObroVik.Projects.Common {
 
 									if (File.Exists(Path.Combine(primaryOutputDir, appNameWithExtension + ".config"))) {
 										try {
-											brokerGUID = ConfigurationManager.OpenExeConfiguration(primaryOutput).AppSettings.Settings["BROKER_GUID"].Value;
+											brokerGUID = System.Configuration.ConfigurationManager.OpenExeConfiguration(primaryOutput).AppSettings.Settings["BROKER_GUID"].Value;
 										}
 										catch (Exception) { }
 
@@ -1062,7 +1062,7 @@ namespace ObroVik.Projects.Common {
 
 					if (File.Exists(Path.Combine(primaryOutputDir, appNameWithExtension + ".config"))) {
 						try {
-							brokerGUID = ConfigurationManager.OpenExeConfiguration(primaryOutput).AppSettings.Settings["BROKER_GUID"].Value;
+							brokerGUID = System.Configuration.ConfigurationManager.OpenExeConfiguration(primaryOutput).AppSettings.Settings["BROKER_GUID"].Value;
 						}
 						catch (Exception) { }
 						if (!string.IsNullOrEmpty(brokerGUID)) {

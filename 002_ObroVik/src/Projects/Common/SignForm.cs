@@ -16,7 +16,7 @@ using System.Text;
 using ObroVik.Security.CAPI;
 using ObroVik.Security.CAPIUnsafe;
 using ObroVik.Security.CAPI.SafeHandles;
-using ObroVik.Security.Cryptography.X509Certificates;
+using Security.Cryptography.X509Certificates;
 
 #endregion
 
@@ -755,7 +755,10 @@ namespace ObroVik.Projects.Common
                         PropertyInfo propInfo = ex.GetType().GetProperty("HResult",
                                                                          BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public);
 
-                        if ((propInfo != null) && ((int)propInfo.GetValue(ex, null) == -2147024810))
+                        // Mono gives a PFX opened without its password the general cryptography
+                        // HResult instead of ERROR_INVALID_PASSWORD.
+                        if ((propInfo != null) && (((int)propInfo.GetValue(ex, null) == -2147024810) ||
+                            (Type.GetType("Mono.Runtime") != null && X509Certificate2.GetCertContentType(filePath) == X509ContentType.Pfx)))
                         {
                             passwordRequired = true;
                             newPwd = string.Empty;

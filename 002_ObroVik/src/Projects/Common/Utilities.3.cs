@@ -1153,7 +1153,7 @@ namespace ObroVik.Projects.Common
             // The buffer holds one extra character beyond the 255 passed as the size, leaving room
             // for the terminating null.
             System.Text.StringBuilder value = new System.Text.StringBuilder((int)lngValueSize + 1);
-            if (MsiGetProductInfo(productCode, "VersionString", value, ref lngValueSize) == MsiError.MSI_ERROR_SUCCESS)
+            if (MsiGetProductInfo(productCode, "VersionString", value, ref lngValueSize) == MsiError.ERROR_SUCCESS)
                 return true;
             return false;
         }
