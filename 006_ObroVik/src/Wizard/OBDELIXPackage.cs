@@ -33,18 +33,20 @@ namespace ObroVik.Wizard
 
   using OLECMDF = ObroVik.Projects.Common.OLECMDF;
   using Constants = Microsoft.VisualStudio.OLE.Interop.Constants;
+  using Thread = System.Threading.Thread;
   using IVsInstalledProduct = ObroVik.Projects.Common.IVsInstalledProduct;
 
   /// <summary>
   /// This is the class that implements the package exposed by this assembly.
   /// </summary>
   [OBDELIXDefaultRegistryRoot(@"Software\Microsoft\VisualStudio")]
+  [OBDELIXPackageRegistration]
   [OBDELIXInstalledProductRegistration(UseInterface = true)]
   [OBDELIXProvideMenuResource(1000, 1)]
   [OBDELIXRegisterLoadKey("Standard", "8.0", "ObroVik for Microsoft Office and .NET", "ObroVik", 207)]
   [OBDELIXRegisterAutoLoad("F1536EF8-92EC-443C-9ED7-FDADF150DA82")]
   [Guid("5F3E14E2-C83A-47D7-9679-ACD08147E061")]
-  public class OBDELIXPackage : VSPackage, IVsInstalledProduct, IWin32Window, IApplicationContext
+  public partial class OBDELIXPackage : VSPackage, IVsInstalledProduct, IWin32Window, IApplicationContext
   {
     #region WIN32
     public static readonly IntPtr RT_ICON = (IntPtr)3;
@@ -124,7 +126,7 @@ namespace ObroVik.Wizard
     /// </summary>
     public OBDELIXPackage()
     {
-      // The license timer is only configured here. Nothing in this code starts it.
+      // The license timer is configured here; the start-up (Initialize) starts it when the trial has expired.
       objectList = new ArrayList();
       shimList = new SortedList();
       licenseTimer = new System.Windows.Forms.Timer();
@@ -155,7 +157,7 @@ namespace ObroVik.Wizard
         IntPtr hWndOwner = IntPtr.Zero;
 
         if (hWndOwner == IntPtr.Zero)
-            return new IntPtr(application.MainWindow.HWnd);
+            return application.MainWindow.HWnd;
 
         return hWndOwner;
       }
@@ -899,7 +901,7 @@ namespace ObroVik.Wizard
                     ref obdelixWorkbook, 
                     ref imageRuntimeVersion);
 
-                  pub = new WebPublicationForm(new IntPtr(application.MainWindow.HWnd), this);
+                  pub = new WebPublicationForm(application.MainWindow.HWnd, this);
                   uint targetFramework = 0;
                   // The target framework property is read only on major version 10 and later. The
                   // first name is tried, then the second. A missing or non-numeric value leaves 0.

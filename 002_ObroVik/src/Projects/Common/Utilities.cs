@@ -650,7 +650,7 @@ namespace ObroVik.Projects.Common
         public static string GetLocalPathFromCodeBase(string codebase)
         {
             if (codebase.StartsWith("file:///", StringComparison.OrdinalIgnoreCase))
-                codebase = codebase.Substring("file:///".Length);
+                codebase = codebase.Substring(Path.DirectorySeparatorChar == '/' ? "file://".Length : "file:///".Length);
             Uri path = new Uri(codebase);
             if (!string.IsNullOrEmpty(path.Fragment))
                 return path.LocalPath + path.Fragment.Replace("/", "\\");

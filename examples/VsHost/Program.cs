@@ -1,0 +1,273 @@
+// VsHost: does Visual Studio's part for the ObroVik package. It opens a stand-in solution with one C#
+// add-in project, creates the package and sites it (IVsPackage.SetSite with the stand-in service
+// provider), and runs menu commands through the package's IOleCommandTarget (QueryStatus, then Exec),
+// as Visual Studio does when the user picks the menu item. It also does regasm's part: it calls the
+// package assembly's [ComRegisterFunction]/[ComUnregisterFunction] methods.
+//
+//   VsHost.exe status [<project folder>]          QueryStatus of every package command
+//   VsHost.exe run <command> [<project folder>]   QueryStatus and Exec of one command (e.g. cmdSignAssemblies)
+//   VsHost.exe about                              the About-box details (IVsInstalledProduct)
+//   VsHost.exe register | unregister              regasm /codebase of the package assembly
+//   VsHost.exe hive                               what Visual Studio 8.0 ... 14.0 find of the package in their registry
+//
+// Without a project folder VsHost makes one: <temp>/VsHost/MyAddin1 (MyAddin1.csproj referencing
+// ObroVik.MSO.2005, bin/Debug/MyAddin1.dll, Loader folder).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using Microsoft.VisualStudio.OLE.Interop;
+using Microsoft.VisualStudio.Shell.Interop;
+using Microsoft.Win32;
+using ObroVik.Wizard;
+using VisualStudio.Stubs;
+
+namespace VsHost
+{
+    internal static class Program
+    {
+        // The stand-in is Visual Studio 2015: its registry root is Software\Microsoft\VisualStudio\14.0.
+        private const string VsVersion = "14.0";
+
+        [STAThread]
+        private static int Main(string[] args)
+        {
+            if (args.Length == 0)
+            {
+                Console.WriteLine("usage: VsHost.exe status|run <command>|about|register|unregister|hive [<project folder>]");
+                return 2;
+            }
+            try
+            {
+                switch (args[0])
+                {
+                    case "status":
+                        return Status(args.Length > 1 ? args[1] : null);
+                    case "run":
+                        return Run(args[1], args.Length > 2 ? args[2] : null);
+                    case "about":
+                        return About();
+                    case "register":
+                    case "unregister":
+                        return Register(args[0] == "register");
+                    case "hive":
+                        PrintRegistration(typeof(OBDELIXPackage).GUID);
+                        return 0;
+                    default:
+                        Console.WriteLine("unknown verb: " + args[0]);
+                        return 2;
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("error: " + ex);
+                return 1;
+            }
+        }
+
+        private static int Status(string folder)
+        {
+            var package = OpenAndSite(folder, out _);
+            foreach (var command in Commands())
+                Console.WriteLine(QueryStatus(package, command.Key, command.Value));
+            return 0;
+        }
+
+        private static int Run(string commandName, string folder)
+        {
+            var package = OpenAndSite(folder, out _);
+            var commands = Commands();
+            if (!commands.TryGetValue(commandName, out var id))
+            {
+                Console.WriteLine("unknown command: " + commandName);
+                return 2;
+            }
+            Console.WriteLine(QueryStatus(package, commandName, id));
+
+            // Visual Studio's main window notices the windows the package opens; VsHost names them.
+            var seen = new HashSet<Form>();
+            var watch = new Timer { Interval = 300 };
+            watch.Tick += (s, e) =>
+            {
+                foreach (Form form in Application.OpenForms)
+                    if (seen.Add(form))
+                        Console.WriteLine("window: " + form.GetType().FullName + " \"" + form.Text + "\"");
+            };
+            watch.Start();
+
+            var group = GuidList.guidOBDELIXPackageCmdSet;
+            int hr = ((IOleCommandTarget)package).Exec(ref group, id, 0, IntPtr.Zero, IntPtr.Zero);
+            watch.Stop();
+            Console.WriteLine("Exec " + commandName + ": 0x" + hr.ToString("X8"));
+            ((IVsPackage)package).Close();
+            return hr == 0 ? 0 : 1;
+        }
+
+        private static int About()
+        {
+            var package = OpenAndSite(null, out _);
+            var product = (ObroVik.Projects.Common.IVsInstalledProduct)package;
+            Console.WriteLine("OfficialName: 0x{0:X8} \"{1}\"", product.OfficialName(out var name), name);
+            Console.WriteLine("ProductID: 0x{0:X8} \"{1}\"", product.ProductID(out var pid), pid);
+            Console.WriteLine("ProductDetails: 0x{0:X8} \"{1}\"", product.ProductDetails(out var details), details);
+            Console.WriteLine("IdBmpSplash: 0x{0:X8} {1}", product.IdBmpSplash(out var bmp), bmp);
+            Console.WriteLine("IdIcoLogoForAboutbox: 0x{0:X8} {1}", product.IdIcoLogoForAboutbox(out var ico), ico);
+            return 0;
+        }
+
+        // regasm's part: the assembly's COM (un)register functions, called with each public type.
+        private static int Register(bool register)
+        {
+            InstallVisualStudio();
+            var attribute = register ? typeof(ComRegisterFunctionAttribute) : typeof(ComUnregisterFunctionAttribute);
+            var assembly = typeof(OBDELIXPackage).Assembly;
+            int result = 0;
+            foreach (var type in assembly.GetExportedTypes())
+                foreach (var method in type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).Where(m => m.IsDefined(attribute, false)))
+                {
+                    try
+                    {
+                        method.Invoke(null, new object[] { type });
+                        Console.WriteLine(method.DeclaringType.FullName + "." + method.Name + ": done");
+                    }
+                    catch (TargetInvocationException ex)
+                    {
+                        Console.WriteLine(method.DeclaringType.FullName + "." + method.Name + ": " + ex.InnerException);
+                        result = 1;
+                    }
+                }
+            return result;
+        }
+
+        // What Visual Studio 8.0 ... 14.0 find of the package in their registry hives.
+        private static void PrintRegistration(Guid package)
+        {
+            string pkg = package.ToString("B");
+            foreach (var version in new[] { "8.0", "9.0", "10.0", "11.0", "12.0", "14.0" })
+            {
+                using (var root = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\VisualStudio\" + version))
+                {
+                    if (root == null)
+                        continue;
+                    Console.WriteLine("hive " + version + ":");
+                    using (var key = root.OpenSubKey(@"Packages\" + pkg))
+                        if (key != null)
+                            foreach (var name in key.GetValueNames())
+                                Console.WriteLine("  Packages\\" + pkg + " " + (name.Length == 0 ? "@" : name) + " = " + key.GetValue(name));
+                    using (var key = root.OpenSubKey("Menus"))
+                        if (key?.GetValue(pkg) != null)
+                            Console.WriteLine("  Menus " + pkg + " = " + key.GetValue(pkg));
+                    using (var key = root.OpenSubKey("AutoLoadPackages"))
+                        if (key != null)
+                            foreach (var context in key.GetSubKeyNames())
+                                using (var sub = key.OpenSubKey(context))
+                                    if (sub?.GetValue(pkg) != null)
+                                        Console.WriteLine("  AutoLoadPackages\\" + context + " " + pkg + " = " + sub.GetValue(pkg));
+                    using (var key = root.OpenSubKey("InstalledProducts"))
+                        if (key != null)
+                            foreach (var product in key.GetSubKeyNames())
+                                using (var sub = key.OpenSubKey(product))
+                                    if (string.Equals(sub?.GetValue("Package") as string, pkg, StringComparison.OrdinalIgnoreCase))
+                                        Console.WriteLine("  InstalledProducts\\" + product + " Package = " + pkg);
+                }
+            }
+        }
+
+        // The stand-in IDE's installation record, as Visual Studio 2015 setup leaves it:
+        // HKLM\Software\Microsoft\VisualStudio\14.0 InstallDir = <VsHost folder>/Common7/IDE/.
+        private static void InstallVisualStudio()
+        {
+            using (var key = Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\VisualStudio\" + VsVersion))
+            {
+                if (key.GetValue("InstallDir") == null)
+                {
+                    var dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Common7", "IDE") + Path.DirectorySeparatorChar;
+                    Directory.CreateDirectory(dir);
+                    key.SetValue("InstallDir", dir);
+                }
+            }
+        }
+
+        // Opens the solution with the add-in project, selects the project in Solution Explorer,
+        // creates the package and sites it.
+        private static OBDELIXPackage OpenAndSite(string folder, out Dte dte)
+        {
+            folder = folder ?? MakeAddinProject();
+            dte = new Dte(VsVersion, IntPtr.Zero);
+            dte.Solution.Create(folder, Path.GetFileName(folder.TrimEnd(Path.DirectorySeparatorChar)));
+            var project = dte.Solution.AddFromFile(Directory.GetFiles(folder, "*.csproj").Single(), false);
+            dte.Select(project);
+            Console.WriteLine("solution: " + dte.Solution.FullName + ", project " + project.Name);
+
+            var package = new OBDELIXPackage();
+            int hr = ((IVsPackage)package).SetSite(new VisualStudio.Stubs.ServiceProvider(dte));
+            Console.WriteLine("SetSite: 0x" + hr.ToString("X8"));
+            return package;
+        }
+
+        // The package's commands by name, as its command table lists them.
+        private static Dictionary<string, uint> Commands()
+        {
+            return typeof(PkgCmdIDList).GetFields(BindingFlags.Public | BindingFlags.Static)
+                .Where(f => !f.Name.StartsWith("cmd_adxnet_wizard"))
+                .ToDictionary(f => f.Name, f => (uint)f.GetValue(null));
+        }
+
+        private static string QueryStatus(OBDELIXPackage package, string name, uint id)
+        {
+            var group = GuidList.guidOBDELIXPackageCmdSet;
+            var cmds = new[] { new OLECMD { cmdID = id } };
+            int hr = ((IOleCommandTarget)package).QueryStatus(ref group, 1, cmds, IntPtr.Zero);
+            var flags = (OLECMDF)cmds[0].cmdf;
+            return string.Format("QueryStatus {0}: 0x{1:X8} {2}", name, hr, flags);
+        }
+
+        // A C# add-in project as the product's new-project wizard leaves it, built.
+        private static string MakeAddinProject()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "VsHost", "MyAddin1");
+            Directory.CreateDirectory(Path.Combine(folder, "Loader"));
+            Directory.CreateDirectory(Path.Combine(folder, "bin", "Debug"));
+            File.WriteAllText(Path.Combine(folder, "MyAddin1.csproj"),
+@"<?xml version=""1.0"" encoding=""utf-8""?>
+<Project ToolsVersion=""15.0"" xmlns=""http://schemas.microsoft.com/developer/msbuild/2003"">
+  <PropertyGroup>
+    <OutputType>Library</OutputType>
+    <RootNamespace>MyAddin1</RootNamespace>
+    <AssemblyName>MyAddin1</AssemblyName>
+    <TargetFrameworkVersion>v4.8</TargetFrameworkVersion>
+    <OutputPath>bin\Debug\</OutputPath>
+  </PropertyGroup>
+  <ItemGroup>
+    <Reference Include=""ObroVik.MSO.2005"" />
+    <Reference Include=""System"" />
+    <Reference Include=""System.Windows.Forms"" />
+  </ItemGroup>
+  <ItemGroup>
+    <Compile Include=""AddinModule.cs"" />
+  </ItemGroup>
+  <ItemGroup>
+    <Folder Include=""Loader\"" />
+  </ItemGroup>
+</Project>
+");
+            File.WriteAllText(Path.Combine(folder, "AddinModule.cs"),
+@"namespace MyAddin1
+{
+    public class AddinModule
+    {
+    }
+}
+");
+            var name = new AssemblyName("MyAddin1") { Version = new Version(1, 0, 0, 0) };
+            var builder = AppDomain.CurrentDomain.DefineDynamicAssembly(name, AssemblyBuilderAccess.Save, Path.Combine(folder, "bin", "Debug"));
+            builder.DefineDynamicModule("MyAddin1", "MyAddin1.dll").DefineType("MyAddin1.AddinModule", TypeAttributes.Public).CreateType();
+            builder.Save("MyAddin1.dll");
+            return folder;
+        }
+    }
+}

@@ -1,0 +1,52 @@
+// Stand-in for the service provider Visual Studio passes to IVsPackage.SetSite
+// (Microsoft.VisualStudio.OLE.Interop.IServiceProvider): it answers the services the package asks for.
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using System;
+
+namespace VisualStudio.Stubs
+{
+    public class ServiceProvider : Microsoft.VisualStudio.OLE.Interop.IServiceProvider
+    {
+        private readonly Dictionary<Guid, object> services = new Dictionary<Guid, object>();
+
+        // The services Visual Studio hands the package through SetSite: DTE (SDTE), the shell, the
+        // status bar and the threaded wait dialog factory.
+        public ServiceProvider(Dte dte)
+        {
+            services[typeof(EnvDTE.DTE).GUID] = dte;   // SDTE and _DTE share this GUID
+            services[typeof(Microsoft.VisualStudio.Shell.Interop.SVsUIShell).GUID] = new UIShell();
+            services[typeof(Microsoft.VisualStudio.Shell.Interop.SVsStatusbar).GUID] = new Statusbar();
+            services[typeof(Microsoft.VisualStudio.Shell.Interop.SVsThreadedWaitDialogFactory).GUID] = new ThreadedWaitDialogFactory();
+        }
+
+        public object Service(Type serviceType) => services.TryGetValue(serviceType.GUID, out var s) ? s : null;
+
+        // Gives the service as an IUnknown pointer; an unknown service is E_NOINTERFACE.
+        public int QueryService(ref Guid guidService, ref Guid riid, out IntPtr ppvObject)
+        {
+            ppvObject = IntPtr.Zero;
+            if (!services.TryGetValue(guidService, out var service))
+                return unchecked((int)0x80004002);
+            var unknown = Marshal.GetIUnknownForObject(service);
+            if (riid == IID_IUnknown)
+            {
+                ppvObject = unknown;
+                return 0;
+            }
+            try
+            {
+                return Marshal.QueryInterface(unknown, ref riid, out ppvObject);
+            }
+            finally
+            {
+                Marshal.Release(unknown);
+            }
+        }
+
+        private static readonly Guid IID_IUnknown = new Guid("00000000-0000-0000-C000-000000000046");
+
+        // Not called by the product: the real Visual Studio object would answer these.
+
+    }
+}
