@@ -15,7 +15,7 @@ namespace ObroVik.Design.BstgDesigner {
 		private bool isMouseOverEditBox = false;
 		private bool isMouseOverButtonBox = false;
 		string sizeString = "";
-		string text;
+		string text = "";
 
 		internal Rectangle EditBoxRectangle {
 			get { return editBoxRectangle; }

@@ -918,6 +918,10 @@ namespace ObroVik.Design.BstgDesigner
             {
                 this.ParentRibbonView.RaiseBstgBeforeControlRemoved(args);
             }
+            else if (this.ParentOfficeMenuView != null)
+            {
+                this.ParentOfficeMenuView.RaiseBstgBeforeControlRemoved(args);
+            }
             else if (this.ParentRibbonQATView != null)
             {
                 this.ParentRibbonQATView.RaiseBstgBeforeControlRemoved(args);
@@ -3115,6 +3119,10 @@ namespace ObroVik.Design.BstgDesigner
                 {
                     this.ParentContextMenuView.RaiseBstgBeforeControlAdded(args);
                 }
+                else if (this.ParentRibbonTabView != null)
+                {
+                    this.ParentRibbonTabView.RaiseBstgBeforeControlAdded(args);
+                }
                 if (args.Cancel)
                 {
                     return BstgResult.Cancelled;
@@ -3185,6 +3193,16 @@ namespace ObroVik.Design.BstgDesigner
                 }
             }
 
+            // Popup entries go into the popup's item list, as in SetParentControl.
+            if (NewControlParent is CommandBarPopup)
+            {
+                NewControlParent = ((CommandBarPopup)NewControlParent).ControlsList;
+            }
+            else if (NewControlParent is ContextMenuView)
+            {
+                NewControlParent = ((ContextMenuView)NewControlParent).MainItems;
+            }
+
             BstgControl NewControl = null;
             try
             {
@@ -3226,6 +3244,10 @@ namespace ObroVik.Design.BstgDesigner
                 else if (this.ParentCommandBarView != null)
                 {
                     this.ParentCommandBarView.RaiseBstgAfterControlAdded(args);
+                }
+                else if (this.ParentMainMenuView != null)
+                {
+                    this.ParentMainMenuView.RaiseBstgAfterControlAdded(args);
                 }
                 else if (this.ParentContextMenuView != null)
                 {

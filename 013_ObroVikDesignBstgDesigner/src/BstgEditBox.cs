@@ -16,7 +16,7 @@ namespace ObroVik.Design.BstgDesigner
         private string sizeString = "";
         private Rectangle EditBoxRectangle;
         private bool isMouseOverEditBox;
-        private string text;
+        private string text = "";
         #endregion Fields
         
         #region Properties

@@ -86,7 +86,7 @@ namespace ObroVik.Design.BstgDesigner
             {
                 // The translucent hover fill is skipped only for Office2007Aqua together with
                 // Excel; the hover border is drawn for every style.
-                if ((ParentBstgView.OfficeStyle != BstgOfficeThemeStyleEnum.Office2007Aqua) || (ParentBstgView.OfficeApplication != BstgOfficeApplicationEnum.Excel))
+                if ((ParentBstgView.OfficeStyle != BstgOfficeThemeStyleEnum.Office2007Aqua) || (ParentBstgView.OfficeApplication != BstgOfficeApplicationStyleEnum.Excel))
                 {
                     brush = new SolidBrush(Color.FromArgb(ParentBstgView.GetApacityValueForMouseOver(), ParentBstgView.GetMouseOverBorederColorFromCurrentOfficeStyle()));
                     rect = new Rectangle(7, 0, this.Width - 13, this.Height);

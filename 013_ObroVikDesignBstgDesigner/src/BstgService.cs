@@ -133,7 +133,7 @@ namespace ObroVik.Design.BstgDesigner
 		/// without overlapping. An empty OnlyTypes means every visible child counts. With no
 		/// matching child the result is 3.
 		/// </summary>
-		internal static int GetLatestBottomPosition(BstgControl MainControl, string[] OnlyTypes)
+		internal static int GetLatestBottomPosition(BstgControl MainControl, params string[] OnlyTypes)
 		{
 			int MaxY = 0;
 			foreach (System.Windows.Forms.Control c in MainControl.Controls)
@@ -528,7 +528,7 @@ namespace ObroVik.Design.BstgDesigner
 				case BstgControlsTypes.RibbonMenu:
 					return "AddRibbonMenu";
 				case BstgControlsTypes.RibbonGallery:
-					return "AddRibbonMenuGallery";
+					return "AddRibbonGallery";
 				case BstgControlsTypes.RibbonQATButton:
 					return "AddRibbonQATButton";
 				case BstgControlsTypes.RibbonQATSeparator:
@@ -540,11 +540,11 @@ namespace ObroVik.Design.BstgDesigner
 				case BstgControlsTypes.RibbonOfficeMenuCheckBox:
 					return "AddRibbonOfficeMenuCheckBox";
 				case BstgControlsTypes.RibbonOfficeMenuSplitButton:
-					return "AddRibbonOfficeMenuSplitButton";
+					return "AddRibbonMenuSplitButton";
 				case BstgControlsTypes.RibbonOfficeMenu:
-					return "AddRibbonOfficeMenu";
+					return "AddRibbonMenu";
 				case BstgControlsTypes.RibbonOfficeMenuGallery:
-					return "AddRibbonOfficeMenuGallery";
+					return "AddRibbonGallery";
 				case BstgControlsTypes.CommandBarButton:
 					return "AddCommandBarButton";
                 case BstgControlsTypes.CommandBarControl:

@@ -17,7 +17,7 @@ namespace ObroVik.Design.BstgDesigner
         private StringCollection items = new StringCollection();
         private int width;
         private bool beginGroup = false;
-        private string text;
+        private string text = "";
         private int dropDownLines = 0;
         /// <summary>
         /// When true, a click anywhere in the edit area toggles the list as well. When false, only

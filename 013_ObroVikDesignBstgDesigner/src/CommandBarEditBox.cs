@@ -16,7 +16,7 @@ namespace ObroVik.Design.BstgDesigner
 		private CommandBarEditBoxStyles style;
 		private int width;
 		private bool beginGroup;
-		private string text;
+		private string text = "";
 		private Rectangle EditBoxRectangle;
 
 		/// <summary>

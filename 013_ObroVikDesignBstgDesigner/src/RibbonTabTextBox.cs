@@ -11,7 +11,7 @@ namespace ObroVik.Design.BstgDesigner
     public class RibbonTabTextBox : BstgControl
     {
         private bool showAsLabel;
-        private string text;
+        private string text = "";
         private int width;
 
         internal const int DefaultHeight = 22;

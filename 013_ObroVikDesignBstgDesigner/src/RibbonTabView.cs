@@ -920,9 +920,9 @@ namespace ObroVik.Design.BstgDesigner
                     }
                     else if (NewControl is RibbonTabGroupSection)
                     {
-                        // In a horizontal section, new controls are hidden here; they are shown
+                        // In a one-row section, new controls are hidden here; they are shown
                         // through the section's strips rather than directly.
-                        if ((NewControl as RibbonTabGroupSection).SectionType == RibbonTabGroupSection.StripControlsDisplayMode.Horizontally)
+                        if ((NewControl as RibbonTabGroupSection).SectionType == RibbonTabSectionType.OneRow)
                         {
                             ChangedControl.Visible = false;
                         }

@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using ObroVik.Design.BstgDesigner;
+using Xunit;
+
+namespace ObroVik.Tests.Bstg
+{
+    [Collection("Bstg")]
+    public class BstgRulesTests
+    {
+        [Fact]
+        public void NameMap_EveryAddNameIsAMethodOfSomeControl()
+        {
+            Assembly asm = typeof(BstgControl).Assembly;
+            MethodInfo map = asm.GetType("ObroVik.Design.BstgDesigner.BstgService").GetMethod("GetAddStringFromEnum", BindingFlags.NonPublic | BindingFlags.Static);
+            HashSet<string> methods = new HashSet<string>(
+                from t in asm.GetTypes() where t.IsSubclassOf(typeof(BstgControl))
+                from m in t.GetMethods(BindingFlags.Public | BindingFlags.Instance)
+                where m.ReturnType == typeof(BstgControl) && m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType == typeof(string)
+                select m.Name);
+            foreach (BstgControlsTypes kind in Enum.GetValues(typeof(BstgControlsTypes)))
+            {
+                string name = (string)map.Invoke(null, new object[] { kind });
+                if (name != "")
+                    Assert.True(methods.Contains(name), kind + " -> " + name);
+            }
+        }
+
+        static DragDropEffects DragOver(BstgControl dragged, BstgControl target)
+        {
+            DataObject data = new DataObject("ObroVik.Design.BstgDesigner." + dragged.GetType().Name, dragged);
+            DragEventArgs args = new DragEventArgs(data, 0, 10, 10, DragDropEffects.Move, DragDropEffects.None);
+            typeof(Control).GetMethod("OnDragOver", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, new object[] { args });
+            return args.Effect;
+        }
+
+        [Fact]
+        public void Drag_GroupGoesToAColumnButNotIntoATaskFormGroup()
+        {
+            using (BstgHost h = new BstgHost("BstgView"))
+            {
+                ((BstgView)h.View).EnableDragAndDropPreviewLine = false;
+                h.BeginUpdate();
+                h.Add(BstgControlsTypes.Tab, 1, -1, 0, "");
+                h.Add(BstgControlsTypes.Group, 2, 1, 0, "FirstColumn");
+                h.Add(BstgControlsTypes.Tab, 3, -1, 1, "");
+                h.Add(BstgControlsTypes.TaskFormGroup, 4, 3, 0, "FirstColumn");
+                Assert.Equal(BstgResult.OK, h.View.AddControl(BstgControlsTypes.SecondColumn, 5, 1));
+                h.EndUpdate();
+
+                BstgControl group = h.View.GetControlByID(2);
+                Assert.Equal(DragDropEffects.Move, DragOver(group, h.View.GetControlByID(5)));
+                Assert.Equal(DragDropEffects.None, DragOver(group, h.View.GetControlByID(4)));
+                Assert.Equal(DragDropEffects.None, DragOver(group, group));
+            }
+        }
+
+        [Fact]
+        public void TaskForm_TasksAndTheirGroupsAreAddedThroughTheHost()
+        {
+            using (BstgHost h = new BstgHost("BstgView"))
+            {
+                h.BeginUpdate();
+                h.Add(BstgControlsTypes.Tab, 1, -1, 0, "");
+                h.Add(BstgControlsTypes.TaskFormGroup, 2, 1, 0, "FirstColumn");
+                h.EndUpdate();
+                Assert.Equal(BstgResult.OK, h.View.AddControl(BstgControlsTypes.TaskFormGroupCategory, 3, 2));
+                Assert.Equal(BstgResult.OK, h.View.AddControl(BstgControlsTypes.TaskFormGroupTask, 4, 3));
+                Assert.Equal(BstgResult.OK, h.View.AddControl(BstgControlsTypes.Group, 5, 4));
+                Assert.Equal(BstgResult.OK, h.View.AddControl(BstgControlsTypes.TopItems, 7, 5));
+                Assert.Equal(BstgResult.OK, h.View.AddControl(BstgControlsTypes.CheckBox, 6, 7));
+                Assert.Equal(BstgResult.OK, h.View.SelectControl(6));
+                // Selecting inside a task's page checks the task, which shows its page.
+                Assert.True(h.View.GetControlByID(4).Checked);
+                Assert.True(h.View.GetControlByID(5).Parent.Visible);
+            }
+        }
+
+        [Fact]
+        public void Cancel_AddMoveAndPositionChangeLeaveTheTree()
+        {
+            using (BstgHost h = new BstgHost("CommandBarView"))
+            {
+                h.BeginUpdate();
+                h.Add(BstgControlsTypes.CommandBarPopup, 1, -1, 0, "");
+                h.Add(BstgControlsTypes.CommandBarButton, 2, 1, 0, "");
+                h.Add(BstgControlsTypes.CommandBarButton, 3, 1, 1, "");
+                h.EndUpdate();
+
+                h.On("BstgBeforeControlAdded", new BstgBeforeControlAdded_EventHandler((s, e) => e.Cancel = true));
+                Assert.Equal(BstgResult.Cancelled, h.View.AddControl(BstgControlsTypes.CommandBarButton, -555, 1));
+                Assert.Equal(new List<int> { 2, 3 }, h.SiblingIds(2));
+
+                h.On("BstgBeforeControlMoved", new BstgBeforeControlMoved_EventHandler((s, e) => e.Cancel = true));
+                h.View.MoveControlDown(2);
+                Assert.Equal(new List<int> { 2, 3 }, h.SiblingIds(2));
+
+                h.On("BstgBeforeControlChangedPosition", new BstgBeforeControlChangedPosition_EventHandler((s, e) => e.Cancel = true));
+                h.View.SetParentControl(-1, 3, 0, "");
+                Assert.Equal(new List<int> { 2, 3 }, h.SiblingIds(2));
+            }
+        }
+
+        [Fact]
+        public void Add_WithoutAnIDFromTheHostIsRefused()
+        {
+            using (BstgHost h = new BstgHost("RibbonQATView"))
+            {
+                h.On("BstgBeforeControlAdded", new BstgBeforeControlAdded_EventHandler((s, e) => { }));
+                Assert.Equal(BstgResult.IDNotSelected, h.View.AddControl(BstgControlsTypes.RibbonQATButton, -555, -1));
+            }
+        }
+    }
+}
