@@ -10,6 +10,7 @@ using System.Reflection;
 using Microsoft.VisualStudio.Setup.Configuration;
 using ComTypes = System.Runtime.InteropServices.ComTypes;
 using Projects = ObroVik.Projects;
+using ObroVik.Projects.Common;
 
 namespace PelteLor
 {

@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using System.Reflection;
 using System.IO;
 using System.Runtime.InteropServices;
+using ObroVik.Projects.Common;
 
 namespace PelteLor
 {
