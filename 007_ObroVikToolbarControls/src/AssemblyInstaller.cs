@@ -7,6 +7,9 @@ using System.Security;
 using System.Security.Permissions;
 using System.IO;
 using Microsoft.Win32;
+using ObroVik.Projects.Common;
+using PelteLor;
+using Globals = ObroVik.Projects.Common.Utilities;
 
 namespace ObroVik.ToolbarControls
 {

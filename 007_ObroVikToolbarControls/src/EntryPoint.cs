@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using ObroVik.Projects.Common;
 
 namespace ObroVik.ToolbarControls
 {

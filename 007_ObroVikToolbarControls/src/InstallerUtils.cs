@@ -8,6 +8,7 @@ using Microsoft.Win32;
 using Label = System.Windows.Forms.Label;
 using System.IO;
 using Microsoft.VisualStudio.Setup.Configuration;
+using PelteLor;
 namespace ObroVik.ToolbarControls
 {
 	/// <summary>
@@ -351,7 +352,7 @@ namespace ObroVik.ToolbarControls
 					{
                         // The trailing comma keeps the match to names that start a full assembly
                         // name with exactly this simple name.
-                        if (strList1[i].IndexOf("ObroVik.MSO,") > -1)
+                        if (strList1[i].IndexOf("ObroVik.MSO,", StringComparison.OrdinalIgnoreCase) > -1)
 						{
                             ExtractVersion(strList1[i], out ver1, out ver2, out ver3, out ver4);
 
@@ -411,7 +412,7 @@ namespace ObroVik.ToolbarControls
 
 					for(int i = 0; i < strList1.Length; i++)
 					{
-                        if (strList1[i].IndexOf("ObroVik.MSO,") > -1)
+                        if (strList1[i].IndexOf("ObroVik.MSO,", StringComparison.OrdinalIgnoreCase) > -1)
 						{
                             ExtractVersion(strList1[i], out ver1, out ver2, out ver3, out ver4);
 
@@ -470,7 +471,7 @@ namespace ObroVik.ToolbarControls
                     {
                         // The comma after "2005" keeps other ObroVik.MSO names from matching,
                         // which is why this differs from the 2003 filter.
-                        if (strList1[i].IndexOf("ObroVik.MSO.2005,") > -1)
+                        if (strList1[i].IndexOf("ObroVik.MSO.2005,", StringComparison.OrdinalIgnoreCase) > -1)
                         {
                             ExtractVersion(strList1[i], out ver1, out ver2, out ver3, out ver4);
 
@@ -524,7 +525,7 @@ namespace ObroVik.ToolbarControls
 
                     for (int i = 0; i < strList1.Length; i++)
                     {
-                        if (strList1[i].IndexOf("ObroVik.MSO.2005,") > -1)
+                        if (strList1[i].IndexOf("ObroVik.MSO.2005,", StringComparison.OrdinalIgnoreCase) > -1)
                         {
                             ExtractVersion(strList1[i], out ver1, out ver2, out ver3, out ver4);
 
@@ -894,7 +895,7 @@ namespace ObroVik.ToolbarControls
                         .OpenSubKey("VisualStudio", true)
                         .OpenSubKey(vsVersion, true)
                         .OpenSubKey("ToolboxControlsInstaller", true);
-                    if (rk != null && new List<string>(rk.GetSubKeyNames()).Contains(assemblyName.FullName))
+                    if (rk != null && new List<string>(rk.GetSubKeyNames()).Exists(n => CompareOBDELIXStrings(n, assemblyName.FullName)))
                     {
                         rk.DeleteSubKey(assemblyName.FullName, false);
                         var configPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "Microsoft\\VisualStudio\\" + vsVersion);

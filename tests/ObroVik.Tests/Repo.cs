@@ -42,9 +42,9 @@ namespace ObroVik.Tests
             {
                 p.StandardInput.Close();
                 var err = p.StandardError.ReadToEndAsync();
-                var output = p.StandardOutput.ReadToEnd();
+                var output = p.StandardOutput.ReadToEndAsync();
                 if (!p.WaitForExit(120000)) { p.Kill(); throw new TimeoutException(exe); }
-                return (p.ExitCode, output, err.Result);
+                return (p.ExitCode, output.Result, err.Result);
             }
         }
     }
