@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using ObroVik.Projects.Common;
@@ -39,26 +38,11 @@ namespace ObroVik.ToolbarControls
 		}
 
 		/// <summary>
-		/// The COM-creatable classes: public, concrete, not generic and not imported, with a public
-		/// default constructor, visible to COM (their own or their assembly's ComVisible, true when
-		/// not given).
+		/// The COM-creatable classes, by the base library's rule (Utilities.TypeRequiresRegistration).
 		/// </summary>
 		public override Type[] GetRegistrableTypesInAssembly(Assembly assembly)
 		{
-			List<Type> types = new List<Type>();
-			foreach (Type type in assembly.GetExportedTypes())
-			{
-				if (!type.IsClass || type.IsAbstract || type.IsGenericType || type.IsImport)
-					continue;
-				if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null) == null)
-					continue;
-				object[] attrs = type.GetCustomAttributes(typeof(ComVisibleAttribute), false);
-				if (attrs.Length == 0)
-					attrs = assembly.GetCustomAttributes(typeof(ComVisibleAttribute), false);
-				if (attrs.Length == 0 || ((ComVisibleAttribute)attrs[0]).Value)
-					types.Add(type);
-			}
-			return types.ToArray();
+			return Array.FindAll(assembly.GetExportedTypes(), Utilities.TypeRequiresRegistration);
 		}
 
 		public override string GetProgIdForType(Type type)

@@ -129,7 +129,7 @@ namespace ObroVik.Projects.Common
 		/// A COM-creatable class: public, concrete, not generic, with a public default constructor
 		/// and visible to COM (its own or its assembly's ComVisible, true when not given).
 		/// </summary>
-		private static bool TypeRequiresRegistration(Type type)
+		internal static bool TypeRequiresRegistration(Type type)
 		{
 			if (!type.IsClass || type.IsAbstract || type.IsGenericType || type.IsImport)
 				return false;
