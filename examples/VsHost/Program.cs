@@ -28,7 +28,7 @@ using VisualStudio.Stubs;
 
 namespace VsHost
 {
-    internal static class Program
+    internal static partial class Program
     {
         // The stand-in is Visual Studio 2015: its registry root is Software\Microsoft\VisualStudio\14.0.
         private const string VsVersion = "14.0";

@@ -3,7 +3,7 @@ using System;
 
 namespace VisualStudio.Stubs
 {
-    public class BuildEvents : EnvDTE.BuildEvents
+    public partial class BuildEvents : EnvDTE.BuildEvents
     {
         public event EnvDTE._dispBuildEvents_OnBuildBeginEventHandler OnBuildBegin;
         public event EnvDTE._dispBuildEvents_OnBuildDoneEventHandler OnBuildDone;

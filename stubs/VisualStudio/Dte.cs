@@ -5,7 +5,7 @@ using System;
 
 namespace VisualStudio.Stubs
 {
-    public class Dte : EnvDTE._DTE
+    public partial class Dte : EnvDTE._DTE
     {
         private readonly Solution solution;
         private readonly Window mainWindow;

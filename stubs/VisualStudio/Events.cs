@@ -4,7 +4,7 @@ using System;
 
 namespace VisualStudio.Stubs
 {
-    public class Events : EnvDTE.Events
+    public partial class Events : EnvDTE.Events
     {
         private readonly BuildEvents buildEvents = new BuildEvents();
 

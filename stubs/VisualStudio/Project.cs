@@ -7,7 +7,7 @@ using System;
 
 namespace VisualStudio.Stubs
 {
-    public class Project : EnvDTE.Project
+    public partial class Project : EnvDTE.Project
     {
         private readonly Dte dte;
         private readonly Projects collection;

@@ -5,7 +5,7 @@ using System;
 
 namespace VisualStudio.Stubs
 {
-    public class ProjectItem : EnvDTE.ProjectItem
+    public partial class ProjectItem : EnvDTE.ProjectItem
     {
         private readonly Project project;
         private readonly string fileName;

@@ -5,7 +5,7 @@ using System;
 
 namespace VisualStudio.Stubs
 {
-    public class ProjectItems : EnvDTE.ProjectItems
+    public partial class ProjectItems : EnvDTE.ProjectItems
     {
         private readonly Project project;
         private readonly List<EnvDTE.ProjectItem> list = new List<EnvDTE.ProjectItem>();

@@ -5,7 +5,7 @@ using System;
 
 namespace VisualStudio.Stubs
 {
-    public class Projects : EnvDTE.Projects
+    public partial class Projects : EnvDTE.Projects
     {
         private readonly Dte dte;
         private readonly List<EnvDTE.Project> list = new List<EnvDTE.Project>();

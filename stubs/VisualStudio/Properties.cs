@@ -5,7 +5,7 @@ using System;
 
 namespace VisualStudio.Stubs
 {
-    public class Properties : EnvDTE.Properties
+    public partial class Properties : EnvDTE.Properties
     {
         private readonly object parent;
         private readonly List<Property> list = new List<Property>();

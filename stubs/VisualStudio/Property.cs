@@ -4,7 +4,7 @@ using System;
 
 namespace VisualStudio.Stubs
 {
-    public class Property : EnvDTE.Property
+    public partial class Property : EnvDTE.Property
     {
         private readonly Properties parent;
 

@@ -4,7 +4,7 @@ using System;
 
 namespace VisualStudio.Stubs
 {
-    public class SelectedItem : EnvDTE.SelectedItem
+    public partial class SelectedItem : EnvDTE.SelectedItem
     {
         private readonly SelectedItems collection;
 

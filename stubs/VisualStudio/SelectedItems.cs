@@ -5,7 +5,7 @@ using System;
 
 namespace VisualStudio.Stubs
 {
-    public class SelectedItems : EnvDTE.SelectedItems
+    public partial class SelectedItems : EnvDTE.SelectedItems
     {
         private readonly Dte dte;
         private readonly List<EnvDTE.SelectedItem> list = new List<EnvDTE.SelectedItem>();

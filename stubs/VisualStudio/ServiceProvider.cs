@@ -6,7 +6,7 @@ using System;
 
 namespace VisualStudio.Stubs
 {
-    public class ServiceProvider : Microsoft.VisualStudio.OLE.Interop.IServiceProvider
+    public partial class ServiceProvider : Microsoft.VisualStudio.OLE.Interop.IServiceProvider
     {
         private readonly Dictionary<Guid, object> services = new Dictionary<Guid, object>();
 

@@ -5,7 +5,7 @@ using System;
 
 namespace VisualStudio.Stubs
 {
-    public class Solution : EnvDTE.Solution
+    public partial class Solution : EnvDTE.Solution
     {
         private readonly Dte dte;
         private readonly Projects projects;

@@ -4,7 +4,7 @@ using System;
 
 namespace VisualStudio.Stubs
 {
-    public class SolutionBuild : EnvDTE.SolutionBuild
+    public partial class SolutionBuild : EnvDTE.SolutionBuild
     {
         private readonly Dte dte;
         private readonly Projects projects;

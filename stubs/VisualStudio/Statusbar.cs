@@ -4,7 +4,7 @@ using System;
 
 namespace VisualStudio.Stubs
 {
-    public class Statusbar : Microsoft.VisualStudio.Shell.Interop.IVsStatusbar
+    public partial class Statusbar : Microsoft.VisualStudio.Shell.Interop.IVsStatusbar
     {
         // The last text the product put on the status bar.
         public string Text { get; private set; } = string.Empty;

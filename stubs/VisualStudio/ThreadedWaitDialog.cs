@@ -4,7 +4,7 @@ using System;
 
 namespace VisualStudio.Stubs
 {
-    public class ThreadedWaitDialog : Microsoft.VisualStudio.Shell.Interop.IVsThreadedWaitDialog2
+    public partial class ThreadedWaitDialog : Microsoft.VisualStudio.Shell.Interop.IVsThreadedWaitDialog2
     {
         // The stand-in shows no window: it records that the wait started and ended.
         public bool Started { get; private set; }

@@ -3,7 +3,7 @@ using System;
 
 namespace VisualStudio.Stubs
 {
-    public class ThreadedWaitDialogFactory : Microsoft.VisualStudio.Shell.Interop.IVsThreadedWaitDialogFactory
+    public partial class ThreadedWaitDialogFactory : Microsoft.VisualStudio.Shell.Interop.IVsThreadedWaitDialogFactory
     {
         public int CreateInstance(out Microsoft.VisualStudio.Shell.Interop.IVsThreadedWaitDialog2 ppIVsThreadedWaitDialog)
         {

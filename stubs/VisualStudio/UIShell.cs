@@ -4,7 +4,7 @@ using System;
 
 namespace VisualStudio.Stubs
 {
-    public class UIShell : Microsoft.VisualStudio.Shell.Interop.IVsUIShell
+    public partial class UIShell : Microsoft.VisualStudio.Shell.Interop.IVsUIShell
     {
         // The IDE shell: nothing of it is called by the product's package start-up beyond being handed on.
 

@@ -4,7 +4,7 @@ using System;
 
 namespace VisualStudio.Stubs
 {
-    public class Window : EnvDTE.Window
+    public partial class Window : EnvDTE.Window
     {
         private readonly EnvDTE.DTE dte;
 
