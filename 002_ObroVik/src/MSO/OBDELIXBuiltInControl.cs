@@ -1,0 +1,6 @@
+namespace ObroVik.MSO
+{
+	public class OBDELIXBuiltInControl : System.ComponentModel.Component
+	{
+	}
+}

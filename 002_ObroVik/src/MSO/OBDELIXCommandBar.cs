@@ -1,0 +1,42 @@
+using System;
+using System.ComponentModel;
+
+namespace ObroVik.MSO
+{
+	/// <summary>
+	/// A command bar of an add-in module: its name, caption and controls. CommandBarTag names it
+	/// in the design-time preview.
+	/// </summary>
+	public class OBDELIXCommandBar : Component
+	{
+		private OBDELIXCommandBarControlCollection controls;
+
+		public OBDELIXCommandBar()
+		{
+			this.controls = new OBDELIXCommandBarControlCollection(this);
+			this.CommandBarTag = Guid.NewGuid().ToString();
+		}
+
+		public OBDELIXCommandBar(IContainer container) : this()
+		{
+			container.Add(this);
+		}
+
+		public string CommandBarName { get; set; } = string.Empty;
+
+		public string CommandBarTag { get; set; }
+
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
+		[Editor("ObroVik.Design.OBDELIXCommandBarEditorForm, ObroVik.Design.2005", "System.Drawing.Design.UITypeEditor, System.Drawing")]
+		public OBDELIXCommandBarControlCollection Controls
+		{
+			get { return this.controls; }
+			set
+			{
+				this.controls = value;
+				if (value != null)
+					value.SetOwner(this);
+			}
+		}
+	}
+}

@@ -1,0 +1,16 @@
+using System.ComponentModel;
+
+namespace ObroVik.MSO
+{
+	public class OBDELIXCommandBarComboBox : OBDELIXCustomCommandBarComboBox
+	{
+		public OBDELIXCommandBarComboBox()
+		{
+		}
+
+		public OBDELIXCommandBarComboBox(IContainer container) : this()
+		{
+			container.Add(this);
+		}
+	}
+}

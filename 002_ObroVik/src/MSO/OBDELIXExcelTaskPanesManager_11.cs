@@ -1,0 +1,6 @@
+namespace ObroVik.MSO
+{
+	public class OBDELIXExcelTaskPanesManager_11 : System.ComponentModel.Component
+	{
+	}
+}

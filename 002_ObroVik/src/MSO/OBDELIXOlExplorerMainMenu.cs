@@ -1,0 +1,6 @@
+namespace ObroVik.MSO
+{
+	public class OBDELIXOlExplorerMainMenu : OBDELIXMainMenu
+	{
+	}
+}

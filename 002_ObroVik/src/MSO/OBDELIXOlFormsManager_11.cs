@@ -1,0 +1,6 @@
+namespace ObroVik.MSO
+{
+	public class OBDELIXOlFormsManager_11 : System.ComponentModel.Component
+	{
+	}
+}

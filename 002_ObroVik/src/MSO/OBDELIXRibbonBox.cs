@@ -1,0 +1,38 @@
+using System;
+using System.ComponentModel;
+
+namespace ObroVik.MSO
+{
+	/// <summary>A box that lays out ribbon controls in a row or a column.</summary>
+	[DefaultProperty("Controls")]
+	public class OBDELIXRibbonBox : OBDELIXRibbonCustomControl
+	{
+		public OBDELIXRibbonBox()
+		{
+			this.Controls = this.NewCollection();
+		}
+
+		public OBDELIXRibbonBox(IContainer container) : this()
+		{
+			container.Add(this);
+		}
+
+		public override string XmlType
+		{
+			get { return "box"; }
+		}
+
+		protected override Type[] GetAllowedTypes(string collectionName)
+		{
+			switch (collectionName)
+			{
+				case "Controls":
+					return new Type[] { typeof(OBDELIXRibbonBox), typeof(OBDELIXRibbonButton), typeof(OBDELIXRibbonButtonGroup), typeof(OBDELIXRibbonCheckBox), typeof(OBDELIXRibbonComboBox), typeof(OBDELIXRibbonDropDown), typeof(OBDELIXRibbonEditBox), typeof(OBDELIXRibbonGallery), typeof(OBDELIXRibbonLabel), typeof(OBDELIXRibbonMenu), typeof(OBDELIXRibbonSplitButton) };
+				default:
+					return null;
+			}
+		}
+
+		public int BoxStyle { get; set; }
+	}
+}

@@ -1,0 +1,25 @@
+using System;
+using System.ComponentModel;
+
+namespace ObroVik.MSO
+{
+	/// <summary>A ribbon button; a toggle button when ToggleButton is set.</summary>
+	public class OBDELIXRibbonButton : OBDELIXRibbonCustomControl
+	{
+		public OBDELIXRibbonButton()
+		{
+		}
+
+		public OBDELIXRibbonButton(IContainer container) : this()
+		{
+			container.Add(this);
+		}
+
+		public bool ToggleButton { get; set; }
+
+		public override string XmlType
+		{
+			get { return this.ToggleButton ? "toggleButton" : "button"; }
+		}
+	}
+}

@@ -1,0 +1,44 @@
+using System.Collections.Specialized;
+using System;
+using System.ComponentModel;
+
+namespace ObroVik.MSO
+{
+	/// <summary>A ribbon context menu: controls added to Office's context menus.</summary>
+	[DefaultProperty("Controls")]
+	public class OBDELIXRibbonContextMenu : OBDELIXRibbonCustomControl
+	{
+		public OBDELIXRibbonContextMenu()
+		{
+			this.Controls = this.NewCollection();
+		}
+
+		public OBDELIXRibbonContextMenu(IContainer container) : this()
+		{
+			container.Add(this);
+		}
+
+		public override string XmlType
+		{
+			get { return "contextMenu"; }
+		}
+
+		protected override Type[] GetAllowedTypes(string collectionName)
+		{
+			switch (collectionName)
+			{
+				case "Controls":
+					return new Type[] { typeof(OBDELIXRibbonButton), typeof(OBDELIXRibbonCheckBox), typeof(OBDELIXRibbonGallery), typeof(OBDELIXRibbonMenu), typeof(OBDELIXRibbonMenuSeparator), typeof(OBDELIXRibbonSplitButton) };
+				default:
+					return null;
+			}
+		}
+
+		/// <summary>The applications whose context menus this menu extends (the base Ribbons is for tabs).</summary>
+		public new OBDELIXRibbonXMLNamespaces Ribbons { get; set; }
+
+		/// <summary>The Office context menus (by name) the controls are added to.</summary>
+		[Editor("ObroVik.Design.OBDELIXRibbonCTXNamesCollectionEditor, ObroVik.Design.2005", "System.Drawing.Design.UITypeEditor, System.Drawing")]
+		public StringCollection ContextMenuNames { get; set; } = new StringCollection();
+	}
+}

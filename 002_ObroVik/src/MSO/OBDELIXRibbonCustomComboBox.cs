@@ -1,0 +1,17 @@
+using System;
+using System.ComponentModel;
+
+namespace ObroVik.MSO
+{
+	/// <summary>The common part of the ribbon combo box and edit box.</summary>
+	public abstract class OBDELIXRibbonCustomComboBox : OBDELIXRibbonCustomControl
+	{
+		protected OBDELIXRibbonCustomComboBox()
+		{
+		}
+
+		public int MaxLength { get; set; }
+
+		public string SizeString { get; set; } = string.Empty;
+	}
+}

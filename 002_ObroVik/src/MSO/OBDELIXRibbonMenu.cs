@@ -1,0 +1,38 @@
+using System;
+using System.ComponentModel;
+
+namespace ObroVik.MSO
+{
+	/// <summary>A ribbon menu.</summary>
+	[DefaultProperty("Controls")]
+	public class OBDELIXRibbonMenu : OBDELIXRibbonCustomControl
+	{
+		public OBDELIXRibbonMenu()
+		{
+			this.Controls = this.NewCollection();
+		}
+
+		public OBDELIXRibbonMenu(IContainer container) : this()
+		{
+			container.Add(this);
+		}
+
+		public override string XmlType
+		{
+			get { return "menu"; }
+		}
+
+		protected override Type[] GetAllowedTypes(string collectionName)
+		{
+			switch (collectionName)
+			{
+				case "Controls":
+					return new Type[] { typeof(OBDELIXRibbonButton), typeof(OBDELIXRibbonCheckBox), typeof(OBDELIXRibbonGallery), typeof(OBDELIXRibbonMenu), typeof(OBDELIXRibbonMenuSeparator), typeof(OBDELIXRibbonSplitButton) };
+				default:
+					return null;
+			}
+		}
+
+		public OBDELIXRibbonXItemSize ItemSize { get; set; } = OBDELIXRibbonXItemSize.rxisNormal;
+	}
+}

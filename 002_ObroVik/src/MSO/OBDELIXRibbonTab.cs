@@ -1,0 +1,36 @@
+using System;
+using System.ComponentModel;
+
+namespace ObroVik.MSO
+{
+	/// <summary>A ribbon tab; its Controls are groups.</summary>
+	[DefaultProperty("Controls")]
+	public class OBDELIXRibbonTab : OBDELIXRibbonCustomControl
+	{
+		public OBDELIXRibbonTab()
+		{
+			this.Controls = this.NewCollection();
+		}
+
+		public OBDELIXRibbonTab(IContainer container) : this()
+		{
+			container.Add(this);
+		}
+
+		public override string XmlType
+		{
+			get { return "tab"; }
+		}
+
+		protected override Type[] GetAllowedTypes(string collectionName)
+		{
+			switch (collectionName)
+			{
+				case "Controls":
+					return new Type[] { typeof(OBDELIXRibbonGroup) };
+				default:
+					return null;
+			}
+		}
+	}
+}
