@@ -1,7 +1,10 @@
+using System;
 using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using Microsoft.Win32;
+using ObroVik.Projects.Common;
 
 namespace ObroVik.MSO
 {
@@ -69,6 +72,68 @@ namespace ObroVik.MSO
 		/// </summary>
 		public virtual void UninstallControls()
 		{
+		}
+
+		/// <summary>
+		/// Called when the add-in assembly is registered for COM (regasm, the loader's
+		/// RegistrationService): writes the Office add-in key of each supported host, under the
+		/// machine (RegisterForAllUsers) or the user, with FriendlyName, Description and
+		/// LoadBehavior, as the registrar does.
+		/// </summary>
+		[ComRegisterFunction]
+		private static void RegisterAddin(Type type)
+		{
+			UpdateHostKeys(type, true);
+		}
+
+		/// <summary>Removes the Office add-in keys RegisterAddin wrote.</summary>
+		[ComUnregisterFunction]
+		private static void UnregisterAddin(Type type)
+		{
+			UpdateHostKeys(type, false);
+		}
+
+		private static void UpdateHostKeys(Type type, bool register)
+		{
+			OBDELIXAddinModule module = Activator.CreateInstance(type) as OBDELIXAddinModule;
+			if (module == null)
+				return;
+			try
+			{
+				string progID = module.GetProgID();
+				RegistryKey root = module.RegisterForAllUsers ? Registry.LocalMachine : Registry.CurrentUser;
+				for (int host = (int)OBDELIXOfficeHostApp.ohaExcel; host <= (int)OBDELIXOfficeHostApp.ohaOneNote; host <<= 1)
+				{
+					if (((int)module.SupportedApps & host) == 0)
+						continue;
+					string keyName = GetHostKeyName((OBDELIXOfficeHostApp)host, progID);
+					if (!register)
+					{
+						root.DeleteSubKeyTree(keyName, false);
+						continue;
+					}
+					using (RegistryKey key = root.CreateSubKey(keyName))
+					{
+						key.SetValue("FriendlyName", string.IsNullOrEmpty(module.AddinName) ? type.Name : module.AddinName);
+						key.SetValue("Description", string.IsNullOrEmpty(module.Description) ? type.Name : module.Description);
+						key.SetValue("LoadBehavior", module.LoadBehavior);
+						key.SetValue("CommandLineSafe", 0);
+					}
+				}
+			}
+			finally
+			{
+				module.Dispose();
+			}
+		}
+
+		/// <summary>The host's add-in key (Software\Microsoft\Office\&lt;host&gt;\AddIns\&lt;ProgID&gt;).</summary>
+		private static string GetHostKeyName(OBDELIXOfficeHostApp host, string progID)
+		{
+			string hostKey = OBDELIXConstants.obdelixOfficeAppKeys[Utilities.IndexOfApp((int)host)];
+			if (host == OBDELIXOfficeHostApp.ohaMapPoint || host == OBDELIXOfficeHostApp.ohaVisio)
+				return string.Format("Software\\Microsoft\\{0}\\AddIns\\{1}", hostKey, progID);
+			return string.Format("Software\\Microsoft\\Office\\{0}\\AddIns\\{1}", hostKey, progID);
 		}
 	}
 }

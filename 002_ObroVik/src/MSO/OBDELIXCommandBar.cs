@@ -27,7 +27,7 @@ namespace ObroVik.MSO
 		public string CommandBarTag { get; set; }
 
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
-		[Editor("ObroVik.Design.OBDELIXCommandBarEditorForm, ObroVik.Design.2005", "System.Drawing.Design.UITypeEditor, System.Drawing")]
+		[Editor("ObroVik.Design.OBDELIXCustomTreeViewCollectionEditor, ObroVik.Design.2005", "System.Drawing.Design.UITypeEditor, System.Drawing")]
 		public OBDELIXCommandBarControlCollection Controls
 		{
 			get { return this.controls; }

@@ -21,7 +21,7 @@ namespace ObroVik.MSO
 		public string CategoryName { get; set; } = string.Empty;
 
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
-		[Editor("ObroVik.Design.OBDELIXExcelCategoryEditorForm, ObroVik.Design.2005", "System.Drawing.Design.UITypeEditor, System.Drawing")]
+		[Editor("ObroVik.Design.OBDELIXCustomTreeViewCollectionEditor, ObroVik.Design.2005", "System.Drawing.Design.UITypeEditor, System.Drawing")]
 		public OBDELIXExcelFunctionDescriptors FunctionDescriptors
 		{
 			get { return this.functionDescriptors; }

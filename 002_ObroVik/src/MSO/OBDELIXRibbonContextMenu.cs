@@ -18,6 +18,15 @@ namespace ObroVik.MSO
 			container.Add(this);
 		}
 
+		/// <summary>The controls under this component, edited as a tree.</summary>
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
+		[Editor("ObroVik.Design.OBDELIXCustomTreeViewCollectionEditor, ObroVik.Design.2005", "System.Drawing.Design.UITypeEditor, System.Drawing")]
+		public override OBDELIXRibbonControlCollection Controls
+		{
+			get { return base.Controls; }
+			set { base.Controls = value; }
+		}
+
 		public override string XmlType
 		{
 			get { return "contextMenu"; }

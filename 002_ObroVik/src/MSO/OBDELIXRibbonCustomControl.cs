@@ -61,7 +61,7 @@ namespace ObroVik.MSO
 		}
 
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
-		public OBDELIXRibbonControlCollection Controls
+		public virtual OBDELIXRibbonControlCollection Controls
 		{
 			get { return this.controls; }
 			set { this.controls = this.Adopt(value); }
