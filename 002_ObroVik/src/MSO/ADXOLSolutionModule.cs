@@ -1,6 +1,17 @@
+using System.ComponentModel;
+
 namespace ObroVik.MSO
 {
-	public class ADXOLSolutionModule : System.ComponentModel.Component
+	/// <summary>An Outlook solution module: folders in the Outlook navigation pane (Outlook 2010 and later).</summary>
+	public class ADXOLSolutionModule : Component
 	{
+		public ADXOLSolutionModule()
+		{
+		}
+
+		public ADXOLSolutionModule(IContainer container) : this()
+		{
+			container.Add(this);
+		}
 	}
 }

@@ -42,6 +42,9 @@ namespace ObroVik.MSO
 
 		public ImageList Images { get; set; }
 
+		/// <summary>Whether the add-in handles its keyboard shortcuts (set when one is added).</summary>
+		public bool HandleShortcuts { get; set; }
+
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
 		[Editor("ObroVik.Design.OBDELIXAddinAdditionalModuleCollectionEditor, ObroVik.Design.2005", "System.Drawing.Design.UITypeEditor, System.Drawing")]
 		public OBDELIXAddinAdditionalModuleCollection Modules { get; private set; }

@@ -1,6 +1,17 @@
+using System.ComponentModel;
+
 namespace ObroVik.MSO
 {
-	public class OBDELIXBuiltInControl : System.ComponentModel.Component
+	/// <summary>Connects to a built-in control of the Office host's command bars to handle its events.</summary>
+	public class OBDELIXBuiltInControl : Component
 	{
+		public OBDELIXBuiltInControl()
+		{
+		}
+
+		public OBDELIXBuiltInControl(IContainer container) : this()
+		{
+			container.Add(this);
+		}
 	}
 }

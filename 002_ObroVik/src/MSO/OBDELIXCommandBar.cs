@@ -38,5 +38,8 @@ namespace ObroVik.MSO
 					value.SetOwner(this);
 			}
 		}
+
+		/// <summary>Whether Office drops the bar when the host closes (set on new Outlook bars and context menus).</summary>
+		public bool Temporary { get; set; }
 	}
 }

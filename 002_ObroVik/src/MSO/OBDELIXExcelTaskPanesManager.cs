@@ -1,6 +1,0 @@
-namespace ObroVik.MSO
-{
-	public class OBDELIXExcelTaskPanesManager : System.ComponentModel.Component
-	{
-	}
-}

@@ -1,6 +1,0 @@
-namespace ObroVik.MSO
-{
-	public class OBDELIXExcelTaskPanesManager_11 : System.ComponentModel.Component
-	{
-	}
-}

@@ -1,6 +1,0 @@
-namespace ObroVik.MSO
-{
-	public class OBDELIXOlFormsManager : System.ComponentModel.Component
-	{
-	}
-}

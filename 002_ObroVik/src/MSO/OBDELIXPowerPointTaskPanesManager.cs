@@ -1,6 +1,0 @@
-namespace ObroVik.MSO
-{
-	public class OBDELIXPowerPointTaskPanesManager : System.ComponentModel.Component
-	{
-	}
-}

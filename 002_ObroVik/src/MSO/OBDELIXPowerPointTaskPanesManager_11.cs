@@ -1,6 +1,0 @@
-namespace ObroVik.MSO
-{
-	public class OBDELIXPowerPointTaskPanesManager_11 : System.ComponentModel.Component
-	{
-	}
-}

@@ -1,6 +1,0 @@
-namespace ObroVik.MSO
-{
-	public class OBDELIXSolutionModule_11 : System.ComponentModel.Component
-	{
-	}
-}

@@ -1,6 +1,0 @@
-namespace ObroVik.MSO
-{
-	public class OBDELIXWordTaskPanesManager : System.ComponentModel.Component
-	{
-	}
-}
