@@ -5,26 +5,15 @@ using System.ComponentModel;
 namespace ObroVik.MSO
 {
 	/// <summary>A ribbon context menu: controls added to Office's context menus.</summary>
-	[DefaultProperty("Controls")]
-	public class OBDELIXRibbonContextMenu : OBDELIXRibbonCustomControl
+	public class OBDELIXRibbonContextMenu : OBDELIXRibbonRootControl
 	{
 		public OBDELIXRibbonContextMenu()
 		{
-			this.Controls = this.NewCollection();
 		}
 
 		public OBDELIXRibbonContextMenu(IContainer container) : this()
 		{
 			container.Add(this);
-		}
-
-		/// <summary>The controls under this component, edited as a tree.</summary>
-		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
-		[Editor("ObroVik.Design.OBDELIXCustomTreeViewCollectionEditor, ObroVik.Design.2005", "System.Drawing.Design.UITypeEditor, System.Drawing")]
-		public override OBDELIXRibbonControlCollection Controls
-		{
-			get { return base.Controls; }
-			set { base.Controls = value; }
 		}
 
 		public override string XmlType
@@ -37,7 +26,7 @@ namespace ObroVik.MSO
 			switch (collectionName)
 			{
 				case "Controls":
-					return new Type[] { typeof(OBDELIXRibbonButton), typeof(OBDELIXRibbonCheckBox), typeof(OBDELIXRibbonGallery), typeof(OBDELIXRibbonMenu), typeof(OBDELIXRibbonMenuSeparator), typeof(OBDELIXRibbonSplitButton) };
+					return OBDELIXRibbonMenu.MenuItemTypes;
 				default:
 					return null;
 			}

@@ -4,14 +4,30 @@ using System.ComponentModel;
 namespace ObroVik.MSO
 {
 	/// <summary>The common part of the ribbon drop-down and gallery: items, and buttons below them.</summary>
+	[DefaultProperty("Controls")]
 	public abstract class OBDELIXRibbonCustomDropDown : OBDELIXRibbonCustomControl
 	{
 		protected OBDELIXRibbonCustomDropDown()
 		{
+			this.Items = this.NewCollection();
+			this.Controls = this.NewCollection();
 		}
 
 		public bool ShowItemCaption { get; set; } = true;
 
 		public string SizeString { get; set; } = string.Empty;
+
+		protected override Type[] GetAllowedTypes(string collectionName)
+		{
+			switch (collectionName)
+			{
+				case "Items":
+					return new Type[] { typeof(OBDELIXRibbonItem) };
+				case "Controls":
+					return new Type[] { typeof(OBDELIXRibbonButton) };
+				default:
+					return null;
+			}
+		}
 	}
 }

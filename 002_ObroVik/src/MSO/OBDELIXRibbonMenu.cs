@@ -7,6 +7,9 @@ namespace ObroVik.MSO
 	[DefaultProperty("Controls")]
 	public class OBDELIXRibbonMenu : OBDELIXRibbonCustomControl
 	{
+		/// <summary>The kinds a menu takes (also the Office menu and the ribbon context menu).</summary>
+		internal static readonly Type[] MenuItemTypes = new Type[] { typeof(OBDELIXRibbonButton), typeof(OBDELIXRibbonCheckBox), typeof(OBDELIXRibbonGallery), typeof(OBDELIXRibbonMenu), typeof(OBDELIXRibbonMenuSeparator), typeof(OBDELIXRibbonSplitButton) };
+
 		public OBDELIXRibbonMenu()
 		{
 			this.Controls = this.NewCollection();
@@ -27,7 +30,7 @@ namespace ObroVik.MSO
 			switch (collectionName)
 			{
 				case "Controls":
-					return new Type[] { typeof(OBDELIXRibbonButton), typeof(OBDELIXRibbonCheckBox), typeof(OBDELIXRibbonGallery), typeof(OBDELIXRibbonMenu), typeof(OBDELIXRibbonMenuSeparator), typeof(OBDELIXRibbonSplitButton) };
+					return MenuItemTypes;
 				default:
 					return null;
 			}

@@ -4,26 +4,15 @@ using System.ComponentModel;
 namespace ObroVik.MSO
 {
 	/// <summary>The Office button menu.</summary>
-	[DefaultProperty("Controls")]
-	public class OBDELIXRibbonOfficeMenu : OBDELIXRibbonCustomControl
+	public class OBDELIXRibbonOfficeMenu : OBDELIXRibbonRootControl
 	{
 		public OBDELIXRibbonOfficeMenu()
 		{
-			this.Controls = this.NewCollection();
 		}
 
 		public OBDELIXRibbonOfficeMenu(IContainer container) : this()
 		{
 			container.Add(this);
-		}
-
-		/// <summary>The controls under this component, edited as a tree.</summary>
-		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
-		[Editor("ObroVik.Design.OBDELIXCustomTreeViewCollectionEditor, ObroVik.Design.2005", "System.Drawing.Design.UITypeEditor, System.Drawing")]
-		public override OBDELIXRibbonControlCollection Controls
-		{
-			get { return base.Controls; }
-			set { base.Controls = value; }
 		}
 
 		public override string XmlType
@@ -36,7 +25,7 @@ namespace ObroVik.MSO
 			switch (collectionName)
 			{
 				case "Controls":
-					return new Type[] { typeof(OBDELIXRibbonButton), typeof(OBDELIXRibbonCheckBox), typeof(OBDELIXRibbonGallery), typeof(OBDELIXRibbonMenu), typeof(OBDELIXRibbonMenuSeparator), typeof(OBDELIXRibbonSplitButton) };
+					return OBDELIXRibbonMenu.MenuItemTypes;
 				default:
 					return null;
 			}
