@@ -20,7 +20,7 @@ using System.Timers;
 using System.Windows.Forms;
 
 using ObroVik.Projects.Common;
-using ObroVik.Projects.Common.IPC;
+using static ObroVik.Projects.Common.IPC;
 using ObroVik.Deployment.Pipes;
 using ObroVik.Deployment.Updater.Properties;
 

@@ -18,7 +18,7 @@ using Microsoft.Win32;
 using System.Security.Principal;
 using System.ServiceProcess;
 using ObroVik.Deployment.Pipes;
-using ObroVik.Projects.Common.IPC;
+using static ObroVik.Projects.Common.IPC;
 using ObroVik.Projects.Common;
 using CTVersionInfo = ObroVik.Projects.Common.Utilities.CTVersionInfo;
 

@@ -148,3 +148,73 @@ int IsWow64Process(void *process, int *wow64)
         *wow64 = 0;
     return 1;
 }
+
+/*
+ * Processes (the updater client and service start the updater through Utilities.CreateProcess),
+ * real work: CreateProcessW starts the program of a Windows command line (process.h); the process
+ * handle is the pid, WaitForSingleObject waits for it, GetExitCodeProcess gives its exit code
+ * (259, STILL_ACTIVE, while it runs), CloseHandle has nothing to release. GetCurrentProcessId is
+ * this process's pid.
+ */
+#include "process.h"
+
+#define STILL_ACTIVE 259u
+
+static struct { pid_t pid; int status; } exited[64];
+static unsigned exited_next;
+
+uint32_t GetCurrentProcessId(void)
+{
+    return (uint32_t)getpid();
+}
+
+int CloseHandle(void *handle)
+{
+    (void)handle;
+    return 1;
+}
+
+int CreateProcessW(const uint16_t *application, const uint16_t *command_line, void *process_attributes, void *thread_attributes,
+                   int inherit_handles, uint32_t flags, void *environment, const uint16_t *directory, void *startup_info,
+                   struct process_information *info)
+{
+    pid_t pid;
+    (void)process_attributes; (void)thread_attributes; (void)inherit_handles; (void)flags; (void)environment; (void)startup_info;
+    pid = start_process(application, command_line, directory);
+    if (!pid) { last_error = ERROR_FILE_NOT_FOUND; return 0; }
+    if (info) {
+        info->process = (void *)(intptr_t)pid;
+        info->thread = NULL;
+        info->process_id = (uint32_t)pid;
+        info->thread_id = 0;
+    }
+    last_error = ERROR_SUCCESS;
+    return 1;
+}
+
+uint32_t WaitForSingleObject(void *handle, int32_t milliseconds)
+{
+    pid_t pid = (pid_t)(intptr_t)handle;
+    int status;
+    if (waitpid(pid, &status, milliseconds < 0 ? 0 : WNOHANG) == pid) {
+        exited[exited_next % 64].pid = pid;
+        exited[exited_next % 64].status = WIFEXITED(status) ? WEXITSTATUS(status) : 1;
+        exited_next++;
+        return 0; /* WAIT_OBJECT_0 */
+    }
+    return milliseconds < 0 ? 0xFFFFFFFFu : 0x102u; /* WAIT_FAILED, WAIT_TIMEOUT */
+}
+
+int GetExitCodeProcess(void *handle, uint32_t *exit_code)
+{
+    pid_t pid = (pid_t)(intptr_t)handle;
+    unsigned i;
+    for (i = 0; i < 64; i++) {
+        if (exited[i].pid == pid && pid) {
+            if (exit_code) *exit_code = (uint32_t)exited[i].status;
+            return 1;
+        }
+    }
+    if (exit_code) *exit_code = STILL_ACTIVE;
+    return 1;
+}

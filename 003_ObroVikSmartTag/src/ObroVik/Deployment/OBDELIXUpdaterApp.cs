@@ -9,7 +9,7 @@ using System.Security.Principal;
 using System.Threading;
 
 using ObroVik.Projects.Common;
-using ObroVik.Projects.Common.IPC;
+using static ObroVik.Projects.Common.IPC;
 
 namespace ObroVik.Deployment
 {
