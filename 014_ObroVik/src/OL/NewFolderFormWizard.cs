@@ -12,6 +12,7 @@ namespace ObroVik.OL
     using System.Windows.Forms;
     using System.Xml.Schema;
     using Microsoft.Win32;
+    using ObroVik.Projects.Common;
 
     /// <summary>
     /// The class is registered for COM under this ProgId so Visual Studio can create it as the
@@ -54,7 +55,7 @@ namespace ObroVik.OL
         {
             var s = "Error occured in " + whereHappened + " . See 'Details' section to get more detailed information about the error.";
             Trace.WriteLine(e.Message, s);
-            if (ObroVik.OL.OBDELIXExceptionManager.ShowDialog(string.Format("{0} error: ", sender.GetType().FullName), s, e, MessageBoxButtons.OKCancel, MessageBoxIcon.Error, ObroVik.OL.OBDELIXExceptionManager.UserErrorDefaultButton.Button3) == DialogResult.Cancel)
+            if (ObroVik.Projects.Common.OBDELIXExceptionManager.ShowDialog(string.Format("{0} error: ", sender.GetType().FullName), s, e, MessageBoxButtons.OKCancel, MessageBoxIcon.Error, ObroVik.Projects.Common.OBDELIXExceptionManager.UserErrorDefaultButton.Button3) == DialogResult.Cancel)
             {
                 throw e;
             }

@@ -1,0 +1,18 @@
+namespace ObroVik.Wizard
+{
+  /// <summary>
+  /// The language of a project the wizards create or add items to. The value is stored as the
+  /// "LastLanguage" user setting; the order is the one the design library's private copies use.
+  /// </summary>
+  internal enum DallaRenLang
+  {
+    Unknown = 0,
+    CSharp = 1,
+    VB = 2,
+    CPP = 3,
+    JSharp = 4,
+    Chrome = 5,
+    VBNET = 6,
+    FSharp = 7
+  }
+}
