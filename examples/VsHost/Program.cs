@@ -189,6 +189,7 @@ namespace VsHost
                     Directory.CreateDirectory(dir);
                     key.SetValue("InstallDir", dir);
                 }
+                InstallLanguages(key);
             }
         }
 

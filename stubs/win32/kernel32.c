@@ -6,6 +6,10 @@
  * resource of a PE file back where it stands in the resource directory; the new data must have
  * the size of the old (adding, deleting or resizing resources is not done). GetLastError gives
  * the error these calls set.
+ * Real work (the package's UI satellite): LoadLibraryEx loads a PE file as a data file (the flag
+ * LOAD_LIBRARY_AS_DATAFILE; no code is run), FindResource finds a resource by type and id (numbers;
+ * the first language), LoadResource/LockResource give its bytes, SizeofResource its size,
+ * FreeResource does nothing, FreeLibrary frees the file.
  */
 #include <unistd.h>
 #include "pe.h"
@@ -146,5 +150,104 @@ int IsWow64Process(void *process, int *wow64)
     (void)process;
     if (wow64 != NULL)
         *wow64 = 0;
+    return 1;
+}
+
+/*
+ * Reading resources of a PE file loaded as a data file (the package's UI satellite).
+ */
+#define LOAD_LIBRARY_AS_DATAFILE 0x2u
+
+struct found_resource {
+    uint32_t offset, size;
+    struct found_resource *next;
+};
+
+struct data_module {
+    struct pe pe;
+    struct found_resource *found;
+};
+
+/* path is UTF-16 (the caller marshals it as LPWStr). */
+void *LoadLibraryEx(const uint16_t *path, void *file, uint32_t flags)
+{
+    char utf8[4096];
+    size_t n = 0;
+    struct data_module *m;
+    (void)file;
+    if (!(flags & LOAD_LIBRARY_AS_DATAFILE)) { last_error = ERROR_NOT_SUPPORTED; return NULL; }
+    if (!path) { last_error = ERROR_INVALID_PARAMETER; return NULL; }
+    for (; *path && n + 4 < sizeof utf8; path++) {
+        uint32_t c = *path;
+        if (c >= 0xd800 && c < 0xdc00 && path[1] >= 0xdc00 && path[1] < 0xe000) { c = 0x10000 + ((c - 0xd800) << 10) + (path[1] - 0xdc00); path++; }
+        if (c == '\\') c = '/';
+        if (c < 0x80) utf8[n++] = (char)c;
+        else if (c < 0x800) { utf8[n++] = (char)(0xc0 | c >> 6); utf8[n++] = (char)(0x80 | (c & 0x3f)); }
+        else if (c < 0x10000) { utf8[n++] = (char)(0xe0 | c >> 12); utf8[n++] = (char)(0x80 | (c >> 6 & 0x3f)); utf8[n++] = (char)(0x80 | (c & 0x3f)); }
+        else { utf8[n++] = (char)(0xf0 | c >> 18); utf8[n++] = (char)(0x80 | (c >> 12 & 0x3f)); utf8[n++] = (char)(0x80 | (c >> 6 & 0x3f)); utf8[n++] = (char)(0x80 | (c & 0x3f)); }
+    }
+    utf8[n] = 0;
+    m = calloc(1, sizeof *m);
+    if (!m) { last_error = ERROR_NOT_ENOUGH_MEMORY; return NULL; }
+    if (access(utf8, R_OK) != 0) { free(m); last_error = ERROR_FILE_NOT_FOUND; return NULL; }
+    if (pe_read_file(utf8, &m->pe) != 0) { free(m); last_error = ERROR_BAD_FORMAT; return NULL; }
+    last_error = ERROR_SUCCESS;
+    return m;
+}
+
+/* name and type are resource numbers (MAKEINTRESOURCE); names given as strings are not found. */
+void *FindResource(void *module, uintptr_t name, uintptr_t type)
+{
+    struct data_module *m = module;
+    struct found_resource *r;
+    uint32_t offset, size;
+    if (!m || name > 0xffff || type > 0xffff) { last_error = ERROR_INVALID_PARAMETER; return NULL; }
+    if (pe_find_resource(&m->pe, (long)type, (long)name, -1, &offset, &size, NULL) != 0) { last_error = ERROR_RESOURCE_NOT_FOUND; return NULL; }
+    for (r = m->found; r; r = r->next)
+        if (r->offset == offset) break;
+    if (!r) {
+        r = calloc(1, sizeof *r);
+        if (!r) { last_error = ERROR_NOT_ENOUGH_MEMORY; return NULL; }
+        r->offset = offset; r->size = size; r->next = m->found;
+        m->found = r;
+    }
+    last_error = ERROR_SUCCESS;
+    return r;
+}
+
+void *LoadResource(void *module, void *resource)
+{
+    struct data_module *m = module;
+    struct found_resource *r = resource;
+    if (!m || !r) { last_error = ERROR_INVALID_PARAMETER; return NULL; }
+    return m->pe.data + r->offset;
+}
+
+void *LockResource(void *loaded)
+{
+    return loaded;
+}
+
+uint32_t SizeofResource(void *module, void *resource)
+{
+    struct found_resource *r = resource;
+    (void)module;
+    return r ? r->size : 0;
+}
+
+int FreeResource(void *loaded)
+{
+    (void)loaded;
+    return 0;
+}
+
+int FreeLibrary(void *module)
+{
+    struct data_module *m = module;
+    struct found_resource *r, *next;
+    if (!m) { last_error = ERROR_INVALID_PARAMETER; return 0; }
+    for (r = m->found; r; r = next) { next = r->next; free(r); }
+    free(m->pe.data);
+    free(m);
     return 1;
 }

@@ -1264,10 +1264,10 @@ namespace ObroVik.Wizard
 
                 // Skips the length word (2 bytes) and len chars (len*2 bytes). A slot of length 5
                 // moves the pointer by 12 bytes.
-                pRes = new IntPtr(pRes.ToInt32() + (len * 2) + 2);
+                pRes = new IntPtr(pRes.ToInt64() + (len * 2) + 2);
               }
               else
-                pRes = new IntPtr(pRes.ToInt32() + 2);
+                pRes = new IntPtr(pRes.ToInt64() + 2);
             }
 
             FreeResource(hResLoaded);
@@ -1412,7 +1412,7 @@ namespace ObroVik.Wizard
                 len = Marshal.ReadInt16(pRes);
                 // The length word is skipped before the slot test, so on a match pRes already
                 // points at the first character.
-                pRes = new IntPtr(pRes.ToInt32() + 2);
+                pRes = new IntPtr(pRes.ToInt64() + 2);
                 if (i == ind)
                 {
                   // len counts UTF-16 chars, so the byte buffer is twice as long. A length of 7
@@ -1423,10 +1423,10 @@ namespace ObroVik.Wizard
                   break;
                 }
 
-                pRes = new IntPtr(pRes.ToInt32() + (len * 2));
+                pRes = new IntPtr(pRes.ToInt64() + (len * 2));
               }
               else
-                pRes = new IntPtr(pRes.ToInt32() + 2);
+                pRes = new IntPtr(pRes.ToInt64() + 2);
             }
 
             FreeResource(hResLoaded);
@@ -1471,10 +1471,10 @@ namespace ObroVik.Wizard
                 // The inverse of the block math: block pName at slot i is string id
                 // (pName-1)*16+i, so block 13 slot 11 gives 203. Empty slots add no id.
                 objectList.Add(((pName.ToInt32() - 1) * 16 + i).ToString());
-                pRes = new IntPtr(pRes.ToInt32() + (len * 2) + 2);
+                pRes = new IntPtr(pRes.ToInt64() + (len * 2) + 2);
               }
               else
-                pRes = new IntPtr(pRes.ToInt32() + 2);
+                pRes = new IntPtr(pRes.ToInt64() + 2);
             }
 
             FreeResource(hResLoaded);
