@@ -46,7 +46,6 @@ namespace VisualStudio.Stubs
         string global::EnvDTE.DTE.Name { get { throw new NotImplementedException(); } }
         string global::EnvDTE.DTE.FileName { get { throw new NotImplementedException(); } }
         object global::EnvDTE.DTE.CommandBars { get { throw new NotImplementedException(); } }
-        global::EnvDTE.Windows global::EnvDTE.DTE.Windows { get { throw new NotImplementedException(); } }
         global::EnvDTE.AddIns global::EnvDTE.DTE.AddIns { get { throw new NotImplementedException(); } }
         global::EnvDTE.Window global::EnvDTE.DTE.ActiveWindow { get { throw new NotImplementedException(); } }
         global::EnvDTE.vsDisplay global::EnvDTE.DTE.DisplayMode { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }

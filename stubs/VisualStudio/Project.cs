@@ -60,7 +60,6 @@ namespace VisualStudio.Stubs
 
         // Not called by the product: the real Visual Studio object would answer these.
         bool global::EnvDTE.Project.IsDirty { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
-        object global::EnvDTE.Project.Object { get { throw new NotImplementedException(); } }
         object global::EnvDTE.Project.ExtenderNames { get { throw new NotImplementedException(); } }
         string global::EnvDTE.Project.ExtenderCATID { get { throw new NotImplementedException(); } }
         bool global::EnvDTE.Project.Saved { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
@@ -70,7 +69,6 @@ namespace VisualStudio.Stubs
         global::EnvDTE.CodeModel global::EnvDTE.Project.CodeModel { get { throw new NotImplementedException(); } }
         void global::EnvDTE.Project.SaveAs(string NewFileName) { throw new NotImplementedException(); }
         object global::EnvDTE.Project.get_Extender(string ExtenderName) { throw new NotImplementedException(); }
-        void global::EnvDTE.Project.Save(string FileName) { throw new NotImplementedException(); }
         void global::EnvDTE.Project.Delete() { throw new NotImplementedException(); }
     }
 }

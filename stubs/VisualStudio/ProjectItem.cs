@@ -40,7 +40,6 @@ namespace VisualStudio.Stubs
         global::EnvDTE.Project global::EnvDTE.ProjectItem.SubProject { get { throw new NotImplementedException(); } }
         bool global::EnvDTE.ProjectItem.SaveAs(string NewFileName) { throw new NotImplementedException(); }
         bool global::EnvDTE.ProjectItem.get_IsOpen(string ViewKind) { throw new NotImplementedException(); }
-        global::EnvDTE.Window global::EnvDTE.ProjectItem.Open(string ViewKind) { throw new NotImplementedException(); }
         void global::EnvDTE.ProjectItem.Remove() { throw new NotImplementedException(); }
         void global::EnvDTE.ProjectItem.ExpandView() { throw new NotImplementedException(); }
         object global::EnvDTE.ProjectItem.get_Extender(string ExtenderName) { throw new NotImplementedException(); }

@@ -48,6 +48,5 @@ namespace VisualStudio.Stubs
         global::EnvDTE.ProjectItem global::EnvDTE.ProjectItems.AddFromTemplate(string FileName, string Name) { throw new NotImplementedException(); }
         global::EnvDTE.ProjectItem global::EnvDTE.ProjectItems.AddFromDirectory(string Directory) { throw new NotImplementedException(); }
         global::EnvDTE.ProjectItem global::EnvDTE.ProjectItems.AddFolder(string Name, string Kind) { throw new NotImplementedException(); }
-        global::EnvDTE.ProjectItem global::EnvDTE.ProjectItems.AddFromFileCopy(string FilePath) { throw new NotImplementedException(); }
     }
 }

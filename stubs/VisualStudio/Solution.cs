@@ -57,10 +57,7 @@ namespace VisualStudio.Stubs
         global::EnvDTE.AddIns global::EnvDTE._Solution.AddIns { get { throw new NotImplementedException(); } }
         object global::EnvDTE._Solution.ExtenderNames { get { throw new NotImplementedException(); } }
         string global::EnvDTE._Solution.ExtenderCATID { get { throw new NotImplementedException(); } }
-        void global::EnvDTE._Solution.SaveAs(string FileName) { throw new NotImplementedException(); }
         global::EnvDTE.Project global::EnvDTE._Solution.AddFromTemplate(string FileName, string Destination, string ProjectName, bool Exclusive) { throw new NotImplementedException(); }
-        void global::EnvDTE._Solution.Open(string FileName) { throw new NotImplementedException(); }
-        void global::EnvDTE._Solution.Close(bool SaveFirst) { throw new NotImplementedException(); }
         void global::EnvDTE._Solution.Remove(global::EnvDTE.Project proj) { throw new NotImplementedException(); }
         string global::EnvDTE._Solution.get_TemplatePath(string ProjectType) { throw new NotImplementedException(); }
         object global::EnvDTE._Solution.get_Extender(string ExtenderName) { throw new NotImplementedException(); }

@@ -31,7 +31,6 @@ namespace VisualStudio.Stubs
         global::EnvDTE.Window global::EnvDTE.Window.LinkedWindowFrame { get { throw new NotImplementedException(); } }
         string global::EnvDTE.Window.Kind { get { throw new NotImplementedException(); } }
         string global::EnvDTE.Window.ObjectKind { get { throw new NotImplementedException(); } }
-        object global::EnvDTE.Window.Object { get { throw new NotImplementedException(); } }
         global::EnvDTE.ProjectItem global::EnvDTE.Window.ProjectItem { get { throw new NotImplementedException(); } }
         global::EnvDTE.Project global::EnvDTE.Window.Project { get { throw new NotImplementedException(); } }
         global::EnvDTE.Document global::EnvDTE.Window.Document { get { throw new NotImplementedException(); } }
@@ -46,8 +45,6 @@ namespace VisualStudio.Stubs
         void global::EnvDTE.Window.Detach() { throw new NotImplementedException(); }
         void global::EnvDTE.Window.Attach(IntPtr lWindowHandle) { throw new NotImplementedException(); }
         object global::EnvDTE.Window.get_DocumentData(string bstrWhichData) { throw new NotImplementedException(); }
-        void global::EnvDTE.Window.Activate() { throw new NotImplementedException(); }
-        void global::EnvDTE.Window.Close(global::EnvDTE.vsSaveChanges SaveChanges) { throw new NotImplementedException(); }
         void global::EnvDTE.Window.SetSelectionContainer(ref object[] Objects) { throw new NotImplementedException(); }
         void global::EnvDTE.Window.SetTabPicture(object Picture) { throw new NotImplementedException(); }
     }

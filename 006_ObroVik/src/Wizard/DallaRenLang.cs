@@ -3,6 +3,7 @@ namespace ObroVik.Wizard
   /// <summary>
   /// The language of a project the wizards create or add items to. The value is stored as the
   /// "LastLanguage" user setting; the order is the one the design library's private copies use.
+  /// VBNET is another name of VB (the item template writer names it, the VB callers pass VB).
   /// </summary>
   internal enum DallaRenLang
   {
@@ -12,7 +13,7 @@ namespace ObroVik.Wizard
     CPP = 3,
     JSharp = 4,
     Chrome = 5,
-    VBNET = 6,
-    FSharp = 7
+    VBNET = VB,
+    FSharp = 6
   }
 }
