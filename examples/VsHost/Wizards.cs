@@ -70,7 +70,7 @@ namespace VsHost
             InstallVisualStudio();
             InstallProduct();
             folder = Path.GetFullPath(folder ?? Path.Combine(Path.GetTempPath(), "VsHost", "Projects"));
-            var dte = new Dte(VsVersion, IntPtr.Zero);
+            var dte = new Dte(VsVersion, MainWindow());
             object[] context = { NewProjectContext, name, Path.Combine(folder, name), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Common7", "IDE"), true, string.Empty, false, "4.8" };
             var result = RunWizard(dte, vsz, context);
             foreach (EnvDTE.Project project in dte.Solution.Projects)
@@ -84,7 +84,7 @@ namespace VsHost
         {
             InstallVisualStudio();
             InstallProduct();
-            var dte = new Dte(VsVersion, IntPtr.Zero);
+            var dte = new Dte(VsVersion, MainWindow());
             var folder = Path.GetDirectoryName(Path.GetFullPath(projectFile));
             dte.Solution.Create(folder, Path.GetFileNameWithoutExtension(projectFile));
             var project = dte.Solution.AddFromFile(Path.GetFullPath(projectFile), false);
@@ -96,6 +96,9 @@ namespace VsHost
                 Console.WriteLine("opened: " + Path.GetFileName(file));
             return result == EnvDTE.wizardResult.wizardResultSuccess ? 0 : 1;
         }
+
+        // The IDE's main window, the owner of the wizard's dialogs and message boxes (not shown).
+        private static IntPtr MainWindow() => new Form { Text = "VsHost", ShowInTaskbar = false }.Handle;
 
         // Creates the class the .vsz names by its ProgId and calls its Execute with the file's parameters.
         private static EnvDTE.wizardResult RunWizard(Dte dte, string vsz, object[] context)
@@ -158,7 +161,11 @@ namespace VsHost
         {
             Console.WriteLine("project: " + project.FullName);
             foreach (EnvDTE.ProjectItem item in project.ProjectItems)
+            {
                 Console.WriteLine("  item: " + item.Name);
+                foreach (EnvDTE.ProjectItem nested in item.ProjectItems)
+                    Console.WriteLine("    item: " + nested.Name);
+            }
             foreach (Reference reference in ((VSProject)project.Object).References)
                 Console.WriteLine("  reference: " + reference.Name + (reference.Path != reference.Name ? " (" + reference.Path + ")" : string.Empty));
         }

@@ -29,7 +29,6 @@ namespace VisualStudio.Stubs
         bool global::EnvDTE.ProjectItem.IsDirty { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
         global::EnvDTE.ProjectItems global::EnvDTE.ProjectItem.Collection { get { throw new NotImplementedException(); } }
         global::EnvDTE.Properties global::EnvDTE.ProjectItem.Properties { get { throw new NotImplementedException(); } }
-        global::EnvDTE.ProjectItems global::EnvDTE.ProjectItem.ProjectItems { get { throw new NotImplementedException(); } }
         object global::EnvDTE.ProjectItem.Object { get { throw new NotImplementedException(); } }
         object global::EnvDTE.ProjectItem.ExtenderNames { get { throw new NotImplementedException(); } }
         string global::EnvDTE.ProjectItem.ExtenderCATID { get { throw new NotImplementedException(); } }

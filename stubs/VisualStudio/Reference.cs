@@ -13,5 +13,6 @@ namespace VisualStudio.Stubs
         public string Name { get; }
         public string Path { get; }
         public bool SpecificVersion { get; set; }
+        public bool CopyLocal { get; set; } = true;
     }
 }

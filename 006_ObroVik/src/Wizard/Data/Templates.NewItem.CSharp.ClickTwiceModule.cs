@@ -1,0 +1,20 @@
+using System;
+using System.ComponentModel;
+using System.Runtime.InteropServices;
+
+namespace $RootNamespace$
+{
+    public partial class $ClassName$ : ObroVik.Deployment.OBDELIXClickTwiceModule
+    {
+        public $ClassName$()
+        {
+            InitializeComponent();
+        }
+
+        public $ClassName$(IContainer container)
+            : this()
+        {
+            container.Add(this);
+        }
+    }
+}

@@ -1,0 +1,16 @@
+Imports System.ComponentModel
+Imports System.Runtime.InteropServices
+
+Partial Public Class $ClassName$
+    Inherits ObroVik.MSO.OBDELIXAddinAdditionalModule
+
+    Public Sub New()
+        MyBase.New()
+        InitializeComponent()
+    End Sub
+
+    Public Sub New(ByVal container As IContainer)
+        Me.New()
+        container.Add(Me)
+    End Sub
+End Class

@@ -1,0 +1,17 @@
+Imports System.ComponentModel
+Imports System.Runtime.InteropServices
+
+<GuidAttribute("$ClassGuid$"), ProgIdAttribute("$ClassProgId$")> _
+Partial Public Class $ClassName$
+    Inherits ObroVik.MSO.ADXXLLModule
+
+    Public Sub New()
+        MyBase.New()
+        InitializeComponent()
+    End Sub
+
+    Public Sub New(ByVal container As IContainer)
+        Me.New()
+        container.Add(Me)
+    End Sub
+End Class
