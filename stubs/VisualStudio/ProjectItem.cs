@@ -29,7 +29,6 @@ namespace VisualStudio.Stubs
         bool global::EnvDTE.ProjectItem.IsDirty { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
         global::EnvDTE.ProjectItems global::EnvDTE.ProjectItem.Collection { get { throw new NotImplementedException(); } }
         global::EnvDTE.Properties global::EnvDTE.ProjectItem.Properties { get { throw new NotImplementedException(); } }
-        global::EnvDTE.ProjectItems global::EnvDTE.ProjectItem.ProjectItems { get { throw new NotImplementedException(); } }
         object global::EnvDTE.ProjectItem.Object { get { throw new NotImplementedException(); } }
         object global::EnvDTE.ProjectItem.ExtenderNames { get { throw new NotImplementedException(); } }
         string global::EnvDTE.ProjectItem.ExtenderCATID { get { throw new NotImplementedException(); } }
@@ -40,7 +39,6 @@ namespace VisualStudio.Stubs
         global::EnvDTE.Project global::EnvDTE.ProjectItem.SubProject { get { throw new NotImplementedException(); } }
         bool global::EnvDTE.ProjectItem.SaveAs(string NewFileName) { throw new NotImplementedException(); }
         bool global::EnvDTE.ProjectItem.get_IsOpen(string ViewKind) { throw new NotImplementedException(); }
-        global::EnvDTE.Window global::EnvDTE.ProjectItem.Open(string ViewKind) { throw new NotImplementedException(); }
         void global::EnvDTE.ProjectItem.Remove() { throw new NotImplementedException(); }
         void global::EnvDTE.ProjectItem.ExpandView() { throw new NotImplementedException(); }
         object global::EnvDTE.ProjectItem.get_Extender(string ExtenderName) { throw new NotImplementedException(); }
