@@ -16,10 +16,8 @@ namespace ObroVik.Projects.Common
   using EnvDTE80;
   using Microsoft.VisualStudio;
   using Microsoft.VisualStudio.Shell.Interop;
-  using Microsoft.VisualStudio.Shell.Interop.Internal;
   using Microsoft.VisualStudio.Shell;
   using Microsoft.VisualStudio.OLE.Interop;
-  using Microsoft.VisualStudio.TemplateWizard;
   using Microsoft.Win32;
   using ObroVik.Wizard;
   using System.Text;
@@ -38,7 +36,6 @@ namespace ObroVik.Projects.Common
     [DllImport("User32", CharSet = CharSet.Auto)]
     private static extern bool PostMessage(IntPtr hwnd, int msg, IntPtr wparam, IntPtr lparam);
 
-    public ObroVik.Wizard.OBDELIXPackage17 Package { get; set; }
 
     private string ftpUserName;
     private string ftpPassword;
@@ -63,9 +60,6 @@ namespace ObroVik.Projects.Common
     private bool activeTabChanged;
     private bool msiFilePathChanged;
 
-    public string ImageRuntimeVersion { get; set; }
-    public string Culture { get; set; }
-    public string ClickOnceVersion { get; set; }
 
     private string clickonceCertHash;
     private System.Security.Cryptography.X509Certificates.X509Certificate2 clickonceCertObject;
@@ -82,7 +76,6 @@ namespace ObroVik.Projects.Common
     /// </summary>
     private SortedList prerequisitesList;
     private int supportedApps;
-    public int SupportedApps { get; set; }
 
     private string imageRuntimeVersion;
 
@@ -95,11 +88,6 @@ namespace ObroVik.Projects.Common
     /// </summary>
     const int WM_LOAD_MSI_FILE = 0x8B07;
 
-    public string ApplicationManifest { get; set; }
-    public string DeploymentManifest { get; set; }
-    public string ApplicationName { get; set; }
-    public string Publisher { get; set; }
-    public string DTEVersion { get; set; }
 
 
     /// <summary>
@@ -596,7 +584,7 @@ namespace ObroVik.Projects.Common
       if (Package == null)
         sp = vsoleServises;
       else
-        sp = Package.GetServiceObject(typeof(Microsoft.VisualStudio.OLE.Interop.IServiceProvider)) as Microsoft.VisualStudio.OLE.Interop.IServiceProvider;
+        sp = Package.GetService(typeof(Microsoft.VisualStudio.OLE.Interop.IServiceProvider)) as Microsoft.VisualStudio.OLE.Interop.IServiceProvider;
       
       if (sp != null)
       {
@@ -643,7 +631,7 @@ namespace ObroVik.Projects.Common
       if (Package == null)
         sp = vsoleServises;
       else
-        sp = Package.GetServiceObject(typeof(Microsoft.VisualStudio.OLE.Interop.IServiceProvider)) as Microsoft.VisualStudio.OLE.Interop.IServiceProvider;
+        sp = Package.GetService(typeof(Microsoft.VisualStudio.OLE.Interop.IServiceProvider)) as Microsoft.VisualStudio.OLE.Interop.IServiceProvider;
 
       if (sp != null)
       {
@@ -685,7 +673,7 @@ namespace ObroVik.Projects.Common
       if (Package == null)
         sp = vsoleServises;
       else
-        sp = Package.GetServiceObject(typeof(Microsoft.VisualStudio.OLE.Interop.IServiceProvider)) as Microsoft.VisualStudio.OLE.Interop.IServiceProvider;
+        sp = Package.GetService(typeof(Microsoft.VisualStudio.OLE.Interop.IServiceProvider)) as Microsoft.VisualStudio.OLE.Interop.IServiceProvider;
 
       if (sp != null)
       {

@@ -649,7 +649,7 @@ namespace ObroVik.Projects.Common {
 					} else if (Utilities.CompareOBDELIXStrings(key, "WindowPosition")) {
 						string str2 = "SystemTray";
 						// Any position other than CenterOfScreen maps to "SystemTray".
-						if (this.msiPreferences.auSelectorWindowPos == WebPublicationForm.ShowWindowTypes.CenterOfScreen)
+						if (this.msiPreferences.auSelectorWindowPos == UpdaterWindowPositions.ScreenCenter)
 							str2 = "ScreenCenter";
 						resourceWriter.AddResource(key, (object)str2);
 					} else if (Utilities.CompareOBDELIXStrings(key, "CheckUpdatesOnStart")) {

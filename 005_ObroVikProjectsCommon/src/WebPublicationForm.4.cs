@@ -1,3 +1,4 @@
+using MsiError = ObroVik.Projects.Common.Utilities.MsiError;
 namespace ObroVik.Projects.Common
 {
     public partial class WebPublicationForm : System.Windows.Forms.Form, IApplicationContext, System.Windows.Forms.IWin32Window

@@ -14,7 +14,8 @@ using Microsoft.Build.Utilities;
 using Microsoft.Build.Tasks.Deployment.ManifestUtilities;
 using Microsoft.Win32;
 using Microsoft.Win32.SafeHandles;
-using ObroVik.Metadata;
+using Mono.Cecil;
+using ManifestResourceAttributes = Mono.Cecil.ManifestResourceAttributes;
 
 namespace ObroVik.Projects.Common
 {

@@ -467,7 +467,7 @@ namespace ObroVik.Projects.Common
             el = appSection.Settings["auUpdaterWindowPosition"];
             if (el != null)
             {
-              if (msiPreferences.auSelectorWindowPos == UpdateWindowPositions.ScreenCenter)
+              if (msiPreferences.auSelectorWindowPos == UpdaterWindowPositions.ScreenCenter)
                 el.Value = "screenCenter";
               else
                 el.Value = "systemTray";

@@ -38,12 +38,11 @@ namespace ObroVik.Projects.Common
             {
                 // The as cast stores null for any value that is not an IServiceProvider, and the
                 // getter then returns null.
-                this.vsoleServises = value as IServiceProvider;
+                this.vsoleServises = value as Microsoft.VisualStudio.OLE.Interop.IServiceProvider;
             }
         }
-        private IServiceProvider vsoleServises = null;
 
-        public ObroVik.Wizard.OBDELIXPackage17 Package
+        public ObroVik.Wizard.OBDELIXPackage Package
         {
             get { return package; }
             set { package = value; }
@@ -162,7 +161,7 @@ namespace ObroVik.Projects.Common
                 msiProductAuthorText.Text = string.Empty;
                 msiProductLanguages.Text = string.Empty;
                 msiVersionCmb.Items.Clear();
-                resources = new System.Resources.ResourceManager(typeof(ObroVik.Wizard.OBDELIXWizard));
+                resources = new System.Resources.ResourceManager(typeof(ObroVik.Wizard.OBDELIXWizard17));
                 this.project = project;
                 initialVersion = this.ClickOnceVersion;
 

@@ -20,12 +20,6 @@ namespace ObroVik.Projects.Common {
 		private Label progressLabel;
 		private ComboBox cmbPermissions;
 		private DataSet dsFiles;
-		private TextBox clickonceCertFileText;
-		private TextBox clickonceUrlText;
-		private EnvDTE.Project project;
-		private MaskedTextBox clickonceCertPwdText;
-		private X509Certificate2 clickonceCertObject;
-		private TextBox clickonceMinVerText;
 		private string dteVersion;
 		private uint targetFramework;
 		private Exception clickoncePublishException;
@@ -37,37 +31,7 @@ namespace ObroVik.Projects.Common {
 		private CheckBox clickonceSHA1;
 		private BackgroundWorker clickoncePublishWorker;
 		private string clickonceProcessor;
-		private string clickoncePublishDir;
-		private bool updating;
 		private string clickonceCertStoreName;
-		private string clickonceCertHash;
-		private string supportUrl;
-		private string imageRuntimeVersion;
-
-		public string ClickOnceVersion {
-			get;
-			set;
-		}
-
-		public string ApplicationManifest {
-			get;
-			set;
-		}
-
-		public string DeploymentManifest {
-			get;
-			set;
-		}
-
-		public string ApplicationName {
-			get;
-			set;
-		}
-
-		public string Publisher {
-			get;
-			set;
-		}
 
 		/// <summary>
 		/// Rebuilds the file grid from the application manifest. The grid is cleared first, so a

@@ -15,6 +15,9 @@ using System.Security.Cryptography;
 using System.Security;
 using System.Runtime.InteropServices;
 using Security.Cryptography.X509Certificates;
+using ObroVik.Security.CAPI;
+using ObroVik.Security.CAPIUnsafe;
+using ObroVik.Security.CAPI.SafeHandles;
 using System.Globalization;
 using System.Collections.Generic;
 

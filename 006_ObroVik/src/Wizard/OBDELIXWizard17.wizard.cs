@@ -368,7 +368,7 @@ namespace ObroVik.Wizard {
 		}
 
 		private void SaveSolution() {
-			Command command = null;
+			EnvDTE.Command command = null;
 			try {
 				// Item throws when the command is not registered, so a failed lookup simply skips
 				// the save.

@@ -405,6 +405,20 @@ namespace ObroVik.Projects.Common
             using (SHA1 sha1 = SHA1.Create())
                 hash = BitConverter.ToString(sha1.ComputeHash(keyData)).Replace("-", "");
 
+            RunEmbeddedTool(toolResourceName, binaryPath, hash, string.Format("Failed to save the hash into the '{0}' file.", Path.GetFileName(binaryPath)));
+        }
+
+        /// <summary>
+        /// Stores the MSI component id in the binary, through the tool embedded under
+        /// toolResourceName in one of the loaded assemblies: "tool.exe &lt;binary&gt; &lt;id&gt;".
+        /// </summary>
+        public static void SaveComponentRef(string binaryPath, string toolResourceName, string componentId)
+        {
+            RunEmbeddedTool(toolResourceName, binaryPath, componentId, string.Format("Failed to save the component reference into the '{0}' file.", Path.GetFileName(binaryPath)));
+        }
+
+        private static void RunEmbeddedTool(string toolResourceName, string binaryPath, string value, string failure)
+        {
             Stream tool = null;
             foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
@@ -421,20 +435,53 @@ namespace ObroVik.Projects.Common
                 using (FileStream file = File.Create(toolPath))
                     tool.CopyTo(file);
 
-                ProcessStartInfo startInfo = new ProcessStartInfo(toolPath, "\"" + binaryPath + "\" " + hash);
+                ProcessStartInfo startInfo = new ProcessStartInfo(toolPath, "\"" + binaryPath + "\" " + value);
                 startInfo.UseShellExecute = false;
                 startInfo.CreateNoWindow = true;
                 using (Process process = Process.Start(startInfo))
                 {
                     process.WaitForExit();
                     if (process.ExitCode != 0)
-                        throw new Win32Exception(process.ExitCode, string.Format("Failed to save the hash into the '{0}' file.", Path.GetFileName(binaryPath)));
+                        throw new Win32Exception(process.ExitCode, failure);
                 }
             }
             finally
             {
                 File.Delete(toolPath);
             }
+        }
+
+        /// <summary>
+        /// Signs the XML file (RSA-SHA1, enveloped) with the certificate's key, the key information
+        /// being the certificate (X509Data) or its public key (KeyValue).
+        /// </summary>
+        public static void SignXMLFile(X509Certificate2 certificate, string xmlPath, XMLKeyInfoType keyInfoType)
+        {
+            SignXml(certificate, xmlPath, keyInfoType, false);
+        }
+
+        /// <summary>
+        /// The same as SignXMLFile, with an RSA-SHA256 signature that carries the certificate.
+        /// </summary>
+        public static void SignXMLFile2(X509Certificate2 certificate, string xmlPath)
+        {
+            SignXml(certificate, xmlPath, XMLKeyInfoType.X509Data, true);
+        }
+
+        /// <summary>
+        /// Removes any signature from the XML file. True when there was one.
+        /// </summary>
+        public static bool RemoveSignatureFromXMLFile(string xmlPath)
+        {
+            return RemoveSignatureFromLoaderManifest(xmlPath);
+        }
+
+        private static void SignXml(X509Certificate2 certificate, string xmlPath, XMLKeyInfoType keyInfoType, bool sha256)
+        {
+            XmlDocument doc = LoadXml(xmlPath);
+            RemoveSignatures(doc);
+            SignDocument(doc, certificate, keyInfoType, sha256);
+            doc.Save(xmlPath);
         }
 
         private static void SignLoaderManifest(X509Certificate2 certificate, string manifestPath, string fileHash,
@@ -456,7 +503,15 @@ namespace ObroVik.Projects.Common
             if (identity == null)
                 throw new ApplicationException(string.Format("The '{0}' file has no assemblyIdentity of '{1}'.", Path.GetFileName(manifestPath), assemblyName));
             identity.SetAttribute("hash", fileHash);
+            SignDocument(doc, certificate, keyInfoType, sha256);
+            doc.Save(manifestPath);
+        }
 
+        /// <summary>
+        /// Appends an enveloped signature of the whole document (RSA-SHA1, or RSA-SHA256).
+        /// </summary>
+        private static void SignDocument(XmlDocument doc, X509Certificate2 certificate, XMLKeyInfoType keyInfoType, bool sha256)
+        {
             SignedXml signedXml = new SignedXml(doc);
             signedXml.SigningKey = certificate.PrivateKey;
             Reference reference = new Reference(string.Empty);
@@ -477,7 +532,6 @@ namespace ObroVik.Projects.Common
 
             signedXml.ComputeSignature();
             doc.DocumentElement.AppendChild(doc.ImportNode(signedXml.GetXml(), true));
-            doc.Save(manifestPath);
         }
 
         private static XmlDocument LoadXml(string xmlPath)

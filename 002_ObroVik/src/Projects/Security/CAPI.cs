@@ -33,6 +33,12 @@ namespace ObroVik.Security.CAPI
             return result;
         }
 
+        internal static bool CryptAcquireContext(ref SafeCryptProvHandle hCryptProv, string pwszContainer,
+                                                 string pwszProvider, uint dwProvType, uint dwFlags)
+        {
+            return CryptAcquireContextW(ref hCryptProv, pwszContainer, pwszProvider, dwProvType, dwFlags);
+        }
+
         internal static SafeLocalAllocHandle LocalAlloc(uint uFlags, uint sizetdwBytes)
         {
             SafeLocalAllocHandle handle = LocalAllocNative(uFlags, new UIntPtr(sizetdwBytes));

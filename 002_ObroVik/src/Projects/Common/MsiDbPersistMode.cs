@@ -1,0 +1,10 @@
+namespace ObroVik.Projects.Common
+{
+    /// <summary>
+    /// The persistence modes of MsiOpenDatabase (MSIDBOPEN_*) the publish form uses.
+    /// </summary>
+    internal enum MsiDbPersistMode
+    {
+        ReadOnly = 0
+    }
+}
