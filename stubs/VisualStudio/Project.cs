@@ -63,7 +63,6 @@ namespace VisualStudio.Stubs
         object global::EnvDTE.Project.ExtenderNames { get { throw new NotImplementedException(); } }
         string global::EnvDTE.Project.ExtenderCATID { get { throw new NotImplementedException(); } }
         bool global::EnvDTE.Project.Saved { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
-        global::EnvDTE.ConfigurationManager global::EnvDTE.Project.ConfigurationManager { get { throw new NotImplementedException(); } }
         global::EnvDTE.Globals global::EnvDTE.Project.Globals { get { throw new NotImplementedException(); } }
         global::EnvDTE.ProjectItem global::EnvDTE.Project.ParentProjectItem { get { throw new NotImplementedException(); } }
         global::EnvDTE.CodeModel global::EnvDTE.Project.CodeModel { get { throw new NotImplementedException(); } }

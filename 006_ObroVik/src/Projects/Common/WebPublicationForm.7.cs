@@ -427,7 +427,7 @@ namespace ObroVik.Projects.Common
             this.clickonceCertPwdText.CutCopyMaskFormat = MaskFormat.ExcludePromptAndLiterals;
             this.clickonceCertPwdText.Location = new Point(30, 498);
             this.clickonceCertPwdText.Name = "clickonceCertPwdText";
-            this.clickonceCertPwdText.PromptChar = '*';
+            this.clickonceCertPwdText.PromptChar = '_';
             this.clickonceCertPwdText.Size = new Size(239, 23);
             this.clickonceCertPwdText.TabIndex = 11;
             this.clickonceCertPwdText.UseSystemPasswordChar = true;
@@ -1083,7 +1083,7 @@ namespace ObroVik.Projects.Common
             this.msiCertPwdText.CutCopyMaskFormat = MaskFormat.ExcludePromptAndLiterals;
             this.msiCertPwdText.Location = new Point(28, 484);
             this.msiCertPwdText.Name = "msiCertPwdText";
-            this.msiCertPwdText.PromptChar = '*';
+            this.msiCertPwdText.PromptChar = '_';
             this.msiCertPwdText.Size = new Size(239, 23);
             this.msiCertPwdText.TabIndex = 17;
             this.msiCertPwdText.UseSystemPasswordChar = true;
