@@ -29,13 +29,11 @@ namespace VisualStudio.Stubs
         bool global::EnvDTE.ProjectItem.IsDirty { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
         global::EnvDTE.ProjectItems global::EnvDTE.ProjectItem.Collection { get { throw new NotImplementedException(); } }
         global::EnvDTE.Properties global::EnvDTE.ProjectItem.Properties { get { throw new NotImplementedException(); } }
-        global::EnvDTE.ProjectItems global::EnvDTE.ProjectItem.ProjectItems { get { throw new NotImplementedException(); } }
         object global::EnvDTE.ProjectItem.Object { get { throw new NotImplementedException(); } }
         object global::EnvDTE.ProjectItem.ExtenderNames { get { throw new NotImplementedException(); } }
         string global::EnvDTE.ProjectItem.ExtenderCATID { get { throw new NotImplementedException(); } }
         bool global::EnvDTE.ProjectItem.Saved { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
         global::EnvDTE.ConfigurationManager global::EnvDTE.ProjectItem.ConfigurationManager { get { throw new NotImplementedException(); } }
-        global::EnvDTE.FileCodeModel global::EnvDTE.ProjectItem.FileCodeModel { get { throw new NotImplementedException(); } }
         global::EnvDTE.Document global::EnvDTE.ProjectItem.Document { get { throw new NotImplementedException(); } }
         global::EnvDTE.Project global::EnvDTE.ProjectItem.SubProject { get { throw new NotImplementedException(); } }
         bool global::EnvDTE.ProjectItem.SaveAs(string NewFileName) { throw new NotImplementedException(); }
