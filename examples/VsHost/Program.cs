@@ -9,6 +9,7 @@
 //   VsHost.exe about                              the About-box details (IVsInstalledProduct)
 //   VsHost.exe register | unregister              regasm /codebase of the package assembly
 //   VsHost.exe hive                               what Visual Studio 8.0 ... 14.0 find of the package in their registry
+//   VsHost.exe designer <module> [verbs|verb "<verb>"|edit <component> <property>]   a module in its designer (Designers.cs)
 //
 // Without a project folder VsHost makes one: <temp>/VsHost/MyAddin1 (MyAddin1.csproj referencing
 // ObroVik.MSO.2005, bin/Debug/MyAddin1.dll, Loader folder).
@@ -54,6 +55,8 @@ namespace VsHost
                     case "register":
                     case "unregister":
                         return Register(args[0] == "register");
+                    case "designer":
+                        return Designer(args);
                     case "hive":
                         PrintRegistration(typeof(OBDELIXPackage).GUID);
                         return 0;

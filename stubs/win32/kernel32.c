@@ -6,8 +6,10 @@
  * resource of a PE file back where it stands in the resource directory; the new data must have
  * the size of the old (adding, deleting or resizing resources is not done). GetLastError gives
  * the error these calls set.
+ * GetCurrentThreadId (the module designers' thread hooks) gives the calling thread's id.
  */
 #include <unistd.h>
+#include <sys/syscall.h>
 #include "pe.h"
 
 #define ERROR_SUCCESS 0u
@@ -25,6 +27,11 @@ static __thread uint32_t last_error;
 uint32_t GetLastError(void)
 {
     return last_error;
+}
+
+uint32_t GetCurrentThreadId(void)
+{
+    return (uint32_t)syscall(SYS_gettid);
 }
 
 int AllocConsole(void)

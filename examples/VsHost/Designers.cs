@@ -1,0 +1,275 @@
+// VsHost's designer host: opens an add-in module in a System.ComponentModel.Design.DesignSurface
+// as Visual Studio's WinForms designer does (the module class is the runtime's; its root designer
+// comes from the class's [Designer] attribute), lists and invokes the root designer's verbs, and
+// opens a property's editor (a tree editor of a collection, or a property editor) through the
+// Properties window's stand-ins (VisualStudio.Stubs.WindowsFormsEditorService and
+// TypeDescriptorContext).
+//
+//   VsHost.exe designer <module> [verbs]                         the surface and its verbs
+//   VsHost.exe designer <module> verb "<verb>"                   invokes one verb, then lists the module's components
+//   VsHost.exe designer <module> edit <component> <property>     adds a <component> to the module and opens the
+//                                                                editor of its <property>; prints the value it returns
+//
+// <module> is a runtime class name (OBDELIXAddinModule, ADXXLLModule, ADXRTDServerModule ...), <component> a
+// runtime component class name (OBDELIXCommandBar, OBDELIXRibbonTab ...). VSHOST_CLOSE_AFTER=<seconds> closes
+// every window VsHost or the designer opens after that many seconds (unattended runs); without it they stay
+// until closed.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.ComponentModel.Design;
+using System.Drawing;
+using System.Drawing.Design;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using VisualStudio.Stubs;
+
+namespace VsHost
+{
+    internal static partial class Program
+    {
+        private static int Designer(string[] args)
+        {
+            if (args.Length < 2)
+            {
+                Console.WriteLine("usage: VsHost.exe designer <module> [verbs | verb \"<verb>\" | edit <component> <property>]");
+                return 2;
+            }
+            var moduleType = RuntimeType(args[1]);
+            if (moduleType == null)
+            {
+                Console.WriteLine("unknown module class: " + args[1]);
+                return 2;
+            }
+            string action = args.Length > 2 ? args[2] : "verbs";
+
+            var host = new DesignerHostWindow(moduleType);
+            WatchWindows(host.Form);
+            int result = 0;
+            host.Form.Shown += (s, e) =>
+            {
+                try
+                {
+                    switch (action)
+                    {
+                        case "verbs":
+                            break;
+                        case "verb":
+                            result = host.InvokeVerb(args[3]) ? 0 : 1;
+                            host.PrintComponents();
+                            break;
+                        case "edit":
+                            var componentType = RuntimeType(args[3]);
+                            if (componentType == null)
+                            {
+                                Console.WriteLine("unknown component class: " + args[3]);
+                                result = 2;
+                                break;
+                            }
+                            result = host.EditProperty(componentType, args[4]) ? 0 : 1;
+                            break;
+                        default:
+                            Console.WriteLine("unknown designer action: " + action);
+                            result = 2;
+                            break;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine("error: " + ex);
+                    result = 1;
+                }
+                if (CloseAfter() > 0)
+                    host.Form.BeginInvoke((Action)host.Form.Close);
+            };
+            host.Open();
+            Application.Run(host.Form);
+            return result;
+        }
+
+        // A class of the add-in runtime (ObroVik.MSO, ObroVik.RTD, ObroVik.SmartTag) by its name.
+        private static Type RuntimeType(string name)
+        {
+            var assemblies = new[] { typeof(ObroVik.Projects.Common.Utilities).Assembly, typeof(ObroVik.Design.IHelpPanel).Assembly };
+            foreach (var assembly in assemblies)
+                foreach (var ns in new[] { "ObroVik.MSO.", "ObroVik.RTD.", "ObroVik.SmartTag.", "" })
+                {
+                    var type = assembly.GetType(ns + name, false);
+                    if (type != null)
+                        return type;
+                }
+            return null;
+        }
+
+        private static int CloseAfter()
+        {
+            int.TryParse(Environment.GetEnvironmentVariable("VSHOST_CLOSE_AFTER"), out var seconds);
+            return seconds;
+        }
+
+        // Visual Studio's main window notices the windows the designer opens; VsHost names them and,
+        // with VSHOST_CLOSE_AFTER set, closes each one that many seconds after it showed.
+        private static void WatchWindows(Form main)
+        {
+            var seen = new Dictionary<Form, DateTime>();
+            var watch = new Timer { Interval = 250 };
+            watch.Tick += (s, e) =>
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    if (!seen.ContainsKey(form))
+                    {
+                        seen[form] = DateTime.Now;
+                        if (form != main)
+                            Console.WriteLine("window: " + form.GetType().FullName + " \"" + form.Text + "\"");
+                    }
+                    else if (form != main && form.Visible && CloseAfter() > 0 && DateTime.Now - seen[form] > TimeSpan.FromSeconds(CloseAfter()))
+                    {
+                        seen[form] = DateTime.MaxValue.AddDays(-1);
+                        Console.WriteLine("closing: \"" + form.Text + "\"");
+                        form.Close();
+                    }
+                }
+            };
+            watch.Start();
+        }
+
+        // The designer window of Visual Studio: a DesignSurface on the module, with the services
+        // Visual Studio's designer host adds (the module's project item, the OLE service provider,
+        // the menu command service), its view in a window.
+        internal sealed class DesignerHostWindow
+        {
+            private readonly Type moduleType;
+            private readonly ServiceContainer services = new ServiceContainer();
+            private DesignSurface surface;
+            private Dte dte;
+
+            public DesignerHostWindow(Type moduleType)
+            {
+                this.moduleType = moduleType;
+                Form = new Form { Text = moduleType.Name + " [Design]", Size = new Size(1000, 700), StartPosition = FormStartPosition.CenterScreen };
+            }
+
+            public Form Form { get; }
+            public IDesignerHost Host => (IDesignerHost)surface.GetService(typeof(IDesignerHost));
+            public IDesigner RootDesigner => Host.GetDesigner(Host.RootComponent);
+
+            public void Open(string folder = null)
+            {
+                folder = folder ?? MakeAddinProject();
+                WriteModuleFile(Path.Combine(folder, "AddinModule.cs"));
+                dte = new Dte(VsVersion, Form.Handle);
+                dte.Solution.Create(folder, Path.GetFileName(folder.TrimEnd(Path.DirectorySeparatorChar)));
+                var project = dte.Solution.AddFromFile(Directory.GetFiles(folder, "*.csproj").Single(), false);
+                dte.Select(project);
+                var item = project.ProjectItems.Item("AddinModule.cs");
+                Console.WriteLine("project item: " + item.Name + " in " + project.Name);
+
+                services.AddService(typeof(EnvDTE.ProjectItem), item);
+                services.AddService(typeof(Microsoft.VisualStudio.OLE.Interop.IServiceProvider), new VisualStudio.Stubs.ServiceProvider(dte));
+                surface = new DesignSurface(services);
+                services.AddService(typeof(IMenuCommandService), new MenuCommandService(surface));
+                surface.BeginLoad(moduleType);
+                foreach (var error in surface.LoadErrors)
+                    Console.WriteLine("load error: " + error);
+                var designer = RootDesigner;
+                Console.WriteLine("root designer: " + (designer != null ? designer.GetType().FullName : "(none)") + " on " + Host.RootComponent.GetType().FullName);
+                PrintVerbs();
+
+                var view = surface.View as Control;
+                if (view != null)
+                {
+                    view.Dock = DockStyle.Fill;
+                    Form.Controls.Add(view);
+                }
+                Console.WriteLine("view: " + (view != null ? view.GetType().FullName : "(none)"));
+            }
+
+            // The module's code file as the product's item template writes it: usings, then the
+            // module class in the project's namespace, derived from the runtime's module class.
+            private void WriteModuleFile(string fileName)
+            {
+                File.WriteAllText(fileName,
+"using System;\r\nusing System.ComponentModel;\r\nusing System.Windows.Forms;\r\n\r\nnamespace MyAddin1\r\n{\r\n" +
+"    public partial class AddinModule : " + moduleType.FullName + "\r\n    {\r\n        public AddinModule()\r\n        {\r\n        }\r\n    }\r\n}\r\n");
+            }
+
+            public void PrintVerbs()
+            {
+                var verbs = RootDesigner?.Verbs;
+                if (verbs == null)
+                {
+                    Console.WriteLine("verbs: (none)");
+                    return;
+                }
+                foreach (DesignerVerb verb in verbs)
+                    Console.WriteLine("verb: " + verb.Text + (verb.Enabled ? "" : " (disabled)"));
+            }
+
+            public void PrintComponents()
+            {
+                foreach (IComponent component in Host.Container.Components)
+                    Console.WriteLine("component: " + component.Site.Name + " " + component.GetType().FullName);
+            }
+
+            // Invokes a verb as the designer's context menu does.
+            public bool InvokeVerb(string text)
+            {
+                foreach (DesignerVerb verb in RootDesigner.Verbs)
+                {
+                    if (verb.Text != text)
+                        continue;
+                    if (!verb.Enabled)
+                    {
+                        Console.WriteLine("verb disabled: " + text);
+                        return false;
+                    }
+                    Console.WriteLine("invoke: " + text);
+                    verb.Invoke();
+                    return true;
+                }
+                Console.WriteLine("no such verb: " + text);
+                return false;
+            }
+
+            // Adds a component of the given class to the module (as the designer's Add verbs do), selects
+            // it and opens the editor of one of its properties as the Properties window does.
+            public bool EditProperty(Type componentType, string propertyName)
+            {
+                var component = Host.CreateComponent(componentType);
+                ((ISelectionService)surface.GetService(typeof(ISelectionService))).SetSelectedComponents(new[] { component });
+                Console.WriteLine("component: " + component.Site.Name + " " + componentType.FullName);
+                var property = TypeDescriptor.GetProperties(component)[propertyName];
+                if (property == null)
+                {
+                    Console.WriteLine("no such property: " + propertyName);
+                    return false;
+                }
+                var editor = property.GetEditor(typeof(UITypeEditor)) as UITypeEditor;
+                Console.WriteLine("editor: " + (editor != null ? editor.GetType().FullName : "(none)"));
+                if (editor == null)
+                    return false;
+                var editorService = new WindowsFormsEditorService(Form);
+                editorService.Shown += control => Console.WriteLine("editor shows: " + control.GetType().FullName + " \"" + control.Text + "\"");
+                var context = new TypeDescriptorContext(surface, component, property, editorService);
+                var oldValue = property.GetValue(component);
+                Console.WriteLine("edit style: " + editor.GetEditStyle(context));
+                var newValue = editor.EditValue(context, context, oldValue);
+                if (!property.IsReadOnly && !Equals(newValue, oldValue))
+                    property.SetValue(component, newValue);
+                Console.WriteLine("value: " + Describe(newValue));
+                return true;
+            }
+
+            private static string Describe(object value)
+            {
+                if (value is string || value == null || !(value is IEnumerable))
+                    return value == null ? "(null)" : value.ToString();
+                var items = ((IEnumerable)value).Cast<object>().Select(o => o is IComponent c && c.Site != null ? c.Site.Name : Convert.ToString(o));
+                return "[" + string.Join(", ", items) + "]";
+            }
+        }
+    }
+}
