@@ -4,12 +4,10 @@ using System.ComponentModel;
 namespace ObroVik.MSO
 {
 	/// <summary>The backstage view (the File tab); its Controls are backstage items.</summary>
-	[DefaultProperty("Controls")]
-	public class OBDELIXBackstageView : OBDELIXRibbonCustomControl
+	public class OBDELIXBackstageView : OBDELIXRibbonRootControl
 	{
 		public OBDELIXBackstageView()
 		{
-			this.Controls = this.NewCollection();
 		}
 
 		public OBDELIXBackstageView(IContainer container) : this()

@@ -5,12 +5,10 @@ using System.ComponentModel;
 namespace ObroVik.MSO
 {
 	/// <summary>A ribbon context menu: controls added to Office's context menus.</summary>
-	[DefaultProperty("Controls")]
-	public class OBDELIXRibbonContextMenu : OBDELIXRibbonCustomControl
+	public class OBDELIXRibbonContextMenu : OBDELIXRibbonRootControl
 	{
 		public OBDELIXRibbonContextMenu()
 		{
-			this.Controls = this.NewCollection();
 		}
 
 		public OBDELIXRibbonContextMenu(IContainer container) : this()
@@ -28,7 +26,7 @@ namespace ObroVik.MSO
 			switch (collectionName)
 			{
 				case "Controls":
-					return new Type[] { typeof(OBDELIXRibbonButton), typeof(OBDELIXRibbonCheckBox), typeof(OBDELIXRibbonGallery), typeof(OBDELIXRibbonMenu), typeof(OBDELIXRibbonMenuSeparator), typeof(OBDELIXRibbonSplitButton) };
+					return OBDELIXRibbonMenu.MenuItemTypes;
 				default:
 					return null;
 			}

@@ -4,12 +4,10 @@ using System.ComponentModel;
 namespace ObroVik.MSO
 {
 	/// <summary>The Office button menu.</summary>
-	[DefaultProperty("Controls")]
-	public class OBDELIXRibbonOfficeMenu : OBDELIXRibbonCustomControl
+	public class OBDELIXRibbonOfficeMenu : OBDELIXRibbonRootControl
 	{
 		public OBDELIXRibbonOfficeMenu()
 		{
-			this.Controls = this.NewCollection();
 		}
 
 		public OBDELIXRibbonOfficeMenu(IContainer container) : this()
@@ -27,7 +25,7 @@ namespace ObroVik.MSO
 			switch (collectionName)
 			{
 				case "Controls":
-					return new Type[] { typeof(OBDELIXRibbonButton), typeof(OBDELIXRibbonCheckBox), typeof(OBDELIXRibbonGallery), typeof(OBDELIXRibbonMenu), typeof(OBDELIXRibbonMenuSeparator), typeof(OBDELIXRibbonSplitButton) };
+					return OBDELIXRibbonMenu.MenuItemTypes;
 				default:
 					return null;
 			}

@@ -4,12 +4,10 @@ using System.ComponentModel;
 namespace ObroVik.MSO
 {
 	/// <summary>The quick access toolbar (one per module).</summary>
-	[DefaultProperty("Controls")]
-	public class OBDELIXRibbonQuickAccessToolbar : OBDELIXRibbonCustomControl
+	public class OBDELIXRibbonQuickAccessToolbar : OBDELIXRibbonRootControl
 	{
 		public OBDELIXRibbonQuickAccessToolbar()
 		{
-			this.Controls = this.NewCollection();
 		}
 
 		public OBDELIXRibbonQuickAccessToolbar(IContainer container) : this()

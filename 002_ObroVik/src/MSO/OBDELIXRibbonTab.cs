@@ -4,12 +4,10 @@ using System.ComponentModel;
 namespace ObroVik.MSO
 {
 	/// <summary>A ribbon tab; its Controls are groups.</summary>
-	[DefaultProperty("Controls")]
-	public class OBDELIXRibbonTab : OBDELIXRibbonCustomControl
+	public class OBDELIXRibbonTab : OBDELIXRibbonRootControl
 	{
 		public OBDELIXRibbonTab()
 		{
-			this.Controls = this.NewCollection();
 		}
 
 		public OBDELIXRibbonTab(IContainer container) : this()
