@@ -9,6 +9,8 @@ using System.Net.Sockets;
 using System.Resources;
 using System.Threading;
 using Mono.Cecil;
+using ObroVik.Deployment.Pipes;
+using ObroVik.Projects.Common;
 
 namespace ObroVik.Tests.Updater
 {
@@ -60,13 +62,48 @@ namespace ObroVik.Tests.Updater
                 p.WaitForExit();
         }
 
-        public static Process Start(string fileName, string arguments)
+        // Starts the program (its path quoted first in the arguments). The updater runs without
+        // MONO_IOMAP, under which Mono joins URLs with backslashes (PathUtil.CombineUrl); the service
+        // with it (its log folder is named with a backslash).
+        public static Process Start(string fileName, string arguments, bool ioMap = false)
         {
             var psi = new ProcessStartInfo(fileName, arguments) { UseShellExecute = false, WorkingDirectory = Path.GetDirectoryName(arguments.Split('"')[1]) };
-            // Under MONO_IOMAP=all Mono joins URLs with backslashes (PathUtil.CombineUrl), so the
-            // programs run without it.
-            psi.EnvironmentVariables.Remove("MONO_IOMAP");
+            if (ioMap)
+                psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            else
+                psi.EnvironmentVariables.Remove("MONO_IOMAP");
             return Process.Start(psi);
+        }
+
+        // One request over a message pipe and the value of its answer (IPCResponse.Value).
+        public static object Call(PipeStream pipe, Hashtable table)
+        {
+            using (var request = new IPC.IPCRequest(table))
+            {
+                var data = request.GetRequestData();
+                pipe.Write(data, 0, data.Length);
+            }
+            var buffer = new byte[pipe.InBufferSize];
+            var answer = new MemoryStream();
+            do
+            {
+                int read = pipe.Read(buffer, 0, buffer.Length);
+                answer.Write(buffer, 0, read);
+            }
+            while (!pipe.IsMessageComplete);
+            using (var response = new IPC.IPCResponse(0))
+            {
+                response.SetResponseData(answer.ToArray());
+                return response.Value;
+            }
+        }
+
+        public static Hashtable Table(params object[] keysAndValues)
+        {
+            var table = new Hashtable();
+            for (int i = 0; i < keysAndValues.Length; i += 2)
+                table[keysAndValues[i]] = keysAndValues[i + 1];
+            return table;
         }
 
         public static void Stop(Process process)
