@@ -22,9 +22,12 @@ namespace ObroVik.Tests.Updater
 
         // The program's folder linked into a new folder, with the settings and the log folder
         // (appSettings logLocation) written into its own copy of the exe and its config.
-        public static string Install(string folder, string exeName, IDictionary<string, string> settings, string logDir)
+        public static string Install(string folder, string exeName, IDictionary<string, string> settings, string logDir,
+            string dir = null, string installedName = null)
         {
-            var dir = Repo.TempDir();
+            dir = dir ?? Repo.TempDir();
+            installedName = installedName ?? exeName;
+            Directory.CreateDirectory(dir);
             var bin = Path.Combine(Repo.Root, folder, "bin", "Debug");
             foreach (var file in Directory.GetFiles(bin))
             {
@@ -48,12 +51,12 @@ namespace ObroVik.Tests.Updater
                     writer.Generate();
                     resources[resources.IndexOf(old)] = new EmbeddedResource(SettingsName, old.Attributes, data.ToArray());
                 }
-                assembly.Write(Path.Combine(dir, exeName));
+                assembly.Write(Path.Combine(dir, installedName));
             }
             var config = File.ReadAllText(Path.Combine(bin, exeName + ".config"));
-            File.WriteAllText(Path.Combine(dir, exeName + ".config"),
+            File.WriteAllText(Path.Combine(dir, installedName + ".config"),
                 config.Replace("<appSettings>", "<appSettings>\n    <add key=\"logLocation\" value=\"" + logDir + "\" />"));
-            return Path.Combine(dir, exeName);
+            return Path.Combine(dir, installedName);
         }
 
         static void Link(string target, string link)

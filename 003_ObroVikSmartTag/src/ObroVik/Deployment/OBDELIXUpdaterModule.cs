@@ -568,6 +568,7 @@ namespace ObroVik.Deployment
 
 			if (requestData != null && this.OnDataReceived != null)
 			{
+				this.WaitForInitialization();
 				OBDELIXUpdaterModuleDataReceivedEventArgs e = new OBDELIXUpdaterModuleDataReceivedEventArgs(requestData, pipe);
 				this.OnDataReceived(this, e);
 				if (e.ResponseData is Hashtable)
@@ -578,6 +579,19 @@ namespace ObroVik.Deployment
 					return new IPCResponse(e.ResponseData);
 			}
 			return IPCResponse.Empty();
+		}
+
+		// The program handles requests once OnInitialize has set it up (initializedCompletely) and
+		// its form can take calls; a request that comes earlier waits, at most 30 seconds.
+		private void WaitForInitialization()
+		{
+			for (int wait = 30000; wait > 0; wait -= 100)
+			{
+				Form form = this.AppForm;
+				if (Interlocked.Read(ref initializedCompletely) == 1 && (form == null || form.IsHandleCreated))
+					return;
+				Thread.Sleep(100);
+			}
 		}
 
 		#endregion
