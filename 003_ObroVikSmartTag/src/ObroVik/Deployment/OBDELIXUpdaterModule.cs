@@ -683,7 +683,8 @@ namespace ObroVik.Deployment
 					logFileName = this.Setting("ProjectName").ToLower() + string.Format(".updater-[{0}-{1}].log", date, time);
 				else
 					logFileName = logFileName.Replace("$(Date)", date).Replace("$(Time)", time);
-				this.logFilePath = Utilities.ParseFilePathTemplate(logLocation, logFileName, this.Setting("ApplicationID") + @"\" + this.Setting("Version"));
+				this.logFilePath = Utilities.ParseFilePathTemplate(logLocation, logFileName, this.Setting("ApplicationID") + @"\" + this.Setting("Version"))
+					.Replace('\\', Path.DirectorySeparatorChar);
 				string dir = Path.GetDirectoryName(this.logFilePath);
 				if (!Directory.Exists(dir))
 					Directory.CreateDirectory(dir);
