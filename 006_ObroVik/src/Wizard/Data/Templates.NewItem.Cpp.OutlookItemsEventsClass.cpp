@@ -1,0 +1,9 @@
+#include "stdafx.h"
+#include "$ClassName$.h"
+
+namespace $RootNamespace$ {
+
+    $ClassName$::$ClassName$(ObroVik::MSO::OBDELIXAddinModule^ module) : OBDELIXOutlookItemsEvents(module)
+    {
+    }
+}

@@ -1,0 +1,16 @@
+#pragma once
+
+using namespace System;
+using namespace System::ComponentModel;
+
+namespace $RootNamespace$ {
+
+    public ref class $ClassName$ : public ObroVik::MSO::ADXXLLAdditionalModule
+    {
+    public:
+        $ClassName$(void);
+    private:
+        System::ComponentModel::Container^ components;
+        void InitializeComponent(void);
+    };
+}

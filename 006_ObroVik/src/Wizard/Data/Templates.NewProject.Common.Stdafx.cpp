@@ -1,0 +1,2 @@
+// stdafx.cpp: the source file that includes just the standard includes.
+#include "stdafx.h"

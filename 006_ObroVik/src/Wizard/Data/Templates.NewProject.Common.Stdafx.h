@@ -1,0 +1,2 @@
+// stdafx.h: the include file for the standard system include files.
+#pragma once

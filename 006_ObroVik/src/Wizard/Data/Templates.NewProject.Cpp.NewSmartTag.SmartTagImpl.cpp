@@ -1,0 +1,14 @@
+#include "stdafx.h"
+#include "SmartTagModule.h"
+#include "SmartTagImpl.h"
+
+namespace $RootNamespace$ {
+
+    SmartTagRecognizer::SmartTagRecognizer(void) : OBDELIXSmartTagRecognizerImpl(SmartTagModule::typeid)
+    {
+    }
+
+    SmartTagAction::SmartTagAction(void) : OBDELIXSmartTagActionImpl(SmartTagModule::typeid)
+    {
+    }
+}

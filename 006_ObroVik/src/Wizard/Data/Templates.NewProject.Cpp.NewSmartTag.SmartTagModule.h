@@ -1,0 +1,19 @@
+#pragma once
+
+using namespace System;
+using namespace System::ComponentModel;
+using namespace System::Runtime::InteropServices;
+
+namespace $RootNamespace$ {
+
+    [GuidAttribute("$ClassGuid$"), ProgIdAttribute("$ProgId$"), ComVisible(true)]
+    public ref class SmartTagModule : public ObroVik::SmartTag::OBDELIXSmartTagModule
+    {
+    public:
+        SmartTagModule(void);
+$HostAccess$
+    private:
+        System::ComponentModel::Container^ components;
+        void InitializeComponent(void);
+    };
+}
