@@ -1,16 +1,16 @@
 namespace ObroVik.Wizard
 {
   /// <summary>
-  /// The Office interop version a project targets. Unknown through Office2016_2021 follow the
-  /// wizard dialog's version list (0 is the version-neutral first entry); OfficeXP and later are
-  /// one more than their index in the OBDELIXConstants PIA tables. A loader manifest without a
-  /// minimum Office version reads as VersionNeutral.
+  /// The Office interop version a project targets. The values follow the wizard dialog's version
+  /// list: 0 is its first entry, the version-neutral interops (Unknown, VersionNeutral and
+  /// Office_Version_Neutral name it); OfficeXP and later are one more than their index in the
+  /// OBDELIXConstants PIA tables.
   /// </summary>
   internal enum SupportedOfficeVersion
   {
-    VersionNeutral = -1,
-    Office_Version_Neutral = VersionNeutral,
     Unknown = 0,
+    VersionNeutral = Unknown,
+    Office_Version_Neutral = Unknown,
     OfficeXP = 1,
     Office2003 = 2,
     Office2007 = 3,
