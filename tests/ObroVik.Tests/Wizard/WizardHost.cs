@@ -29,6 +29,14 @@ namespace ObroVik.Tests.Wizard
             }
         }
 
+        // A .vsz file naming the wizard's ProgId and its parameters, as the product's registration writes one.
+        public static string Vsz(string dir, string progId, params string[] parameters)
+        {
+            var file = Path.Combine(dir, "wizard.vsz");
+            File.WriteAllText(file, "VSWIZARD 7.0\r\nWizard=" + progId + "\r\n" + string.Concat(Array.ConvertAll(parameters, p => "Param=\"" + p + "\"\r\n")));
+            return file;
+        }
+
         // The Visual Studio versions the product's installer recorded (here 2015, VsHost's version).
         public static void RecordInstalledFor2015(string dir)
         {
