@@ -1,4 +1,6 @@
 using System.IO;
+using System.Reflection;
+using ObroVik.Wizard;
 using Xunit;
 
 namespace ObroVik.Tests.Wizard
@@ -26,6 +28,21 @@ namespace ObroVik.Tests.Wizard
             Assert.Equal(0, WizardHost.Run(dir, "unregister").Code);
             Assert.False(File.Exists(Path.Combine(projects, "ADXCOMAddin.vsz")));
             Assert.False(Directory.Exists(csItems));
+        }
+
+        // OBDELIXWizard17's own registration (for Visual Studio 2022, which Mono cannot discover
+        // through its setup COM server) writes the same files with its ProgId, ".17".
+        [Fact]
+        public void Wizard17Registration_NamesItsOwnProgIdInTheVszFiles()
+        {
+            var dir = Repo.TempDir();
+            var register = typeof(OBDELIXWizard17).GetMethod("RegisterItemTemplates", BindingFlags.NonPublic | BindingFlags.Static);
+
+            register.Invoke(null, new object[] { dir, "vb", string.Empty, ".17" });
+
+            var items = Path.Combine(dir, "ObroVik Items");
+            Assert.Contains("Wizard=ADXNET.ADXNETWizard.17\r\n", File.ReadAllText(Path.Combine(items, "XLLModuleWiz.vsz")));
+            Assert.Contains("|XLLModule.vb", File.ReadAllText(Path.Combine(items, "adxnet.vsdir")));
         }
     }
 }
