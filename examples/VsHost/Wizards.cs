@@ -130,13 +130,6 @@ namespace VsHost
             {
                 if (!form.Visible)
                     continue;
-                var capture = Environment.GetEnvironmentVariable("VSHOST_CAPTURE");
-                if (!string.IsNullOrEmpty(capture))
-                    using (var bitmap = new System.Drawing.Bitmap(form.Width, form.Height))
-                    {
-                        form.DrawToBitmap(bitmap, new System.Drawing.Rectangle(0, 0, form.Width, form.Height));
-                        bitmap.Save(Path.Combine(capture, form.GetType().Name + "-" + DateTime.Now.Ticks + ".png"));
-                    }
                 var next = form.Controls.Find("btnNext", true).FirstOrDefault() as Button;
                 if (next != null)
                 {
