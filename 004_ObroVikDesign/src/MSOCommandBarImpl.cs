@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using ObroVik.MSO;
 
 namespace ObroVik.Design
 {

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Drawing;
 using System.Resources;
 using System.Windows.Forms;
+using ObroVik.MSO;
 using System.Runtime.InteropServices;
 
 namespace ObroVik.Design

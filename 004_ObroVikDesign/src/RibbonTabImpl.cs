@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Windows.Forms;
+using ObroVik.MSO;
 using System.Runtime.InteropServices;
 
 namespace ObroVik.Design

@@ -51,6 +51,18 @@ namespace ObroVik.Design
             { "RibbonQAT|MenuSeparator", BstgControlsTypes.RibbonQATSeparator },
         };
 
+        // Backstage kinds by the component type and where it is put (the view or a collection).
+        private static readonly Dictionary<string, BstgControlsTypes> backstage = new Dictionary<string, BstgControlsTypes>
+        {
+            { "OBDELIXBackstageItem|", BstgControlsTypes.Tab },
+            { "OBDELIXBackstageItem|FirstColumn", BstgControlsTypes.Group },
+            { "OBDELIXBackstageItem|SecondColumn", BstgControlsTypes.Group },
+            { "OBDELIXRibbonButton|PrimaryItem", BstgControlsTypes.RegularButton },
+            { "OBDELIXRibbonMenu|PrimaryItem", BstgControlsTypes.PrimaryMenu },
+            { "OBDELIXRibbonButton|TopItems", BstgControlsTypes.RegularButton },
+            { "OBDELIXRibbonButton|BottomItems", BstgControlsTypes.RegularButton },
+        };
+
         private static readonly string[] eventNames =
         {
             "BstgBeforeSelectedChanged", "BstgBeforeControlAdded", "BstgBeforeControlRemoved", "BstgBeforeControlMoved",
@@ -80,6 +92,7 @@ namespace ObroVik.Design
         // Set while the pane drives the view, so the view's own events are not sent back.
         private int driving;
         private List<Delegate> handlers = new List<Delegate>();
+        private Dictionary<int, string> newControls = new Dictionary<int, string>();
 
         public BstgPresentationLayer(DesignerPaneBase pane, Control parent, string rootTypeName)
         {
@@ -117,6 +130,14 @@ namespace ObroVik.Design
             if (name.Length > 0 && Enum.IsDefined(typeof(BstgControlsTypes), name))
                 return (BstgControlsTypes)Enum.Parse(typeof(BstgControlsTypes), name);
             return BstgControlsTypes.Unknown;
+        }
+
+        private BstgControlsTypes GetControlType(string typeName, int parentId, string collectionName)
+        {
+            BstgControlsTypes type;
+            if (viewType == typeof(BstgView) && backstage.TryGetValue(typeName + "|" + (parentId == rootId ? string.Empty : collectionName), out type))
+                return type;
+            return GetControlType(typeName);
         }
 
         private int ViewId(int paneId)
@@ -182,24 +203,15 @@ namespace ObroVik.Design
             if (view == null)
                 return;
             if (typeName == rootTypeName && rootId == int.MinValue)
-            {
                 rootId = controlId;
-                return;
-            }
-            BstgControlsTypes type = GetControlType(typeName);
-            if (type == BstgControlsTypes.Unknown)
-                return;
-            driving++;
-            try
-            {
-                view.AddControl(type, controlId);
-            }
-            finally
-            {
-                driving--;
-            }
+            else
+                newControls[controlId] = typeName;
         }
 
+        /// <summary>
+        /// A control added before is made in the view here, where its parent tells its kind (a
+        /// backstage item is a tab in the view, a group in a tab's column).
+        /// </summary>
         public override void SetParentControlView(int newParentId, int controlId, int index, string collectionName)
         {
             // -1 declares an empty collection; the view's tabs and groups have theirs already.
@@ -208,6 +220,14 @@ namespace ObroVik.Design
             driving++;
             try
             {
+                string typeName;
+                if (newControls.TryGetValue(controlId, out typeName))
+                {
+                    newControls.Remove(controlId);
+                    BstgControlsTypes type = GetControlType(typeName, newParentId, collectionName);
+                    if (type == BstgControlsTypes.Unknown || view.AddControl(type, controlId) != BstgResult.OK)
+                        return;
+                }
                 view.SetParentControl(ViewId(newParentId), controlId, index, collectionName ?? string.Empty);
             }
             finally
@@ -312,7 +332,7 @@ namespace ObroVik.Design
             string collectionName;
             int parentId = Resolve(parentControl, out collectionName);
             foreach (string typeName in pane.GetSupportedTypes(parentId, collectionName))
-                if (GetControlType(typeName) == e.ControlType)
+                if (GetControlType(typeName, parentId, collectionName) == e.ControlType)
                 {
                     pane.DoCreate(DesignerPaneManager.GetRuntimeTypeName(typeName), parentId, collectionName);
                     break;

@@ -29,8 +29,6 @@ namespace ObroVik.Design
         private const int WM_PANE_COLLAPSE = 1124;
         private const int WM_PANE_EXPAND = 1134;
 
-        private const string runtimeAssembly = "ObroVik.Projects.Common";
-
         public OnBeforeStateChangeDelegate OnBeforeStateChange;
 
         private string vsVersion;
@@ -172,7 +170,25 @@ namespace ObroVik.Design
         /// <summary>The native preview layer (004) of a root component type, or null.</summary>
         private PresentationLayer CreateNativeLayer(string typeName, Control host)
         {
-            return null;
+            switch (typeName)
+            {
+                case "OBDELIXCommandBar":
+                case "OBDELIXOlExplorerCommandBar":
+                case "OBDELIXOlInspectorCommandBar":
+                case "OBDELIXMainMenu":
+                case "OBDELIXOlExplorerMainMenu":
+                case "OBDELIXOlInspectorMainMenu":
+                    return new MSOCommandBarImpl(this, host);
+                case "OBDELIXContextMenu":
+                    return new MSOContextMenuImpl(this, host);
+                case "OBDELIXRibbonTab":
+                case "OBDELIXRibbonOfficeMenu":
+                case "OBDELIXRibbonContextMenu":
+                case "OBDELIXRibbonQuickAccessToolbar":
+                    return new RibbonTabImpl(this, host);
+                default:
+                    return null;
+            }
         }
 
         [DllImport("user32.dll")]
@@ -304,10 +320,11 @@ namespace ObroVik.Design
                 layer.UpdateControlPropertyView(controlId, propName, value);
         }
 
-        /// <summary>The name Type.GetType finds a runtime component type by (ObroVik.MSO, base library).</summary>
+        /// <summary>The name Type.GetType finds a runtime component type (ObroVik.MSO) by.</summary>
         internal static string GetRuntimeTypeName(string typeName)
         {
-            return "ObroVik.MSO." + typeName + ", " + runtimeAssembly;
+            Type type = typeof(ObroVik.MSO.OBDELIXCommandBar).Assembly.GetType("ObroVik.MSO." + typeName);
+            return type != null ? type.AssemblyQualifiedName : typeName;
         }
 
         private void SystemEvents_UserPreferenceChanged(object sender, UserPreferenceChangedEventArgs e)

@@ -56,7 +56,7 @@ namespace ObroVik.Tests.Pane
         [InlineData("OBDELIXRibbonQuickAccessToolbar", "RibbonQATView", "OBDELIXRibbonButton")]
         [InlineData("OBDELIXRibbonOfficeMenu", "RibbonOfficeMenuView", "OBDELIXRibbonButton")]
         [InlineData("OBDELIXRibbonContextMenu", "RibbonMenuView", "OBDELIXRibbonButton")]
-        [InlineData("OBDELIXBackstageView", "BstgView", "OBDELIXBackstageTab")]
+        [InlineData("OBDELIXBackstageView", "BstgView", "OBDELIXBackstageItem")]
         public void EachKindHasAView(string root, string viewName, string child)
         {
             int selected = 0, removed = 0;
@@ -96,10 +96,22 @@ namespace ObroVik.Tests.Pane
             BstgControl view = Open("OBDELIXCommandBar", "OBDELIXCommandBarButton");
 
             Assert.Equal(BstgResult.Cancelled, view.AddControl(BstgControlsTypes.CommandBarButton, -555, -1));
-            Assert.Equal("ObroVik.MSO.OBDELIXCommandBarButton, ObroVik.Projects.Common|100", created);
+            Assert.Equal(typeof(ObroVik.MSO.OBDELIXCommandBarButton).AssemblyQualifiedName + "|100", created);
             view.MoveControlDown(101);
             Assert.Equal(new[] { 100, 101, 100, 1 }, moved);
             Assert.Equal(0, pane.GetChildIndex(100, null, 101));
+        }
+
+        // 004's native previews need a COM server by ProgID, which Mono cannot activate: the
+        // pane takes that as no view and shows the kind's 013 view.
+        [Fact]
+        public void NativePreviewMakesNoView()
+        {
+            var native = new RibbonTabImpl(pane, new Panel());
+            Assert.Throws<NotImplementedException>(() => native.CreateView());
+            native.AddControlView("OBDELIXRibbonTab", 1);
+            pane.OpenDesigner("OBDELIXRibbonTab");
+            Assert.IsType<BstgPresentationLayer>(pane.Layer);
         }
 
         // A kind with no preview (function categories) keeps the empty panel, but the pane still
