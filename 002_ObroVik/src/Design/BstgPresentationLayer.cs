@@ -215,10 +215,9 @@ namespace ObroVik.Design
         public override void SetParentControlView(int newParentId, int controlId, int index, string collectionName)
         {
             // -1 declares an empty collection; the view's tabs and groups have theirs already.
-            if (view == null || controlId == -1)
+            if (controlId == -1)
                 return;
-            driving++;
-            try
+            Drive(delegate
             {
                 string typeName;
                 if (newControls.TryGetValue(controlId, out typeName))
@@ -229,6 +228,18 @@ namespace ObroVik.Design
                         return;
                 }
                 view.SetParentControl(ViewId(newParentId), controlId, index, collectionName ?? string.Empty);
+            });
+        }
+
+        // The pane drives the view: the view's events from these calls are not sent back.
+        private void Drive(Action action)
+        {
+            if (view == null)
+                return;
+            driving++;
+            try
+            {
+                action();
             }
             finally
             {
@@ -238,47 +249,18 @@ namespace ObroVik.Design
 
         public override void DeleteControlView(int controlId, int parentId)
         {
-            if (view == null || controlId == rootId)
-                return;
-            driving++;
-            try
-            {
-                view.DeleteControl(controlId);
-            }
-            finally
-            {
-                driving--;
-            }
+            if (controlId != rootId)
+                Drive(delegate { view.DeleteControl(controlId); });
         }
 
         public override void SelectControlView(int controlId, string collectionName, int itemIndex)
         {
-            if (view == null)
-                return;
-            driving++;
-            try
-            {
-                view.SelectControl(ViewId(controlId), collectionName ?? string.Empty, itemIndex);
-            }
-            finally
-            {
-                driving--;
-            }
+            Drive(delegate { view.SelectControl(ViewId(controlId), collectionName ?? string.Empty, itemIndex); });
         }
 
         public override void UpdateControlPropertyView(int controlId, string propName, object value)
         {
-            if (view == null)
-                return;
-            driving++;
-            try
-            {
-                view.UpdateControlProperty(ViewId(controlId), propName, value);
-            }
-            finally
-            {
-                driving--;
-            }
+            Drive(delegate { view.UpdateControlProperty(ViewId(controlId), propName, value); });
         }
 
         /// <summary>
