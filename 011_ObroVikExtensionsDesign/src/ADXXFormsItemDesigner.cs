@@ -288,14 +288,14 @@ namespace ObroVik.Extensions.Design
 					}
 					finally
 					{
-						if (member != null)
+						if (member != null && Marshal.IsComObject(member))
 							Marshal.ReleaseComObject(member);
 					}
 				}
 			}
 			finally
 			{
-				if (members != null)
+				if (members != null && Marshal.IsComObject(members))
 					Marshal.ReleaseComObject(members);
 			}
 		}
