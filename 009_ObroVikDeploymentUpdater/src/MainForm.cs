@@ -73,6 +73,15 @@ namespace ObroVik.Deployment.Updater
 			this.shutdownTimer.Tick += (s, e) => { this.shutdownTimer.Stop(); this.engine.ShutdownApp(); };
 
 			engine.OnUpdaterUICreate(this.updateNotifyIcon, ref this.customUIForm);
+			// Application.Exit (ShutdownApp, the end of an update) closes no form: the tray icon goes
+			// here, while the display is still there.
+			Application.ApplicationExit += (s, e) => this.RemoveNotifyIcon();
+		}
+
+		private void RemoveNotifyIcon()
+		{
+			this.updateNotifyIcon.Visible = false;
+			this.updateNotifyIcon.Dispose();
 		}
 
 		private static Icon LoadAppIcon()
@@ -316,8 +325,7 @@ namespace ObroVik.Deployment.Updater
 		protected override void OnFormClosed(FormClosedEventArgs e)
 		{
 			this.engine.CancelWorkerThread();
-			this.updateNotifyIcon.Visible = false;
-			this.updateNotifyIcon.Dispose();
+			this.RemoveNotifyIcon();
 			this.engine.OnMainFormClosed();
 			base.OnFormClosed(e);
 		}
