@@ -15,5 +15,7 @@ namespace ObroVik.MSO
 		{
 			container.Add(this);
 		}
+
+		public string ModuleName { get; set; } = string.Empty;
 	}
 }

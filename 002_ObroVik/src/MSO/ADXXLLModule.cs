@@ -30,5 +30,7 @@ namespace ObroVik.MSO
 		protected virtual void UninstallXLL()
 		{
 		}
+
+		public string AddinName { get; set; } = string.Empty;
 	}
 }

@@ -30,5 +30,7 @@ namespace ObroVik.MSO
 		{
 			return this.Document ?? string.Empty;
 		}
+
+		public string ModuleName { get; set; } = string.Empty;
 	}
 }

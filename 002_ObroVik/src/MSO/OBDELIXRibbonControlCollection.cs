@@ -13,6 +13,13 @@ namespace ObroVik.MSO
 		/// <summary>How many controls the collection may hold (0: no limit).</summary>
 		public int Restricted { get; internal set; }
 
+		/// <summary>Adds the control and gives it the Office ribbons it appears on (its parent's).</summary>
+		public int Add(OBDELIXRibbonCustomControl control, OBDELIXRibbons ribbons)
+		{
+			control.Ribbons = ribbons;
+			return this.Add(control);
+		}
+
 		/// <summary>A new collection of the same owner holding the same controls in the same order.</summary>
 		public OBDELIXRibbonControlCollection Copy()
 		{
