@@ -9,5 +9,6 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("ObroVik.Deployment.UpdaterService")]
 [assembly: InternalsVisibleTo("ObroVik.Deployment.Updater")]
 [assembly: InternalsVisibleTo("VsHost")]
+[assembly: InternalsVisibleTo("VisualStudio.Stubs")]
 [assembly: InternalsVisibleTo("ObroVik.Tests")]
 [assembly: InternalsVisibleTo("Scratch")]

@@ -1,6 +1,6 @@
 // Stand-in for a project configuration in Visual Studio (EnvDTE.Configuration): its name and the
-// properties Visual Studio gives for it (OutputPath, IntermediatePath). Called members only; the rest
-// throw NotImplementedException.
+// properties Visual Studio gives for it (OutputPath, IntermediatePath, RegisterForComInterop), on the
+// platform Any CPU. Called members only; the rest throw NotImplementedException.
 using System;
 
 namespace VisualStudio.Stubs
@@ -15,9 +15,11 @@ namespace VisualStudio.Stubs
             properties = new Properties(this);
             properties.Add("OutputPath", outputPath);
             properties.Add("IntermediatePath", @"obj\" + name + @"\");
+            properties.Add("RegisterForComInterop", false);
         }
 
         public string ConfigurationName { get; }
+        public string PlatformName => "Any CPU";
         public EnvDTE.Properties Properties => properties;
 
         // Not called by the product: the real Visual Studio object would answer these.
@@ -32,7 +34,6 @@ namespace VisualStudio.Stubs
         object global::EnvDTE.Configuration.Object { get { throw new NotImplementedException(); } }
         global::EnvDTE.OutputGroups global::EnvDTE.Configuration.OutputGroups { get { throw new NotImplementedException(); } }
         object global::EnvDTE.Configuration.Owner { get { throw new NotImplementedException(); } }
-        string global::EnvDTE.Configuration.PlatformName { get { throw new NotImplementedException(); } }
         global::EnvDTE.vsConfigurationType global::EnvDTE.Configuration.Type { get { throw new NotImplementedException(); } }
     }
 }

@@ -15,6 +15,8 @@ namespace VisualStudio.Stubs
         }
 
         public EnvDTE.Configuration ActiveConfiguration => active;
+        // The project's one configuration, whatever name and platform are asked for.
+        public EnvDTE.Configuration Item(object index, string Platform) => active;
 
         // Not called by the product: the real Visual Studio object would answer these.
         global::EnvDTE.Configurations global::EnvDTE.ConfigurationManager.AddConfigurationRow(string NewName, string ExistingName, bool Propagate) { throw new NotImplementedException(); }
@@ -27,7 +29,6 @@ namespace VisualStudio.Stubs
         void global::EnvDTE.ConfigurationManager.DeletePlatform(string Name) { throw new NotImplementedException(); }
         System.Collections.IEnumerator global::EnvDTE.ConfigurationManager.GetEnumerator() { throw new NotImplementedException(); }
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { throw new NotImplementedException(); }
-        global::EnvDTE.Configuration global::EnvDTE.ConfigurationManager.Item(object index, string Platform) { throw new NotImplementedException(); }
         object global::EnvDTE.ConfigurationManager.Parent { get { throw new NotImplementedException(); } }
         global::EnvDTE.Configurations global::EnvDTE.ConfigurationManager.Platform(string Name) { throw new NotImplementedException(); }
         object global::EnvDTE.ConfigurationManager.PlatformNames { get { throw new NotImplementedException(); } }

@@ -11,13 +11,15 @@ namespace VisualStudio.Stubs
         private readonly Dictionary<Guid, object> services = new Dictionary<Guid, object>();
 
         // The services Visual Studio hands the package through SetSite: DTE (SDTE), the shell, the
-        // status bar and the threaded wait dialog factory.
+        // status bar, the threaded wait dialog factory and the solution (SVsSolution); the DTE answers them too.
         public ServiceProvider(Dte dte)
         {
             services[typeof(EnvDTE.DTE).GUID] = dte;   // SDTE and _DTE share this GUID
             services[typeof(Microsoft.VisualStudio.Shell.Interop.SVsUIShell).GUID] = new UIShell();
             services[typeof(Microsoft.VisualStudio.Shell.Interop.SVsStatusbar).GUID] = new Statusbar();
             services[typeof(Microsoft.VisualStudio.Shell.Interop.SVsThreadedWaitDialogFactory).GUID] = new ThreadedWaitDialogFactory();
+            services[typeof(Microsoft.VisualStudio.Shell.Interop.SVsSolution).GUID] = new VsSolution(dte);
+            dte.Services = this;
         }
 
         public object Service(Type serviceType) => services.TryGetValue(serviceType.GUID, out var s) ? s : null;

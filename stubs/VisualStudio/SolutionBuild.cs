@@ -35,7 +35,6 @@ namespace VisualStudio.Stubs
         }
 
         // Not called by the product: the real Visual Studio object would answer these.
-        global::EnvDTE.SolutionConfiguration global::EnvDTE.SolutionBuild.ActiveConfiguration { get { throw new NotImplementedException(); } }
         global::EnvDTE.BuildDependencies global::EnvDTE.SolutionBuild.BuildDependencies { get { throw new NotImplementedException(); } }
         global::EnvDTE.vsBuildState global::EnvDTE.SolutionBuild.BuildState { get { throw new NotImplementedException(); } }
         object global::EnvDTE.SolutionBuild.StartupProjects { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
@@ -44,6 +43,5 @@ namespace VisualStudio.Stubs
         void global::EnvDTE.SolutionBuild.Deploy(bool WaitForDeployToFinish) { throw new NotImplementedException(); }
         void global::EnvDTE.SolutionBuild.Clean(bool WaitForCleanToFinish) { throw new NotImplementedException(); }
         void global::EnvDTE.SolutionBuild.Run() { throw new NotImplementedException(); }
-        void global::EnvDTE.SolutionBuild.BuildProject(string SolutionConfiguration, string ProjectUniqueName, bool WaitForBuildToFinish) { throw new NotImplementedException(); }
     }
 }

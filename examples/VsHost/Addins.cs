@@ -1,0 +1,157 @@
+// VsHost: built add-in projects for the package's Register/Unregister commands, as the product's
+// new-project wizard leaves them and Visual Studio builds them. Each is a C# project with a Loader folder
+// (the native loaders adxloader.dll / adxloader64.dll are not in this tree: empty placeholders) and a
+// built bin/Debug/<name>.dll, made with Reflection.Emit, whose add-in module derives from
+// ObroVik.MSO.OBDELIXAddinModule; the bin folder holds the runtime assemblies the project references
+// (copy-local), as a build leaves them.
+//
+//   VsHost.exe addin addin|rtd|smarttag [<parent folder>]   makes the project, prints its folder
+//
+//   addin     MyAddin<n>: the add-in module (Excel and Word)
+//   rtd       MyRtdAddin: the add-in module and an RTD server module (ObroVik.RTD.ADXRTDServerModule)
+//   smarttag  MySmartTagAddin: the add-in module and a smart tag module with its recognizer and action
+//             (ObroVik.SmartTag.OBDELIXSmartTagModule, ...RecognizerImpl, ...ActionImpl)
+//
+// Then: VsHost.exe run cmdRegisterInVisualStudio <folder>, VsHost.exe run cmdUnregisterFromVisualStudio <folder>.
+using System;
+using System.IO;
+using System.Reflection;
+using System.Reflection.Emit;
+using System.Runtime.InteropServices;
+
+namespace VsHost
+{
+    internal static partial class Program
+    {
+        private static int MakeAddin(string kind, string parent)
+        {
+            string name;
+            string references;
+            switch (kind)
+            {
+                case "addin": name = "MyAddin"; references = "ObroVik.MSO.2005"; break;
+                case "rtd": name = "MyRtdAddin"; references = "ObroVik.MSO.2005;ObroVik.RTD.2005"; break;
+                case "smarttag": name = "MySmartTagAddin"; references = "ObroVik.MSO.2005;ObroVik.SmartTag.2005"; break;
+                default:
+                    Console.WriteLine("unknown add-in kind: " + kind + " (addin, rtd or smarttag)");
+                    return 2;
+            }
+            // Windows has HKEY_CLASSES_ROOT\CLSID and HKEY_LOCAL_MACHINE\Software\Classes\CLSID, where the
+            // registrar checks that it may register; Mono's file registry starts without them.
+            Microsoft.Win32.Registry.ClassesRoot.CreateSubKey("CLSID").Close();
+            Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"Software\Classes\CLSID").Close();
+            string folder = Path.Combine(parent ?? Path.Combine(Path.GetTempPath(), "VsHost"), name);
+            string bin = Path.Combine(folder, "bin", "Debug");
+            Directory.CreateDirectory(Path.Combine(folder, "Loader"));
+            Directory.CreateDirectory(bin);
+            File.WriteAllBytes(Path.Combine(folder, "Loader", "adxloader.dll"), new byte[0]);
+            File.WriteAllBytes(Path.Combine(folder, "Loader", "adxloader64.dll"), new byte[0]);
+
+            string referenceItems = string.Empty;
+            foreach (string reference in references.Split(';'))
+                referenceItems += "    <Reference Include=\"" + reference + "\" />\r\n";
+            File.WriteAllText(Path.Combine(folder, name + ".csproj"),
+@"<?xml version=""1.0"" encoding=""utf-8""?>
+<Project ToolsVersion=""15.0"" xmlns=""http://schemas.microsoft.com/developer/msbuild/2003"">
+  <PropertyGroup>
+    <OutputType>Library</OutputType>
+    <RootNamespace>" + name + @"</RootNamespace>
+    <AssemblyName>" + name + @"</AssemblyName>
+    <TargetFrameworkVersion>v4.8</TargetFrameworkVersion>
+    <OutputPath>bin\Debug\</OutputPath>
+  </PropertyGroup>
+  <ItemGroup>
+" + referenceItems + @"    <Reference Include=""System"" />
+  </ItemGroup>
+  <ItemGroup>
+    <Compile Include=""AddinModule.cs"" />
+  </ItemGroup>
+  <ItemGroup>
+    <Folder Include=""Loader\"" />
+  </ItemGroup>
+</Project>
+");
+            File.WriteAllText(Path.Combine(folder, "AddinModule.cs"), "// Built into bin/Debug/" + name + ".dll by VsHost.\r\n");
+
+            // The runtime the project references, copied beside its output as a build does.
+            CopyLocal(typeof(ObroVik.MSO.OBDELIXAddinModule).Assembly, bin);
+            if (kind == "smarttag")
+                CopyLocal(typeof(ObroVik.SmartTag.OBDELIXSmartTagModule).Assembly, bin);
+
+            var assemblyName = new AssemblyName(name) { Version = new Version(1, 0, 0, 0) };
+            var builder = AppDomain.CurrentDomain.DefineDynamicAssembly(assemblyName, AssemblyBuilderAccess.Save, bin);
+            var module = builder.DefineDynamicModule(name, name + ".dll");
+            DefineAddinModule(module, name);
+            if (kind == "rtd")
+                DefineComClass(module, name + ".RTDServerModule", typeof(ObroVik.RTD.ADXRTDServerModule), null);
+            if (kind == "smarttag")
+            {
+                var smartTagModule = DefineComClass(module, name + ".SmartTagModule", typeof(ObroVik.SmartTag.OBDELIXSmartTagModule), null);
+                DefineComClass(module, name + ".SmartTagRecognizer", typeof(ObroVik.SmartTag.OBDELIXSmartTagRecognizerImpl), smartTagModule);
+                DefineComClass(module, name + ".SmartTagAction", typeof(ObroVik.SmartTag.OBDELIXSmartTagActionImpl), smartTagModule);
+            }
+            builder.Save(name + ".dll");
+            Console.WriteLine(folder);
+            return 0;
+        }
+
+        private static void CopyLocal(Assembly assembly, string bin)
+        {
+            File.Copy(assembly.Location, Path.Combine(bin, Path.GetFileName(assembly.Location)), true);
+        }
+
+        // public class <name>.AddinModule : OBDELIXAddinModule, with its designer's settings in the constructor.
+        private static void DefineAddinModule(ModuleBuilder module, string name)
+        {
+            var baseType = typeof(ObroVik.MSO.OBDELIXAddinModule);
+            var type = module.DefineType(name + ".AddinModule", TypeAttributes.Public | TypeAttributes.Class, baseType);
+            SetComAttributes(type, name + ".AddinModule");
+            var il = type.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, Type.EmptyTypes).GetILGenerator();
+            il.Emit(OpCodes.Ldarg_0);
+            il.Emit(OpCodes.Call, baseType.GetConstructor(Type.EmptyTypes));
+            SetProperty(il, baseType, "AddinName", name);
+            SetProperty(il, baseType, "Description", name + " (built by VsHost)");
+            il.Emit(OpCodes.Ldarg_0);
+            il.Emit(OpCodes.Ldc_I4, (int)(ObroVik.MSO.OBDELIXOfficeHostApp.ohaExcel | ObroVik.MSO.OBDELIXOfficeHostApp.ohaWord));
+            il.Emit(OpCodes.Call, baseType.GetProperty("SupportedApps").GetSetMethod());
+            il.Emit(OpCodes.Ret);
+            type.CreateType();
+        }
+
+        private static void SetProperty(ILGenerator il, Type type, string property, string value)
+        {
+            il.Emit(OpCodes.Ldarg_0);
+            il.Emit(OpCodes.Ldstr, value);
+            il.Emit(OpCodes.Call, type.GetProperty(property).GetSetMethod());
+        }
+
+        // A public COM class deriving from baseType. With moduleType, its constructor is
+        // base(typeof(moduleType)), as a smart tag recognizer's or action's is.
+        private static Type DefineComClass(ModuleBuilder module, string fullName, Type baseType, Type moduleType)
+        {
+            var type = module.DefineType(fullName, TypeAttributes.Public | TypeAttributes.Class, baseType);
+            SetComAttributes(type, fullName);
+            var il = type.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, Type.EmptyTypes).GetILGenerator();
+            il.Emit(OpCodes.Ldarg_0);
+            if (moduleType == null)
+                il.Emit(OpCodes.Call, baseType.GetConstructor(Type.EmptyTypes));
+            else
+            {
+                il.Emit(OpCodes.Ldtoken, moduleType);
+                il.Emit(OpCodes.Call, typeof(Type).GetMethod("GetTypeFromHandle"));
+                il.Emit(OpCodes.Call, baseType.GetConstructor(new[] { typeof(Type) }));
+            }
+            il.Emit(OpCodes.Ret);
+            return type.CreateType();
+        }
+
+        // [ComVisible(true), Guid(<from the name>), ProgId(progId)]
+        private static void SetComAttributes(TypeBuilder type, string progId)
+        {
+            var guid = new Guid(System.Security.Cryptography.MD5.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(progId)));
+            type.SetCustomAttribute(new CustomAttributeBuilder(typeof(ComVisibleAttribute).GetConstructor(new[] { typeof(bool) }), new object[] { true }));
+            type.SetCustomAttribute(new CustomAttributeBuilder(typeof(GuidAttribute).GetConstructor(new[] { typeof(string) }), new object[] { guid.ToString().ToUpperInvariant() }));
+            type.SetCustomAttribute(new CustomAttributeBuilder(typeof(ProgIdAttribute).GetConstructor(new[] { typeof(string) }), new object[] { progId }));
+        }
+    }
+}

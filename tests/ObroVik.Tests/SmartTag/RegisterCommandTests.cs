@@ -1,0 +1,81 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+using static ObroVik.Tests.Package.PackageTests;
+
+namespace ObroVik.Tests.SmartTag
+{
+    // The package's Register / Unregister commands (the registrar) on built add-in projects that
+    // examples/VsHost makes (VsHost.exe addin <kind>), each VsHost run with a registry of its own.
+    public class RegisterCommandTests
+    {
+        // A key of VsHost's Mono file registry: a folder (names in lower case), its values in values.xml.
+        static string Key(string dir, bool user, string path) =>
+            Path.Combine(dir, user ? "home/.mono/registry/CurrentUser" : "reg/ClassesRoot", path.Replace('\\', '/').ToLowerInvariant());
+
+        static string Values(string dir, bool user, string path) =>
+            File.ReadAllText(Path.Combine(Key(dir, user, path), "values.xml"));
+
+        static string MakeProject(string dir, string kind)
+        {
+            Host(dir, "register");
+            return Host(dir, "addin", kind, dir).Trim().Split('\n').Last();
+        }
+
+        [Theory]
+        [InlineData("addin", "MyAddin", "")]
+        [InlineData("rtd", "MyRtdAddin", "RTDServerModule")]
+        [InlineData("smarttag", "MySmartTagAddin", "SmartTagRecognizer")]
+        public void RegisterWritesTheAddinsComAndOfficeKeys_UnregisterRemovesThem(string kind, string name, string otherModule)
+        {
+            var dir = Repo.TempDir();
+            var project = MakeProject(dir, kind);
+            string smartTags = @"Software\Microsoft\Office\Common\Smart Tag\";
+
+            Assert.Contains("window: ObroVik.Projects.Common.MessageBoxExForm", HostUntil(dir, "window:", "run", "cmdRegisterInVisualStudio", project));
+            foreach (var host in new[] { "Excel", "Word" })
+            {
+                string values = Values(dir, true, @"Software\Microsoft\Office\" + host + @"\AddIns\" + name + ".AddinModule");
+                Assert.Contains("<value name=\"FriendlyName\"\ntype=\"string\">" + name + "</value>", values);
+                Assert.Contains("<value name=\"Description\"\ntype=\"string\">" + name + " (built by VsHost)</value>", values);
+                Assert.Contains("<value name=\"LoadBehavior\"\ntype=\"int\">3</value>", values);
+            }
+            Assert.False(Directory.Exists(Key(dir, true, @"Software\Microsoft\Office\Outlook\AddIns\" + name + ".AddinModule")));
+            Assert.True(Directory.Exists(Key(dir, false, name + @".AddinModule\CLSID")));
+            if (otherModule.Length > 0)
+                Assert.True(Directory.Exists(Key(dir, false, name + "." + otherModule + @"\CLSID")));
+            if (kind == "smarttag")
+            {
+                Assert.Single(Directory.GetDirectories(Key(dir, true, smartTags + "Recognizers")));
+                Assert.Single(Directory.GetDirectories(Key(dir, true, smartTags + "Actions")));
+            }
+
+            Assert.Contains("window: ObroVik.Projects.Common.MessageBoxExForm", HostUntil(dir, "window:", "run", "cmdUnregisterFromVisualStudio", project));
+            Assert.False(Directory.Exists(Key(dir, true, @"Software\Microsoft\Office\Excel\AddIns\" + name + ".AddinModule")));
+            Assert.False(Directory.Exists(Key(dir, true, @"Software\Microsoft\Office\Word\AddIns\" + name + ".AddinModule")));
+            Assert.False(Directory.Exists(Key(dir, false, name + ".AddinModule")));
+            if (otherModule.Length > 0)
+                Assert.False(Directory.Exists(Key(dir, false, name + "." + otherModule)));
+            if (kind == "smarttag")
+            {
+                Assert.Empty(Directory.GetDirectories(Key(dir, true, smartTags + "Recognizers")));
+                Assert.Empty(Directory.GetDirectories(Key(dir, true, smartTags + "Actions")));
+            }
+        }
+
+        [Fact]
+        public void AProjectWithoutItsBuiltAssemblyIsNotRegistered()
+        {
+            var dir = Repo.TempDir();
+            var project = MakeProject(dir, "addin");
+            File.Delete(Path.Combine(project, "bin", "Debug", "MyAddin.dll"));
+
+            string output = HostUntil(dir, "Exec ", "run", "cmdRegisterInVisualStudio", project);
+
+            Assert.Contains("Exec cmdRegisterInVisualStudio: 0x00000000", output);
+            Assert.DoesNotContain("window:", output);
+            Assert.False(Directory.Exists(Key(dir, true, @"Software\Microsoft\Office\Excel\AddIns\MyAddin.AddinModule")));
+            Assert.False(Directory.Exists(Key(dir, false, "MyAddin.AddinModule")));
+        }
+    }
+}
