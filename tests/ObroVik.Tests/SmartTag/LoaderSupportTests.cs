@@ -1,40 +1,44 @@
-using System;
 using System.IO;
+using System.Reflection;
 using Microsoft.Win32;
 using ObroVik.SmartTag;
 using Xunit;
+using static ObroVik.Tests.Package.PackageTests;
 
 namespace ObroVik.Tests.SmartTag
 {
-    // OBDELIXLoaderSupport.RegistrationService as the native loader calls it, on the SmartTagHost
-    // example's smart tag library (its recognizer and action are COM classes).
+    // OBDELIXLoaderSupport.RegistrationService as the native loader calls it, in the process that has
+    // the add-in assembly loaded: a smart tag add-in that examples/VsHost builds (an add-in module for
+    // Excel and Word, a smart tag module, its recognizer and action).
     public class LoaderSupportTests
     {
-        static readonly string Recognizer = typeof(SmartTagHost.SampleRecognizer).GUID.ToString("B").ToUpperInvariant();
-        static readonly string Action = typeof(SmartTagHost.SampleAction).GUID.ToString("B").ToUpperInvariant();
-
-        static bool Exists(string key)
+        static bool Exists(RegistryKey root, string key)
         {
-            using (var k = Registry.ClassesRoot.OpenSubKey(key))
+            using (var k = root.OpenSubKey(key))
                 return k != null;
         }
 
         [Fact]
-        public void RegistrationServiceRegistersTheLibrarysComClassesAndUnregistersThem()
+        public void RegistrationServiceWritesTheAddinsComAndOfficeKeysAndRemovesThem()
         {
+            string dir = Repo.TempDir();
+            Host(dir, "addin", "smarttag", dir);
+            var addin = Assembly.LoadFrom(Path.Combine(dir, "MySmartTagAddin", "bin", "Debug", "MySmartTagAddin.dll"));
+            string office = @"Software\Microsoft\Office\Excel\AddIns\MySmartTagAddin.AddinModule";
+            string recognizer = @"CLSID\" + addin.GetType("MySmartTagAddin.SmartTagRecognizer").GUID.ToString("B").ToUpperInvariant();
             var loader = new OBDELIXLoaderSupport();
-            string identity = typeof(SmartTagHost.SampleRecognizer).Assembly.FullName;
 
-            Assert.Equal(0, loader.RegistrationService(true, identity, false));
-            Assert.True(Exists(@"CLSID\" + Recognizer + @"\InprocServer32"));
-            Assert.True(Exists(@"CLSID\" + Action + @"\InprocServer32"));
-            using (var progId = Registry.ClassesRoot.OpenSubKey(@"SmartTagHost.SampleRecognizer\CLSID"))
-                Assert.Equal(Recognizer, progId.GetValue(""));
+            Assert.Equal(0, loader.RegistrationService(true, addin.FullName, false));
+            using (var key = Registry.CurrentUser.OpenSubKey(office))
+                Assert.Equal(3, key.GetValue("LoadBehavior"));
+            using (var key = Registry.ClassesRoot.OpenSubKey(@"MySmartTagAddin.AddinModule\CLSID"))
+                Assert.Equal(addin.GetType("MySmartTagAddin.AddinModule").GUID.ToString("B").ToUpperInvariant(), key.GetValue(""));
+            Assert.True(Exists(Registry.ClassesRoot, recognizer + @"\InprocServer32"));
 
-            Assert.Equal(0, loader.RegistrationService(false, identity, false));
-            Assert.False(Exists(@"CLSID\" + Recognizer));
-            Assert.False(Exists(@"CLSID\" + Action));
-            Assert.False(Exists("SmartTagHost.SampleRecognizer"));
+            Assert.Equal(0, loader.RegistrationService(false, addin.FullName, false));
+            Assert.False(Exists(Registry.CurrentUser, office));
+            Assert.False(Exists(Registry.ClassesRoot, "MySmartTagAddin.AddinModule"));
+            Assert.False(Exists(Registry.ClassesRoot, recognizer));
         }
 
         [Fact]
