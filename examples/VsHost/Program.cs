@@ -9,6 +9,7 @@
 //   VsHost.exe about                              the About-box details (IVsInstalledProduct)
 //   VsHost.exe register | unregister              regasm /codebase of the package assembly
 //   VsHost.exe hive                               what Visual Studio 8.0 ... 14.0 find of the package in their registry
+//   VsHost.exe designer <module> [verbs|verb "<verb>"|edit <component> <property>]   a module in its designer (Designers.cs)
 //   VsHost.exe newproject <file.vsz> <name> [<folder>]           run a new-project wizard (see Wizards.cs)
 //   VsHost.exe newitem <file.vsz> <item name> <project file>     run an add-new-item wizard (see Wizards.cs)
 //   VsHost.exe addin addin|rtd|smarttag [<parent folder>]       make a built add-in project (see Addins.cs)
@@ -57,6 +58,8 @@ namespace VsHost
                     case "register":
                     case "unregister":
                         return Register(args[0] == "register");
+                    case "designer":
+                        return Designer(args);
                     case "newproject":
                         return NewProject(args[1], args[2], args.Length > 3 ? args[3] : null);
                     case "newitem":

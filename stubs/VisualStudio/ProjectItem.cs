@@ -34,7 +34,6 @@ namespace VisualStudio.Stubs
         string global::EnvDTE.ProjectItem.ExtenderCATID { get { throw new NotImplementedException(); } }
         bool global::EnvDTE.ProjectItem.Saved { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
         global::EnvDTE.ConfigurationManager global::EnvDTE.ProjectItem.ConfigurationManager { get { throw new NotImplementedException(); } }
-        global::EnvDTE.FileCodeModel global::EnvDTE.ProjectItem.FileCodeModel { get { throw new NotImplementedException(); } }
         global::EnvDTE.Document global::EnvDTE.ProjectItem.Document { get { throw new NotImplementedException(); } }
         global::EnvDTE.Project global::EnvDTE.ProjectItem.SubProject { get { throw new NotImplementedException(); } }
         bool global::EnvDTE.ProjectItem.SaveAs(string NewFileName) { throw new NotImplementedException(); }

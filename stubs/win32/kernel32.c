@@ -10,8 +10,10 @@
  * LOAD_LIBRARY_AS_DATAFILE; no code is run), FindResource finds a resource by type and id (numbers;
  * the first language), LoadResource/LockResource give its bytes, SizeofResource its size,
  * FreeResource does nothing, FreeLibrary frees the file.
+ * GetCurrentThreadId (the module designers' thread hooks) gives the calling thread's id.
  */
 #include <unistd.h>
+#include <sys/syscall.h>
 #include "pe.h"
 
 #define ERROR_SUCCESS 0u
@@ -29,6 +31,11 @@ static __thread uint32_t last_error;
 uint32_t GetLastError(void)
 {
     return last_error;
+}
+
+uint32_t GetCurrentThreadId(void)
+{
+    return (uint32_t)syscall(SYS_gettid);
 }
 
 int AllocConsole(void)

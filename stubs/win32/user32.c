@@ -8,6 +8,10 @@
  * Windows Forms window, stubs/win32/MessageHook.cs); without a hook they deliver nothing and
  * answer 0. Plain stand-ins: SetForegroundWindow and IsWindowVisible answer true;
  * ShutdownBlockReasonCreate/Destroy answer true (there is no session shutdown to hold up).
+ * The module designers (002/Design VisualDesigner) hook the thread's keyboard and window
+ * messages: X11 has no Windows hooks, so SetWindowsHookEx installs none (NULL, which the
+ * designer takes as "no hook"), UnhookWindowsHookEx answers true and CallNextHookEx 0;
+ * GetKeyState reads every key as up.
  */
 #include <stdint.h>
 #include <unistd.h>
@@ -95,4 +99,29 @@ int ShutdownBlockReasonDestroy(void *hwnd)
 {
     (void)hwnd;
     return 1;
+}
+
+void *SetWindowsHookEx(int hook_id, void *proc, void *module, uint32_t thread_id)
+{
+    (void)hook_id; (void)proc; (void)module; (void)thread_id;
+    return NULL;
+}
+
+int UnhookWindowsHookEx(void *hook_handle)
+{
+    (void)hook_handle;
+    return 1;
+}
+
+intptr_t CallNextHookEx(void *hook_handle, int code, uintptr_t wparam, intptr_t lparam)
+{
+    (void)hook_handle; (void)code; (void)wparam; (void)lparam;
+    return 0;
+}
+
+/* No key state is known without a Windows keyboard: every key reads as up. */
+short GetKeyState(int virtual_key)
+{
+    (void)virtual_key;
+    return 0;
 }
