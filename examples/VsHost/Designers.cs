@@ -13,7 +13,8 @@
 // <module> is a runtime class name (OBDELIXAddinModule, ADXXLLModule, ADXRTDServerModule ...), <component> a
 // runtime component class name (OBDELIXCommandBar, OBDELIXRibbonTab ...). VSHOST_CLOSE_AFTER=<seconds> closes
 // every window VsHost or the designer opens after that many seconds (unattended runs); without it they stay
-// until closed.
+// until closed. VSHOST_EDITION sets Visual Studio's edition (default "Professional"; "C# Express" shows the
+// designers' own Register/Publish/Signing/Add verbs).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -81,8 +82,6 @@ namespace VsHost
                     Console.WriteLine("error: " + ex);
                     result = 1;
                 }
-                if (CloseAfter() > 0)
-                    host.Form.BeginInvoke((Action)host.Form.Close);
             };
             host.Open();
             Application.Run(host.Form);
@@ -110,30 +109,50 @@ namespace VsHost
         }
 
         // Visual Studio's main window notices the windows the designer opens; VsHost names them and,
-        // with VSHOST_CLOSE_AFTER set, closes each one that many seconds after it showed.
+        // with VSHOST_CLOSE_AFTER set, closes the topmost one each time it has been up that many
+        // seconds (a message box, an editor, a dialog), and the designer window when it is alone.
         private static void WatchWindows(Form main)
         {
             var seen = new Dictionary<Form, DateTime>();
             var watch = new Timer { Interval = 250 };
             watch.Tick += (s, e) =>
             {
-                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                var open = Application.OpenForms.Cast<Form>().ToList();
+                foreach (Form form in open)
                 {
                     if (!seen.ContainsKey(form))
                     {
                         seen[form] = DateTime.Now;
                         if (form != main)
-                            Console.WriteLine("window: " + form.GetType().FullName + " \"" + form.Text + "\"");
+                            Console.WriteLine("window: " + form.GetType().FullName + " \"" + form.Text + "\"" + MessageText(form));
                     }
-                    else if (form != main && form.Visible && CloseAfter() > 0 && DateTime.Now - seen[form] > TimeSpan.FromSeconds(CloseAfter()))
-                    {
-                        seen[form] = DateTime.MaxValue.AddDays(-1);
-                        Console.WriteLine("closing: \"" + form.Text + "\"");
-                        form.Close();
-                    }
+                }
+                if (CloseAfter() <= 0)
+                    return;
+                var top = open.Where(f => f != main && f.Visible).OrderBy(f => seen[f]).LastOrDefault();
+                if (top != null && DateTime.Now - seen[top] > TimeSpan.FromSeconds(CloseAfter()))
+                {
+                    seen[top] = DateTime.Now;
+                    Console.WriteLine("closing: \"" + top.Text + "\"");
+                    if (top.Modal)
+                        top.DialogResult = DialogResult.Cancel;
+                    else
+                        top.Close();
+                }
+                else if (top == null && open.Count == 1 && open[0] == main && DateTime.Now - seen[main] > TimeSpan.FromSeconds(2 * CloseAfter()))
+                {
+                    watch.Stop();
+                    main.Close();
                 }
             };
             watch.Start();
+        }
+
+        // The text of a message box (Mono's MessageBoxForm keeps it in a field).
+        private static string MessageText(Form form)
+        {
+            var field = form.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            return field != null ? ": " + field.GetValue(form) : "";
         }
 
         // The designer window of Visual Studio: a DesignSurface on the module, with the services
@@ -161,6 +180,12 @@ namespace VsHost
                 folder = folder ?? MakeAddinProject();
                 WriteModuleFile(Path.Combine(folder, "AddinModule.cs"));
                 dte = new Dte(VsVersion, Form.Handle);
+                // Visual Studio's edition: the module designers show the Register/Publish/Signing and
+                // Add verbs themselves in the Express editions ("C# Express", "VB Express",
+                // "Desktop Express"); in the others the package's menu commands do that.
+                if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("VSHOST_EDITION")))
+                    dte.Edition = Environment.GetEnvironmentVariable("VSHOST_EDITION");
+                Console.WriteLine("edition: " + dte.Edition);
                 dte.Solution.Create(folder, Path.GetFileName(folder.TrimEnd(Path.DirectorySeparatorChar)));
                 var project = dte.Solution.AddFromFile(Directory.GetFiles(folder, "*.csproj").Single(), false);
                 dte.Select(project);
@@ -169,6 +194,7 @@ namespace VsHost
 
                 services.AddService(typeof(EnvDTE.ProjectItem), item);
                 services.AddService(typeof(Microsoft.VisualStudio.OLE.Interop.IServiceProvider), new VisualStudio.Stubs.ServiceProvider(dte));
+                services.AddService(typeof(System.ComponentModel.Design.Serialization.INameCreationService), new NameCreationService());
                 surface = new DesignSurface(services);
                 services.AddService(typeof(IMenuCommandService), new MenuCommandService(surface));
                 surface.BeginLoad(moduleType);
@@ -178,6 +204,8 @@ namespace VsHost
                 Console.WriteLine("root designer: " + (designer != null ? designer.GetType().FullName : "(none)") + " on " + Host.RootComponent.GetType().FullName);
                 PrintVerbs();
 
+                // Closing the designer window unloads the module, as closing the designer in Visual Studio does.
+                Form.FormClosed += (s, e) => surface.Dispose();
                 var view = surface.View as Control;
                 if (view != null)
                 {

@@ -23,7 +23,7 @@ namespace VisualStudio.Stubs
 
         public string Version { get; }
         public string RegistryRoot { get; }
-        public string Edition => "Professional";
+        public string Edition { get; set; } = "Professional";
         public bool SuppressUI { get; set; }
         public EnvDTE.Window MainWindow => mainWindow;
         public EnvDTE.Solution Solution => solution;

@@ -15,6 +15,7 @@ using ObroVik.Projects.Common;
 using EnvDTE;
 
 using Microsoft.VisualStudio.Shell.Interop;
+using ObroVik.Wizard;
 
 namespace ObroVik.Design {
 
@@ -71,7 +72,7 @@ namespace ObroVik.Design {
 		public IntPtr GetHWND() {
 			this.GetDTE();
 			if (dteObj is EnvDTE.DTE) {
-				return new IntPtr((dteObj as EnvDTE.DTE).MainWindow.HWnd);
+				return new IntPtr((long)(dteObj as EnvDTE.DTE).MainWindow.HWnd);
 			}
 			return IntPtr.Zero;
 		}
@@ -399,7 +400,7 @@ namespace ObroVik.Design {
 			}
 			catch(Exception e) {
 				transaction.Cancel();
-				MessageBox.Show(new MainWindow(new IntPtr(project.DTE.MainWindow.HWnd)), e.Message, "ObroVik for Microsoft Office and .NET",
+				MessageBox.Show(new MainWindow(new IntPtr((long)project.DTE.MainWindow.HWnd)), e.Message, "ObroVik for Microsoft Office and .NET",
 					MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 			return ic;
@@ -412,7 +413,7 @@ namespace ObroVik.Design {
 			}
 			catch(Exception e) {
 				transaction.Cancel();
-				MessageBox.Show(new MainWindow(new IntPtr(project.DTE.MainWindow.HWnd)), e.Message, "ObroVik for Microsoft Office and .NET", 
+				MessageBox.Show(new MainWindow(new IntPtr((long)project.DTE.MainWindow.HWnd)), e.Message, "ObroVik for Microsoft Office and .NET", 
 					MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
@@ -689,11 +690,11 @@ namespace ObroVik.Design {
 						SetProperty("Publisher", webpublication4, publisher_);
 						SetProperty("DTEVersion", webpublication4, project.DTE.Version);
 						InvokeMethod("LoadData", webpublication4, project, sHelpFile);
-						webpublication4.ShowDialog(new MainWindow(new IntPtr(project.DTE.MainWindow.HWnd)));
+						webpublication4.ShowDialog(new MainWindow(new IntPtr((long)project.DTE.MainWindow.HWnd)));
 					}
 				}
 				catch (Exception ex) {
-					System.Windows.Forms.MessageBox.Show(new MainWindow(new IntPtr(project.DTE.MainWindow.HWnd)), ex.Message, ex.Source,
+					System.Windows.Forms.MessageBox.Show(new MainWindow(new IntPtr((long)project.DTE.MainWindow.HWnd)), ex.Message, ex.Source,
 						System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
 				}
 				finally {
@@ -703,7 +704,7 @@ namespace ObroVik.Design {
 				}
 			} 
 			else {
-				System.Windows.Forms.MessageBox.Show(new MainWindow(new IntPtr(project.DTE.MainWindow.HWnd)), "The project is not built.", 
+				System.Windows.Forms.MessageBox.Show(new MainWindow(new IntPtr((long)project.DTE.MainWindow.HWnd)), "The project is not built.", 
 					"ObroVik for Office and .NET", 
 				System.Windows.Forms.MessageBoxButtons.OK, 
 				System.Windows.Forms.MessageBoxIcon.Warning);
@@ -711,7 +712,7 @@ namespace ObroVik.Design {
 		}
 
 		private void OnVerbSign(object sender, EventArgs e) {
-			MainWindow win = new MainWindow(new IntPtr(project.DTE.MainWindow.HWnd));
+			MainWindow win = new MainWindow(new IntPtr((long)project.DTE.MainWindow.HWnd));
 			try {
 				using (SignForm signForm = new SignForm()) {
 					signForm.LoadData(project);

@@ -23,7 +23,9 @@ using EnvDTE;
 
 using ObroVik.Projects.Common;
 using Microsoft.VisualStudio.Shell.Interop;
+using ObroVik.Wizard;
 using ObroVik.MSO;
+using ObroVik.Extensions.Design;
 using Microsoft.Win32;
 using System.Threading;
 using Process = System.Diagnostics.Process;
@@ -220,7 +222,7 @@ namespace ObroVik.Design
             GetDTE();
             if (dteObj is EnvDTE.DTE)
             {
-                return new IntPtr((dteObj as EnvDTE.DTE).MainWindow.HWnd);
+                return new IntPtr((long)(dteObj as EnvDTE.DTE).MainWindow.HWnd);
             }
             return IntPtr.Zero;
         }

@@ -63,7 +63,7 @@ namespace ObroVik.Design
             GetDTE();
             if (dteObj is EnvDTE.DTE)
             {
-                return new IntPtr((dteObj as EnvDTE.DTE).MainWindow.HWnd);
+                return new IntPtr((long)(dteObj as EnvDTE.DTE).MainWindow.HWnd);
             }
             return IntPtr.Zero;
         }

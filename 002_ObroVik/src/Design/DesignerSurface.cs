@@ -7,6 +7,7 @@ using System.ComponentModel;
 using System.ComponentModel.Design;
 
 using Microsoft.VisualStudio.Shell.Design;
+using ObroVik.Wizard;
 
 using Microsoft.Win32;
 using System.Reflection;

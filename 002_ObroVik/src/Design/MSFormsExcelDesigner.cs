@@ -1,10 +1,13 @@
+using ObroVik.MSO;
+using ObroVik.Extensions.Design;
+
 namespace ObroVik.Design
 {
 	/// <summary>
 	/// OBDELIXDoc Designer for Excel worksheet module(s) added-in to the Projects.
 	/// </summary>
 	[System.Runtime.InteropServices.ComVisible(false)]
-	public partial class MSFormsExcelDesigner : System.Windows.Forms.Design.ComponentDocumentDesigner, IMSFormsDesigner, System.ComponentModel.Design.IRootDesigner, IHelpPanel
+	public partial class MSFormsExcelDesigner : ComponentDocumentDesigner, IMSFormsDesigner, System.ComponentModel.Design.IRootDesigner, IHelpPanel
 	{
 		private string itemFullName = string.Empty;
 
@@ -782,7 +785,7 @@ namespace ObroVik.Design
 			object excelApplication = null, excelWorkbooks = null, excelWorkbook = null, excelWorksheets = null;
 			object excelWorksheet = null, excelShapes = null, excelShape = null, excelOleFormat = null, excelOleObject = null;
 			object excelOleObjObject = null;
-			string excelApp = ObroVik.Projects.Common.OBDELIXConstants.obdelixOfficeProgIDs[ObroVik.Projects.Common.Utilities.IndexOfApp(ObroVik.Projects.Common.OBDELIXConstants.MSAPP.Excel)];
+			string excelApp = ObroVik.Projects.Common.OBDELIXConstants.obdelixOfficeProgIDs[ObroVik.Projects.Common.Utilities.IndexOfApp(ObroVik.Projects.Common.OBDELIXHostApplication.OfficeExcel)];
 			try
 			{
 				try
@@ -949,7 +952,7 @@ namespace ObroVik.Design
 			bool isNewInstance = true, isNewDocument = false;
 			object excelApplication = null, excelWorkbooks = null, excelWorkbook = null, excelProperties = null;
 			object excelProperty = null;
-			string excelApp = ObroVik.Projects.Common.OBDELIXConstants.obdelixOfficeProgIDs[ObroVik.Projects.Common.Utilities.IndexOfApp(ObroVik.Projects.Common.OBDELIXConstants.MSAPP.Excel)];
+			string excelApp = ObroVik.Projects.Common.OBDELIXConstants.obdelixOfficeProgIDs[ObroVik.Projects.Common.Utilities.IndexOfApp(ObroVik.Projects.Common.OBDELIXHostApplication.OfficeExcel)];
 			try
 			{
 				try
@@ -1062,7 +1065,7 @@ namespace ObroVik.Design
 			bool isNewInstance = true, isNewDocument = false;
 			object excelApplication = null, excelWorkbook = null, excelWorksheets = null;
 			object excelWorksheet = null, excelWorkbooks = null;
-			string excelApp = ObroVik.Projects.Common.OBDELIXConstants.obdelixOfficeProgIDs[ObroVik.Projects.Common.Utilities.IndexOfApp(ObroVik.Projects.Common.OBDELIXConstants.MSAPP.Excel)];
+			string excelApp = ObroVik.Projects.Common.OBDELIXConstants.obdelixOfficeProgIDs[ObroVik.Projects.Common.Utilities.IndexOfApp(ObroVik.Projects.Common.OBDELIXHostApplication.OfficeExcel)];
 			try
 			{
 				try
@@ -2594,7 +2597,7 @@ namespace ObroVik.Design
 											object excelApplication = null, excelWorkbook = null, excelWorkbooks = null;
 											object excelProperties = null;
 											object excelProperty = null;
-											string excelApp = ObroVik.Projects.Common.OBDELIXConstants.obdelixOfficeProgIDs[ObroVik.Projects.Common.Utilities.IndexOfApp(ObroVik.Projects.Common.OBDELIXConstants.MSAPP.Excel)];
+											string excelApp = ObroVik.Projects.Common.OBDELIXConstants.obdelixOfficeProgIDs[ObroVik.Projects.Common.Utilities.IndexOfApp(ObroVik.Projects.Common.OBDELIXHostApplication.OfficeExcel)];
 											try
 											{
 												try
@@ -2733,7 +2736,7 @@ namespace ObroVik.Design
 									object excelApplication = null, excelWorkbook = null, excelWorkbooks = null;
 									object excelProperties = null;
 									object excelProperty = null;
-									string excelApp = ObroVik.Projects.Common.OBDELIXConstants.obdelixOfficeProgIDs[ObroVik.Projects.Common.Utilities.IndexOfApp(ObroVik.Projects.Common.OBDELIXConstants.MSAPP.Excel)];
+									string excelApp = ObroVik.Projects.Common.OBDELIXConstants.obdelixOfficeProgIDs[ObroVik.Projects.Common.Utilities.IndexOfApp(ObroVik.Projects.Common.OBDELIXHostApplication.OfficeExcel)];
 									try
 									{
 										try
@@ -2862,7 +2865,7 @@ namespace ObroVik.Design
 											bool isNewInstance = true, isNewDocument = false;
 											object excelApplication = null, excelWorkbook = null, excelWorksheets = null;
 											object excelWorksheet = null, excelWorkbooks = null;
-											string excelApp = ObroVik.Projects.Common.OBDELIXConstants.obdelixOfficeProgIDs[ObroVik.Projects.Common.Utilities.IndexOfApp(ObroVik.Projects.Common.OBDELIXConstants.MSAPP.Excel)];
+											string excelApp = ObroVik.Projects.Common.OBDELIXConstants.obdelixOfficeProgIDs[ObroVik.Projects.Common.Utilities.IndexOfApp(ObroVik.Projects.Common.OBDELIXHostApplication.OfficeExcel)];
 											try
 											{
 												try

@@ -17,6 +17,8 @@ using VSLangProj2;
 using EnvDTE;
 using System.Runtime.InteropServices.ComTypes;
 using System.Drawing.Design;
+using ObroVik.MSO;
+using ObroVik.Extensions.Design;
 
 namespace ObroVik.Design
 {

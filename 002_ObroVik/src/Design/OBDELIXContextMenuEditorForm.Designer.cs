@@ -8,6 +8,7 @@ using System.ComponentModel;
 using System.Drawing;
 using ObroVik.MSO;
 using static ObroVik.Projects.Common.Utilities;
+using MessageBox = System.Windows.Forms.MessageBox;
 
 namespace ObroVik.Design
 {

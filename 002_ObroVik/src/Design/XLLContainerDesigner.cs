@@ -8,6 +8,7 @@ namespace ObroVik.Design
     using System.Windows.Forms;
     using System.Windows.Forms.Design;
     using ObroVik.MSO;
+    using ObroVik.Extensions.Design;
     using ObroVik.Projects.Common;
     using EnvDTE;
 
@@ -164,7 +165,7 @@ namespace ObroVik.Design
         private System.Windows.Forms.Timer licenseTimer;
         public XLLContainerDesigner()
         {
-            if (!Projects.Common.EvaluationChecker.ValidateLicense())
+            if (!ObroVik.Projects.Common.EvaluationChecker.ValidateLicense())
             {
                 this.trialPeriodExpired = true;
             }
@@ -198,7 +199,7 @@ namespace ObroVik.Design
             {
                 // MainWindow.HWnd is an int and is widened into an IntPtr so it can serve as the
                 // owner of message boxes and dialogs.
-                return new IntPtr((dteObj as DTE).MainWindow.HWnd);
+                return new IntPtr((long)(dteObj as DTE).MainWindow.HWnd);
             }
             return IntPtr.Zero;
         }
@@ -495,7 +496,7 @@ namespace ObroVik.Design
         {
             // The registry key is opened read-only. A missing key or value counts as enabled, and
             // only a stored value other than 1 turns the embedded designer off.
-            using (Projects.Common.OBDELIXRegistry rootKey = Projects.Common.OBDELIXRegistry.CurrentUser.OpenKey(@"SOFTWARE\ObroVik\User Settings\ObroVik 9 for Microsoft Office and .NET\", false))
+            using (ObroVik.Projects.Common.OBDELIXRegistry rootKey = ObroVik.Projects.Common.OBDELIXRegistry.CurrentUser.OpenKey(@"SOFTWARE\ObroVik\User Settings\ObroVik 9 for Microsoft Office and .NET\", false))
             {
                 if (rootKey.CurrentKey != null)
                 {

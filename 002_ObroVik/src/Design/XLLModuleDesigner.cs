@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using System.Windows.Forms.Design;
 using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Reflection;
@@ -7,6 +8,7 @@ using System.IO;
 using Microsoft.Win32;
 using ObroVik.Projects.Common;
 using ObroVik.MSO;
+using ObroVik.Extensions.Design;
 using EnvDTE;
 using Microsoft.VisualStudio.Shell.Design;
 using Microsoft.VisualStudio.Shell.Interop;

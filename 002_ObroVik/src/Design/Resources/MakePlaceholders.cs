@@ -1,13 +1,16 @@
 // Writes the blank placeholder resources of the designers (the product's images are not in this
 // tree): for each resource name below it reads the keys the sources ask for, by the type they cast
 // to, and writes <name>.resources beside this file with a blank image, icon, PNG bytes or plain string for
-// each. Image lists (ImageListStreamer) are left out: Mono cannot serialize one, and the code takes
-// a missing one as an empty list. Not part of the build; run it again when a source gains a key:
-//   mcs MakePlaceholders.cs -r:System.Drawing && mono MakePlaceholders.exe
+// each. An image list (ImageListStreamer) gets as many blank images as its SetKeyName calls name
+// (32 without any); Mono's streamer is given its images and size by reflection, because its
+// serializer reads fields that its constructor leaves empty. Not part of the build; run it again
+// when a source gains a key:
+//   mcs MakePlaceholders.cs -r:System.Drawing -r:System.Windows.Forms && xvfb-run -a mono MakePlaceholders.exe
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Resources;
 using System.Text.RegularExpressions;
 
@@ -35,14 +38,14 @@ internal static class MakePlaceholders
             string text = File.ReadAllText(Path.Combine(folder, source));
             // Form code: ((Type)(resources.GetObject("key"))) and resources.GetString("key").
             foreach (Match m in Regex.Matches(text, @"\(\(([\w.]+)\)\(resources\.GetObject\(""([^""]+)""\)\)\)"))
-                Add(entries, m.Groups[2].Value, m.Groups[1].Value);
+                Add(entries, m.Groups[2].Value, m.Groups[1].Value, ImageCount(text, m.Groups[2].Value));
             foreach (Match m in Regex.Matches(text, @"resources\.GetString\(""([^""]+)""\)"))
-                Add(entries, m.Groups[1].Value, "System.String");
+                Add(entries, m.Groups[1].Value, "System.String", 0);
             // Generated resource classes: GetObject("key", ...) ... return ((Type)(obj)); GetString("key", ...).
             foreach (Match m in Regex.Matches(text, @"ResourceManager\.GetObject\(""([^""]+)""[^;]*;\s*return \(\(([\w.\[\]]+)\)\(obj\)\)"))
-                Add(entries, m.Groups[1].Value, m.Groups[2].Value);
+                Add(entries, m.Groups[1].Value, m.Groups[2].Value, 32);
             foreach (Match m in Regex.Matches(text, @"ResourceManager\.GetString\(""([^""]+)"""))
-                Add(entries, m.Groups[1].Value, "System.String");
+                Add(entries, m.Groups[1].Value, "System.String", 0);
         }
         using (var writer = new ResourceWriter(name + ".resources"))
             foreach (var entry in entries)
@@ -50,7 +53,23 @@ internal static class MakePlaceholders
         Console.WriteLine(name + ": " + entries.Count + " entries");
     }
 
-    private static void Add(SortedDictionary<string, object> entries, string key, string type)
+    // "imageList1.ImageStream": one image more than the highest index imageList1.Images.SetKeyName names.
+    private static int ImageCount(string text, string key)
+    {
+        int count = 32;
+        if (key.EndsWith(".ImageStream"))
+        {
+            string list = key.Substring(0, key.Length - ".ImageStream".Length);
+            int highest = -1;
+            foreach (Match m in Regex.Matches(text, @"\b" + Regex.Escape(list) + @"\.Images\.SetKeyName\((\d+)"))
+                highest = Math.Max(highest, int.Parse(m.Groups[1].Value));
+            if (highest >= 0)
+                count = Math.Max(highest + 1, 16);
+        }
+        return count;
+    }
+
+    private static void Add(SortedDictionary<string, object> entries, string key, string type, int images)
     {
         switch (type.Substring(type.LastIndexOf('.') + 1))
         {
@@ -61,6 +80,20 @@ internal static class MakePlaceholders
             case "Icon":
                 using (var bitmap = new Bitmap(16, 16))
                     entries[key] = Icon.FromHandle(bitmap.GetHicon());
+                break;
+            case "ImageListStreamer":
+                var list = new System.Windows.Forms.ImageList();
+                list.ImageSize = new Size(16, 16);
+                list.ColorDepth = System.Windows.Forms.ColorDepth.Depth32Bit;
+                var blanks = new Image[images];
+                for (int i = 0; i < images; i++)
+                    list.Images.Add(blanks[i] = new Bitmap(16, 16));
+                var streamer = list.ImageStream;
+                var fields = BindingFlags.Instance | BindingFlags.NonPublic;
+                typeof(System.Windows.Forms.ImageListStreamer).GetField("images", fields)?.SetValue(streamer, blanks);
+                typeof(System.Windows.Forms.ImageListStreamer).GetField("image_size", fields)?.SetValue(streamer, new Size(16, 16));
+                typeof(System.Windows.Forms.ImageListStreamer).GetField("back_color", fields)?.SetValue(streamer, Color.Transparent);
+                entries[key] = streamer;
                 break;
             case "byte[]":
                 // Image bytes that the code opens with Image.FromStream: a blank PNG.
