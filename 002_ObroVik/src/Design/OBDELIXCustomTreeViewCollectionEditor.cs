@@ -15,8 +15,9 @@ namespace ObroVik.Design
 	/// The property-grid editor of the command bar, main menu, context menu, ribbon and Excel
 	/// function category collections. It shows the edited component with its controls as a tree
 	/// in the form that fits the component (OBDELIX{CommandBar,MainMenu,ContextMenu,Ribbon,
-	/// ExcelCategory}EditorForm). OK keeps the edits; Cancel puts every collection of the tree back
-	/// as it was and destroys the components created in the dialog.
+	/// ExcelCategory}EditorForm). OK keeps the edits and destroys the components the dialog removed;
+	/// Cancel puts every collection of the tree back as it was and destroys the components created in
+	/// the dialog.
 	/// </summary>
 	public class OBDELIXCustomTreeViewCollectionEditor : CollectionEditor
 	{
@@ -25,6 +26,7 @@ namespace ObroVik.Design
 
 		private ITypeDescriptorContext editContext;
 		private ArrayList instancesCreated;
+		private ArrayList instancesRemoved;
 
 		public OBDELIXCustomTreeViewCollectionEditor(Type type)
 			: base(type)
@@ -66,8 +68,10 @@ namespace ObroVik.Design
 			OBDELIXCustomTreeViewCollectionEditor lastInstance = ActiveInstance;
 			ITypeDescriptorContext lastContext = this.editContext;
 			ArrayList lastCreated = this.instancesCreated;
+			ArrayList lastRemoved = this.instancesRemoved;
 			this.editContext = context;
 			this.instancesCreated = new ArrayList();
+			this.instancesRemoved = new ArrayList();
 			ActiveInstance = this;
 			OBDELIXCustomCollectionForm form = null;
 			try
@@ -80,6 +84,9 @@ namespace ObroVik.Design
 				if (edSvc.ShowDialog(form) == DialogResult.OK)
 				{
 					value = form.EditValue;
+					// The components the dialog removed go now that the removal is kept.
+					foreach (object instance in this.instancesRemoved)
+						this.DestroyNow(instance);
 					if (context.PropertyDescriptor != null)
 						context.OnComponentChanged();
 				}
@@ -95,6 +102,7 @@ namespace ObroVik.Design
 				}
 				this.editContext = lastContext;
 				this.instancesCreated = lastCreated;
+				this.instancesRemoved = lastRemoved;
 				ActiveInstance = lastInstance;
 			}
 			return value;
@@ -118,11 +126,29 @@ namespace ObroVik.Design
 			return instance;
 		}
 
+		/// <summary>
+		/// A component created in the dialog goes at once; one that was there before goes when the
+		/// dialog closes with OK (Cancel puts it back).
+		/// </summary>
 		protected override void DestroyInstance(object instance)
+		{
+			if (this.instancesRemoved != null && (this.instancesCreated == null || !this.instancesCreated.Contains(instance)))
+			{
+				if (!this.instancesRemoved.Contains(instance))
+					this.instancesRemoved.Add(instance);
+				return;
+			}
+			this.DestroyNow(instance);
+		}
+
+		private void DestroyNow(object instance)
 		{
 			IDesignerHost host = this.GetEditService(typeof(IDesignerHost)) as IDesignerHost;
 			if (host != null && instance is IComponent)
-				host.DestroyComponent((IComponent)instance);
+			{
+				if (((IComponent)instance).Site != null)
+					host.DestroyComponent((IComponent)instance);
+			}
 			else if (instance is IDisposable)
 				((IDisposable)instance).Dispose();
 			if (this.instancesCreated != null)
@@ -249,7 +275,7 @@ namespace ObroVik.Design
 				foreach (object instance in (ArrayList)this.instancesCreated.Clone())
 				{
 					if (!kept.ContainsKey(instance))
-						this.DestroyInstance(instance);
+						this.DestroyNow(instance);
 				}
 			}
 		}

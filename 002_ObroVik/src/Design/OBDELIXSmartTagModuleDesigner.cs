@@ -16,6 +16,7 @@ namespace ObroVik.Design
     using System.Drawing.Text;
     using System.Resources;
     using System.Collections.Generic;
+    using ObroVik.Wizard;
     #endregion
 
     /// <summary>
