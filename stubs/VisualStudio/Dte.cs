@@ -23,7 +23,7 @@ namespace VisualStudio.Stubs
 
         public string Version { get; }
         public string RegistryRoot { get; }
-        public string Edition => "Professional";
+        public string Edition { get; set; } = "Professional";
         public bool SuppressUI { get; set; }
         public EnvDTE.Window MainWindow => mainWindow;
         public EnvDTE.Solution Solution => solution;
@@ -46,7 +46,6 @@ namespace VisualStudio.Stubs
         string global::EnvDTE.DTE.Name { get { throw new NotImplementedException(); } }
         string global::EnvDTE.DTE.FileName { get { throw new NotImplementedException(); } }
         object global::EnvDTE.DTE.CommandBars { get { throw new NotImplementedException(); } }
-        global::EnvDTE.Windows global::EnvDTE.DTE.Windows { get { throw new NotImplementedException(); } }
         global::EnvDTE.AddIns global::EnvDTE.DTE.AddIns { get { throw new NotImplementedException(); } }
         global::EnvDTE.Window global::EnvDTE.DTE.ActiveWindow { get { throw new NotImplementedException(); } }
         global::EnvDTE.vsDisplay global::EnvDTE.DTE.DisplayMode { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
