@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
+using ObroVik.Design;
 
 namespace ObroVik.MSO
 {
@@ -16,14 +17,17 @@ namespace ObroVik.MSO
 			container.Add(this);
 		}
 
+		[SupportedInVisualDesigner]
 		public int Image { get; set; } = -1;
 
 		public ImageList ImageList { get; set; }
 
 		public Color ImageTransparentColor { get; set; } = Color.Transparent;
 
+		[SupportedInVisualDesigner]
 		public OBDELIXMsoButtonStyle Style { get; set; } = OBDELIXMsoButtonStyle.msoButtonAutomatic;
 
+		[SupportedInVisualDesigner]
 		public int State { get; set; }
 	}
 }

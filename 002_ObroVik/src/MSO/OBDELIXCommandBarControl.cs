@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using ObroVik.Design;
 
 namespace ObroVik.MSO
 {
@@ -48,18 +49,25 @@ namespace ObroVik.MSO
 
 		public string ControlTag { get; set; }
 
+		[SupportedInVisualDesigner]
 		public string Caption { get; set; } = string.Empty;
 
+		[SupportedInVisualDesigner]
 		public string TooltipText { get; set; } = string.Empty;
 
+		[SupportedInVisualDesigner]
 		public bool BeginGroup { get; set; }
 
+		[SupportedInVisualDesigner]
 		public bool Enabled { get; set; } = true;
 
+		[SupportedInVisualDesigner]
 		public bool Visible { get; set; } = true;
 
+		[SupportedInVisualDesigner]
 		public int Width { get; set; }
 
+		[SupportedInVisualDesigner]
 		public int Height { get; set; }
 
 		/// <summary>The command bar the control is on, through the popups that hold it.</summary>

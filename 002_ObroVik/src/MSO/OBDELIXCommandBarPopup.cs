@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using ObroVik.Design;
 
 namespace ObroVik.MSO
 {
@@ -17,6 +18,7 @@ namespace ObroVik.MSO
 			container.Add(this);
 		}
 
+		[SupportedInVisualDesigner]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
 		public OBDELIXCommandBarPopupControlCollection Controls
 		{

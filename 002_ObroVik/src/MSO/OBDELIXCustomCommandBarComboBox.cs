@@ -1,3 +1,5 @@
+using ObroVik.Design;
+
 namespace ObroVik.MSO
 {
 	/// <summary>
@@ -6,16 +8,21 @@ namespace ObroVik.MSO
 	/// </summary>
 	public class OBDELIXCustomCommandBarComboBox : OBDELIXCommandBarControl
 	{
+		[SupportedInVisualDesigner]
 		public string Text { get; set; } = string.Empty;
 
 		public string Items { get; set; } = string.Empty;
 
+		[SupportedInVisualDesigner]
 		public int ListIndex { get; set; }
 
+		[SupportedInVisualDesigner]
 		public int DropDownLines { get; set; }
 
+		[SupportedInVisualDesigner]
 		public int DropDownWidth { get; set; }
 
+		[SupportedInVisualDesigner]
 		public int Style { get; set; }
 	}
 }

@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using ObroVik.Design;
 
 namespace ObroVik.MSO
 {
@@ -20,6 +21,7 @@ namespace ObroVik.MSO
 
 		public string CategoryName { get; set; } = string.Empty;
 
+		[SupportedInVisualDesigner]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
 		[Editor("ObroVik.Design.OBDELIXCustomTreeViewCollectionEditor, ObroVik.Design.2005", "System.Drawing.Design.UITypeEditor, System.Drawing")]
 		public OBDELIXExcelFunctionDescriptors FunctionDescriptors

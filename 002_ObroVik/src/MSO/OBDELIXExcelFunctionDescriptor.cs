@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using ObroVik.Design;
 
 namespace ObroVik.MSO
 {
@@ -25,6 +26,7 @@ namespace ObroVik.MSO
 		[TypeConverter("ObroVik.Extensions.Design.OBDELIXForCheckingPurposesConverter, ObroVik.Design.2005")]
 		public string FunctionName { get; set; } = string.Empty;
 
+		[SupportedInVisualDesigner]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
 		public OBDELIXExcelParameterDescriptors ParameterDescriptors
 		{

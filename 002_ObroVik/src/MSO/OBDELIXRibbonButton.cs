@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using ObroVik.Design;
 
 namespace ObroVik.MSO
 {
@@ -15,6 +16,7 @@ namespace ObroVik.MSO
 			container.Add(this);
 		}
 
+		[SupportedInVisualDesigner]
 		public bool ToggleButton { get; set; }
 
 		public override string XmlType

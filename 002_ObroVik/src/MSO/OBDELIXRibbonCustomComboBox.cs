@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using ObroVik.Design;
 
 namespace ObroVik.MSO
 {
@@ -10,6 +11,7 @@ namespace ObroVik.MSO
 		{
 		}
 
+		[SupportedInVisualDesigner]
 		public int MaxLength { get; set; }
 
 		public string SizeString { get; set; } = string.Empty;

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
+using ObroVik.Design;
 
 namespace ObroVik.MSO
 {
@@ -60,6 +61,7 @@ namespace ObroVik.MSO
 			}
 		}
 
+		[SupportedInVisualDesigner]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
 		public virtual OBDELIXRibbonControlCollection Controls
 		{
@@ -67,6 +69,7 @@ namespace ObroVik.MSO
 			set { this.controls = this.Adopt(value); }
 		}
 
+		[SupportedInVisualDesigner]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
 		public OBDELIXRibbonControlCollection Items
 		{
@@ -74,6 +77,7 @@ namespace ObroVik.MSO
 			set { this.items = this.Adopt(value); }
 		}
 
+		[SupportedInVisualDesigner]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
 		public OBDELIXRibbonControlCollection TopItems
 		{
@@ -81,6 +85,7 @@ namespace ObroVik.MSO
 			set { this.topItems = this.Adopt(value); }
 		}
 
+		[SupportedInVisualDesigner]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
 		public OBDELIXRibbonControlCollection BottomItems
 		{
@@ -88,6 +93,7 @@ namespace ObroVik.MSO
 			set { this.bottomItems = this.Adopt(value); }
 		}
 
+		[SupportedInVisualDesigner]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
 		public OBDELIXRibbonControlCollection FirstColumn
 		{
@@ -95,6 +101,7 @@ namespace ObroVik.MSO
 			set { this.firstColumn = this.Adopt(value); }
 		}
 
+		[SupportedInVisualDesigner]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
 		public OBDELIXRibbonControlCollection SecondColumn
 		{
@@ -102,6 +109,7 @@ namespace ObroVik.MSO
 			set { this.secondColumn = this.Adopt(value); }
 		}
 
+		[SupportedInVisualDesigner]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
 		public OBDELIXRibbonControlCollection PrimaryItem
 		{
@@ -122,22 +130,33 @@ namespace ObroVik.MSO
 			get { return true; }
 		}
 
+		[SupportedInVisualDesigner]
 		public string Caption { get; set; } = string.Empty;
+		[SupportedInVisualDesigner]
 		public string Description { get; set; } = string.Empty;
+		[SupportedInVisualDesigner]
 		public string KeyTip { get; set; } = string.Empty;
+		[SupportedInVisualDesigner]
 		public string ScreenTip { get; set; } = string.Empty;
+		[SupportedInVisualDesigner]
 		public string SuperTip { get; set; } = string.Empty;
 		public string Text { get; set; } = string.Empty;
 		public string Title { get; set; } = string.Empty;
 		public string SelectedItemId { get; set; } = string.Empty;
 		public int SelectedItemIndex { get; set; } = -1;
+		[SupportedInVisualDesigner]
 		public bool Enabled { get; set; } = true;
+		[SupportedInVisualDesigner]
 		public bool Visible { get; set; } = true;
+		[SupportedInVisualDesigner]
 		public bool Pressed { get; set; }
+		[SupportedInVisualDesigner]
 		public bool ShowCaption { get; set; } = true;
+		[SupportedInVisualDesigner]
 		public int Image { get; set; } = -1;
 		public ImageList ImageList { get; set; }
 		public Color ImageTransparentColor { get; set; } = Color.Transparent;
+		[SupportedInVisualDesigner]
 		public OBDELIXRibbonXControlSize Size { get; set; } = OBDELIXRibbonXControlSize.Normal;
 		public OBDELIXRibbons Ribbons { get; set; }
 

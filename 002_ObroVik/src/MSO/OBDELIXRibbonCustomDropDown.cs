@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using ObroVik.Design;
 
 namespace ObroVik.MSO
 {
@@ -13,6 +14,7 @@ namespace ObroVik.MSO
 			this.Controls = this.NewCollection();
 		}
 
+		[SupportedInVisualDesigner]
 		public bool ShowItemCaption { get; set; } = true;
 
 		public string SizeString { get; set; } = string.Empty;

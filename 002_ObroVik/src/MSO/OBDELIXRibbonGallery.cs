@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using ObroVik.Design;
 
 namespace ObroVik.MSO
 {
@@ -19,12 +20,16 @@ namespace ObroVik.MSO
 			get { return "gallery"; }
 		}
 
+		[SupportedInVisualDesigner]
 		public int Columns { get; set; }
 
+		[SupportedInVisualDesigner]
 		public int Rows { get; set; }
 
+		[SupportedInVisualDesigner]
 		public int ItemHeight { get; set; }
 
+		[SupportedInVisualDesigner]
 		public int ItemWidth { get; set; }
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using ObroVik.Design;
 
 namespace ObroVik.MSO
 {
@@ -34,6 +35,7 @@ namespace ObroVik.MSO
 			}
 		}
 
+		[SupportedInVisualDesigner]
 		public bool ToggleButton { get; set; }
 	}
 }
