@@ -1,0 +1,90 @@
+using System;
+using System.ComponentModel;
+using System.ComponentModel.Design;
+using System.ComponentModel.Design.Serialization;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using ObroVik.Design;
+using ObroVik.Design.BstgDesigner;
+using ObroVik.MSO;
+using VisualStudio.Stubs;
+using Xunit;
+
+namespace ObroVik.Tests.Pane
+{
+    /// <summary>An add-in module open in its designer, as VsHost opens it: the bottom pane follows the module's components.</summary>
+    [Collection("Bstg")]
+    public class ModulePaneTests
+    {
+        static DesignerPaneManager FindPane(Control control)
+        {
+            if (control is DesignerPaneManager pane)
+                return pane;
+            foreach (Control child in control.Controls)
+                if (FindPane(child) is DesignerPaneManager found)
+                    return found;
+            return null;
+        }
+
+        // Selecting a command bar fills the pane with its view and its button; deleting the
+        // button from the module takes it out of the view.
+        [Fact]
+        public void PaneFollowsTheSelectedCommandBar()
+        {
+            string dir = Repo.TempDir();
+            File.WriteAllText(Path.Combine(dir, "MyAddin1.csproj"), "<Project><ItemGroup><Compile Include=\"AddinModule.cs\" /></ItemGroup></Project>");
+            File.WriteAllText(Path.Combine(dir, "AddinModule.cs"), "using System;\nnamespace MyAddin1\n{\n    public class AddinModule : ObroVik.MSO.OBDELIXAddinModule { }\n}\n");
+            var form = new Form { Size = new System.Drawing.Size(1000, 700) };
+            var dte = new Dte("14.0", form.Handle);
+            dte.Solution.Create(dir, "MyAddin1");
+            var project = dte.Solution.AddFromFile(Path.Combine(dir, "MyAddin1.csproj"), false);
+            var services = new ServiceContainer();
+            services.AddService(typeof(EnvDTE.ProjectItem), project.ProjectItems.Item(1));
+            services.AddService(typeof(Microsoft.VisualStudio.OLE.Interop.IServiceProvider), new VisualStudio.Stubs.ServiceProvider(dte));
+            services.AddService(typeof(INameCreationService), new NameCreationService());
+            var surface = new DesignSurface(services);
+            services.AddService(typeof(IMenuCommandService), new MenuCommandService(surface));
+            // The designer's trial notice is answered as a user would.
+            var dismiss = new Timer { Interval = 100 };
+            dismiss.Tick += (s, e) =>
+            {
+                foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" && f.Visible).ToList())
+                    box.DialogResult = DialogResult.OK;
+            };
+            dismiss.Start();
+            try
+            {
+                surface.BeginLoad(typeof(OBDELIXAddinModule));
+                var host = (IDesignerHost)surface.GetService(typeof(IDesignerHost));
+                // Visual Studio reads the verbs for its menus before it shows the view.
+                Assert.NotNull(host.GetDesigner(host.RootComponent).Verbs);
+                var view = (Control)surface.View;
+                view.Dock = DockStyle.Fill;
+                form.Controls.Add(view);
+                form.Show();
+                Application.DoEvents();
+                var pane = FindPane(view);
+
+                var bar = (OBDELIXCommandBar)host.CreateComponent(typeof(OBDELIXCommandBar));
+                var button = (OBDELIXCommandBarButton)host.CreateComponent(typeof(OBDELIXCommandBarButton));
+                bar.Controls.Add(button);
+                ((ISelectionService)surface.GetService(typeof(ISelectionService))).SetSelectedComponents(new[] { bar });
+                Application.DoEvents();
+                var barView = Assert.IsType<CommandBarView>(Assert.IsType<BstgPresentationLayer>(pane.Layer).View);
+                Assert.NotNull(barView.GetControlByID(button.GetHashCode()));
+                Assert.Equal(button.GetHashCode(), pane.GetChildId(bar.GetHashCode(), null, 0));
+
+                host.DestroyComponent(button);
+                Application.DoEvents();
+                Assert.Null(barView.GetControlByID(button.GetHashCode()));
+            }
+            finally
+            {
+                dismiss.Dispose();
+                form.Close();
+                surface.Dispose();
+            }
+        }
+    }
+}
