@@ -24,9 +24,17 @@ namespace VisualStudio.Stubs
 
         public DialogResult ShowDialog(Form dialog)
         {
+            // An editor may show the same dialog again on its next edit, so the dialog is watched
+            // for becoming visible (Form.Shown comes only the first time).
             EventHandler onShown = null;
-            onShown = (s, e) => { dialog.Shown -= onShown; Shown?.Invoke(dialog); };
-            dialog.Shown += onShown;
+            onShown = (s, e) =>
+            {
+                if (!dialog.Visible)
+                    return;
+                dialog.VisibleChanged -= onShown;
+                dialog.BeginInvoke((Action)(() => Shown?.Invoke(dialog)));
+            };
+            dialog.VisibleChanged += onShown;
             return owner != null ? dialog.ShowDialog(owner) : dialog.ShowDialog();
         }
 
