@@ -132,6 +132,11 @@ namespace ObroVik.Design
 		/// </summary>
 		protected override void DestroyInstance(object instance)
 		{
+			// The forms copy the holding collection to its owner right after this, expecting the
+			// removed control gone from it; the runtime's controls do not leave it on Dispose.
+			IList holder = instance != null ? instance.GetType().GetProperty("Collection")?.GetValue(instance) as IList : null;
+			if (holder != null)
+				holder.Remove(instance);
 			if (this.instancesRemoved != null && (this.instancesCreated == null || !this.instancesCreated.Contains(instance)))
 			{
 				if (!this.instancesRemoved.Contains(instance))
