@@ -18,7 +18,7 @@ namespace ObroVik.Design
 	public class OBDELIXExcelFunctionDescriptorEditor : UITypeEditor
 	{
 		private IWindowsFormsEditorService edSvc = null;
-		private ListBox listBox;
+		protected ListBox listBox;
 		private string newValue = string.Empty;
 
 		public OBDELIXExcelFunctionDescriptorEditor()
@@ -66,7 +66,7 @@ namespace ObroVik.Design
 			return value;
 		}
 
-		private ArrayList Scan(IDesigner designer, object instance)
+		protected virtual ArrayList Scan(IDesigner designer, object instance)
 		{
 			if (designer is XLLModuleDesigner)
 				return (designer as XLLModuleDesigner).ScanFunctions(this.listBox);
