@@ -7,7 +7,8 @@ namespace ObroVik.Projects.Common
 {
     /// <summary>
     /// The progress window of a publish run: a label, a progress bar and a Cancel button that asks
-    /// the worker to cancel. It closes only when the publish form sets CanClose (the worker is done).
+    /// the worker to cancel. The user cannot close it; the publish form closes it when the worker is
+    /// done (CanClose, or the dialog result it sets).
     /// </summary>
     internal class PublishProgressForm : Form
     {
@@ -46,7 +47,7 @@ namespace ObroVik.Projects.Common
 
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
-            if (!CanClose && e.CloseReason == CloseReason.UserClosing)
+            if (!CanClose && DialogResult == DialogResult.None && e.CloseReason == CloseReason.UserClosing)
                 e.Cancel = true;
             base.OnFormClosing(e);
         }

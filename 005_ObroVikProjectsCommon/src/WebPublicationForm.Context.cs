@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Windows.Forms;
 
 namespace ObroVik.Projects.Common
@@ -23,6 +24,17 @@ namespace ObroVik.Projects.Common
             ownerHandle = hwnd;
             hostContext = context;
             InitializeComponent();
+
+            // The ClickOnce options a version has before its saved options are loaded.
+            prerequisitesList = new SortedList();
+            supportUrl = string.Empty;
+            showErrors = true;
+            showGUI = true;
+            showRegMsg = true;
+            showRunningApplicationsWarning = true;
+            separateConfigDirs = true;
+            configsDir = DefaultClickOnceConfigsDir;
+            createPrerequisites = true;
         }
 
         string IApplicationContext.ProductName

@@ -11,6 +11,7 @@
 //   VsHost.exe hive                               what Visual Studio 8.0 ... 14.0 find of the package in their registry
 //   VsHost.exe newproject <file.vsz> <name> [<folder>]           run a new-project wizard (see Wizards.cs)
 //   VsHost.exe newitem <file.vsz> <item name> <project file>     run an add-new-item wizard (see Wizards.cs)
+//   VsHost.exe publish clickonce|msi|show <project folder> ...    Create Web Setup, then publish (see Publish.cs)
 //
 // Without a project folder VsHost makes one: <temp>/VsHost/MyAddin1 (MyAddin1.csproj referencing
 // ObroVik.MSO.2005, bin/Debug/MyAddin1.dll, Loader folder).
@@ -60,6 +61,8 @@ namespace VsHost
                         return NewProject(args[1], args[2], args.Length > 3 ? args[3] : null);
                     case "newitem":
                         return NewItem(args[1], args[2], args[3]);
+                    case "publish":
+                        return Publish(args);
                     case "hive":
                         PrintRegistration(typeof(OBDELIXPackage).GUID);
                         return 0;

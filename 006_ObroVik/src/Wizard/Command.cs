@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using Microsoft.Build.Tasks.Deployment.ManifestUtilities;
+using ObroVik.Projects.Common;
 
 namespace ObroVik.Wizard
 {
@@ -9,7 +12,7 @@ namespace ObroVik.Wizard
     /// One run of the ClickOnce generator (OBDELIXClickOnceGenerator.Run): the mage-style arguments
     /// the publish form passes (-New Application|Deployment, -Update file, -Sign file and their
     /// options), checked by CanExecute and carried out by Execute through ManifestEngine,
-    /// ManifestWriter and SigningUtilities. Errors are thrown as the generator's messages.
+    /// ManifestWriter, and signed by the certificate given (XML signature for manifests). Errors are thrown as the generator's messages.
     /// </summary>
     internal class Command
     {
@@ -181,7 +184,50 @@ namespace ObroVik.Wizard
                 }
             }
             if (certFile != null || certHash != null)
-                SigningUtilities.SignFile(certFile, certHash, password, timestampUri, target);
+            {
+                // Manifests get an XML signature by the certificate; binaries are signed by the
+                // Authenticode path of SigningUtilities.
+                if (IsXmlFile(target))
+                    Signer.SignXMLFile2(LoadCertificate(), target);
+                else
+                    SigningUtilities.SignFile(certFile, certHash, password, timestampUri, target);
+            }
+        }
+
+        private X509Certificate2 LoadCertificate()
+        {
+            X509Certificate2 certificate = null;
+            try
+            {
+                if (certFile != null)
+                    certificate = new X509Certificate2(certFile, password, X509KeyStorageFlags.Exportable);
+                else
+                {
+                    StoreName storeName;
+                    certificate = Signer.GetCertificateByHash(certHash.Replace(" ", string.Empty), out storeName);
+                }
+            }
+            catch (CryptographicException ex)
+            {
+                OBDELIXClickOnceGenerator.ThrowErrorMessage(ErrorMessages.UnableToOpenCertificate, (certFile ?? certHash) + " " + ex.Message);
+            }
+            if (certificate == null)
+                OBDELIXClickOnceGenerator.ThrowErrorMessage(ErrorMessages.UnableToOpenCertificate, certFile ?? certHash);
+            if (!certificate.HasPrivateKey)
+                OBDELIXClickOnceGenerator.ThrowErrorMessage(ErrorMessages.InvalidCertNoPrivateKey, certFile ?? certHash);
+            return certificate;
+        }
+
+        private static bool IsXmlFile(string path)
+        {
+            using (StreamReader reader = new StreamReader(path))
+            {
+                int c;
+                while ((c = reader.Read()) != -1 && char.IsWhiteSpace((char)c) || c == 0xFEFF)
+                {
+                }
+                return c == '<';
+            }
         }
 
         private bool IsApplication
@@ -206,7 +252,7 @@ namespace ObroVik.Wizard
 
         private string Value(ref int i)
         {
-            if (i + 1 >= args.Length || args[i + 1] == null)
+            if (i + 1 >= args.Length)
                 OBDELIXClickOnceGenerator.ThrowErrorMessage(ErrorMessages.MissingArgument, args[i]);
             return args[++i];
         }
