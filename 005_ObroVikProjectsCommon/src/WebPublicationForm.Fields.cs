@@ -48,7 +48,7 @@ namespace ObroVik.Projects.Common
         private string componentId = string.Empty;
         private bool elevation;
         private string cancelText;
-        private bool useUnmanagedDownloader;
+        private bool useUnmanagedDownloader = true;
         private bool msiFileWasBeingOpened;
         private bool lockVersionSelector;
         private bool lockEditionUpdate;

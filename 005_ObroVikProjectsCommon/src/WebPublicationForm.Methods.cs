@@ -11,13 +11,28 @@ using System.Xml;
 namespace ObroVik.Projects.Common
 {
     /// <summary>
-    /// The publish form's methods that its pieces call and none of them defines: saving the MSI
+    /// The publish form's methods that its pieces call and none of them defines: loading the MSI
+    /// file it posts itself, saving the MSI
     /// options, the MSI hash selectors, certificate store, prerequisites, install and uninstall,
     /// the version-info XML skeleton and its format, and the FTP upload of one file.
     /// </summary>
     public partial class WebPublicationForm
     {
         private const string VersionInfoFormat = "2.0";
+
+        /// <summary>
+        /// The MSI file that LoadData (or a version change) posts for loading once the form runs:
+        /// opened silently from the path in msiPathText.
+        /// </summary>
+        protected override void WndProc(ref Message m)
+        {
+            if (m.Msg == WM_LOAD_MSI_FILE)
+            {
+                MsiOpenDatabase(true);
+                return;
+            }
+            base.WndProc(ref m);
+        }
 
         /// <summary>
         /// Saves the ClickOnce options and, once an MSI is loaded, the MSI options of its version.

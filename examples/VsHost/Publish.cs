@@ -5,7 +5,7 @@
 //
 //   VsHost.exe publish clickonce <project folder> <publish url> [<pfx> <password>]
 //       Prepare, then Publish on the ClickOnce tab: manifests in <project>/Publish
-//   VsHost.exe publish msi <project folder> <file.msi> <publishing location> <installation url>
+//   VsHost.exe publish msi <project folder> <file.msi> <publishing location> <installation url> [<pfx> <password>]
 //       opens the MSI on the MSI tab, then Publish: version info, updater and downloader in the location
 //   VsHost.exe publish show <project folder>
 //       prints the fields the form shows on both tabs (the saved options) and closes it
@@ -50,11 +50,17 @@ namespace VsHost
                         Field<TabControl>(form, "deploymentTabs").SelectedTab = Field<TabPage>(form, "msiPage");
                         Field<TextBox>(form, "msiPathText").Text = args[3];
                         Invoke(form, "MsiOpenDatabase", true);
+                        Console.WriteLine("product: " + Field<Label>(form, "msiProductNameText").Text + " " + Field<Label>(form, "msiProductCodeText").Text + " " + Field<ComboBox>(form, "msiVersionCmb").Text);
                     });
                     steps.Enqueue(form =>
                     {
                         Field<TextBox>(form, "msiPublishingLocationText").Text = args[4];
                         Field<TextBox>(form, "msiUrlText").Text = args[5];
+                        if (args.Length > 7)
+                        {
+                            Field<TextBox>(form, "msiCertFileText").Text = args[6];
+                            Field<MaskedTextBox>(form, "msiCertPwdText").Text = args[7];
+                        }
                         Field<Button>(form, "msiPublishButton").PerformClick();
                     });
                     break;
@@ -117,6 +123,7 @@ namespace VsHost
             // Visual Studio's UI thread runs Windows Forms' synchronization context, so the form's
             // background workers report back on it.
             System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            ObroVik.Deployment.Updater.MessageHook.Install();
             var group = GuidList.guidOBDELIXPackageCmdSet;
             int hr = ((IOleCommandTarget)package).Exec(ref group, PkgCmdIDList.cmdCreateWebSetup, 0, IntPtr.Zero, IntPtr.Zero);
             timer.Stop();

@@ -12,6 +12,9 @@
  * messages: X11 has no Windows hooks, so SetWindowsHookEx installs none (NULL, which the
  * designer takes as "no hook"), UnhookWindowsHookEx answers true and CallNextHookEx 0;
  * GetKeyState reads every key as up.
+ * The publish form (005 WebPublicationForm) centers its progress window on itself: GetWindowRect is
+ * a plain stand-in that knows no window's place (an empty rectangle, FALSE), so the progress window
+ * opens at the screen's top left.
  */
 #include <stdint.h>
 #include <unistd.h>
@@ -123,5 +126,15 @@ intptr_t CallNextHookEx(void *hook_handle, int code, uintptr_t wparam, intptr_t 
 short GetKeyState(int virtual_key)
 {
     (void)virtual_key;
+    return 0;
+}
+
+typedef struct { int32_t left, top, right, bottom; } rect;
+
+int GetWindowRect(void *hwnd, rect *r)
+{
+    (void)hwnd;
+    if (r)
+        memset(r, 0, sizeof(*r));
     return 0;
 }
