@@ -7,6 +7,8 @@
 //       Prepare, then Publish on the ClickOnce tab: manifests in <project>/Publish
 //   VsHost.exe publish msi <project folder> <file.msi> <publishing location> <installation url> [<pfx> <password>]
 //       opens the MSI on the MSI tab, then Publish: version info, updater and downloader in the location
+//   VsHost.exe publish dialogs <project folder> <file.msi> <publishing location> <pfx>
+//       opens each option dialog from its button, answers it and saves the options
 //   VsHost.exe publish show <project folder>
 //       prints the fields the form shows on both tabs (the saved options) and closes it
 using System;
@@ -64,6 +66,27 @@ namespace VsHost
                         Field<Button>(form, "msiPublishButton").PerformClick();
                     });
                     break;
+                case "dialogs":
+                    // Each sub-dialog from its button; the user's answer is set in OnDialog below.
+                    steps.Enqueue(form =>
+                    {
+                        Field<TabControl>(form, "deploymentTabs").SelectedTab = Field<TabPage>(form, "clickoncePage");
+                        Field<Button>(form, "clickoncePreferencesButton").PerformClick();
+                    });
+                    steps.Enqueue(form => Field<Button>(form, "clickoncePrerequisitesButton").PerformClick());
+                    steps.Enqueue(form =>
+                    {
+                        Field<TabControl>(form, "deploymentTabs").SelectedTab = Field<TabPage>(form, "msiPage");
+                        Field<TextBox>(form, "msiPathText").Text = args[3];
+                        Invoke(form, "MsiOpenDatabase", true);
+                        Field<TextBox>(form, "msiPublishingLocationText").Text = args[4];
+                        Field<TextBox>(form, "msiCertFileText").Text = args[5];
+                    });
+                    steps.Enqueue(form => Field<Button>(form, "msiPrerequisitesButton").PerformClick());
+                    steps.Enqueue(form => Field<Button>(form, "msiPreferencesButton").PerformClick());
+                    steps.Enqueue(form => Field<Button>(form, "msiCustomActionsButton").PerformClick());
+                    steps.Enqueue(form => Invoke(form, "SaveCurrentSettings"));
+                    break;
                 case "show":
                     break;
                 default:
@@ -99,6 +122,13 @@ namespace VsHost
                     box.Controls.Cast<Control>().SelectMany(All).OfType<Button>().First().PerformClick();
                     return;
                 }
+                var dialog = forms.OfType<DialogForm>().FirstOrDefault(d => d.Visible);
+                if (dialog != null)
+                {
+                    OnDialog(dialog);
+                    ((Button)dialog.AcceptButton).PerformClick();
+                    return;
+                }
                 var publish = forms.OfType<WebPublicationForm>().FirstOrDefault();
                 if (busy || publish == null || forms.OfType<PublishProgressForm>().Any() || steps.Count == 0)
                     return;
@@ -130,6 +160,25 @@ namespace VsHost
             Console.WriteLine("Exec cmdCreateWebSetup: 0x" + hr.ToString("X8"));
             ((IVsPackage)package).Close();
             return hr == 0 ? 0 : 1;
+        }
+
+        // The user's part in each sub-dialog: a value the publish form reads back after OK.
+        private static void OnDialog(DialogForm dialog)
+        {
+            switch (dialog)
+            {
+                case ClickOncePreferences preferences:
+                    preferences.SupportURL.Text = "http://localhost/support";
+                    break;
+                case PreferencesForm preferences:
+                    preferences.WebPageTbx.Text = "http://localhost/web";
+                    break;
+                case CustomActionsForm customActions:
+                    customActions.CAAssemblyText.Text = "actions.dll";
+                    customActions.CAClassNameDropDown.Text = "Actions.Setup";
+                    break;
+            }
+            Console.WriteLine("dialog: " + dialog.GetType().Name + " \"" + dialog.Text + "\"");
         }
 
         private static IEnumerable<Control> All(Control control)
