@@ -20,6 +20,7 @@ namespace ObroVik.Projects.Common
   using Microsoft.VisualStudio.OLE.Interop;
   using Microsoft.Win32;
   using ObroVik.Wizard;
+  using ObroVik.Installer.Prerequisites;
   using System.Text;
   using System.Security.Cryptography;
   using System.Security.Cryptography.X509Certificates;

@@ -12,6 +12,7 @@ using System.Security.Principal;
 using System.Globalization;
 using Microsoft.Build.Utilities;
 using System.Security.Cryptography.Pkcs;
+using ObroVik.Installer.Prerequisites;
 
 namespace ObroVik.Projects.Common
 {

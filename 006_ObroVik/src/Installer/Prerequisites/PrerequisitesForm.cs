@@ -1,14 +1,24 @@
 using System;
 using System.Collections;
+using System.IO;
 using System.Windows.Forms;
+using ObroVik.Projects.Common;
 
-namespace ObroVik.Projects.Common
+namespace ObroVik.Installer.Prerequisites
 {
     /// <summary>
-    /// The prerequisites the setup program installs first: whether to create it, where the packages come from, and which packages. A plain dialog with the controls the publish form reads and sets.
+    /// The prerequisites the setup program installs first: whether to create it, where the packages
+    /// come from, and which packages; below them the Visual Studio packages folder and default
+    /// language (UIPackages). A plain dialog with the controls the publish form reads and sets; the
+    /// prerequisites editor's controls find the open one as Instance.
     /// </summary>
     internal class PrerequisitesForm : DialogForm
     {
+        public static PrerequisitesForm Instance { get; private set; }
+
+        public ProjectProperties ProjectProperties { get; }
+
+        public bool IsDirty { get; set; }
 
         private CheckBox ChkCreatePrerequisites;
         private RadioButton RbInstallFromVendor;
@@ -65,6 +75,8 @@ namespace ObroVik.Projects.Common
         public PrerequisitesForm(System.IServiceProvider serviceProvider)
         {
             Text = "Prerequisites";
+            Instance = this;
+            ProjectProperties = new ProjectProperties(Directory.GetCurrentDirectory(), Directory.GetCurrentDirectory());
             ChkCreatePrerequisites = Add(new CheckBox(), "Create setup program to install prerequisites");
             RbInstallFromVendor = Add(new RadioButton(), "Download prerequisites from the vendor's web site");
             RbInstallFromCustomLocation = Add(new RadioButton(), "Download prerequisites from this location:");
@@ -73,6 +85,7 @@ namespace ObroVik.Projects.Common
             PackagesView = Add(new ListView { View = System.Windows.Forms.View.Details, CheckBoxes = true, Height = 160 }, "Prerequisites");
             PackagesView.Columns.Add("Package", 140);
             PackagesView.Columns.Add("Name", 130);
+            Add(new UIPackages(this) { Height = 120 }, "Packages");
         }
     }
 }
