@@ -85,6 +85,8 @@ namespace VsHost
                     steps.Enqueue(form => Field<Button>(form, "msiPrerequisitesButton").PerformClick());
                     steps.Enqueue(form => Field<Button>(form, "msiPreferencesButton").PerformClick());
                     steps.Enqueue(form => Field<Button>(form, "msiCustomActionsButton").PerformClick());
+                    steps.Enqueue(form => PickFromList(Field<ComboBox>(form, "msiEditionCmb"), "<New...>"));
+                    steps.Enqueue(form => PickFromList(Field<ComboBox>(form, "msiEditionCmb"), "<Edit...>"));
                     steps.Enqueue(form => Invoke(form, "SaveCurrentSettings"));
                     break;
                 case "show":
@@ -97,8 +99,11 @@ namespace VsHost
             {
                 foreach (var name in new[] { "clickonceUrlText", "clickonceCertFileText", "clickonceMinVerText", "msiPathText", "msiPublishingLocationText", "msiUrlText", "msiProductNameText", "msiProductCodeText", "msiProductAuthorText" })
                     Console.WriteLine("field " + name + " = \"" + Field<Control>(form, name).Text + "\"");
-                var versions = Field<ComboBox>(form, "msiVersionCmb");
-                Console.WriteLine("field msiVersionCmb = \"" + string.Join(", ", versions.Items.Cast<object>()) + "\"");
+                foreach (var name in new[] { "msiVersionCmb", "msiEditionCmb" })
+                {
+                    var list = Field<ComboBox>(form, name);
+                    Console.WriteLine("field " + name + " = \"" + list.Text + "\" of \"" + string.Join(", ", list.Items.Cast<object>()) + "\"");
+                }
                 form.Close();
             });
 
@@ -173,12 +178,23 @@ namespace VsHost
                 case PreferencesForm preferences:
                     preferences.WebPageTbx.Text = "http://localhost/web";
                     break;
+                case AddNewEditionForm edition:
+                    dialog.Controls.Cast<Control>().SelectMany(All).OfType<TextBox>().First().Text = "Premium";
+                    break;
                 case CustomActionsForm customActions:
                     customActions.CAAssemblyText.Text = "actions.dll";
                     customActions.CAClassNameDropDown.Text = "Actions.Setup";
                     break;
             }
             Console.WriteLine("dialog: " + dialog.GetType().Name + " \"" + dialog.Text + "\"");
+        }
+
+        // The user opens the list and picks the item: Windows reports the commit of the choice.
+        private static void PickFromList(ComboBox list, string item)
+        {
+            list.DroppedDown = true;
+            list.SelectedItem = item;
+            typeof(ComboBox).GetMethod("OnSelectionChangeCommitted", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list, new object[] { EventArgs.Empty });
         }
 
         private static IEnumerable<Control> All(Control control)

@@ -40,8 +40,9 @@ namespace ObroVik.Tests.Publish
 
             var output = PublishHost.Run(dir, "publish", "dialogs", project, Msi(dir), Path.Combine(dir, "out"), pfx);
 
-            foreach (var dialog in new[] { "ClickOncePreferences", "PrerequisitesForm", "PreferencesForm", "CustomActionsForm" })
+            foreach (var dialog in new[] { "ClickOncePreferences", "PrerequisitesForm", "PreferencesForm", "CustomActionsForm", "AddNewEditionForm", "EditEditionsForm" })
                 Assert.Contains("closed: " + dialog + " OK", output);
+            Assert.Contains("of \"Public, Test, Premium, <New...>, <Edit...>\"", output);
             Assert.Contains("<supportUrl>http://localhost/support</supportUrl>", File.ReadAllText(Path.Combine(project, "MyAddin1.publish")));
             var msiOptions = File.ReadAllText(Path.Combine(project, "MyAddin1.msipublish"));
             Assert.Contains("webPage=\"http://localhost/web\"", msiOptions);
