@@ -47,30 +47,7 @@ namespace VsHost
             File.WriteAllBytes(Path.Combine(folder, "Loader", "adxloader.dll"), new byte[0]);
             File.WriteAllBytes(Path.Combine(folder, "Loader", "adxloader64.dll"), new byte[0]);
 
-            string referenceItems = string.Empty;
-            foreach (string reference in references.Split(';'))
-                referenceItems += "    <Reference Include=\"" + reference + "\" />\r\n";
-            File.WriteAllText(Path.Combine(folder, name + ".csproj"),
-@"<?xml version=""1.0"" encoding=""utf-8""?>
-<Project ToolsVersion=""15.0"" xmlns=""http://schemas.microsoft.com/developer/msbuild/2003"">
-  <PropertyGroup>
-    <OutputType>Library</OutputType>
-    <RootNamespace>" + name + @"</RootNamespace>
-    <AssemblyName>" + name + @"</AssemblyName>
-    <TargetFrameworkVersion>v4.8</TargetFrameworkVersion>
-    <OutputPath>bin\Debug\</OutputPath>
-  </PropertyGroup>
-  <ItemGroup>
-" + referenceItems + @"    <Reference Include=""System"" />
-  </ItemGroup>
-  <ItemGroup>
-    <Compile Include=""AddinModule.cs"" />
-  </ItemGroup>
-  <ItemGroup>
-    <Folder Include=""Loader\"" />
-  </ItemGroup>
-</Project>
-");
+            WriteProjectFile(folder, name, references);
             File.WriteAllText(Path.Combine(folder, "AddinModule.cs"), "// Built into bin/Debug/" + name + ".dll by VsHost.\r\n");
 
             // The runtime the project references, copied beside its output as a build does.
@@ -152,6 +129,35 @@ namespace VsHost
             type.SetCustomAttribute(new CustomAttributeBuilder(typeof(ComVisibleAttribute).GetConstructor(new[] { typeof(bool) }), new object[] { true }));
             type.SetCustomAttribute(new CustomAttributeBuilder(typeof(GuidAttribute).GetConstructor(new[] { typeof(string) }), new object[] { guid.ToString().ToUpperInvariant() }));
             type.SetCustomAttribute(new CustomAttributeBuilder(typeof(ProgIdAttribute).GetConstructor(new[] { typeof(string) }), new object[] { progId }));
+        }
+
+        // The project file the product's new-project wizard writes, with the given references.
+        private static void WriteProjectFile(string folder, string name, string references)
+        {
+            string referenceItems = string.Empty;
+            foreach (string reference in references.Split(';'))
+                referenceItems += "    <Reference Include=\"" + reference + "\" />\r\n";
+            File.WriteAllText(Path.Combine(folder, name + ".csproj"),
+@"<?xml version=""1.0"" encoding=""utf-8""?>
+<Project ToolsVersion=""15.0"" xmlns=""http://schemas.microsoft.com/developer/msbuild/2003"">
+  <PropertyGroup>
+    <OutputType>Library</OutputType>
+    <RootNamespace>" + name + @"</RootNamespace>
+    <AssemblyName>" + name + @"</AssemblyName>
+    <TargetFrameworkVersion>v4.8</TargetFrameworkVersion>
+    <OutputPath>bin\Debug\</OutputPath>
+  </PropertyGroup>
+  <ItemGroup>
+" + referenceItems + @"    <Reference Include=""System"" />
+  </ItemGroup>
+  <ItemGroup>
+    <Compile Include=""AddinModule.cs"" />
+  </ItemGroup>
+  <ItemGroup>
+    <Folder Include=""Loader\"" />
+  </ItemGroup>
+</Project>
+");
         }
     }
 }

@@ -248,29 +248,7 @@ namespace VsHost
             var folder = Path.Combine(Path.GetTempPath(), "VsHost", "MyAddin1");
             Directory.CreateDirectory(Path.Combine(folder, "Loader"));
             Directory.CreateDirectory(Path.Combine(folder, "bin", "Debug"));
-            File.WriteAllText(Path.Combine(folder, "MyAddin1.csproj"),
-@"<?xml version=""1.0"" encoding=""utf-8""?>
-<Project ToolsVersion=""15.0"" xmlns=""http://schemas.microsoft.com/developer/msbuild/2003"">
-  <PropertyGroup>
-    <OutputType>Library</OutputType>
-    <RootNamespace>MyAddin1</RootNamespace>
-    <AssemblyName>MyAddin1</AssemblyName>
-    <TargetFrameworkVersion>v4.8</TargetFrameworkVersion>
-    <OutputPath>bin\Debug\</OutputPath>
-  </PropertyGroup>
-  <ItemGroup>
-    <Reference Include=""ObroVik.MSO.2005"" />
-    <Reference Include=""System"" />
-    <Reference Include=""System.Windows.Forms"" />
-  </ItemGroup>
-  <ItemGroup>
-    <Compile Include=""AddinModule.cs"" />
-  </ItemGroup>
-  <ItemGroup>
-    <Folder Include=""Loader\"" />
-  </ItemGroup>
-</Project>
-");
+            WriteProjectFile(folder, "MyAddin1", "ObroVik.MSO.2005;System.Windows.Forms");
             File.WriteAllText(Path.Combine(folder, "AddinModule.cs"),
 @"namespace MyAddin1
 {
