@@ -7,6 +7,7 @@ namespace ObroVik.MSO
 	public class OBDELIXBackstageView : OBDELIXRibbonRootControl
 	{
 		public OBDELIXBackstageView()
+			: base(typeof(OBDELIXBackstageItem))
 		{
 		}
 
@@ -18,17 +19,6 @@ namespace ObroVik.MSO
 		public override string XmlType
 		{
 			get { return "backstage"; }
-		}
-
-		protected override Type[] GetAllowedTypes(string collectionName)
-		{
-			switch (collectionName)
-			{
-				case "Controls":
-					return new Type[] { typeof(OBDELIXBackstageItem) };
-				default:
-					return null;
-			}
 		}
 	}
 }

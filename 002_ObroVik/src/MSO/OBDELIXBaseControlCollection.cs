@@ -8,18 +8,9 @@ namespace ObroVik.MSO
 	/// </summary>
 	public class OBDELIXBaseControlCollection : OBDELIXComponentCollection<Component, OBDELIXCommandBarControl>
 	{
-		public OBDELIXBaseControlCollection(Component owner) : base(owner)
+		public OBDELIXBaseControlCollection(Component owner)
+			: base(owner, item => item.Collection, (item, collection) => item.Collection = (OBDELIXBaseControlCollection)collection)
 		{
-		}
-
-		protected override void SetItemCollection(OBDELIXCommandBarControl item, OBDELIXComponentCollection<Component, OBDELIXCommandBarControl> collection)
-		{
-			item.Collection = (OBDELIXBaseControlCollection)collection;
-		}
-
-		protected override OBDELIXComponentCollection<Component, OBDELIXCommandBarControl> GetItemCollection(OBDELIXCommandBarControl item)
-		{
-			return item.Collection;
 		}
 	}
 }

@@ -6,13 +6,5 @@ namespace ObroVik.MSO
 		public OBDELIXCommandBarPopupControlCollection(OBDELIXCommandBarPopup owner) : base(owner)
 		{
 		}
-
-		/// <summary>A new collection of the same owner holding the same controls in the same order.</summary>
-		public OBDELIXCommandBarPopupControlCollection Copy()
-		{
-			OBDELIXCommandBarPopupControlCollection copy = new OBDELIXCommandBarPopupControlCollection((OBDELIXCommandBarPopup)this.Owner);
-			this.CopyTo(copy);
-			return copy;
-		}
 	}
 }

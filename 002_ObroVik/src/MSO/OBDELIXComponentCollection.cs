@@ -5,21 +5,31 @@ namespace ObroVik.MSO
 {
 	/// <summary>
 	/// The common part of the runtime's child collections (command bar controls, ribbon controls,
-	/// Excel function and parameter descriptors): an ordered list of TItem that belongs to an
-	/// Owner and tells each item which collection holds it. Adding, inserting or setting an item
-	/// joins it to this collection; removing it or clearing the collection lets it go, unless it
-	/// has meanwhile joined another collection (the editors copy a collection, give the copy to
-	/// the owner, then clear the old one).
+	/// Excel function and parameter descriptors, a module's lists): an ordered list of TItem that
+	/// belongs to an Owner. For items that know the collection holding them (the accessors given
+	/// to the constructor), adding, inserting or setting an item joins it to this collection;
+	/// removing it or clearing the collection lets it go, unless it has meanwhile joined another
+	/// collection (the editors copy a collection, give the copy to the owner, then clear the old
+	/// one).
 	/// </summary>
 	public abstract class OBDELIXComponentCollection<TOwner, TItem> : CollectionBase, IDisposable
 		where TOwner : class
 		where TItem : class
 	{
 		private TOwner owner;
+		private readonly Func<TItem, object> getItemCollection;
+		private readonly Action<TItem, object> setItemCollection;
 
 		protected OBDELIXComponentCollection(TOwner owner)
+			: this(owner, null, null)
+		{
+		}
+
+		protected OBDELIXComponentCollection(TOwner owner, Func<TItem, object> getItemCollection, Action<TItem, object> setItemCollection)
 		{
 			this.owner = owner;
+			this.getItemCollection = getItemCollection;
+			this.setItemCollection = setItemCollection;
 		}
 
 		public TOwner Owner
@@ -58,31 +68,30 @@ namespace ObroVik.MSO
 			return this.List.Contains(item);
 		}
 
+		/// <summary>
+		/// A new collection of the same kind and owner holding the same items in the same order
+		/// (the items join the copy).
+		/// </summary>
+		public OBDELIXComponentCollection<TOwner, TItem> Copy()
+		{
+			OBDELIXComponentCollection<TOwner, TItem> copy = (OBDELIXComponentCollection<TOwner, TItem>)Activator.CreateInstance(this.GetType(), this.owner);
+			this.CopySettingsTo(copy);
+			foreach (TItem item in this.InnerList.ToArray())
+				copy.Add(item);
+			return copy;
+		}
+
 		/// <summary>Gives the collection to a new owner and joins its items to it again.</summary>
 		internal void SetOwner(TOwner newOwner)
 		{
 			this.owner = newOwner;
 			foreach (TItem item in this.InnerList)
-				this.SetItemCollection(item, this);
+				this.Join(item);
 		}
 
-		/// <summary>
-		/// Joins the item to this collection (collection = this) or lets it go (null); for items
-		/// that know the collection holding them.
-		/// </summary>
-		protected virtual void SetItemCollection(TItem item, OBDELIXComponentCollection<TOwner, TItem> collection)
+		/// <summary>Copies what a kind of collection holds besides its items.</summary>
+		protected virtual void CopySettingsTo(OBDELIXComponentCollection<TOwner, TItem> copy)
 		{
-		}
-
-		protected virtual OBDELIXComponentCollection<TOwner, TItem> GetItemCollection(TItem item)
-		{
-			return null;
-		}
-
-		protected void CopyTo(OBDELIXComponentCollection<TOwner, TItem> target)
-		{
-			foreach (TItem item in this.InnerList.ToArray())
-				target.Add(item);
 		}
 
 		public void Dispose()
@@ -100,13 +109,13 @@ namespace ObroVik.MSO
 
 		protected override void OnInsertComplete(int index, object value)
 		{
-			this.SetItemCollection((TItem)value, this);
+			this.Join((TItem)value);
 		}
 
 		protected override void OnSetComplete(int index, object oldValue, object newValue)
 		{
 			this.Leave((TItem)oldValue);
-			this.SetItemCollection((TItem)newValue, this);
+			this.Join((TItem)newValue);
 		}
 
 		protected override void OnRemoveComplete(int index, object value)
@@ -120,10 +129,16 @@ namespace ObroVik.MSO
 				this.Leave(item);
 		}
 
+		private void Join(TItem item)
+		{
+			if (this.setItemCollection != null)
+				this.setItemCollection(item, this);
+		}
+
 		private void Leave(TItem item)
 		{
-			if (item != null && this.GetItemCollection(item) == this)
-				this.SetItemCollection(item, null);
+			if (item != null && this.getItemCollection != null && this.getItemCollection(item) == this)
+				this.setItemCollection(item, null);
 		}
 	}
 }

@@ -8,8 +8,8 @@ namespace ObroVik.MSO
 	public class OBDELIXRibbonBox : OBDELIXRibbonCustomControl
 	{
 		public OBDELIXRibbonBox()
+			: base(typeof(OBDELIXRibbonBox), typeof(OBDELIXRibbonButton), typeof(OBDELIXRibbonButtonGroup), typeof(OBDELIXRibbonCheckBox), typeof(OBDELIXRibbonComboBox), typeof(OBDELIXRibbonDropDown), typeof(OBDELIXRibbonEditBox), typeof(OBDELIXRibbonGallery), typeof(OBDELIXRibbonLabel), typeof(OBDELIXRibbonMenu), typeof(OBDELIXRibbonSplitButton))
 		{
-			this.Controls = this.NewCollection();
 		}
 
 		public OBDELIXRibbonBox(IContainer container) : this()
@@ -20,17 +20,6 @@ namespace ObroVik.MSO
 		public override string XmlType
 		{
 			get { return "box"; }
-		}
-
-		protected override Type[] GetAllowedTypes(string collectionName)
-		{
-			switch (collectionName)
-			{
-				case "Controls":
-					return new Type[] { typeof(OBDELIXRibbonBox), typeof(OBDELIXRibbonButton), typeof(OBDELIXRibbonButtonGroup), typeof(OBDELIXRibbonCheckBox), typeof(OBDELIXRibbonComboBox), typeof(OBDELIXRibbonDropDown), typeof(OBDELIXRibbonEditBox), typeof(OBDELIXRibbonGallery), typeof(OBDELIXRibbonLabel), typeof(OBDELIXRibbonMenu), typeof(OBDELIXRibbonSplitButton) };
-				default:
-					return null;
-			}
 		}
 
 		public int BoxStyle { get; set; }

@@ -8,8 +8,8 @@ namespace ObroVik.MSO
 	public class OBDELIXRibbonButtonGroup : OBDELIXRibbonCustomControl
 	{
 		public OBDELIXRibbonButtonGroup()
+			: base(typeof(OBDELIXRibbonButton), typeof(OBDELIXRibbonGallery), typeof(OBDELIXRibbonMenu), typeof(OBDELIXRibbonSplitButton))
 		{
-			this.Controls = this.NewCollection();
 		}
 
 		public OBDELIXRibbonButtonGroup(IContainer container) : this()
@@ -20,17 +20,6 @@ namespace ObroVik.MSO
 		public override string XmlType
 		{
 			get { return "buttonGroup"; }
-		}
-
-		protected override Type[] GetAllowedTypes(string collectionName)
-		{
-			switch (collectionName)
-			{
-				case "Controls":
-					return new Type[] { typeof(OBDELIXRibbonButton), typeof(OBDELIXRibbonGallery), typeof(OBDELIXRibbonMenu), typeof(OBDELIXRibbonSplitButton) };
-				default:
-					return null;
-			}
 		}
 	}
 }

@@ -1,5 +1,5 @@
-using System.Collections.Specialized;
 using System;
+using System.Collections.Specialized;
 using System.ComponentModel;
 
 namespace ObroVik.MSO
@@ -8,6 +8,7 @@ namespace ObroVik.MSO
 	public class OBDELIXRibbonContextMenu : OBDELIXRibbonRootControl
 	{
 		public OBDELIXRibbonContextMenu()
+			: base(OBDELIXRibbonMenu.MenuItemTypes)
 		{
 		}
 
@@ -19,17 +20,6 @@ namespace ObroVik.MSO
 		public override string XmlType
 		{
 			get { return "contextMenu"; }
-		}
-
-		protected override Type[] GetAllowedTypes(string collectionName)
-		{
-			switch (collectionName)
-			{
-				case "Controls":
-					return OBDELIXRibbonMenu.MenuItemTypes;
-				default:
-					return null;
-			}
 		}
 
 		/// <summary>The applications whose context menus this menu extends (the base Ribbons is for tabs).</summary>

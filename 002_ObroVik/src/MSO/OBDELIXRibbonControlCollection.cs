@@ -6,7 +6,8 @@ namespace ObroVik.MSO
 	/// </summary>
 	public class OBDELIXRibbonControlCollection : OBDELIXComponentCollection<OBDELIXRibbonCustomControl, OBDELIXRibbonCustomControl>
 	{
-		public OBDELIXRibbonControlCollection(OBDELIXRibbonCustomControl owner) : base(owner)
+		public OBDELIXRibbonControlCollection(OBDELIXRibbonCustomControl owner)
+			: base(owner, item => item.Collection, (item, collection) => item.Collection = (OBDELIXRibbonControlCollection)collection)
 		{
 		}
 
@@ -20,23 +21,9 @@ namespace ObroVik.MSO
 			return this.Add(control);
 		}
 
-		/// <summary>A new collection of the same owner holding the same controls in the same order.</summary>
-		public OBDELIXRibbonControlCollection Copy()
+		protected override void CopySettingsTo(OBDELIXComponentCollection<OBDELIXRibbonCustomControl, OBDELIXRibbonCustomControl> copy)
 		{
-			OBDELIXRibbonControlCollection copy = new OBDELIXRibbonControlCollection(this.Owner);
-			copy.Restricted = this.Restricted;
-			this.CopyTo(copy);
-			return copy;
-		}
-
-		protected override void SetItemCollection(OBDELIXRibbonCustomControl item, OBDELIXComponentCollection<OBDELIXRibbonCustomControl, OBDELIXRibbonCustomControl> collection)
-		{
-			item.Collection = (OBDELIXRibbonControlCollection)collection;
-		}
-
-		protected override OBDELIXComponentCollection<OBDELIXRibbonCustomControl, OBDELIXRibbonCustomControl> GetItemCollection(OBDELIXRibbonCustomControl item)
-		{
-			return item.Collection;
+			((OBDELIXRibbonControlCollection)copy).Restricted = this.Restricted;
 		}
 	}
 }

@@ -22,9 +22,22 @@ namespace ObroVik.MSO
 		private OBDELIXRibbonControlCollection secondColumn;
 		private OBDELIXRibbonControlCollection primaryItem;
 
+		private readonly Type[] controlTypes;
+
 		protected OBDELIXRibbonCustomControl()
+			: this(null)
+		{
+		}
+
+		/// <summary>A component whose Controls take the given kinds (none given: it has no Controls).</summary>
+		protected OBDELIXRibbonCustomControl(params Type[] controlTypes)
 		{
 			this.Id = this.GetType().Name + "_" + Guid.NewGuid().ToString("N");
+			if (controlTypes != null && controlTypes.Length > 0)
+			{
+				this.controlTypes = controlTypes;
+				this.Controls = this.NewCollection();
+			}
 		}
 
 		/// <summary>The Ribbon XML element of this kind ("tab", "group", "button" ...).</summary>
@@ -177,7 +190,7 @@ namespace ObroVik.MSO
 		/// <summary>The kinds the collection of that name takes; null where there is no such collection.</summary>
 		protected virtual Type[] GetAllowedTypes(string collectionName)
 		{
-			return null;
+			return collectionName == "Controls" ? this.controlTypes : null;
 		}
 
 		/// <summary>A new, empty child collection of this component.</summary>

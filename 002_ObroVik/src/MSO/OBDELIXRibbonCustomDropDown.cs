@@ -9,9 +9,9 @@ namespace ObroVik.MSO
 	public abstract class OBDELIXRibbonCustomDropDown : OBDELIXRibbonCustomControl
 	{
 		protected OBDELIXRibbonCustomDropDown()
+			: base(typeof(OBDELIXRibbonButton))
 		{
 			this.Items = this.NewCollection();
-			this.Controls = this.NewCollection();
 		}
 
 		[SupportedInVisualDesigner]
@@ -21,15 +21,7 @@ namespace ObroVik.MSO
 
 		protected override Type[] GetAllowedTypes(string collectionName)
 		{
-			switch (collectionName)
-			{
-				case "Items":
-					return new Type[] { typeof(OBDELIXRibbonItem) };
-				case "Controls":
-					return new Type[] { typeof(OBDELIXRibbonButton) };
-				default:
-					return null;
-			}
+			return collectionName == "Items" ? new Type[] { typeof(OBDELIXRibbonItem) } : base.GetAllowedTypes(collectionName);
 		}
 	}
 }

@@ -8,8 +8,8 @@ namespace ObroVik.MSO
 	public class OBDELIXRibbonDialogBoxLauncher : OBDELIXRibbonCustomControl
 	{
 		public OBDELIXRibbonDialogBoxLauncher()
+			: base(typeof(OBDELIXRibbonButton))
 		{
-			this.Controls = this.NewCollection();
 			this.Controls.Restricted = 1;
 		}
 
@@ -21,17 +21,6 @@ namespace ObroVik.MSO
 		public override string XmlType
 		{
 			get { return "dialogBoxLauncher"; }
-		}
-
-		protected override Type[] GetAllowedTypes(string collectionName)
-		{
-			switch (collectionName)
-			{
-				case "Controls":
-					return new Type[] { typeof(OBDELIXRibbonButton) };
-				default:
-					return null;
-			}
 		}
 	}
 }

@@ -8,8 +8,8 @@ namespace ObroVik.MSO
 	public class OBDELIXRibbonGroup : OBDELIXRibbonCustomControl
 	{
 		public OBDELIXRibbonGroup()
+			: base(typeof(OBDELIXRibbonBox), typeof(OBDELIXRibbonButton), typeof(OBDELIXRibbonButtonGroup), typeof(OBDELIXRibbonCheckBox), typeof(OBDELIXRibbonComboBox), typeof(OBDELIXRibbonDropDown), typeof(OBDELIXRibbonEditBox), typeof(OBDELIXRibbonGallery), typeof(OBDELIXRibbonLabel), typeof(OBDELIXRibbonMenu), typeof(OBDELIXRibbonSeparator), typeof(OBDELIXRibbonSplitButton), typeof(OBDELIXRibbonDialogBoxLauncher))
 		{
-			this.Controls = this.NewCollection();
 		}
 
 		public OBDELIXRibbonGroup(IContainer container) : this()
@@ -20,17 +20,6 @@ namespace ObroVik.MSO
 		public override string XmlType
 		{
 			get { return "group"; }
-		}
-
-		protected override Type[] GetAllowedTypes(string collectionName)
-		{
-			switch (collectionName)
-			{
-				case "Controls":
-					return new Type[] { typeof(OBDELIXRibbonBox), typeof(OBDELIXRibbonButton), typeof(OBDELIXRibbonButtonGroup), typeof(OBDELIXRibbonCheckBox), typeof(OBDELIXRibbonComboBox), typeof(OBDELIXRibbonDropDown), typeof(OBDELIXRibbonEditBox), typeof(OBDELIXRibbonGallery), typeof(OBDELIXRibbonLabel), typeof(OBDELIXRibbonMenu), typeof(OBDELIXRibbonSeparator), typeof(OBDELIXRibbonSplitButton), typeof(OBDELIXRibbonDialogBoxLauncher) };
-				default:
-					return null;
-			}
 		}
 	}
 }

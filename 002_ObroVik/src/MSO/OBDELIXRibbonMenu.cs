@@ -11,8 +11,8 @@ namespace ObroVik.MSO
 		internal static readonly Type[] MenuItemTypes = new Type[] { typeof(OBDELIXRibbonButton), typeof(OBDELIXRibbonCheckBox), typeof(OBDELIXRibbonGallery), typeof(OBDELIXRibbonMenu), typeof(OBDELIXRibbonMenuSeparator), typeof(OBDELIXRibbonSplitButton) };
 
 		public OBDELIXRibbonMenu()
+			: base(MenuItemTypes)
 		{
-			this.Controls = this.NewCollection();
 		}
 
 		public OBDELIXRibbonMenu(IContainer container) : this()
@@ -23,17 +23,6 @@ namespace ObroVik.MSO
 		public override string XmlType
 		{
 			get { return "menu"; }
-		}
-
-		protected override Type[] GetAllowedTypes(string collectionName)
-		{
-			switch (collectionName)
-			{
-				case "Controls":
-					return MenuItemTypes;
-				default:
-					return null;
-			}
 		}
 
 		public OBDELIXRibbonXItemSize ItemSize { get; set; } = OBDELIXRibbonXItemSize.rxisNormal;

@@ -7,6 +7,7 @@ namespace ObroVik.MSO
 	public class OBDELIXRibbonOfficeMenu : OBDELIXRibbonRootControl
 	{
 		public OBDELIXRibbonOfficeMenu()
+			: base(OBDELIXRibbonMenu.MenuItemTypes)
 		{
 		}
 
@@ -18,17 +19,6 @@ namespace ObroVik.MSO
 		public override string XmlType
 		{
 			get { return "officeMenu"; }
-		}
-
-		protected override Type[] GetAllowedTypes(string collectionName)
-		{
-			switch (collectionName)
-			{
-				case "Controls":
-					return OBDELIXRibbonMenu.MenuItemTypes;
-				default:
-					return null;
-			}
 		}
 	}
 }

@@ -7,6 +7,7 @@ namespace ObroVik.MSO
 	public class OBDELIXRibbonQuickAccessToolbar : OBDELIXRibbonRootControl
 	{
 		public OBDELIXRibbonQuickAccessToolbar()
+			: base(typeof(OBDELIXRibbonButton), typeof(OBDELIXRibbonSeparator))
 		{
 		}
 
@@ -18,17 +19,6 @@ namespace ObroVik.MSO
 		public override string XmlType
 		{
 			get { return "qat"; }
-		}
-
-		protected override Type[] GetAllowedTypes(string collectionName)
-		{
-			switch (collectionName)
-			{
-				case "Controls":
-					return new Type[] { typeof(OBDELIXRibbonButton), typeof(OBDELIXRibbonSeparator) };
-				default:
-					return null;
-			}
 		}
 	}
 }

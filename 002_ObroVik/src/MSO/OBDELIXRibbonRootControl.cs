@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 
 namespace ObroVik.MSO
@@ -10,9 +11,9 @@ namespace ObroVik.MSO
 	[DefaultProperty("Controls")]
 	public abstract class OBDELIXRibbonRootControl : OBDELIXRibbonCustomControl
 	{
-		protected OBDELIXRibbonRootControl()
+		protected OBDELIXRibbonRootControl(params Type[] controlTypes)
+			: base(controlTypes)
 		{
-			this.Controls = this.NewCollection();
 		}
 
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]

@@ -9,8 +9,8 @@ namespace ObroVik.MSO
 	public class OBDELIXRibbonSplitButton : OBDELIXRibbonCustomControl
 	{
 		public OBDELIXRibbonSplitButton()
+			: base(typeof(OBDELIXRibbonButton), typeof(OBDELIXRibbonMenu))
 		{
-			this.Controls = this.NewCollection();
 			this.Controls.Restricted = 2;
 		}
 
@@ -22,17 +22,6 @@ namespace ObroVik.MSO
 		public override string XmlType
 		{
 			get { return "splitButton"; }
-		}
-
-		protected override Type[] GetAllowedTypes(string collectionName)
-		{
-			switch (collectionName)
-			{
-				case "Controls":
-					return new Type[] { typeof(OBDELIXRibbonButton), typeof(OBDELIXRibbonMenu) };
-				default:
-					return null;
-			}
 		}
 
 		[SupportedInVisualDesigner]

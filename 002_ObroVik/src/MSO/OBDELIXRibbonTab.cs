@@ -7,6 +7,7 @@ namespace ObroVik.MSO
 	public class OBDELIXRibbonTab : OBDELIXRibbonRootControl
 	{
 		public OBDELIXRibbonTab()
+			: base(typeof(OBDELIXRibbonGroup))
 		{
 		}
 
@@ -18,17 +19,6 @@ namespace ObroVik.MSO
 		public override string XmlType
 		{
 			get { return "tab"; }
-		}
-
-		protected override Type[] GetAllowedTypes(string collectionName)
-		{
-			switch (collectionName)
-			{
-				case "Controls":
-					return new Type[] { typeof(OBDELIXRibbonGroup) };
-				default:
-					return null;
-			}
 		}
 	}
 }

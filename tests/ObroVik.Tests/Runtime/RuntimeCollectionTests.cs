@@ -84,7 +84,7 @@ namespace ObroVik.Tests.Runtime
             Assert.True(group.IsControlAllowed(button, "Controls"));
             Assert.Equal(2, split.ControlsRestricted);
             Assert.Null(button.Controls);
-            Assert.Equal(2, split.Controls.Copy().Restricted);
+            Assert.Equal(2, ((OBDELIXRibbonControlCollection)split.Controls.Copy()).Restricted);
         }
 
         [Fact]
