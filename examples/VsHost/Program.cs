@@ -9,8 +9,11 @@
 //   VsHost.exe about                              the About-box details (IVsInstalledProduct)
 //   VsHost.exe register | unregister              regasm /codebase of the package assembly
 //   VsHost.exe hive                               what Visual Studio 8.0 ... 14.0 find of the package in their registry
+//   VsHost.exe designer <module> [verbs|verb "<verb>"|edit <component> <property>]   a module in its designer (Designers.cs)
 //   VsHost.exe newproject <file.vsz> <name> [<folder>]           run a new-project wizard (see Wizards.cs)
 //   VsHost.exe newitem <file.vsz> <item name> <project file>     run an add-new-item wizard (see Wizards.cs)
+//   VsHost.exe addin addin|rtd|smarttag [<parent folder>]       make a built add-in project (see Addins.cs)
+//   VsHost.exe publish clickonce|msi|show <project folder> ...    Create Web Setup, then publish (see Publish.cs)
 //
 // Without a project folder VsHost makes one: <temp>/VsHost/MyAddin1 (MyAddin1.csproj referencing
 // ObroVik.MSO.2005, bin/Debug/MyAddin1.dll, Loader folder).
@@ -56,10 +59,16 @@ namespace VsHost
                     case "register":
                     case "unregister":
                         return Register(args[0] == "register");
+                    case "designer":
+                        return Designer(args);
                     case "newproject":
                         return NewProject(args[1], args[2], args.Length > 3 ? args[3] : null);
                     case "newitem":
                         return NewItem(args[1], args[2], args[3]);
+                    case "addin":
+                        return MakeAddin(args[1], args.Length > 2 ? args[2] : null);
+                    case "publish":
+                        return Publish(args);
                     case "hive":
                         PrintRegistration(typeof(OBDELIXPackage).GUID);
                         return 0;
