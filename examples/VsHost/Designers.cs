@@ -46,6 +46,9 @@ namespace VsHost
             }
             string action = args.Length > 2 ? args[2] : "verbs";
 
+            // Like Visual Studio, the host reports an exception of a window's message handling and goes on
+            // (013's ContextMenuView, shown in the bottom pane, fails in OnSizeChanged before it has items).
+            Application.ThreadException += (s, e) => Console.WriteLine("ui error: " + e.Exception.GetType().Name + ": " + e.Exception.Message);
             var host = new DesignerHostWindow(moduleType);
             WatchWindows(host.Form);
             int result = 0;

@@ -2192,6 +2192,7 @@ namespace ObroVik.Design
 			}
 			MenuItem menuItem = sender as MenuItem;
 			menuItem.Checked = true;
+			if (commandbarDesigner != null)
 			switch (menuItem.Index)
 			{
 				case 0:

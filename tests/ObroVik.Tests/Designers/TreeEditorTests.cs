@@ -132,5 +132,63 @@ namespace ObroVik.Tests.Designers
                 Assert.Equal(b2.Site.Name + "," + b1.Site.Name, Names(popup.Controls));
             }
         }
+    
+        // The other four tree editors: each shows its component with two levels of children,
+        // adds a child of the chosen kind under the selected root, and OK keeps it.
+        [Theory]
+        [InlineData("MainMenu")]
+        [InlineData("ContextMenu")]
+        [InlineData("RibbonTab")]
+        [InlineData("ExcelCategory")]
+        public void TreeEditor_ShowsTwoLevels_AddsUnderTheRoot_AndOkKeepsIt(string kind)
+        {
+            using (var host = new EditorHost())
+            {
+                object root;
+                System.Collections.IList top;
+                string property = "Controls";
+                Type add;
+                switch (kind)
+                {
+                    case "MainMenu":
+                    case "ContextMenu":
+                        var bar = kind == "MainMenu" ? (OBDELIXCommandBar)host.Add<OBDELIXMainMenu>() : host.Add<OBDELIXContextMenu>();
+                        var popup = host.Add<OBDELIXCommandBarPopup>();
+                        bar.Controls.Add(popup);
+                        popup.Controls.Add(host.Add<OBDELIXCommandBarButton>());
+                        root = bar; top = bar.Controls; add = typeof(OBDELIXCommandBarButton);
+                        break;
+                    case "RibbonTab":
+                        var tab = host.Add<OBDELIXRibbonTab>();
+                        var group = host.Add<OBDELIXRibbonGroup>();
+                        tab.Controls.Add(group);
+                        group.Controls.Add(host.Add<OBDELIXRibbonButton>());
+                        root = tab; top = tab.Controls; add = typeof(OBDELIXRibbonGroup);
+                        break;
+                    default:
+                        var category = host.Add<OBDELIXExcelFunctionCategory>();
+                        var function = host.Add<OBDELIXExcelFunctionDescriptor>();
+                        category.FunctionDescriptors.Add(function);
+                        function.ParameterDescriptors.Add(host.Add<OBDELIXExcelParameterDescriptor>());
+                        root = category; top = category.FunctionDescriptors; property = "FunctionDescriptors"; add = typeof(OBDELIXExcelFunctionDescriptor);
+                        break;
+                }
+
+                host.Edit(root, property, control =>
+                {
+                    var form = (Form)control;
+                    var tree = EditorHost.Field<TreeView>(form, "listBox");
+                    Assert.Same(root, Value(tree.Nodes[0]));
+                    Assert.Single(tree.Nodes[0].Nodes[0].Nodes);
+                    tree.SelectedNode = tree.Nodes[0];
+                    EditorHost.Call(form, "CreateAndAddInstance", add);
+                    Assert.Equal(2, tree.Nodes[0].Nodes.Count);
+                    form.DialogResult = DialogResult.OK;
+                });
+
+                Assert.Equal(2, top.Count);
+                Assert.IsType(add, top[1]);
+            }
+        }
     }
 }
