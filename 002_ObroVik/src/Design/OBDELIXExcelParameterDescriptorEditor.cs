@@ -1,95 +1,28 @@
 namespace ObroVik.Design
 {
 	using System.Collections;
-	using System.ComponentModel;
 	using System.ComponentModel.Design;
-	using System.Drawing.Design;
 	using System.Windows.Forms;
-	using System.Windows.Forms.Design;
 	using ObroVik.MSO;
 
 	/// <summary>
-	/// Drop-down editor of ParameterName on an Excel parameter descriptor: it lists the
-	/// parameters the XLL module's root designer finds in the project's code (ScanFunctions /
-	/// ScanParameters). NewValue holds the name picked in the last edit; the designer checks it when
-	/// the property changes and then clears it.
+	/// Drop-down editor of ParameterName on an Excel parameter descriptor: the parameters of its
+	/// function that the XLL module's root designer finds in the project's code.
 	/// </summary>
 	[System.Runtime.InteropServices.ComVisible(false)]
-	public class OBDELIXExcelParameterDescriptorEditor : UITypeEditor
+	public class OBDELIXExcelParameterDescriptorEditor : OBDELIXExcelDescriptorNameEditor
 	{
-		private IWindowsFormsEditorService edSvc = null;
-		private ListBox listBox;
-		private string newValue = string.Empty;
-
-		public OBDELIXExcelParameterDescriptorEditor()
-		{
-			this.listBox = new ListBox();
-			this.listBox.MouseUp += new MouseEventHandler(this.listBox_MouseUp);
-			this.listBox.BorderStyle = BorderStyle.None;
-			this.listBox.Sorted = true;
-		}
-
-		public string NewValue
-		{
-			get { return this.newValue; }
-			set { this.newValue = value; }
-		}
-
-		public override object EditValue(ITypeDescriptorContext context, System.IServiceProvider provider, object value)
-		{
-			this.newValue = string.Empty;
-			try
-			{
-				this.edSvc = provider.GetService(typeof(IWindowsFormsEditorService)) as IWindowsFormsEditorService;
-				IDesignerHost host = provider.GetService(typeof(IDesignerHost)) as IDesignerHost;
-				if (this.edSvc != null && host != null)
-				{
-					ArrayList names = this.Scan(host.GetDesigner(host.RootComponent), context.Instance);
-					if (names != null)
-					{
-						this.listBox.Items.Clear();
-						foreach (object name in names)
-							this.listBox.Items.Add(name);
-						this.edSvc.DropDownControl(this.listBox);
-						if (this.listBox.SelectedIndex > -1 && (string)value != (string)this.listBox.Items[this.listBox.SelectedIndex])
-						{
-							this.newValue = (string)this.listBox.Items[this.listBox.SelectedIndex];
-							value = this.newValue;
-						}
-					}
-				}
-			}
-			catch (System.Exception ex)
-			{
-				MessageBox.Show(ex.Message, ex.Source, MessageBoxButtons.OK, MessageBoxIcon.Error);
-			}
-			return value;
-		}
-
-		/// <summary>The parameters of the function whose descriptor holds this parameter.</summary>
-		private ArrayList Scan(IDesigner designer, object instance)
+		protected override ArrayList Scan(IDesigner designer, object instance, ListBox listBox)
 		{
 			OBDELIXExcelParameterDescriptor parameter = instance as OBDELIXExcelParameterDescriptor;
 			if (parameter == null || parameter.Collection == null || parameter.Collection.Owner == null)
 				return null;
 			string functionName = parameter.Collection.Owner.FunctionName;
 			if (designer is XLLModuleDesigner)
-				return (designer as XLLModuleDesigner).ScanParameters(this.listBox, functionName);
+				return (designer as XLLModuleDesigner).ScanParameters(listBox, functionName);
 			if (designer is XLLContainerDesigner)
-				return (designer as XLLContainerDesigner).ScanParameters(this.listBox, functionName);
+				return (designer as XLLContainerDesigner).ScanParameters(listBox, functionName);
 			return null;
-		}
-
-		private void listBox_MouseUp(object sender, MouseEventArgs e)
-		{
-			this.edSvc.CloseDropDown();
-		}
-
-		public override UITypeEditorEditStyle GetEditStyle(ITypeDescriptorContext context)
-		{
-			if (context != null && context.Instance != null)
-				return UITypeEditorEditStyle.DropDown;
-			return base.GetEditStyle(context);
 		}
 	}
 }
