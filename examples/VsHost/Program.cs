@@ -13,6 +13,7 @@
 //   VsHost.exe newproject <file.vsz> <name> [<folder>]           run a new-project wizard (see Wizards.cs)
 //   VsHost.exe newitem <file.vsz> <item name> <project file>     run an add-new-item wizard (see Wizards.cs)
 //   VsHost.exe addin addin|rtd|smarttag [<parent folder>]       make a built add-in project (see Addins.cs)
+//   VsHost.exe publish clickonce|msi|show <project folder> ...    Create Web Setup, then publish (see Publish.cs)
 //
 // Without a project folder VsHost makes one: <temp>/VsHost/MyAddin1 (MyAddin1.csproj referencing
 // ObroVik.MSO.2005, bin/Debug/MyAddin1.dll, Loader folder).
@@ -66,6 +67,8 @@ namespace VsHost
                         return NewItem(args[1], args[2], args[3]);
                     case "addin":
                         return MakeAddin(args[1], args.Length > 2 ? args[2] : null);
+                    case "publish":
+                        return Publish(args);
                     case "hive":
                         PrintRegistration(typeof(OBDELIXPackage).GUID);
                         return 0;
@@ -245,29 +248,7 @@ namespace VsHost
             var folder = Path.Combine(Path.GetTempPath(), "VsHost", "MyAddin1");
             Directory.CreateDirectory(Path.Combine(folder, "Loader"));
             Directory.CreateDirectory(Path.Combine(folder, "bin", "Debug"));
-            File.WriteAllText(Path.Combine(folder, "MyAddin1.csproj"),
-@"<?xml version=""1.0"" encoding=""utf-8""?>
-<Project ToolsVersion=""15.0"" xmlns=""http://schemas.microsoft.com/developer/msbuild/2003"">
-  <PropertyGroup>
-    <OutputType>Library</OutputType>
-    <RootNamespace>MyAddin1</RootNamespace>
-    <AssemblyName>MyAddin1</AssemblyName>
-    <TargetFrameworkVersion>v4.8</TargetFrameworkVersion>
-    <OutputPath>bin\Debug\</OutputPath>
-  </PropertyGroup>
-  <ItemGroup>
-    <Reference Include=""ObroVik.MSO.2005"" />
-    <Reference Include=""System"" />
-    <Reference Include=""System.Windows.Forms"" />
-  </ItemGroup>
-  <ItemGroup>
-    <Compile Include=""AddinModule.cs"" />
-  </ItemGroup>
-  <ItemGroup>
-    <Folder Include=""Loader\"" />
-  </ItemGroup>
-</Project>
-");
+            WriteProjectFile(folder, "MyAddin1", "ObroVik.MSO.2005;System.Windows.Forms");
             File.WriteAllText(Path.Combine(folder, "AddinModule.cs"),
 @"namespace MyAddin1
 {
