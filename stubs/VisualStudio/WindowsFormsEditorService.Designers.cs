@@ -48,7 +48,8 @@ namespace VisualStudio.Stubs
                 form.ClientSize = new Size(Math.Max(control.Width, 120), Math.Max(control.Height, 20));
                 control.Dock = DockStyle.Fill;
                 form.Controls.Add(control);
-                form.Shown += (s, e) => Shown?.Invoke(control);
+                // The caller acts once the drop-down's modal loop runs.
+                form.Shown += (s, e) => form.BeginInvoke((Action)(() => Shown?.Invoke(control)));
                 form.Deactivate += (s, e) => CloseDropDown();
                 dropDownForm = form;
                 try
@@ -65,7 +66,7 @@ namespace VisualStudio.Stubs
 
         public void CloseDropDown()
         {
-            if (dropDownForm != null && dropDownForm.Visible)
+            if (dropDownForm != null)
                 dropDownForm.DialogResult = DialogResult.OK;
         }
     }
