@@ -18,6 +18,7 @@ namespace ObroVik.Tests.Editors
         readonly DesignSurface surface;
         readonly Form form = new Form();
         readonly Timer dismiss = new Timer { Interval = 100 };
+        bool aboutAnswered;
         public readonly System.Collections.Generic.List<string> Messages = new System.Collections.Generic.List<string>();
 
         // The module designers' project scans look up a class's base by its bare full name
@@ -53,6 +54,11 @@ namespace ObroVik.Tests.Editors
                     Messages.Add(Convert.ToString(box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)?.GetValue(box)));
                     box.DialogResult = DialogResult.OK;
                 }
+                foreach (var about in Application.OpenForms.OfType<ObroVik.Design.About>().Where(f => f.Visible).ToList())
+                {
+                    aboutAnswered = true;
+                    about.DialogResult = DialogResult.OK;
+                }
             };
             dismiss.Start();
             surface.BeginLoad(module);
@@ -82,8 +88,16 @@ namespace ObroVik.Tests.Editors
             control.FindForm().DialogResult = DialogResult.OK;
         }
 
+        // The root designer's trial notice (the About box) comes 2 s after it opens; it is answered
+        // before the host goes, so that it does not show up in a later test.
         public void Dispose()
         {
+            var end = DateTime.Now.AddSeconds(4);
+            while (DateTime.Now < end && !aboutAnswered)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
             dismiss.Dispose();
             surface.Dispose();
             form.Dispose();
