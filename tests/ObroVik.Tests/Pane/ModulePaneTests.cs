@@ -27,8 +27,8 @@ namespace ObroVik.Tests.Pane
             return null;
         }
 
-        // Selecting a command bar fills the pane with its view and its button; deleting the
-        // button from the module takes it out of the view.
+        // Selecting a command bar fills the pane with its view and its button; a popup added to
+        // the bar's collection comes into the view, deleting the button takes it out.
         [Fact]
         public void PaneFollowsTheSelectedCommandBar()
         {
@@ -45,16 +45,21 @@ namespace ObroVik.Tests.Pane
             services.AddService(typeof(INameCreationService), new NameCreationService());
             var surface = new DesignSurface(services);
             services.AddService(typeof(IMenuCommandService), new MenuCommandService(surface));
-            // The designer's trial notice is answered as a user would.
+            // The designer's trial notice (a message box, or the About box with the trial status) is closed as a user would.
+            int notices = 0;
             var dismiss = new Timer { Interval = 100 };
             dismiss.Tick += (s, e) =>
             {
-                foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" && f.Visible).ToList())
+                foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
+                {
+                    notices++;
                     box.DialogResult = DialogResult.OK;
+                }
             };
             dismiss.Start();
             try
             {
+                bool noticeDue = !ObroVik.Design.TrialPopup.IsTrialPopupShown;
                 surface.BeginLoad(typeof(OBDELIXAddinModule));
                 var host = (IDesignerHost)surface.GetService(typeof(IDesignerHost));
                 // Visual Studio reads the verbs for its menus before it shows the view.
@@ -75,9 +80,22 @@ namespace ObroVik.Tests.Pane
                 Assert.NotNull(barView.GetControlByID(button.GetHashCode()));
                 Assert.Equal(button.GetHashCode(), pane.GetChildId(bar.GetHashCode(), null, 0));
 
+                // Added as the tree editor adds: a new component, then the collection property set.
+                var popup = (OBDELIXCommandBarPopup)host.CreateComponent(typeof(OBDELIXCommandBarPopup));
+                bar.Controls.Add(popup);
+                TypeDescriptor.GetProperties(bar)["Controls"].SetValue(bar, bar.Controls.Copy());
+                Application.DoEvents();
+                Assert.NotNull(barView.GetControlByID(popup.GetHashCode()));
+                Assert.Equal(popup.GetHashCode(), pane.GetChildId(bar.GetHashCode(), null, 1));
+
                 host.DestroyComponent(button);
                 Application.DoEvents();
                 Assert.Null(barView.GetControlByID(button.GetHashCode()));
+
+                // The notice comes 2 s after the designer opens (once a process): it is not left for a later test.
+                var until = DateTime.Now.AddSeconds(5);
+                while (noticeDue && notices == 0 && DateTime.Now < until)
+                    Application.DoEvents();
             }
             finally
             {
