@@ -91,12 +91,12 @@ namespace VsHost
             return result;
         }
 
-        // A class of the add-in runtime (ObroVik.MSO, ObroVik.RTD, ObroVik.SmartTag) by its name.
+        // A class of the add-in runtime (ObroVik.MSO, ObroVik.RTD, ObroVik.SmartTag, ObroVik.Deployment) by its name.
         private static Type RuntimeType(string name)
         {
             var assemblies = new[] { typeof(ObroVik.Projects.Common.Utilities).Assembly, typeof(ObroVik.Design.IHelpPanel).Assembly };
             foreach (var assembly in assemblies)
-                foreach (var ns in new[] { "ObroVik.MSO.", "ObroVik.RTD.", "ObroVik.SmartTag.", "" })
+                foreach (var ns in new[] { "ObroVik.MSO.", "ObroVik.RTD.", "ObroVik.SmartTag.", "ObroVik.Deployment.", "" })
                 {
                     var type = assembly.GetType(ns + name, false);
                     if (type != null)
