@@ -14,6 +14,7 @@
 //   VsHost.exe newitem <file.vsz> <item name> <project file>     run an add-new-item wizard (see Wizards.cs)
 //   VsHost.exe addin addin|rtd|smarttag [<parent folder>]       make a built add-in project (see Addins.cs)
 //   VsHost.exe publish clickonce|msi|show <project folder> ...    Create Web Setup, then publish (see Publish.cs)
+//   VsHost.exe xforms [<class to pick>]                         011's X-Forms class editor on a stand-in project (XForms.cs)
 //
 // Without a project folder VsHost makes one: <temp>/VsHost/MyAddin1 (MyAddin1.csproj referencing
 // ObroVik.MSO.2005, bin/Debug/MyAddin1.dll, Loader folder).
@@ -69,6 +70,8 @@ namespace VsHost
                         return MakeAddin(args[1], args.Length > 2 ? args[2] : null);
                     case "publish":
                         return Publish(args);
+                    case "xforms":
+                        return XForms(args);
                     case "hive":
                         PrintRegistration(typeof(OBDELIXPackage).GUID);
                         return 0;
