@@ -49,6 +49,10 @@ namespace VsHost
             // Like Visual Studio, the host reports an exception of a window's message handling and goes on
             // (013's ContextMenuView, shown in the bottom pane, fails in OnSizeChanged before it has items).
             Application.ThreadException += (s, e) => Console.WriteLine("ui error: " + e.Exception.GetType().Name + ": " + e.Exception.Message);
+            // The designers' project scans look a class's base up by its bare name (Type.GetType("ObroVik.MSO.X"));
+            // the host resolves such a name among the loaded assemblies, where the runtime is.
+            AppDomain.CurrentDomain.TypeResolve += (s, e) =>
+                AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => !a.IsDynamic && a.GetType(e.Name, false, true) != null);
             var host = new DesignerHostWindow(moduleType);
             WatchWindows(host.Form);
             int result = 0;
