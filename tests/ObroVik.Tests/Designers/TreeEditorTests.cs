@@ -24,9 +24,6 @@ namespace ObroVik.Tests.Designers
             return (bar, b1, popup, b2);
         }
 
-        static string Names(System.Collections.IEnumerable controls) =>
-            string.Join(",", controls.Cast<System.ComponentModel.IComponent>().Select(c => c.Site?.Name ?? "(destroyed)"));
-
         // Adds a button to the bar, moves it up, down, into the popup (right) and out again (left),
         // removes the first button, then closes the dialog with OK or Cancel.
         static void EditBar(EditorHost host, OBDELIXCommandBar bar, DialogResult close)
@@ -39,16 +36,16 @@ namespace ObroVik.Tests.Designers
                 tree.SelectedNode = root;
                 EditorHost.Call(form, "CreateAndAddInstance", typeof(OBDELIXCommandBarButton));
                 tree.SelectedNode = root.Nodes[2];
-                var added = Value(tree.SelectedNode);
+                var added = EditorHost.Value(tree.SelectedNode);
                 EditorHost.Call(form, "UpButtonClick", form, EventArgs.Empty);
                 Assert.Equal(1, tree.SelectedNode.Index);
                 EditorHost.Call(form, "DownButtonClick", form, EventArgs.Empty);
-                Assert.Same(added, Value(root.Nodes[2]));
+                Assert.Same(added, EditorHost.Value(root.Nodes[2]));
                 tree.SelectedNode = root.Nodes[2];
                 EditorHost.Call(form, "RightButtonClick", form, EventArgs.Empty);
-                Assert.Same(added, Value(root.Nodes[1].Nodes[1]));
+                Assert.Same(added, EditorHost.Value(root.Nodes[1].Nodes[1]));
                 EditorHost.Call(form, "LeftButtonClick", form, EventArgs.Empty);
-                Assert.Same(added, Value(root.Nodes[2]));
+                Assert.Same(added, EditorHost.Value(root.Nodes[2]));
                 tree.SelectedNode = root.Nodes[0];
                 EditorHost.Call(form, "RemoveButtonClick", form, EventArgs.Empty);
                 Assert.Equal(2, root.Nodes.Count);
@@ -57,8 +54,6 @@ namespace ObroVik.Tests.Designers
         }
 
         // The component a node of the tree shows (its Tag is the form's ListItem).
-        static object Value(TreeNode node) => node.Tag.GetType().GetProperty("Value").GetValue(node.Tag);
-
         [Fact]
         public void CommandBarTreeEditor_AddMoveRemove_OkKeepsTheChanges()
         {
@@ -68,8 +63,8 @@ namespace ObroVik.Tests.Designers
 
                 EditBar(host, bar, DialogResult.OK);
 
-                Assert.Equal(popup.Site.Name + ",obdelixCommandBarButton3", Names(bar.Controls));
-                Assert.Equal(b2.Site.Name, Names(popup.Controls));
+                Assert.Equal(popup.Site.Name + ",obdelixCommandBarButton3", EditorHost.Names(bar.Controls));
+                Assert.Equal(b2.Site.Name, EditorHost.Names(popup.Controls));
                 Assert.Null(b1.Site);
             }
         }
@@ -84,8 +79,8 @@ namespace ObroVik.Tests.Designers
 
                 EditBar(host, bar, DialogResult.Cancel);
 
-                Assert.Equal(b1.Site.Name + "," + popup.Site.Name, Names(bar.Controls));
-                Assert.Equal(b2.Site.Name, Names(popup.Controls));
+                Assert.Equal(b1.Site.Name + "," + popup.Site.Name, EditorHost.Names(bar.Controls));
+                Assert.Equal(b2.Site.Name, EditorHost.Names(popup.Controls));
                 Assert.Equal(before, host.Host.Container.Components.Count);
             }
         }
@@ -129,7 +124,7 @@ namespace ObroVik.Tests.Designers
                 });
 
                 Assert.Equal(new object[] { popup, advanced }, bar.Controls.Cast<object>().ToArray());
-                Assert.Equal(b2.Site.Name + "," + b1.Site.Name, Names(popup.Controls));
+                Assert.Equal(b2.Site.Name + "," + b1.Site.Name, EditorHost.Names(popup.Controls));
             }
         }
     
@@ -178,7 +173,7 @@ namespace ObroVik.Tests.Designers
                 {
                     var form = (Form)control;
                     var tree = EditorHost.Field<TreeView>(form, "listBox");
-                    Assert.Same(root, Value(tree.Nodes[0]));
+                    Assert.Same(root, EditorHost.Value(tree.Nodes[0]));
                     Assert.Single(tree.Nodes[0].Nodes[0].Nodes);
                     tree.SelectedNode = tree.Nodes[0];
                     EditorHost.Call(form, "CreateAndAddInstance", add);

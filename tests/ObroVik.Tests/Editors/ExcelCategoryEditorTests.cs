@@ -17,11 +17,6 @@ namespace ObroVik.Tests.Editors
     [Collection("Bstg")]
     public class ExcelCategoryEditorTests
     {
-        static string Names(System.Collections.IEnumerable items) =>
-            string.Join(",", items.Cast<IComponent>().Select(c => c.Site?.Name ?? "(destroyed)"));
-
-        static object Value(TreeNode node) => node.Tag.GetType().GetProperty("Value").GetValue(node.Tag);
-
         static string[] EditCategory(DialogResult close)
         {
             using (var host = new EditorHost())
@@ -43,7 +38,7 @@ namespace ObroVik.Tests.Editors
                     tree.SelectedNode = root.Nodes[0];
                     EditorHost.Call(form, "CreateAndAddInstance", typeof(OBDELIXExcelParameterDescriptor));
                     var addedNode = root.Nodes[0].Nodes[1];
-                    Assert.IsType<OBDELIXExcelParameterDescriptor>(Value(addedNode));
+                    Assert.IsType<OBDELIXExcelParameterDescriptor>(EditorHost.Value(addedNode));
                     tree.SelectedNode = addedNode;
                     // Up and down put a clone of the node in place and select it.
                     EditorHost.Call(form, "UpButtonClick", form, EventArgs.Empty);
@@ -56,17 +51,17 @@ namespace ObroVik.Tests.Editors
                     Assert.False(form.MoveNode(root.Nodes[1], root.Nodes[0].Nodes[0]));
                     Assert.False(form.MoveNode(root, root.Nodes[1]));
                     Assert.True(form.MoveNode(addedNode, root.Nodes[1]));
-                    Assert.Same(f2, Value(addedNode.Parent));
+                    Assert.Same(f2, EditorHost.Value(addedNode.Parent));
 
                     tree.SelectedNode = root.Nodes[0].Nodes[0];
-                    Assert.Same(p1, Value(tree.SelectedNode));
+                    Assert.Same(p1, EditorHost.Value(tree.SelectedNode));
                     EditorHost.Call(form, "RemoveButtonClick", form, EventArgs.Empty);
                     Assert.Empty(root.Nodes[0].Nodes.Cast<TreeNode>());
                     form.DialogResult = close;
                 });
                 if (close == DialogResult.Cancel)
                     Assert.Equal(components, host.Host.Container.Components.Count);
-                return new[] { Names(category.FunctionDescriptors), Names(f1.ParameterDescriptors), Names(f2.ParameterDescriptors), p1.Site == null ? "p1 destroyed" : "p1 kept" };
+                return new[] { EditorHost.Names(category.FunctionDescriptors), EditorHost.Names(f1.ParameterDescriptors), EditorHost.Names(f2.ParameterDescriptors), p1.Site == null ? "p1 destroyed" : "p1 kept" };
             }
         }
 

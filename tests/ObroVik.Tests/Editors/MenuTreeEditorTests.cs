@@ -13,11 +13,6 @@ namespace ObroVik.Tests.Editors
     [Collection("Bstg")]
     public class MenuTreeEditorTests
     {
-        static string Names(System.Collections.IEnumerable controls) =>
-            string.Join(",", controls.Cast<IComponent>().Select(c => c.Site?.Name ?? "(destroyed)"));
-
-        static object Value(TreeNode node) => node.Tag.GetType().GetProperty("Value").GetValue(node.Tag);
-
         // Adds a button, moves it up, down, right (into the popup) and left, removes the first
         // button, closes with OK or Cancel; returns the menu's and the popup's controls after.
         static string[] EditMenu<TMenu>(DialogResult close) where TMenu : OBDELIXCommandBar
@@ -41,16 +36,16 @@ namespace ObroVik.Tests.Editors
                     tree.SelectedNode = root;
                     EditorHost.Call(form, "CreateAndAddInstance", typeof(OBDELIXCommandBarButton));
                     tree.SelectedNode = root.Nodes[2];
-                    var added = Value(tree.SelectedNode);
+                    var added = EditorHost.Value(tree.SelectedNode);
                     EditorHost.Call(form, "UpButtonClick", form, EventArgs.Empty);
-                    Assert.Same(added, Value(root.Nodes[1]));
+                    Assert.Same(added, EditorHost.Value(root.Nodes[1]));
                     EditorHost.Call(form, "DownButtonClick", form, EventArgs.Empty);
-                    Assert.Same(added, Value(root.Nodes[2]));
+                    Assert.Same(added, EditorHost.Value(root.Nodes[2]));
                     tree.SelectedNode = root.Nodes[2];
                     EditorHost.Call(form, "RightButtonClick", form, EventArgs.Empty);
-                    Assert.Same(added, Value(root.Nodes[1].Nodes[1]));
+                    Assert.Same(added, EditorHost.Value(root.Nodes[1].Nodes[1]));
                     EditorHost.Call(form, "LeftButtonClick", form, EventArgs.Empty);
-                    Assert.Same(added, Value(root.Nodes[2]));
+                    Assert.Same(added, EditorHost.Value(root.Nodes[2]));
                     tree.SelectedNode = root.Nodes[0];
                     EditorHost.Call(form, "RemoveButtonClick", form, EventArgs.Empty);
                     Assert.Equal(2, root.Nodes.Count);
@@ -63,7 +58,7 @@ namespace ObroVik.Tests.Editors
                 });
                 if (close == DialogResult.Cancel)
                     Assert.Equal(components, host.Host.Container.Components.Count);
-                return new[] { Names(menu.Controls), Names(popup.Controls), b1.Site == null ? "b1 destroyed" : "b1 kept" };
+                return new[] { EditorHost.Names(menu.Controls), EditorHost.Names(popup.Controls), b1.Site == null ? "b1 destroyed" : "b1 kept" };
             }
         }
 

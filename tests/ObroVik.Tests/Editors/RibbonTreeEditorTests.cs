@@ -16,11 +16,6 @@ namespace ObroVik.Tests.Editors
     [Collection("Bstg")]
     public class RibbonTreeEditorTests
     {
-        static string Names(System.Collections.IEnumerable controls) =>
-            string.Join(",", controls.Cast<IComponent>().Select(c => c.Site?.Name ?? "(destroyed)"));
-
-        static object Value(TreeNode node) => node.Tag.GetType().GetProperty("Value").GetValue(node.Tag);
-
         static string[] EditTab(DialogResult close)
         {
             using (var host = new EditorHost())
@@ -42,7 +37,7 @@ namespace ObroVik.Tests.Editors
                     tree.SelectedNode = groupNode;
                     EditorHost.Call(form, "CreateAndAddInstance", typeof(OBDELIXRibbonButton));
                     var addedNode = groupNode.Nodes[2];
-                    var added = Value(addedNode);
+                    var added = EditorHost.Value(addedNode);
                     Assert.IsType<OBDELIXRibbonButton>(added);
 
                     // Up puts a clone of the node in place and selects it.
@@ -63,20 +58,20 @@ namespace ObroVik.Tests.Editors
                     EditorHost.Call(form, "UpButtonClick", form, EventArgs.Empty);
                     addedNode = tree.SelectedNode;
                     EditorHost.Call(form, "RightButtonClick", form, EventArgs.Empty);
-                    Assert.Same(box, Value(addedNode.Parent));
+                    Assert.Same(box, EditorHost.Value(addedNode.Parent));
                     EditorHost.Call(form, "LeftButtonClick", form, EventArgs.Empty);
                     Assert.Same(groupNode, addedNode.Parent);
                     Assert.Equal(1, addedNode.Index);
 
                     tree.SelectedNode = groupNode.Nodes[2];
-                    Assert.Same(b1, Value(tree.SelectedNode));
+                    Assert.Same(b1, EditorHost.Value(tree.SelectedNode));
                     EditorHost.Call(form, "RemoveButtonClick", form, EventArgs.Empty);
                     Assert.Equal(2, groupNode.Nodes.Count);
                     form.DialogResult = close;
                 });
                 if (close == DialogResult.Cancel)
                     Assert.Equal(components, host.Host.Container.Components.Count);
-                return new[] { Names(group.Controls), Names(box.Controls), b1.Site == null ? "b1 destroyed" : "b1 kept" };
+                return new[] { EditorHost.Names(group.Controls), EditorHost.Names(box.Controls), b1.Site == null ? "b1 destroyed" : "b1 kept" };
             }
         }
 
