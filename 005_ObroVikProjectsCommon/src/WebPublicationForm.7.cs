@@ -161,7 +161,7 @@ namespace ObroVik.Projects.Common
                 msiProductAuthorText.Text = string.Empty;
                 msiProductLanguages.Text = string.Empty;
                 msiVersionCmb.Items.Clear();
-                resources = new System.Resources.ResourceManager(typeof(ObroVik.Wizard.OBDELIXWizard17));
+                resources = new System.Resources.ResourceManager(typeof(ObroVik.Wizard.OBDELIXWizard));
                 this.project = project;
                 initialVersion = this.ClickOnceVersion;
 

@@ -507,9 +507,9 @@ namespace ObroVik.Wizard {
             autoOpenItem = projectItem;
             itemDesignerTimer.Enabled = true;
           } else
-            projectItem.Open(Constants.vsViewKindDesigner).Activate();
+            projectItem.Open(EnvDTE.Constants.vsViewKindDesigner).Activate();
         } else
-          projectItem.Open(Constants.vsViewKindCode).Activate();
+          projectItem.Open(EnvDTE.Constants.vsViewKindCode).Activate();
         // The save runs after the open request. An exception from the open skips the save, even
         // though the file is already in the project.
         projectItems.ContainingProject.Save(projectItems.ContainingProject.FullName);
@@ -533,9 +533,9 @@ namespace ObroVik.Wizard {
             autoOpenItem = theParentItem;
             itemDesignerTimer.Enabled = true;
           } else
-            theParentItem.Open(Constants.vsViewKindDesigner).Activate();
+            theParentItem.Open(EnvDTE.Constants.vsViewKindDesigner).Activate();
         } else
-          theParentItem.Open(Constants.vsViewKindCode).Activate();
+          theParentItem.Open(EnvDTE.Constants.vsViewKindCode).Activate();
         theParentItem.ContainingProject.Save(theParentItem.ContainingProject.FullName);
         return wizardResult.wizardResultSuccess;
       } catch (Exception ex) {
@@ -550,7 +550,7 @@ namespace ObroVik.Wizard {
     /// </summary>
     private wizardResult AddChromeProjectItem(string fileName, ProjectItems projectItems) {
       try {
-        projectItems.AddFromFile(fileName).Open(Constants.vsViewKindCode).Activate();
+        projectItems.AddFromFile(fileName).Open(EnvDTE.Constants.vsViewKindCode).Activate();
         return wizardResult.wizardResultSuccess;
       } catch (Exception ex) {
         Common.PackageLogger.LogAndMessage(this, ex);

@@ -155,7 +155,7 @@ namespace ObroVik.Wizard
 					catch {}
 				}
 
-				Process startInfo = new Process();
+				System.Diagnostics.Process startInfo = new System.Diagnostics.Process();
 				startInfo.StartInfo.FileName = snPath;
 				// The path is quoted so a project location containing spaces reaches the sn tool
 				// as one argument.

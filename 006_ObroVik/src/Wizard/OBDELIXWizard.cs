@@ -23,7 +23,7 @@ namespace ObroVik.Wizard
 		private EnvDTE.DTE application;
 		private EnvDTE.ProjectItems projectItems;
 		private object[] activeContext;
-		private int owner;
+		private IntPtr owner;
 		private bool wizard_UI;
 		private ResourceManager resources;
 		private object[] Context;
@@ -81,8 +81,8 @@ namespace ObroVik.Wizard
 						return hwnd;
 					}
 				}
-				// DTE exposes HWnd as an int, so it is wrapped into an IntPtr here.
-				return new IntPtr(this.application.MainWindow.HWnd);
+				// DTE exposes HWnd as an IntPtr (EnvDTE 17), the owner window itself.
+				return this.application.MainWindow.HWnd;
 			}
 		}
 
@@ -127,7 +127,7 @@ namespace ObroVik.Wizard
 			return 15;
 		}
 
-		public void Execute(object Application, int hwndOwner,
+		public void Execute(object Application, IntPtr hwndOwner,
 			ref object[] contextParams, ref object[] customParams, ref wizardResult retval)
 		{
 
@@ -497,7 +497,7 @@ namespace ObroVik.Wizard
 		{
 			bool bFound = false;
 
-			References refs = (project.Object as VSProject).References;
+			VSLangProj.References refs = (project.Object as VSLangProj.VSProject).References;
 			int cnt = refs.Count;
 			if (cnt > 0)
 			{
@@ -505,7 +505,7 @@ namespace ObroVik.Wizard
 				{
 					try
 					{
-						Reference reference = refs.Item(i);
+						VSLangProj.Reference reference = refs.Item(i);
 						if (reference != null)
 						{
 							string refName = reference.Name;

@@ -27,7 +27,6 @@ namespace $RootNamespace$
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
-            $SupportedApps$
         }
         #endregion
     }

@@ -15,7 +15,6 @@ Partial Class RTDServerModule
     <System.Diagnostics.DebuggerStepThrough()> _
     Private Sub InitializeComponent()
         components = New System.ComponentModel.Container()
-        $SupportedApps$
     End Sub
 
 End Class
