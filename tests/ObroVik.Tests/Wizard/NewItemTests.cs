@@ -61,6 +61,24 @@ namespace ObroVik.Tests.Wizard
             }
         }
 
+        // The old wizard (OBDELIXWizard, ADXNET.ADXNETWizard) from the .vsz that the package's registration writes.
+        [Fact]
+        public void RegisteredSmartTagModuleVsz_RunsTheOldWizard_AndAddsTheModule()
+        {
+            var dir = Repo.TempDir();
+            WizardHost.RecordInstalledFor2015(dir);
+            Assert.Equal(0, WizardHost.Run(dir, "register").Code);
+            var project = AddinProject(dir, "csproj");
+
+            var (code, output) = WizardHost.Run(dir, "newitem", Path.Combine(WizardHost.Ide, "VC#", "CSharpProjectItems", "ObroVik Items", "SmartTagModuleWiz.vsz"), "SmartTagModule1.cs", project);
+
+            Assert.True(code == 0, output);
+            Assert.Contains("wizard: ObroVik.Wizard.OBDELIXWizard (ADXNET.ADXNETWizard)", output);
+            Assert.Contains("class SmartTagModule1 : ObroVik.SmartTag.OBDELIXSmartTagModule", File.ReadAllText(Path.Combine(dir, "SmartTagModule1.cs")));
+            Assert.Contains("<DependentUpon>SmartTagModule1.cs</DependentUpon>", File.ReadAllText(project));
+            Assert.Contains("reference: ObroVik.SmartTag.2005", output);
+        }
+
         [Fact]
         public void Item_ToAProjectWithoutTheLoader_GetsTheWizardsMessageAndNoFiles()
         {

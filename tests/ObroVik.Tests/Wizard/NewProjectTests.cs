@@ -39,6 +39,26 @@ namespace ObroVik.Tests.Wizard
             Assert.Contains("solution: " + Path.Combine(project, "My Addin.sln"), output);
         }
 
+        // The old wizard (OBDELIXWizard, ADXNET.ADXNETWizard) from the .vsz that the package's registration writes.
+        [Fact]
+        public void RegisteredRtdServerVsz_RunsTheOldWizard_WhoseModuleSetsNoSupportedApps()
+        {
+            var dir = Repo.TempDir();
+            WizardHost.RecordInstalledFor2015(dir);
+            Assert.Equal(0, WizardHost.Run(dir, "register").Code);
+
+            var (code, output) = WizardHost.Run(dir, "newproject", Path.Combine(WizardHost.Ide, "Extensibility Projects", "ADXRTDServer.vsz"), "MyRtd", dir);
+
+            Assert.True(code == 0, output);
+            Assert.Contains("wizard: ObroVik.Wizard.OBDELIXWizard (ADXNET.ADXNETWizard)", output);
+            var project = Path.Combine(dir, "MyRtd");
+            Assert.Contains("reference: ObroVik.RTD.2005", output);
+            Assert.Contains("class RTDServerModule : ObroVik.RTD.ADXRTDServerModule", File.ReadAllText(Path.Combine(project, "RTDServerModule.cs")));
+            Assert.DoesNotContain("SupportedApps", File.ReadAllText(Path.Combine(project, "RTDServerModule.Designer.cs")));
+            Assert.Matches("<assemblyIdentity name=\"MyRtd, PublicKeyToken=[0-9a-f]{16}\" />", File.ReadAllText(Path.Combine(project, "Loader", "adxloader.dll.manifest")));
+            Assert.Contains("solution: " + Path.Combine(project, "MyRtd.sln"), output);
+        }
+
         [Theory]
         [InlineData("ADXWIZ", "AddinModule", "Inherits ObroVik.MSO.OBDELIXAddinModule", "ObroVik.MSO.2005")]
         [InlineData("ADXRTDWIZ", "RTDServerModule", "Inherits ObroVik.RTD.ADXRTDServerModule", "ObroVik.RTD.2005")]
