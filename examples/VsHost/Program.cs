@@ -137,14 +137,15 @@ namespace VsHost
             return 0;
         }
 
-        // regasm's part: the assembly's COM (un)register functions, called with each public type.
+        // regasm's part: the assembly's COM (un)register functions, called with each type regasm registers
+        // (public, not abstract, with a public default constructor, visible to COM).
         private static int Register(bool register)
         {
             InstallVisualStudio();
             var attribute = register ? typeof(ComRegisterFunctionAttribute) : typeof(ComUnregisterFunctionAttribute);
             var assembly = typeof(OBDELIXPackage).Assembly;
             int result = 0;
-            foreach (var type in assembly.GetExportedTypes())
+            foreach (var type in assembly.GetExportedTypes().Where(ObroVik.Projects.Common.Utilities.TypeRequiresRegistration))
                 foreach (var method in type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).Where(m => m.IsDefined(attribute, false)))
                 {
                     try
