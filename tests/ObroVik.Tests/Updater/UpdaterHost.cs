@@ -65,16 +65,12 @@ namespace ObroVik.Tests.Updater
                 p.WaitForExit();
         }
 
-        // Starts the program (its path quoted first in the arguments). The updater runs without
-        // MONO_IOMAP, under which Mono joins URLs with backslashes (PathUtil.CombineUrl); the service
-        // with it (its log folder is named with a backslash).
-        public static Process Start(string fileName, string arguments, bool ioMap = false)
+        // Starts the program (its path quoted first in the arguments) under MONO_IOMAP=all, as the
+        // README runs the programs (the service's log folder is named with a backslash).
+        public static Process Start(string fileName, string arguments)
         {
             var psi = new ProcessStartInfo(fileName, arguments) { UseShellExecute = false, WorkingDirectory = Path.GetDirectoryName(arguments.Split('"')[1]) };
-            if (ioMap)
-                psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-            else
-                psi.EnvironmentVariables.Remove("MONO_IOMAP");
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
             return Process.Start(psi);
         }
 

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ObroVik.Tests.Updater
 {
-    // The update check's choice of version in version_info.xml (Utilities.CheckForUpdates).
+    // The update check's choice of version in version_info.xml (Utilities.CheckForUpdates), and its URLs.
     public class VersionInfoTests
     {
         [Fact]
@@ -32,6 +32,27 @@ namespace ObroVik.Tests.Updater
             }
             finally
             {
+                Environment.CurrentDirectory = current;
+            }
+        }
+
+        // Under MONO_IOMAP=all (as the tests run, .ci/run) the check still joins an http URL with '/'.
+        [Fact]
+        public void An_http_installation_url_is_joined_with_slashes()
+        {
+            var web = Repo.TempDir();
+            var current = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = web;
+            var server = new FileServer(web);
+            try
+            {
+                UpdaterTests.WriteVersionInfo(web, server.Url.TrimEnd('/'), "1.0.0", "1.0.1");
+                Utilities.CTVersionInfo info;
+                Assert.Equal(server.Url + "1033/1.0.1/TestAddin.exe", Utilities.CheckForUpdates(new object(), server.Url, null, web, out info, "1.0.0", "1033"));
+            }
+            finally
+            {
+                server.Dispose();
                 Environment.CurrentDirectory = current;
             }
         }

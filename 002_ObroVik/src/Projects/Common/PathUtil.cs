@@ -50,20 +50,21 @@ namespace ObroVik.Projects.Common
             if (string.IsNullOrEmpty(RelativeUrl))
                 return BaseUrl;
             // A drive path is not UNC, so it takes forward slashes: C:\a plus b\c gives C:/a/b/c.
-            // Only UNC bases keep backslashes.
+            // Only UNC bases keep backslashes. A URL's separators are / and \ on every system, so
+            // they are not taken from Path (whose separators Mono's MONO_IOMAP changes).
             if (!IsUncPath(BaseUrl))
             {
-                BaseUrl = BaseUrl.Replace(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
-                RelativeUrl = RelativeUrl.Replace(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
-                if (!BaseUrl.EndsWith(Convert.ToString(Path.AltDirectorySeparatorChar)))
-                    BaseUrl += Convert.ToString(Path.AltDirectorySeparatorChar);
+                BaseUrl = BaseUrl.Replace('\\', '/');
+                RelativeUrl = RelativeUrl.Replace('\\', '/');
+                if (!BaseUrl.EndsWith("/"))
+                    BaseUrl += "/";
             }
             else
             {
-                BaseUrl = BaseUrl.Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
-                RelativeUrl = RelativeUrl.Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
-                if (!BaseUrl.EndsWith(Convert.ToString(Path.DirectorySeparatorChar)))
-                    BaseUrl += Convert.ToString(Path.DirectorySeparatorChar);
+                BaseUrl = BaseUrl.Replace('/', '\\');
+                RelativeUrl = RelativeUrl.Replace('/', '\\');
+                if (!BaseUrl.EndsWith("\\"))
+                    BaseUrl += "\\";
             }
             // A leading separator on RelativeUrl is kept next to the one ensured on the base.
             return BaseUrl + RelativeUrl;
