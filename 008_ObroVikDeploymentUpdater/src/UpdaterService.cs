@@ -137,7 +137,7 @@ namespace ObroVik.Deployment.Updater {
             DateTime now = DateTime.Now;
             string tmpStr = String.Format("ObroVik ClickTwice Service Log File: {0} {1}\r\n\r\n", now.ToShortDateString(), now.ToShortTimeString());
             tmpStr += String.Format("Service version: {0}\r\n", Resources.Version);
-            tmpStr += String.Format("Command Line: {0}\r\n", Application.ExecutablePath);
+            tmpStr += String.Format("Command Line: {0}\r\n", typeof(UpdaterService).Assembly.Location);
             tmpStr += String.Format("Operating System: {0}\r\n", Environment.OSVersion.VersionString);
             tmpStr += String.Format("------------------------------------------------------------------------\r\n", Environment.OSVersion.VersionString);
 
@@ -328,7 +328,7 @@ namespace ObroVik.Deployment.Updater {
         }
 
         if (this.SilentMode && this.IsAdmin && this.startupArguments.Count > 0) {          
-          StartUpdaterApplication(Application.StartupPath, Resources.ProjectName + ".updater.exe", this.startupArguments[0]);
+          StartUpdaterApplication(Path.GetDirectoryName(typeof(UpdaterService).Assembly.Location), Resources.ProjectName + ".updater.exe", this.startupArguments[0]);
         }
         
         WriteToLog("Success.");

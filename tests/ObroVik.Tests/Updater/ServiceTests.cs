@@ -1,8 +1,10 @@
 using System;
+using System.CodeDom.Compiler;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using Microsoft.CSharp;
 using ObroVik.Deployment.Pipes;
 using ObroVik.Projects.Common;
 using Xunit;
@@ -64,7 +66,7 @@ namespace ObroVik.Tests.Updater
             File.WriteAllText(program, "#!/bin/sh\necho ran > \"" + marker + "\"\n");
             Process.Start("chmod", "+x \"" + program + "\"").WaitForExit();
 
-            UpdaterHost.Start("mono-service", "\"" + exe + "\" -l:" + lockFile + " \"" + work + "\"", true).WaitForExit();
+            UpdaterHost.Start("mono-service", "\"" + exe + "\" -l:" + lockFile + " \"" + work + "\"").WaitForExit();
             try
             {
                 var pipe = new NamedPipeClientStream(".", servicePipe, PipeDirection.InOut, PipeOptions.None);
@@ -99,6 +101,41 @@ namespace ObroVik.Tests.Updater
                 server.ServerStop();
             }
             Assert.True(UpdaterHost.WaitFor(() => UpdaterHost.Log(log).Contains("Service stopped."), 20), UpdaterHost.Log(log));
+        }
+
+        // A silent administrator install: the service starts <ProjectName>.updater.exe from its own folder
+        // (a stand-in here that writes its arguments) with the add-in's folder.
+        [Fact]
+        public void Service_starts_the_updater_beside_its_assembly()
+        {
+            var work = Repo.TempDir();
+            var log = Path.Combine(work, "log");
+            var lockFile = Path.Combine(work, "service.lock");
+            var marker = Path.Combine(work, "updater.txt");
+            var exe = UpdaterHost.Install("008_ObroVikDeploymentUpdater", "ObroVik.Deployment.UpdaterService.exe", new Dictionary<string, string>
+            {
+                ["ProductCode"] = "{" + Guid.NewGuid().ToString().ToUpper() + "}",
+                ["ApplicationID"] = Guid.NewGuid().ToString(),
+                ["ProjectName"] = "TestAddin",
+                ["Version"] = "1.0.0",
+                ["SilentMode"] = "true",
+                ["Privileges"] = "admin",
+            }, log);
+            var updater = new CompilerParameters(new string[0], Path.Combine(Path.GetDirectoryName(exe), "TestAddin.updater.exe")) { GenerateExecutable = true };
+            Assert.False(new CSharpCodeProvider().CompileAssemblyFromSource(updater,
+                "class P { static void Main(string[] a) { System.IO.File.WriteAllText(@\"" + marker + "\", string.Join(\" \", a)); } }").Errors.HasErrors);
+
+            UpdaterHost.Start("mono-service", "\"" + exe + "\" -l:" + lockFile + " \"" + work + "\"").WaitForExit();
+            try
+            {
+                Assert.True(UpdaterHost.WaitFor(() => File.Exists(marker), 30), UpdaterHost.Log(log));
+                Assert.Equal("/sid= /installDir=" + work, File.ReadAllText(marker));
+            }
+            finally
+            {
+                if (File.Exists(lockFile))
+                    Process.Start("kill", "-TERM " + File.ReadAllText(lockFile).Trim()).WaitForExit();
+            }
         }
     }
 }
