@@ -13,6 +13,7 @@
 //   VsHost.exe newproject <file.vsz> <name> [<folder>]           run a new-project wizard (see Wizards.cs)
 //   VsHost.exe newitem <file.vsz> <item name> <project file>     run an add-new-item wizard (see Wizards.cs)
 //   VsHost.exe addin addin|rtd|smarttag [<parent folder>]       make a built add-in project (see Addins.cs)
+//   VsHost.exe loader register|unregister <project folder> [<identity>]   the native loader's registration (Loader.cs)
 //   VsHost.exe publish clickonce|msi|show <project folder> ...    Create Web Setup, then publish (see Publish.cs)
 //   VsHost.exe xforms [<class to pick>]                         011's X-Forms class editor on a stand-in project (XForms.cs)
 //
@@ -68,6 +69,8 @@ namespace VsHost
                         return NewItem(args[1], args[2], args[3]);
                     case "addin":
                         return MakeAddin(args[1], args.Length > 2 ? args[2] : null);
+                    case "loader":
+                        return Loader(args[1], args[2], args.Length > 3 ? args[3] : null);
                     case "publish":
                         return Publish(args);
                     case "xforms":
