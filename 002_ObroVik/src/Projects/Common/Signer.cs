@@ -14,8 +14,9 @@ namespace ObroVik.Projects.Common
 {
     /// <summary>
     /// Code signing of the project outputs: Authenticode signatures of binaries (through
-    /// NativeSigner and WinVerifyTrust, Windows only), enveloped XML signatures of the loader
-    /// manifest and other XML files (SignedXml), and certificate lookups.
+    /// NativeSigner and WinVerifyTrust, Windows only; through osslsigncode where Mono keeps the key
+    /// in no key container), enveloped XML signatures of the loader manifest and other XML files
+    /// (SignedXml), and certificate lookups.
     /// </summary>
     internal static class Signer
     {
@@ -206,10 +207,64 @@ namespace ObroVik.Projects.Common
         public static void SignBinaryFile(X509Certificate2 certificate, string filePath, bool sha1, bool sha256,
                                           string timestamp, string timestampSHA256)
         {
+            ICspAsymmetricAlgorithm key = certificate.HasPrivateKey ? certificate.PrivateKey as ICspAsymmetricAlgorithm : null;
+            if (key != null && string.IsNullOrEmpty(key.CspKeyContainerInfo.KeyContainerName))
+            {
+                // Mono keeps a PFX key in no key container, so NativeSigner's Windows call would get
+                // no key: osslsigncode signs with what NativeSigner is asked for.
+                if (sha1)
+                    SignWithOsslsigncode(certificate, filePath, false, timestamp, false);
+                if (sha256)
+                    SignWithOsslsigncode(certificate, filePath, true, timestampSHA256, sha1);
+                return;
+            }
             if (sha1)
                 NativeSigner.Sign(filePath, certificate, timestamp, false, false);
             if (sha256)
                 NativeSigner.Sign(filePath, certificate, timestampSHA256, true, sha1);
+        }
+
+        /// <summary>
+        /// Signs through osslsigncode with the certificate and its key exported to a temporary
+        /// PKCS#12 file; append nests the signature. The timestamp is RFC 3161; a SHA-1 signature
+        /// falls back on an Authenticode timestamp, as NativeSigner does.
+        /// </summary>
+        private static void SignWithOsslsigncode(X509Certificate2 certificate, string filePath, bool sha256, string timestamp, bool append)
+        {
+            string password = Guid.NewGuid().ToString("N");
+            string pkcs12 = Path.Combine(Path.GetTempPath(), password + ".p12");
+            string signedPath = filePath + ".signed";
+            string error = null;
+            try
+            {
+                File.WriteAllBytes(pkcs12, certificate.Export(X509ContentType.Pkcs12, password));
+                string[] timestamps = string.IsNullOrEmpty(timestamp) ? new[] { "" } : sha256 ? new[] { "-ts" } : new[] { "-ts", "-t" };
+                foreach (string ts in timestamps)
+                {
+                    ProcessStartInfo startInfo = new ProcessStartInfo("osslsigncode", string.Format("sign -pkcs12 \"{0}\" -pass {1} -h {2}{3}{4} -in \"{5}\" -out \"{6}\"",
+                        pkcs12, password, sha256 ? "sha256" : "sha1", append ? " -nest" : "", ts.Length > 0 ? " " + ts + " \"" + timestamp + "\"" : "", filePath, signedPath));
+                    startInfo.UseShellExecute = false;
+                    startInfo.RedirectStandardOutput = true;
+                    startInfo.RedirectStandardError = true;
+                    using (Process process = Process.Start(startInfo))
+                    {
+                        process.StandardOutput.ReadToEnd();
+                        error = process.StandardError.ReadToEnd().Trim();
+                        process.WaitForExit();
+                        if (process.ExitCode == 0)
+                        {
+                            File.Copy(signedPath, filePath, true);
+                            return;
+                        }
+                    }
+                }
+                throw new Win32Exception(0, string.Format("Failed to sign the '{0}' file: {1}", filePath, error));
+            }
+            finally
+            {
+                File.Delete(pkcs12);
+                File.Delete(signedPath);
+            }
         }
 
         /// <summary>
