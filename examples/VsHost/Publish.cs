@@ -36,6 +36,7 @@ namespace VsHost
                 case "clickonce":
                     steps.Enqueue(form =>
                     {
+                        Field<TabControl>(form, "deploymentTabs").SelectedTab = Field<TabPage>(form, "clickoncePage");
                         Field<TextBox>(form, "clickonceUrlText").Text = args[3];
                         if (args.Length > 5)
                         {

@@ -41,6 +41,14 @@ namespace ObroVik.Wizard
                 {
                     AssemblyReference reference = new AssemblyReference(file);
                     reference.TargetPath = targetPath;
+                    // The identity from the assembly's own name, as mage writes it: MSBuild's metadata
+                    // reader fails on Mono (GetModuleHandleW), and UpdateFileInfo then leaves the
+                    // reference without identity, hash and size.
+                    AssemblyName name = AssemblyName.GetAssemblyName(file);
+                    byte[] token = name.GetPublicKeyToken();
+                    reference.AssemblyIdentity = new AssemblyIdentity(name.Name, name.Version.ToString(),
+                        token != null && token.Length > 0 ? BitConverter.ToString(token).Replace("-", "").ToLowerInvariant() : null,
+                        string.IsNullOrEmpty(name.CultureName) ? "neutral" : name.CultureName, name.ProcessorArchitecture.ToString().ToLowerInvariant());
                     manifest.AssemblyReferences.Add(reference);
                 }
                 else
@@ -68,7 +76,7 @@ namespace ObroVik.Wizard
         }
 
         /// <summary>
-        /// Resolves the references against the folder and fills in their identities, hashes and sizes.
+        /// Resolves the references against the folder and fills in their hashes and sizes.
         /// </summary>
         public static void UpdateReferenceInfo(ApplicationManifest manifest, string fromDirectory, string[] searchPaths, ArrayList errors)
         {
