@@ -1,6 +1,7 @@
 // VsHost: built add-in projects for the package's Register/Unregister commands, as the product's
 // new-project wizard leaves them and Visual Studio builds them. Each is a C# project with a Loader folder
-// (the native loaders adxloader.dll / adxloader64.dll are not in this tree: empty placeholders) and a
+// (the loader manifest as the wizard writes it; the native loaders adxloader.dll / adxloader64.dll are not
+// in this tree: the resource-only stand-ins of stubs/loader) and a
 // built bin/Debug/<name>.dll, made with Reflection.Emit, whose add-in module derives from
 // ObroVik.MSO.OBDELIXAddinModule; the bin folder holds the runtime assemblies the project references
 // (copy-local), as a build leaves them.
@@ -44,8 +45,10 @@ namespace VsHost
             string bin = Path.Combine(folder, "bin", "Debug");
             Directory.CreateDirectory(Path.Combine(folder, "Loader"));
             Directory.CreateDirectory(bin);
-            File.WriteAllBytes(Path.Combine(folder, "Loader", "adxloader.dll"), new byte[0]);
-            File.WriteAllBytes(Path.Combine(folder, "Loader", "adxloader64.dll"), new byte[0]);
+            foreach (var loader in new[] { "adxloader.dll", "adxloader64.dll" })
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, loader), Path.Combine(folder, "Loader", loader), true);
+            File.WriteAllText(Path.Combine(folder, "Loader", "adxloader.dll.manifest"), "<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<configuration>\r\n  <assemblyIdentity name=\"" + name +
+                "\" />\r\n  <loaderSettings generateLogFile=\"true\" shadowCopyEnabled=\"false\" privileges=\"user\" />\r\n</configuration>\r\n");
 
             WriteProjectFile(folder, name, references);
             File.WriteAllText(Path.Combine(folder, "AddinModule.cs"), "// Built into bin/Debug/" + name + ".dll by VsHost.\r\n");
