@@ -1,4 +1,7 @@
+using System;
 using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
 using System.Xml;
 using ObroVik.Projects.Common;
 using ObroVik.Tests.Signing;
@@ -25,7 +28,12 @@ namespace ObroVik.Tests.Publish
             var publish = Path.Combine(project, "Publish");
             var application = Load(Path.Combine(publish, "1.0.0.0", "MyAddin1.exe.manifest"));
             Assert.Equal("1.0.0.0", Identity(application).GetAttribute("version"));
-            Assert.Contains("MyAddin1.dll", application.OuterXml);
+            // The assembly's entry: its identity, and its size and hash as mage writes them.
+            var addin = (XmlElement)application.SelectSingleNode("//*[@codebase='MyAddin1.dll']");
+            var dll = File.ReadAllBytes(Path.Combine(publish, "1.0.0.0", "MyAddin1.dll"));
+            Assert.Equal("MyAddin1 1.0.0.0 neutral msil", string.Join(" ", new[] { "name", "version", "language", "processorArchitecture" }.Select(addin["assemblyIdentity"].GetAttribute)));
+            Assert.Equal(dll.Length.ToString(), addin.GetAttribute("size"));
+            Assert.Equal(Convert.ToBase64String(SHA1.Create().ComputeHash(dll)), addin.GetElementsByTagName("dsig:DigestValue")[0].InnerText);
             var deployment = Load(Path.Combine(publish, "myaddin1.application"));
             Assert.Equal("1.0.0.0", Identity(deployment).GetAttribute("version"));
             Assert.Contains(Url, deployment.OuterXml);

@@ -1,4 +1,5 @@
 using System.IO;
+using ObroVik.Projects.Common;
 using ObroVik.Tests.Programs;
 using ObroVik.Tests.Signing;
 using Xunit;
@@ -28,6 +29,33 @@ namespace ObroVik.Tests.Publish
             Assert.Contains("field msiProductCodeText = \"" + ProductCode + "\"", shown);
             Assert.Contains("field msiProductAuthorText = \"Contoso\"", shown);
             Assert.Contains("field msiUrlText = \"http://localhost/myaddin\"", shown);
+        }
+
+        // Publish signs the downloader and the package (through osslsigncode); with "Sign 'version_info.xml'"
+        // the version list is XML-signed too. A wrong certificate password publishes nothing.
+        [Fact]
+        public void Publish_SignsTheDownloaderAndThePackage_AndAWrongPasswordPublishesNothing()
+        {
+            var dir = Repo.TempDir();
+            var project = PublishHost.MakeProject(dir, "1.0.0.0");
+            var pfx = TestCertificates.CreatePfx(dir, "Test Publisher", "secret");
+            var msi = Msi(dir);
+            var location = Path.Combine(dir, "out");
+            PublishHost.Run(dir, "register");
+
+            var output = PublishHost.Run(dir, "publish", "msi", project, msi, location, "http://localhost/myaddin", pfx, "wrong");
+            Assert.Contains("message: Unable to decode certificate.", output);
+            Assert.False(Directory.Exists(location));
+
+            // The Preferences dialog's "Sign 'version_info.xml'" check box, as the form saves it.
+            var options = Path.Combine(project, "MyAddin1.msipublish");
+            File.WriteAllText(options, File.ReadAllText(options).Replace("signXml=\"false\"", "signXml=\"true\""));
+            output = PublishHost.Run(dir, "publish", "msi", project, msi, location, "http://localhost/myaddin", pfx, "secret");
+
+            Assert.Contains("message: The project has just been published successfuly.", output);
+            foreach (var file in new[] { "myaddin1.exe", "MyAddin.msi" })
+                Assert.Contains("Number of verified signatures: 2", Packages.Tool(dir, "osslsigncode", "verify", "-in", Path.Combine(location, "1033", "1.0.1", file), "-CAfile", Path.Combine(dir, "Test Publisher.crt")));
+            Assert.True(Signer.VerifyXml(Path.Combine(location, "version_info.xml")));
         }
 
         [Fact]

@@ -1,5 +1,9 @@
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography.X509Certificates;
+using ObroVik.Projects.Common;
+using ObroVik.Tests.Programs;
+using ObroVik.Tests.Signing;
 using Xunit;
 using static ObroVik.Tests.Package.PackageTests;
 
@@ -61,6 +65,27 @@ namespace ObroVik.Tests.SmartTag
                 Assert.Empty(Directory.GetDirectories(Key(dir, true, smartTags + "Recognizers")));
                 Assert.Empty(Directory.GetDirectories(Key(dir, true, smartTags + "Actions")));
             }
+        }
+
+        // With the Sign Assemblies options on (a PFX, saved as the sign dialog saves them), the build signs the
+        // add-in and its loaders (through osslsigncode) and the loader manifest, and the registration goes on.
+        [Fact]
+        public void TheBuildSignsTheAddinAndItsLoaderManifest_WhenSigningIsOn()
+        {
+            var dir = Repo.TempDir();
+            var project = MakeProject(dir, "addin");
+            var pfx = TestCertificates.CreatePfx(dir, "Test Signer", "secret");
+            Crypto.Initialize("MyAddin");
+            File.WriteAllText(Path.Combine(project, "MyAddin.sign"), "<signConfiguration enabled=\"true\" sha1=\"true\" sha256=\"true\"><signingOptions><certificatePath>" +
+                pfx + "</certificatePath><certificatePassword>" + Crypto.Encrypt("secret", Crypto.GetSHA1HashData("MyAddin", true)) + "</certificatePassword></signingOptions></signConfiguration>");
+
+            Assert.Contains("window: ObroVik.Projects.Common.MessageBoxExForm", HostUntil(dir, "window:", "run", "cmdRegisterInVisualStudio", project));
+
+            string bin = Path.Combine(project, "bin", "Debug");
+            foreach (var file in new[] { "MyAddin.dll", "adxloader.dll", "adxloader64.dll" })
+                Assert.Contains("Number of verified signatures: 2", Packages.Tool(dir, "osslsigncode", "verify", "-in", Path.Combine(bin, file), "-CAfile", Path.Combine(dir, "Test Signer.crt")));
+            Assert.True(Signer.IsXMLFileSignedWith(new X509Certificate2(pfx, "secret"), Path.Combine(bin, "adxloader.dll.manifest")));
+            Assert.True(Directory.Exists(Key(dir, true, @"Software\Microsoft\Office\Excel\AddIns\MyAddin.AddinModule")));
         }
 
         [Fact]
