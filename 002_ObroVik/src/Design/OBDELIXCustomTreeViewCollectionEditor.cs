@@ -84,6 +84,9 @@ namespace ObroVik.Design
 				if (edSvc.ShowDialog(form) == DialogResult.OK)
 				{
 					value = form.EditValue;
+					// The dialog is closed: the designer's pane follows the changes below
+					// (VisualDesigner leaves it alone while an editor is open).
+					ActiveInstance = lastInstance;
 					// The components the dialog removed go now that the removal is kept.
 					foreach (object instance in this.instancesRemoved)
 						this.DestroyNow(instance);

@@ -565,6 +565,9 @@ namespace ObroVik.Design
         {
             try
             {
+                // A tree editor's new component that its Cancel destroys leaves the queue.
+                if (newComponentsList != null)
+                    newComponentsList.Remove(e.Component);
                 if (!IsDesignerActive())
                     return;
                 if (activeRootComponent != null)
@@ -662,7 +665,8 @@ namespace ObroVik.Design
         private void ComponentAdded(object sender, ComponentEventArgs e)
         {
             CheckDesignableControls();
-            if (!IsDesignerActive())
+            // A tree editor's new component waits in the queue for the change the editor makes at OK.
+            if (!IsDesignerActive() && OBDELIXCustomTreeViewCollectionEditor.ActiveInstance == null)
                 return;
             if (activeRootComponent != null)
             {

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using ObroVik.Design;
 
 namespace ObroVik.MSO
 {
@@ -16,6 +17,8 @@ namespace ObroVik.MSO
 		{
 		}
 
+		// The designer's pane reads the attributes of this override alone (not the base's).
+		[SupportedInVisualDesigner]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
 		[Editor("ObroVik.Design.OBDELIXCustomTreeViewCollectionEditor, ObroVik.Design.2005", "System.Drawing.Design.UITypeEditor, System.Drawing")]
 		public override OBDELIXRibbonControlCollection Controls

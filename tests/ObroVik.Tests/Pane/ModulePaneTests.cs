@@ -27,10 +27,10 @@ namespace ObroVik.Tests.Pane
             return null;
         }
 
-        // Selecting a command bar fills the pane with its view and its button; a popup added to
-        // the bar's collection comes into the view, deleting the button takes it out.
-        [Fact]
-        public void PaneFollowsTheSelectedCommandBar()
+        // An add-in module open in its designer in a window, as VsHost opens it; act gets the host, the
+        // surface and the bottom pane. The designer's trial notice (a message box, or the About box with
+        // the trial status) and the tree editors' message boxes are closed as a user would.
+        static void InDesigner(Action<IDesignerHost, DesignSurface, DesignerPaneManager> act)
         {
             string dir = Repo.TempDir();
             File.WriteAllText(Path.Combine(dir, "MyAddin1.csproj"), "<Project><ItemGroup><Compile Include=\"AddinModule.cs\" /></ItemGroup></Project>");
@@ -45,12 +45,11 @@ namespace ObroVik.Tests.Pane
             services.AddService(typeof(INameCreationService), new NameCreationService());
             var surface = new DesignSurface(services);
             services.AddService(typeof(IMenuCommandService), new MenuCommandService(surface));
-            // The designer's trial notice (a message box, or the About box with the trial status) is closed as a user would.
             int notices = 0;
             var dismiss = new Timer { Interval = 100 };
             dismiss.Tick += (s, e) =>
             {
-                foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
+                foreach (var box in Application.OpenForms.Cast<Form>().Where(f => (f.GetType().Name == "MessageBoxForm" || f is About) && f.Visible).ToList())
                 {
                     notices++;
                     box.DialogResult = DialogResult.OK;
@@ -69,8 +68,28 @@ namespace ObroVik.Tests.Pane
                 form.Controls.Add(view);
                 form.Show();
                 Application.DoEvents();
-                var pane = FindPane(view);
+                act(host, surface, FindPane(view));
 
+                // The notice comes 2 s after the designer opens (once a process): it is not left for a later test.
+                var until = DateTime.Now.AddSeconds(5);
+                while (noticeDue && notices == 0 && DateTime.Now < until)
+                    Application.DoEvents();
+            }
+            finally
+            {
+                dismiss.Dispose();
+                form.Close();
+                surface.Dispose();
+            }
+        }
+
+        // Selecting a command bar fills the pane with its view and its button; a popup added to
+        // the bar's collection comes into the view, deleting the button takes it out.
+        [Fact]
+        public void PaneFollowsTheSelectedCommandBar()
+        {
+            InDesigner((host, surface, pane) =>
+            {
                 var bar = (OBDELIXCommandBar)host.CreateComponent(typeof(OBDELIXCommandBar));
                 var button = (OBDELIXCommandBarButton)host.CreateComponent(typeof(OBDELIXCommandBarButton));
                 bar.Controls.Add(button);
@@ -91,18 +110,42 @@ namespace ObroVik.Tests.Pane
                 host.DestroyComponent(button);
                 Application.DoEvents();
                 Assert.Null(barView.GetControlByID(button.GetHashCode()));
+            });
+        }
 
-                // The notice comes 2 s after the designer opens (once a process): it is not left for a later test.
-                var until = DateTime.Now.AddSeconds(5);
-                while (noticeDue && notices == 0 && DateTime.Now < until)
-                    Application.DoEvents();
-            }
-            finally
+        // The selected ribbon tab's tree editor, opened as the Properties window opens it, adds two
+        // groups; once it closes with OK the pane and its view hold both.
+        [Fact]
+        public void PaneShowsTheTreeEditorsItemsAfterOk()
+        {
+            InDesigner((host, surface, pane) =>
             {
-                dismiss.Dispose();
-                form.Close();
-                surface.Dispose();
-            }
+                var tab = (OBDELIXRibbonTab)host.CreateComponent(typeof(OBDELIXRibbonTab));
+                ((ISelectionService)surface.GetService(typeof(ISelectionService))).SetSelectedComponents(new[] { tab });
+                Application.DoEvents();
+                var property = TypeDescriptor.GetProperties(tab)["Controls"];
+                var editorService = new WindowsFormsEditorService();
+                editorService.Shown += control =>
+                {
+                    var tree = ObroVik.Tests.Designers.EditorHost.Field<TreeView>(control, "listBox");
+                    for (int i = 0; i < 2; i++)
+                    {
+                        tree.SelectedNode = tree.Nodes[0];
+                        ObroVik.Tests.Designers.EditorHost.Call(control, "CreateAndAddInstance", typeof(OBDELIXRibbonGroup));
+                    }
+                    ((Form)control).DialogResult = DialogResult.OK;
+                };
+                var context = new TypeDescriptorContext(surface, tab, property, editorService);
+                ((System.Drawing.Design.UITypeEditor)property.GetEditor(typeof(System.Drawing.Design.UITypeEditor))).EditValue(context, context, tab.Controls);
+
+                var view = Assert.IsType<RibbonTabView>(Assert.IsType<BstgPresentationLayer>(pane.Layer).View);
+                Assert.Equal(2, tab.Controls.Count);
+                for (int i = 0; i < 2; i++)
+                {
+                    Assert.Equal(tab.Controls[i].GetHashCode(), pane.GetChildId(tab.GetHashCode(), null, i));
+                    Assert.NotNull(view.GetControlByID(tab.Controls[i].GetHashCode()));
+                }
+            });
         }
     }
 }
