@@ -7,11 +7,11 @@ using System.ComponentModel.Design;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
-using ObroVik.Command.Design;
+// using ObroVik.Command.Design; (found nowhere, no type of it is used; a namespace ObroVik.Command would hide EnvDTE.Command from the other designers)
 using ObroVik.MSO;
 using Microsoft.Win32;
 using ObroVik.Projects.Common;
-using ObroVik.Message.Design;
+using ObroVik.Design;
 using ObroVik.Projects.Common.Licensing;
 using System.IO.IsolatedStorage;
 
@@ -54,7 +54,7 @@ namespace ObroVik.Design
 			GetDTE();
 
 			if (dteObj is EnvDTE.DTE)
-				return new IntPtr((dteObj as EnvDTE.DTE).MainWindow.HWnd);
+				return new IntPtr((long)(dteObj as EnvDTE.DTE).MainWindow.HWnd);
 
 			return IntPtr.Zero;
 		}
@@ -385,9 +385,9 @@ namespace ObroVik.Design
 			}
 			// The static flag makes the timed notice appear once per process, not once per
 			// designer.
-			if (!ObroVik.Message.Design.TrialPopup.IsTrialPopupShown)
+			if (!TrialPopup.IsTrialPopupShown)
 			{
-				ObroVik.Message.Design.TrialPopup.IsTrialPopupShown = true;
+				TrialPopup.IsTrialPopupShown = true;
 				licenseTimer = new Timer();
 				// The notice is delayed by 2000 ms, so it appears after the designer has loaded
 				// rather than during Initialize.
