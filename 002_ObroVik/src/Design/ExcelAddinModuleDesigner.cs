@@ -7,7 +7,6 @@ using System.ComponentModel.Design;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
-// using ObroVik.Command.Design; (found nowhere, no type of it is used; a namespace ObroVik.Command would hide EnvDTE.Command from the other designers)
 using ObroVik.MSO;
 using Microsoft.Win32;
 using ObroVik.Projects.Common;
