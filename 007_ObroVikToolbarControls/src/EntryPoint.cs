@@ -78,10 +78,7 @@ namespace ObroVik.ToolbarControls
                             string _Destination = args[3];
                             string _List = args[4];
                             string _Utility = args[5];
-                            // The positions here do not follow the UncryptFiles signature. args[3]
-                            // goes to its tool parameter, args[4] to its directory and args[5] to
-                            // its list.
-                            FileInstaller.UncryptFiles(_Destination, _List, _Utility);
+                            FileInstaller.UncryptFiles(_Utility, _Destination, _List);
                         }
                         if (args[2].ToUpper() == Consts.typeObjectAssemblyFolder.ToUpper())
                         {

@@ -186,17 +186,17 @@ namespace ObroVik.Deployment.Vista
                                                 if (MsiInterop.MsiDatabaseCommit(hDatabaseHandle) == 0)
                                                     Console.WriteLine("Disable AllUsers Group action: The AllUsers group will not be shown in the 'Installation Folder' dialog.");
                                                 else
-                                                    new ApplicationException("Can't save changes to the database.");
+                                                    throw new ApplicationException("Can't save changes to the database.");
                                             }
                                         }
                                         else
-                                            new ApplicationException("Can't read the ControlCondition view.");
+                                            throw new ApplicationException("Can't read the ControlCondition view.");
                                     }
                                     else
-                                        new ApplicationException("Can't execute the ControlCondition view.");
+                                        throw new ApplicationException("Can't execute the ControlCondition view.");
                                 }
                                 else
-                                    new ApplicationException("Can't open the ControlCondition view.");
+                                    throw new ApplicationException("Can't open the ControlCondition view.");
                             }
                             catch (Exception ex)
                             {
@@ -244,17 +244,17 @@ namespace ObroVik.Deployment.Vista
                                                     if (MsiInterop.MsiDatabaseCommit(hDatabaseHandle) == 0)
                                                         Console.WriteLine("Disable UAC action: The UAC popup window will not be shown for the MSI installer.");
                                                     else
-                                                        new ApplicationException("Can't save changes to the database.");
+                                                        throw new ApplicationException("Can't save changes to the database.");
                                                 }
                                                 else
                                                 {
-                                                    new ApplicationException("Can't save changes to the summary table.");
+                                                    throw new ApplicationException("Can't save changes to the summary table.");
                                                 }
                                             }
                                         }
                                     }
                                     else
-                                        new ApplicationException("Can't obtain the summary table handle.");
+                                        throw new ApplicationException("Can't obtain the summary table handle.");
                                 }
                             }
                             catch (Exception ex)
@@ -328,17 +328,17 @@ namespace ObroVik.Deployment.Vista
                                                     if (MsiInterop.MsiDatabaseCommit(hDatabaseHandle) == 0)
                                                         Console.WriteLine("Impersonation action: The 'adxregistrator.exe' custom action will be run with the invoker's privileges.");
                                                     else
-                                                        new ApplicationException("Can't save changes to the database.");
+                                                        throw new ApplicationException("Can't save changes to the database.");
                                                 }
                                             }
                                             else
-                                                new ApplicationException("Can't read the CustomAction view.");
+                                                throw new ApplicationException("Can't read the CustomAction view.");
                                         }
                                         else
-                                            new ApplicationException("Can't execute the CustomAction view.");
+                                            throw new ApplicationException("Can't execute the CustomAction view.");
                                     }
                                     else
-                                        new ApplicationException("Can't open the CustomAction view.");
+                                        throw new ApplicationException("Can't open the CustomAction view.");
                                 }
                             }
                             catch (Exception ex)
@@ -354,7 +354,7 @@ namespace ObroVik.Deployment.Vista
                             }
                         }
                         else
-                            new ApplicationException("Can't open '" + Path.GetFileName(args[0]) + "' database.");
+                            throw new ApplicationException("Can't open '" + Path.GetFileName(args[0]) + "' database.");
                     }
                     else if ((ext == ".dll") && !string.IsNullOrEmpty(productVersion))
                     {
@@ -557,7 +557,7 @@ namespace ObroVik.Deployment.Vista
                     }
                 }
                 else
-                    new ApplicationException("File '" + args[0] + "' doesn't exist.");
+                    throw new ApplicationException("File '" + args[0] + "' doesn't exist.");
             }
             catch (Exception ex)
             {
@@ -615,13 +615,13 @@ namespace ObroVik.Deployment.Vista
                             }
                         }
                         else
-                            new ApplicationException("Can't read the File view.");
+                            throw new ApplicationException("Can't read the File view.");
                     }
                     else
-                        new ApplicationException("Can't execute the File view.");
+                        throw new ApplicationException("Can't execute the File view.");
                 }
                 else
-                    new ApplicationException("Can't open the File view.");
+                    throw new ApplicationException("Can't open the File view.");
             }
             finally
             {

@@ -164,8 +164,8 @@ namespace ObroVik.Tests.ToolbarControls
             File.WriteAllText(Path.Combine(dir, "a.txt"), "one");
             File.WriteAllText(Path.Combine(dir, "b.txt"), "two");
             File.WriteAllText(Path.Combine(dir, "c.txt"), "three");
-            // args[3] is the tool, args[4] the folder and args[5] the list.
-            Assert.Equal(0, Run("ANY", "Install", "UncryptFiles", tool, dir, "a.txt;b.txt").Code);
+            // args[3] is the folder, args[4] the list and args[5] the tool.
+            Assert.Equal(0, Run("ANY", "Install", "UncryptFiles", dir, "a.txt;b.txt", tool).Code);
             Assert.Equal("ONE", File.ReadAllText(Path.Combine(dir, "a.txt")));
             Assert.Equal("TWO", File.ReadAllText(Path.Combine(dir, "b.txt")));
             Assert.Equal("three", File.ReadAllText(Path.Combine(dir, "c.txt")));

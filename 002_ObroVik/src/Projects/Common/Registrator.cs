@@ -3351,17 +3351,17 @@ namespace ObroVik.Projects.Common {
 				// Each entry packs the bitness in the high 16 bits and the Excel version in the
 				// low 16 bits. For example, (64 << 16) | 16 means version 16, 64-bit.
 				excelVersion = (int)versions[i] & 0xffff;
-				// The prefix is never reset inside the loop, so once a 64-bit Excel is seen, later
-				// versions in the list also get the adxloader64 name.
+				// Each version takes the loader of its own bitness.
+				prefix = "adxloader";
 				if ((((int)versions[i]) >> 16) == 64)
 					prefix = "adxloader64";
 				if (autoLoad) {
 					using (OBDELIXRegistry reg = OBDELIXRegistry.CurrentUser.OpenKey(string.Format("Software\\Microsoft\\Office\\{0}.0\\Excel\\Options", excelVersion), true)) {
 						if (reg.CurrentKey != null) {
 							string[] values = reg.CurrentKey.GetValueNames();
-							// The sort is ordinal, so "OPEN10" sorts before "OPEN2". The highest
-							// index is then not always the last match.
-							Array.Sort<string>(values);
+							// Shorter names sort first, so "OPEN9" comes before "OPEN10" and the last
+							// match carries the highest number.
+							Array.Sort<string>(values, (a, b) => a.Length != b.Length ? a.Length - b.Length : string.Compare(a, b, StringComparison.OrdinalIgnoreCase));
 							// Excel reads auto-open XLLs from the values OPEN, OPEN1, OPEN2 and so
 							// on, so the new entry takes the next free slot after the highest one
 							// found.
