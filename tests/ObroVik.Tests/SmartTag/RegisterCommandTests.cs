@@ -1,6 +1,9 @@
+using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
+using Microsoft.Win32;
 using ObroVik.Projects.Common;
 using ObroVik.Tests.Programs;
 using ObroVik.Tests.Signing;
@@ -101,6 +104,42 @@ namespace ObroVik.Tests.SmartTag
             Assert.DoesNotContain("window:", output);
             Assert.False(Directory.Exists(Key(dir, true, @"Software\Microsoft\Office\Excel\AddIns\MyAddin.AddinModule")));
             Assert.False(Directory.Exists(Key(dir, false, "MyAddin.AddinModule")));
+        }
+
+        // The registrar's XLL auto-open entries (VsHost builds no XLL project, so its step is called as the
+        // registrar calls it): each Excel takes the loader of its own bitness, the new entry the OPEN after the highest.
+        [Fact]
+        public void XllAutoOpenEntriesTakeEachExcelsLoaderAndTheNextOpenNumber()
+        {
+            const string packages = @"ActivatableClasses\Package\Microsoft.Office.Desktop.Excel_";
+            string x64 = @"Software\Microsoft\Office\41.0\Excel\Options", x86 = @"Software\Microsoft\Office\42.0\Excel\Options";
+            var dir = Repo.TempDir();
+            try
+            {
+                // Mono lists subkeys in directory order: new names until the 64-bit Excel is listed first.
+                for (int n = 0; !(Utilities.GetInstalledExcelVersions(true) is ArrayList v && v.Count == 2 && (int)v[0] >> 16 == 64); n++)
+                {
+                    Registry.ClassesRoot.DeleteSubKeyTree("ActivatableClasses", false);
+                    Registry.ClassesRoot.CreateSubKey(packages + "41000." + n + "_x64_t").Close();
+                    Registry.ClassesRoot.CreateSubKey(packages + "42000." + n + "_x86_t").Close();
+                }
+                using (var key = Registry.CurrentUser.CreateSubKey(x64))
+                    for (int i = 0; i <= 10; i++)
+                        key.SetValue("OPEN" + (i == 0 ? "" : i.ToString()), "other" + i + ".xll");
+                Registry.CurrentUser.CreateSubKey(x86).Close();
+
+                typeof(Registrator).GetMethod("RegisterXLL", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(new Registrator(), new object[] { Path.Combine(dir, "MyXll.dll"), true });
+
+                Assert.Equal("/R \"" + Path.Combine(dir, "adxloader64.MyXll.dll") + "\"", Registry.CurrentUser.OpenSubKey(x64).GetValue("OPEN11"));
+                Assert.Equal("other10.xll", Registry.CurrentUser.OpenSubKey(x64).GetValue("OPEN10"));
+                Assert.Equal("/R \"" + Path.Combine(dir, "adxloader.MyXll.dll") + "\"", Registry.CurrentUser.OpenSubKey(x86).GetValue("OPEN"));
+            }
+            finally
+            {
+                Registry.ClassesRoot.DeleteSubKeyTree("ActivatableClasses", false);
+                Registry.CurrentUser.DeleteSubKeyTree(@"Software\Microsoft\Office\41.0", false);
+                Registry.CurrentUser.DeleteSubKeyTree(@"Software\Microsoft\Office\42.0", false);
+            }
         }
     }
 }
