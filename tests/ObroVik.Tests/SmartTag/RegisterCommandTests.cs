@@ -116,12 +116,13 @@ namespace ObroVik.Tests.SmartTag
             var dir = Repo.TempDir();
             try
             {
-                // Mono lists subkeys in directory order: new names until the 64-bit Excel is listed first.
+                // Mono lists subkeys in directory order: new names, made in either order, until the 64-bit Excel is listed first.
                 for (int n = 0; !(Utilities.GetInstalledExcelVersions(true) is ArrayList v && v.Count == 2 && (int)v[0] >> 16 == 64); n++)
                 {
+                    Assert.True(n < 100);
                     Registry.ClassesRoot.DeleteSubKeyTree("ActivatableClasses", false);
-                    Registry.ClassesRoot.CreateSubKey(packages + "41000." + n + "_x64_t").Close();
-                    Registry.ClassesRoot.CreateSubKey(packages + "42000." + n + "_x86_t").Close();
+                    foreach (var name in n % 2 == 0 ? new[] { "41000." + n + "_x64_t", "42000." + n + "_x86_t" } : new[] { "42000." + n + "_x86_t", "41000." + n + "_x64_t" })
+                        Registry.ClassesRoot.CreateSubKey(packages + name).Close();
                 }
                 using (var key = Registry.CurrentUser.CreateSubKey(x64))
                     for (int i = 0; i <= 10; i++)
