@@ -36,7 +36,7 @@ namespace ObroVik.Tests.Updater
 
         // Runs the updater with a server holding version_info.xml of the versions (and the downloader
         // stand-in as the package of 1.0.1); gives it and the test's folders.
-        sealed class Run : IDisposable
+        internal sealed class Run : IDisposable
         {
             public readonly string Web = Repo.TempDir(), InstallDir = Repo.TempDir(), LogDir = Path.Combine(Repo.TempDir(), "log");
             public readonly string AppId = Guid.NewGuid().ToString();
