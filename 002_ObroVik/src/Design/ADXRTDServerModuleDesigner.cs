@@ -82,8 +82,7 @@ namespace ObroVik.Design {
 				if (project == null) {
 					EnvDTE.ProjectItem pi = this.GetService(typeof(EnvDTE.ProjectItem)) as EnvDTE.ProjectItem;
 					// The Express edition and project are read only on the first call that finds a
-					// ProjectItem; hostEdition is only changed here, so Initialize sees
-					// FullVersion unless Verbs was read before it.
+					// ProjectItem; Initialize makes that call.
 					if (pi != null)	{
 						if (pi.DTE.Edition == "C# Express") {
 							hostEdition = VSHostEdition.VCSharpExpress;
@@ -258,7 +257,9 @@ namespace ObroVik.Design {
 				VSOLEServises = this.GetService(typeof(IOleServiceProvider)) as IOleServiceProvider;
 			}
 			// Registration support is wired only for Express hosts; in the full version regHelper
-			// stays null and the register verbs are not created.
+			// stays null and the register verbs are not created. The Verbs getter reads the
+			// edition, and a designer host calls Initialize before it reads the verbs.
+			_ = this.Verbs;
 			if (hostEdition != VSHostEdition.FullVersion) {
 				regHelper = new ObroVik.Projects.Common.Registrator(ObroVik.Projects.Common.OBDELIXRuntimeType.Office, true);
 				regHelper.BusyCallback = new ObroVik.Projects.Common.RegistratorCallback_Delegate(this.RegistratorCallback);

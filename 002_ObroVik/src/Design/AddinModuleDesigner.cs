@@ -985,8 +985,9 @@ namespace ObroVik.Design
                 VSOLEServises = GetService(typeof(IOleServiceProvider)) as IOleServiceProvider;
             }
 
-            // hostEdition is assigned only in the Verbs getter. Unless that getter has run before
-            // Initialize, it still holds FullVersion here.
+            // The Verbs getter reads the edition (DTE.Edition) and the project; a designer host calls
+            // Initialize before it reads the verbs, so they are read here first.
+            _ = this.Verbs;
             if ((this.hostEdition == VSHostEdition.VBExpress) ||
                 (this.hostEdition == VSHostEdition.VCSharpExpress) ||
                 (this.hostEdition == VSHostEdition.DesktopExpress))

@@ -123,14 +123,12 @@ namespace ObroVik.Design
                                 // supportedRuntime version is set, so one entry is left to decide
                                 // the runtime.
                                 xmlelement = (XmlElement)node["requiredRuntime"];
+                                bool requiredRemoved = xmlelement != null;
                                 if (xmlelement != null)
                                     node.RemoveChild(xmlelement);
                                 xmlelement = (XmlElement)node["supportedRuntime"];
                                 if (xmlelement != null)
                                 {
-                                    // With only requiredRuntime present and "DEFAULT" chosen, the
-                                    // removal falls to the else branch below and is not saved, so
-                                    // the file keeps requiredRuntime.
                                     if (!Utilities.CompareOBDELIXStrings(version, "DEFAULT"))
                                     {
                                         XmlNode attr = xmlelement.Attributes.GetNamedItem("version");
@@ -157,6 +155,9 @@ namespace ObroVik.Design
                                         child.Attributes.Append(newAttribute);
                                         UpdateConfig(strFile, doc);
                                     }
+                                    // "DEFAULT" with only requiredRuntime: its removal is saved.
+                                    else if (requiredRemoved)
+                                        UpdateConfig(strFile, doc);
                                 }
                             }
                             else

@@ -5,11 +5,12 @@ namespace ObroVik.Design
 	public partial class MSFormsExcelDesigner
 	{
 		/// <summary>
-		/// A component of the module changed: the designer has nothing to do then (the visual
-		/// designer and the editors follow changes themselves), as in the XLL designers.
+		/// A component of the module changed: the change that ComponentPropertyChanging flagged
+		/// is done, so the next change of the module is checked again.
 		/// </summary>
 		protected void ComponentPropertyChanged(object sender, ComponentChangedEventArgs e)
 		{
+			this.changingHandled = false;
 		}
 	}
 }

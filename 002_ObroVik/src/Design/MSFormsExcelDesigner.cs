@@ -2472,8 +2472,9 @@ namespace ObroVik.Design
 				if ((e.Member != null) && (e.Component is ObroVik.MSO.OBDELIXExcelSheetModule))
 				{
 					// This flag is set before any property is written below. The SetValue calls in
-					// this handler raise ComponentChanging again, and the flag makes those nested
-					// events skip these checks.
+					// this handler raise ComponentChanging again, and the flag makes the first of
+					// those nested events skip these checks; ComponentPropertyChanged clears it once
+					// a change is done.
 					changingHandled = true;
                     if (ObroVik.Projects.Common.Utilities.CompareOBDELIXStrings(e.Member.Name, "Document"))
 					{

@@ -2063,9 +2063,9 @@ namespace ObroVik.Design
 				{
 					if (e.Component is ObroVik.MSO.OBDELIXWordDocumentModule)
 					{
-						// This flag is set before any work is done and is never cleared here.
-						// After the first handled change, this handler ignores every later change
-						// for the lifetime of the designer.
+						// This flag is set before any work is done, so the first property this
+						// handler sets itself is not checked again; ComponentPropertyChanged clears
+						// it once a change is done.
 						this.changingHandled = true;
 						#region Document; PropertyId; PropertyValue
 						if (Utilities.CompareOBDELIXStrings(e.Member.Name, "Document"))

@@ -387,9 +387,9 @@ namespace ObroVik.Design
             if (VSOLEServises == null)
                 VSOLEServises = this.GetService(typeof(IOleServiceProvider)) as IOleServiceProvider;
 
-            // hostEdition is only set in the Verbs getter. If Verbs has not been read yet, this
-            // branch sees FullVersion and no registrator is created. Every verb that uses
-            // regHelper checks it for null first.
+            // hostEdition is set in the Verbs getter, which a designer host reads after Initialize,
+            // so it is read here first. Every verb that uses regHelper checks it for null first.
+            _ = this.Verbs;
             if (hostEdition == VSHostEdition.VBExpress ||
                 hostEdition == VSHostEdition.VCSharpExpress || hostEdition == VSHostEdition.DesktopExpress)
             {

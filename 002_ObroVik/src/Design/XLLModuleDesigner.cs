@@ -216,9 +216,8 @@ namespace ObroVik.Design
         {
             get
             {
-                // The project, host edition and validProject are resolved lazily on first access
-                // to Verbs, not in Initialize, so Initialize sees hostEdition still at FullVersion
-                // unless Verbs was read before it.
+                // The project, host edition and validProject are resolved on first access to
+                // Verbs, which Initialize makes.
                 if (project == null)
                 {
                     EnvDTE.ProjectItem projectItem = GetService(typeof(EnvDTE.ProjectItem)) as EnvDTE.ProjectItem;
@@ -428,9 +427,9 @@ namespace ObroVik.Design
             if (VSOLEServises == null)
                 VSOLEServises = GetService(typeof(IOleServiceProvider)) as IOleServiceProvider;
 
-            // This Express-only block depends on hostEdition, which is only set inside the Verbs
-            // getter; if Verbs has not been read yet, regHelper stays null and the register and
-            // unregister verbs do nothing.
+            // This Express-only block depends on hostEdition, which the Verbs getter reads
+            // (DTE.Edition); a designer host calls Initialize before it reads the verbs.
+            _ = this.Verbs;
             if (hostEdition == VSHostEdition.VBExpress || hostEdition == VSHostEdition.VCSharpExpress || hostEdition == VSHostEdition.DesktopExpress)
 			{
 				this.regHelper = new Registrator(OBDELIXRuntimeType.Office, true);
@@ -443,7 +442,8 @@ namespace ObroVik.Design
 				{
 					if (VSOLEServises != null)
 					{
-						using (ServiceProvider sp = new ServiceProvider(VSOLEServises))
+						// The package's own view of the OLE provider, as in the other module designers.
+						using (ObroVik.Wizard.ServiceProvider sp = new ObroVik.Wizard.ServiceProvider(VSOLEServises))
 						{
 							dialogFactory = sp.GetService(typeof(SVsThreadedWaitDialogFactory)) as IVsThreadedWaitDialogFactory;
 							uiShell = GetService(typeof(SVsUIShell)) as IVsUIShell;

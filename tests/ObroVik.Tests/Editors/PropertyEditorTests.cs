@@ -74,5 +74,30 @@ namespace ObroVik.Tests.Editors
                 Assert.Equal(Enumerable.Repeat("Error: Microsoft Excel application is not installed.", 3), host.Messages);
             }
         }
+
+        // A Document picked in its editor and set as the Properties window does clears the
+        // properties of the old document (PropertyId, PropertyValue; Worksheet) on every change,
+        // not only the first.
+        [Theory]
+        [InlineData(typeof(OBDELIXWordDocumentModule), ".doc")]
+        [InlineData(typeof(OBDELIXExcelSheetModule), ".xls")]
+        public void DocumentChange_ClearsItsPropertiesEachTime(Type module, string ext)
+        {
+            using (var host = new ModuleHost(module, ("AddinModule.cs", AddinModule.Replace("OBDELIXAddinModule", module.Name)), ("a" + ext, ""), ("b" + ext, "")))
+            {
+                var document = (OBDELIXDocumentModule)host.Root;
+                var sheet = document as OBDELIXExcelSheetModule;
+                foreach (var name in new[] { "a" + ext, "b" + ext })
+                {
+                    document.PropertyId = document.PropertyValue = "x";
+                    if (sheet != null)
+                        sheet.Worksheet = "Sheet1";
+                    System.ComponentModel.TypeDescriptor.GetProperties(document)["Document"].SetValue(document, host.Edit(document, "Document", c => ModuleHost.Pick(c, name)));
+
+                    Assert.Equal(name, document.Document);
+                    Assert.Equal("", document.PropertyId + document.PropertyValue + sheet?.Worksheet);
+                }
+            }
+        }
     }
 }
