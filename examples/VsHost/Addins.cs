@@ -37,10 +37,6 @@ namespace VsHost
                     Console.WriteLine("unknown add-in kind: " + kind + " (addin, rtd or smarttag)");
                     return 2;
             }
-            // Windows has HKEY_CLASSES_ROOT\CLSID and HKEY_LOCAL_MACHINE\Software\Classes\CLSID, where the
-            // registrar checks that it may register; Mono's file registry starts without them.
-            Microsoft.Win32.Registry.ClassesRoot.CreateSubKey("CLSID").Close();
-            Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"Software\Classes\CLSID").Close();
             string folder = Path.Combine(parent ?? Path.Combine(Path.GetTempPath(), "VsHost"), name);
             string bin = Path.Combine(folder, "bin", "Debug");
             Directory.CreateDirectory(Path.Combine(folder, "Loader"));

@@ -50,6 +50,8 @@ namespace VsHost
             }
             try
             {
+                InstallVisualStudio();
+                InstallProduct();
                 switch (args[0])
                 {
                     case "status":
@@ -116,7 +118,7 @@ namespace VsHost
             {
                 foreach (Form form in Application.OpenForms)
                     if (seen.Add(form))
-                        Console.WriteLine("window: " + form.GetType().FullName + " \"" + form.Text + "\"");
+                        Console.WriteLine("window: " + Describe(form));
             };
             watch.Start();
 
@@ -126,6 +128,14 @@ namespace VsHost
             Console.WriteLine("Exec " + commandName + ": 0x" + hr.ToString("X8"));
             ((IVsPackage)package).Close();
             return hr == 0 ? 0 : 1;
+        }
+
+        // A window as the user sees it: its class, its title and, for a message box (Mono's or the
+        // product's MessageBoxExForm), its text.
+        private static string Describe(Form form)
+        {
+            var label = form.Controls.Find("messageLabel", true).FirstOrDefault();
+            return (form.GetType().FullName + " \"" + form.Text + "\"" + (label != null ? ": " + label.Text : MessageText(form))).Replace(Environment.NewLine, " ");
         }
 
         private static int About()
@@ -144,7 +154,6 @@ namespace VsHost
         // (public, not abstract, with a public default constructor, visible to COM).
         private static int Register(bool register)
         {
-            InstallVisualStudio();
             var attribute = register ? typeof(ComRegisterFunctionAttribute) : typeof(ComUnregisterFunctionAttribute);
             var assembly = typeof(OBDELIXPackage).Assembly;
             int result = 0;
@@ -201,8 +210,13 @@ namespace VsHost
 
         // The stand-in IDE's installation record, as Visual Studio 2015 setup leaves it:
         // HKLM\Software\Microsoft\VisualStudio\14.0 InstallDir = <VsHost folder>/Common7/IDE/.
+        // Every verb passes here (Main), as every run is on a machine with Windows and Visual Studio installed.
         private static void InstallVisualStudio()
         {
+            // Windows has HKEY_CLASSES_ROOT\CLSID and HKEY_LOCAL_MACHINE\Software\Classes\CLSID, where the
+            // registrar checks that it may register; Mono's file registry starts without them.
+            Registry.ClassesRoot.CreateSubKey("CLSID").Close();
+            Registry.LocalMachine.CreateSubKey(@"Software\Classes\CLSID").Close();
             using (var key = Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\VisualStudio\" + VsVersion))
             {
                 if (key.GetValue("InstallDir") == null)

@@ -47,9 +47,10 @@ namespace VsHost
                 }
         }
 
-        // The product's folder as its setup leaves it: Bin (the runtime assemblies, which are not
-        // built here) named as the product's assembly folder, and Redistributables with the native
-        // loaders, placeholders here (the product's binaries are not in this tree).
+        // The product's folder as its setup leaves it (every verb passes here, Main): Bin (the runtime
+        // assemblies, which are not built here) named as the product's assembly folder, and
+        // Redistributables with the native loaders, the stand-ins of stubs/loader (the product's
+        // binaries are not in this tree), where the wizards copy them from and the registrar reads them.
         private static void InstallProduct()
         {
             var product = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Product");
@@ -58,8 +59,11 @@ namespace VsHost
             Directory.CreateDirectory(bin);
             Directory.CreateDirectory(redist);
             foreach (var loader in new[] { "adxloader.dll", "adxloader64.dll" })
-                if (!File.Exists(Path.Combine(redist, loader)))
-                    File.WriteAllText(Path.Combine(redist, loader), "placeholder: the product's native add-in loader is not in this tree\n");
+            {
+                string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, loader), target = Path.Combine(redist, loader);
+                if (!File.Exists(target) || !File.ReadAllBytes(target).SequenceEqual(File.ReadAllBytes(source)))
+                    File.Copy(source, target, true);
+            }
             foreach (var folders in new[] { @"SOFTWARE\Microsoft\.NETFramework\AssemblyFolders", @"SOFTWARE\WOW6432Node\Microsoft\.NETFramework\AssemblyFolders" })
                 using (var key = Registry.LocalMachine.CreateSubKey(folders + @"\ObroVik for Microsoft Office and .NET"))
                     key.SetValue(string.Empty, bin + Path.DirectorySeparatorChar);
@@ -67,8 +71,6 @@ namespace VsHost
 
         private static int NewProject(string vsz, string name, string folder)
         {
-            InstallVisualStudio();
-            InstallProduct();
             folder = Path.GetFullPath(folder ?? Path.Combine(Path.GetTempPath(), "VsHost", "Projects"));
             var dte = new Dte(VsVersion, MainWindow());
             object[] context = { NewProjectContext, name, Path.Combine(folder, name), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Common7", "IDE"), true, string.Empty, false, "4.8" };
@@ -82,8 +84,6 @@ namespace VsHost
 
         private static int NewItem(string vsz, string itemName, string projectFile)
         {
-            InstallVisualStudio();
-            InstallProduct();
             var dte = new Dte(VsVersion, MainWindow());
             var folder = Path.GetDirectoryName(Path.GetFullPath(projectFile));
             dte.Solution.Create(folder, Path.GetFileNameWithoutExtension(projectFile));
@@ -134,11 +134,17 @@ namespace VsHost
                 if (next != null)
                 {
                     Console.WriteLine("window: " + form.GetType().FullName + " \"" + form.Text + "\" page " + next.Text.Replace("&", string.Empty));
+                    // On the page of the supported applications (COM add-ins), the user ticks Excel.
+                    var excel = form.Controls.Find("ExcelApp", true).FirstOrDefault() as CheckBox;
+                    if (excel != null && excel.Visible && excel.Enabled)
+                    {
+                        excel.Checked = true;
+                        Console.WriteLine("  applications: " + string.Join(", ", excel.Parent.Controls.OfType<CheckBox>().Where(c => c.Checked).Select(c => c.Text)));
+                    }
                     next.PerformClick();
                     continue;
                 }
-                var text = form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(form) as string;
-                Console.WriteLine("window: " + form.GetType().FullName + " \"" + form.Text + "\"" + (text != null ? ": " + text.Replace(Environment.NewLine, " ") : string.Empty));
+                Console.WriteLine("window: " + Describe(form));
                 var button = AllControls(form).OfType<Button>().FirstOrDefault();
                 if (button != null)
                     button.PerformClick();
