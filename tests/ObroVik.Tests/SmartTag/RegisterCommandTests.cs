@@ -74,18 +74,52 @@ namespace ObroVik.Tests.SmartTag
         {
             var dir = Repo.TempDir();
             var project = MakeProject(dir, "addin");
-            var pfx = TestCertificates.CreatePfx(dir, "Test Signer", "secret");
-            Crypto.Initialize("MyAddin");
-            File.WriteAllText(Path.Combine(project, "MyAddin.sign"), "<signConfiguration enabled=\"true\" sha1=\"true\" sha256=\"true\"><signingOptions><certificatePath>" +
-                pfx + "</certificatePath><certificatePassword>" + Crypto.Encrypt("secret", Crypto.GetSHA1HashData("MyAddin", true)) + "</certificatePassword></signingOptions></signConfiguration>");
+            var pfx = SignOn(dir, project, "MyAddin");
 
             Assert.Contains("window: ObroVik.Projects.Common.MessageBoxExForm", HostUntil(dir, "window:", "run", "cmdRegisterInVisualStudio", project));
 
-            string bin = Path.Combine(project, "bin", "Debug");
-            foreach (var file in new[] { "MyAddin.dll", "adxloader.dll", "adxloader64.dll" })
+            AssertSigned(dir, pfx, Path.Combine(project, "bin", "Debug"), "MyAddin");
+            Assert.True(Directory.Exists(Key(dir, true, @"Software\Microsoft\Office\Excel\AddIns\MyAddin.AddinModule")));
+        }
+
+        // The user's whole path: the wizard of the registered .vsz (Excel ticked), a build with mcs, signing on,
+        // Register (the product's loaders are the stand-ins, copied from its Redistributables), then Unregister.
+        [Fact]
+        public void AProjectTheWizardMade_IsRegisteredForExcelAndSigned()
+        {
+            var dir = Repo.TempDir();
+            Wizard.WizardHost.RecordInstalledFor2015(dir);
+            Host(dir, "register");
+            Assert.Contains("  applications: Microsoft Excel", Host(dir, "newproject", Path.Combine(Wizard.WizardHost.Ide, "Extensibility Projects", "ADXCOMAddin.vsz"), "Heron", dir));
+            string project = Path.Combine(dir, "Heron"), bin = Path.Combine(project, "bin", "Debug"), runtime = typeof(Signer).Assembly.Location;
+            Directory.CreateDirectory(bin);
+            File.Copy(runtime, Path.Combine(bin, Path.GetFileName(runtime)));
+            Packages.Tool(project, "mcs", "-target:library", "-out:bin/Debug/Heron.dll", "-r:" + runtime, "-r:System.Windows.Forms", "-r:System.Drawing", "AddinModule.cs", "AddinModule.Designer.cs", "Properties/AssemblyInfo.cs");
+            var pfx = SignOn(dir, project, "Heron");
+
+            Assert.Contains("\"ObroVik for Microsoft Office and .NET\": The ObroVik project registration succeeded.", HostUntil(dir, "window:", "run", "cmdRegisterInVisualStudio", project));
+            Assert.True(Directory.Exists(Key(dir, true, @"Software\Microsoft\Office\Excel\AddIns\Heron.AddinModule")));
+            AssertSigned(dir, pfx, bin, "Heron");
+
+            HostUntil(dir, "window:", "run", "cmdUnregisterFromVisualStudio", project);
+            Assert.False(Directory.Exists(Key(dir, true, @"Software\Microsoft\Office\Excel\AddIns\Heron.AddinModule")));
+        }
+
+        // The Sign Assemblies options on (SHA-1 and SHA-256, a new PFX), saved as the sign dialog saves them.
+        static string SignOn(string dir, string project, string name)
+        {
+            var pfx = TestCertificates.CreatePfx(dir, "Test Signer", "secret");
+            Crypto.Initialize(name);
+            File.WriteAllText(Path.Combine(project, name + ".sign"), "<signConfiguration enabled=\"true\" sha1=\"true\" sha256=\"true\"><signingOptions><certificatePath>" +
+                pfx + "</certificatePath><certificatePassword>" + Crypto.Encrypt("secret", Crypto.GetSHA1HashData(name, true)) + "</certificatePassword></signingOptions></signConfiguration>");
+            return pfx;
+        }
+
+        static void AssertSigned(string dir, string pfx, string bin, string name)
+        {
+            foreach (var file in new[] { name + ".dll", "adxloader.dll", "adxloader64.dll" })
                 Assert.Contains("Number of verified signatures: 2", Packages.Tool(dir, "osslsigncode", "verify", "-in", Path.Combine(bin, file), "-CAfile", Path.Combine(dir, "Test Signer.crt")));
             Assert.True(Signer.IsXMLFileSignedWith(new X509Certificate2(pfx, "secret"), Path.Combine(bin, "adxloader.dll.manifest")));
-            Assert.True(Directory.Exists(Key(dir, true, @"Software\Microsoft\Office\Excel\AddIns\MyAddin.AddinModule")));
         }
 
         [Fact]
