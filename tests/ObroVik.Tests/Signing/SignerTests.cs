@@ -13,7 +13,8 @@ namespace ObroVik.Tests.Signing
             "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<configuration>\n  <assemblyIdentity name=\"MyAddin1, PublicKeyToken=null\" />\n" +
             "  <loaderSettings generateLogFile=\"true\" />\n</configuration>\n";
 
-        // The loader manifest as the registrar signs it (both routines): the signature verifies, names
+        // The loader manifest as the registrar signs it (both routines: RSA-SHA1 with SHA-1 digests before
+        // Visual Studio 16, RSA-SHA256 with SHA-256 from 16): the signature verifies, names
         // its certificate and not another; a changed manifest fails; removing the signature unsigns it.
         [Fact]
         public void LoaderManifestSignatureVerifiesAndTamperingFails()
@@ -37,6 +38,8 @@ namespace ObroVik.Tests.Signing
                     Assert.True(Signer.IsXMLFileSignedWith(cert, path));
                     Assert.False(Signer.IsXMLFileSignedWith(other, path));
                     Assert.Contains("hash=\"0123ABCD\"", File.ReadAllText(path));
+                    Assert.Contains(second ? "xmldsig-more#rsa-sha256\"" : "xmldsig#rsa-sha1\"", File.ReadAllText(path));
+                    Assert.Contains(second ? "xmlenc#sha256\"" : "xmldsig#sha1\"", File.ReadAllText(path));
 
                     File.WriteAllText(path, File.ReadAllText(path).Replace("generateLogFile=\"true\"", "generateLogFile=\"false\""));
                     Assert.False(Signer.VerifyXml(path));

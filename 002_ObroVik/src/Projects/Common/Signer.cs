@@ -576,6 +576,11 @@ namespace ObroVik.Projects.Common
                 signedXml.SignedInfo.SignatureMethod = rsaSHA256Url;
                 reference.DigestMethod = sha256Url;
             }
+            else
+            {
+                signedXml.SignedInfo.SignatureMethod = SignedXml.XmlDsigRSASHA1Url;
+                reference.DigestMethod = SignedXml.XmlDsigSHA1Url;
+            }
             signedXml.AddReference(reference);
 
             KeyInfo keyInfo = new KeyInfo();
