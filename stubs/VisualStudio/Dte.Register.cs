@@ -17,6 +17,10 @@ namespace VisualStudio.Stubs
             return Services == null ? unchecked((int)0x80004002) : Services.QueryService(ref guidService, ref riid, out ppvObject);
         }
 
+        // The Output window and the Error List the registrar writes to.
+        private ToolWindows toolWindows;
+        public EnvDTE80.ToolWindows ToolWindows => toolWindows ?? (toolWindows = new ToolWindows(this));
+
         // Not called by the product: the real Visual Studio object would answer these.
         string global::EnvDTE80.DTE2.Name { get { throw new NotImplementedException(); } }
         string global::EnvDTE80.DTE2.FileName { get { throw new NotImplementedException(); } }
@@ -46,7 +50,6 @@ namespace VisualStudio.Stubs
         global::EnvDTE.ContextAttributes global::EnvDTE80.DTE2.ContextAttributes { get { throw new NotImplementedException(); } }
         global::EnvDTE.SourceControl global::EnvDTE80.DTE2.SourceControl { get { throw new NotImplementedException(); } }
         global::EnvDTE.Debugger global::EnvDTE80.DTE2.Debugger { get { throw new NotImplementedException(); } }
-        global::EnvDTE80.ToolWindows global::EnvDTE80.DTE2.ToolWindows { get { throw new NotImplementedException(); } }
         void global::EnvDTE80.DTE2.Quit() { throw new NotImplementedException(); }
         object global::EnvDTE80.DTE2.GetObject(string Name) { throw new NotImplementedException(); }
         global::EnvDTE.Window global::EnvDTE80.DTE2.OpenFile(string ViewKind, string FileName) { throw new NotImplementedException(); }

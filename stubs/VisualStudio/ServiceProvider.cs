@@ -11,7 +11,9 @@ namespace VisualStudio.Stubs
         private readonly Dictionary<Guid, object> services = new Dictionary<Guid, object>();
 
         // The services Visual Studio hands the package through SetSite: DTE (SDTE), the shell, the
-        // status bar, the threaded wait dialog factory and the solution (SVsSolution); the DTE answers them too.
+        // status bar, the threaded wait dialog factory, the solution (SVsSolution), the Error List
+        // (SVsErrorList), the UI service and the activity log; the DTE answers them too. As in Visual
+        // Studio, they are also the Visual Studio SDK's global services (Package.GetGlobalService).
         public ServiceProvider(Dte dte)
         {
             services[typeof(EnvDTE.DTE).GUID] = dte;   // SDTE and _DTE share this GUID
@@ -19,7 +21,11 @@ namespace VisualStudio.Stubs
             services[typeof(Microsoft.VisualStudio.Shell.Interop.SVsStatusbar).GUID] = new Statusbar();
             services[typeof(Microsoft.VisualStudio.Shell.Interop.SVsThreadedWaitDialogFactory).GUID] = new ThreadedWaitDialogFactory();
             services[typeof(Microsoft.VisualStudio.Shell.Interop.SVsSolution).GUID] = new VsSolution(dte);
+            services[typeof(Microsoft.VisualStudio.Shell.Interop.SVsErrorList).GUID] = new ErrorListService();
+            services[typeof(System.Windows.Forms.Design.IUIService).GUID] = new UIService();
+            services[typeof(Microsoft.VisualStudio.Shell.Interop.SVsActivityLog).GUID] = new ActivityLog();
             dte.Services = this;
+            Microsoft.VisualStudio.Shell.ServiceProvider.CreateFromSetSite(this);
         }
 
         public object Service(Type serviceType) => services.TryGetValue(serviceType.GUID, out var s) ? s : null;

@@ -68,9 +68,11 @@ namespace ObroVik.Tests.SmartTag
         }
 
         // With the Sign Assemblies options on (a PFX, saved as the sign dialog saves them), the build signs the
-        // add-in and its loaders (through osslsigncode) and the loader manifest, and the registration goes on.
+        // add-in and its loaders (through osslsigncode) and the loader manifest, and the registration goes on; the
+        // Build pane's lines reach VsHost's output. With the PFX gone, signing fails: the Error List's warning
+        // reaches the output, the signatures are taken off and the registration stays.
         [Fact]
-        public void TheBuildSignsTheAddinAndItsLoaderManifest_WhenSigningIsOn()
+        public void TheBuildSignsTheAddinAndItsLoaderManifest_WhenSigningIsOn_AFailureTakesTheSignaturesOff()
         {
             var dir = Repo.TempDir();
             var project = MakeProject(dir, "addin");
@@ -79,12 +81,22 @@ namespace ObroVik.Tests.SmartTag
             File.WriteAllText(Path.Combine(project, "MyAddin.sign"), "<signConfiguration enabled=\"true\" sha1=\"true\" sha256=\"true\"><signingOptions><certificatePath>" +
                 pfx + "</certificatePath><certificatePassword>" + Crypto.Encrypt("secret", Crypto.GetSHA1HashData("MyAddin", true)) + "</certificatePassword></signingOptions></signConfiguration>");
 
-            Assert.Contains("window: ObroVik.Projects.Common.MessageBoxExForm", HostUntil(dir, "window:", "run", "cmdRegisterInVisualStudio", project));
+            string output = HostUntil(dir, "window:", "run", "cmdRegisterInVisualStudio", project);
+            Assert.Contains("window: ObroVik.Projects.Common.MessageBoxExForm", output);
+            Assert.Contains("Build pane: MyAddin -> Sign MyAddin.dll... Success", output);
 
-            string bin = Path.Combine(project, "bin", "Debug");
+            string bin = Path.Combine(project, "bin", "Debug"), manifest = Path.Combine(bin, "adxloader.dll.manifest");
             foreach (var file in new[] { "MyAddin.dll", "adxloader.dll", "adxloader64.dll" })
                 Assert.Contains("Number of verified signatures: 2", Packages.Tool(dir, "osslsigncode", "verify", "-in", Path.Combine(bin, file), "-CAfile", Path.Combine(dir, "Test Signer.crt")));
-            Assert.True(Signer.IsXMLFileSignedWith(new X509Certificate2(pfx, "secret"), Path.Combine(bin, "adxloader.dll.manifest")));
+            Assert.True(Signer.IsXMLFileSignedWith(new X509Certificate2(pfx, "secret"), manifest));
+            Assert.Contains("xmldsig#rsa-sha1\"", File.ReadAllText(manifest));
+            Assert.True(Directory.Exists(Key(dir, true, @"Software\Microsoft\Office\Excel\AddIns\MyAddin.AddinModule")));
+
+            File.Move(pfx, pfx + ".away");
+            output = HostUntil(dir, "window:", "run", "cmdRegisterInVisualStudio", project);
+            Assert.Contains("Error List: Warning: ObroVik for Microsoft Office and .NET error: Signing failed (MyAddin).", output);
+            Assert.True(Signer.IsBinaryFileUnsigned(Path.Combine(bin, "MyAddin.dll"), false));
+            Assert.False(Signer.IsXMLFileSigned(manifest));
             Assert.True(Directory.Exists(Key(dir, true, @"Software\Microsoft\Office\Excel\AddIns\MyAddin.AddinModule")));
         }
 

@@ -3588,7 +3588,6 @@ namespace ObroVik.Projects.Common {
 				this.ErrorProvider.ProviderName = "ObroVik for Microsoft Office and .NET Error Provider";
 				this.ErrorProvider.ProviderGuid = new Guid("F35BAF15-1B80-431A-AA64-78BDD2F8374D");
 				this.ErrorProvider.Show();
-				this.UIServiceChecked = true;
 			}
 			~ErrorList() {
 				this.Dispose();
@@ -3638,8 +3637,6 @@ namespace ObroVik.Projects.Common {
 					if (service == null) {
 						service = Package.GetGlobalService(serviceType);
 					}
-					// UIServiceChecked is already set by the constructor, so ErrorListAvailable
-					// changes only if that flag is reset.
 					if (!this.UIServiceChecked) {
 						this.UIServiceChecked = true;
 						this.ErrorListAvailable = service != null;
