@@ -71,17 +71,31 @@ namespace ObroVik.Tests.SmartTag
         }
 
         // With the Sign Assemblies options on (a PFX, saved as the sign dialog saves them), the build signs the
-        // add-in and its loaders (through osslsigncode) and the loader manifest, and the registration goes on.
+        // add-in and its loaders (through osslsigncode) and the loader manifest, and the registration goes on; the
+        // Build pane's lines reach VsHost's output. With the PFX gone, signing fails: the Error List's warning
+        // reaches the output, the signatures are taken off and the registration stays.
         [Fact]
-        public void TheBuildSignsTheAddinAndItsLoaderManifest_WhenSigningIsOn()
+        public void TheBuildSignsTheAddinAndItsLoaderManifest_WhenSigningIsOn_AFailureTakesTheSignaturesOff()
         {
             var dir = Repo.TempDir();
             var project = MakeProject(dir, "addin");
             var pfx = SignOn(dir, project, "MyAddin");
 
-            Assert.Contains("window: ObroVik.Projects.Common.MessageBoxExForm", HostUntil(dir, "window:", "run", "cmdRegisterInVisualStudio", project));
+            string output = HostUntil(dir, "window:", "run", "cmdRegisterInVisualStudio", project);
+            Assert.Contains("window: ObroVik.Projects.Common.MessageBoxExForm", output);
+            Assert.Contains("Build pane: MyAddin -> Sign MyAddin.dll... Success", output);
 
-            AssertSigned(dir, pfx, Path.Combine(project, "bin", "Debug"), "MyAddin");
+            string bin = Path.Combine(project, "bin", "Debug"), manifest = Path.Combine(bin, "adxloader.dll.manifest");
+            AssertSigned(dir, pfx, bin, "MyAddin");
+            Assert.Contains("xmldsig#rsa-sha1\"", File.ReadAllText(manifest));
+            Assert.True(Directory.Exists(Key(dir, true, @"Software\Microsoft\Office\Excel\AddIns\MyAddin.AddinModule")));
+
+            File.Move(pfx, pfx + ".away");
+            output = HostUntil(dir, "window:", "run", "cmdRegisterInVisualStudio", project);
+            Assert.Contains("Error List: Warning: ObroVik for Microsoft Office and .NET error: Signing failed (MyAddin).", output);
+            Assert.True(Signer.IsBinaryFileUnsigned(Path.Combine(bin, "MyAddin.dll"), false));
+            Assert.True(Signer.IsBinaryFileUnsigned(Path.Combine(bin, "adxloader.dll"), false));
+            Assert.False(Signer.IsXMLFileSigned(manifest));
             Assert.True(Directory.Exists(Key(dir, true, @"Software\Microsoft\Office\Excel\AddIns\MyAddin.AddinModule")));
         }
 
