@@ -38,6 +38,22 @@ namespace VsHost
                     return 2;
             }
             string folder = Path.Combine(parent ?? Path.Combine(Path.GetTempPath(), "VsHost"), name);
+            MakeProject(folder, name, references, typeof(ObroVik.MSO.OBDELIXAddinModule), "// Built into bin/Debug/" + name + ".dll by VsHost.\r\n", (module, addinModule) =>
+            {
+                if (kind == "rtd")
+                    DefineComClass(module, name + ".RTDServerModule", typeof(ObroVik.RTD.ADXRTDServerModule), null);
+                if (kind == "smarttag")
+                    DefineSmartTagClasses(module, name, DefineComClass(module, name + ".SmartTagModule", typeof(ObroVik.SmartTag.OBDELIXSmartTagModule), null));
+            });
+            Console.WriteLine(folder);
+            return 0;
+        }
+
+        // Makes the built project <folder>/<name>.csproj: the Loader folder with the loader stand-ins and
+        // the manifest, AddinModule.cs with the given code, and bin/Debug/<name>.dll, whose <name>.AddinModule
+        // derives from moduleType, with the classes defineMore adds; the runtime it references is copied local.
+        private static void MakeProject(string folder, string name, string references, Type moduleType, string code, Action<ModuleBuilder, Type> defineMore)
+        {
             string bin = Path.Combine(folder, "bin", "Debug");
             Directory.CreateDirectory(Path.Combine(folder, "Loader"));
             Directory.CreateDirectory(bin);
@@ -47,28 +63,25 @@ namespace VsHost
                 "\" />\r\n  <loaderSettings generateLogFile=\"true\" shadowCopyEnabled=\"false\" privileges=\"user\" />\r\n</configuration>\r\n");
 
             WriteProjectFile(folder, name, references);
-            File.WriteAllText(Path.Combine(folder, "AddinModule.cs"), "// Built into bin/Debug/" + name + ".dll by VsHost.\r\n");
+            File.WriteAllText(Path.Combine(folder, "AddinModule.cs"), code);
 
             // The runtime the project references, copied beside its output as a build does.
             CopyLocal(typeof(ObroVik.MSO.OBDELIXAddinModule).Assembly, bin);
-            if (kind == "smarttag")
+            if (references.Contains("ObroVik.SmartTag.2005"))
                 CopyLocal(typeof(ObroVik.SmartTag.OBDELIXSmartTagModule).Assembly, bin);
 
             var assemblyName = new AssemblyName(name) { Version = new Version(1, 0, 0, 0) };
             var builder = AppDomain.CurrentDomain.DefineDynamicAssembly(assemblyName, AssemblyBuilderAccess.Save, bin);
             var module = builder.DefineDynamicModule(name, name + ".dll");
-            DefineAddinModule(module, name);
-            if (kind == "rtd")
-                DefineComClass(module, name + ".RTDServerModule", typeof(ObroVik.RTD.ADXRTDServerModule), null);
-            if (kind == "smarttag")
-            {
-                var smartTagModule = DefineComClass(module, name + ".SmartTagModule", typeof(ObroVik.SmartTag.OBDELIXSmartTagModule), null);
-                DefineComClass(module, name + ".SmartTagRecognizer", typeof(ObroVik.SmartTag.OBDELIXSmartTagRecognizerImpl), smartTagModule);
-                DefineComClass(module, name + ".SmartTagAction", typeof(ObroVik.SmartTag.OBDELIXSmartTagActionImpl), smartTagModule);
-            }
+            defineMore(module, DefineAddinModule(module, name, moduleType));
             builder.Save(name + ".dll");
-            Console.WriteLine(folder);
-            return 0;
+        }
+
+        // The smart tag recognizer and action of a smart tag module, as the smart tag project template has them.
+        private static void DefineSmartTagClasses(ModuleBuilder module, string name, Type smartTagModule)
+        {
+            DefineComClass(module, name + ".SmartTagRecognizer", typeof(ObroVik.SmartTag.OBDELIXSmartTagRecognizerImpl), smartTagModule);
+            DefineComClass(module, name + ".SmartTagAction", typeof(ObroVik.SmartTag.OBDELIXSmartTagActionImpl), smartTagModule);
         }
 
         private static void CopyLocal(Assembly assembly, string bin)
@@ -76,22 +89,24 @@ namespace VsHost
             File.Copy(assembly.Location, Path.Combine(bin, Path.GetFileName(assembly.Location)), true);
         }
 
-        // public class <name>.AddinModule : OBDELIXAddinModule, with its designer's settings in the constructor.
-        private static void DefineAddinModule(ModuleBuilder module, string name)
+        // public class <name>.AddinModule : baseType; an add-in module gets its designer's settings in the constructor.
+        private static Type DefineAddinModule(ModuleBuilder module, string name, Type baseType)
         {
-            var baseType = typeof(ObroVik.MSO.OBDELIXAddinModule);
             var type = module.DefineType(name + ".AddinModule", TypeAttributes.Public | TypeAttributes.Class, baseType);
             SetComAttributes(type, name + ".AddinModule");
             var il = type.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, Type.EmptyTypes).GetILGenerator();
             il.Emit(OpCodes.Ldarg_0);
             il.Emit(OpCodes.Call, baseType.GetConstructor(Type.EmptyTypes));
-            SetProperty(il, baseType, "AddinName", name);
-            SetProperty(il, baseType, "Description", name + " (built by VsHost)");
-            il.Emit(OpCodes.Ldarg_0);
-            il.Emit(OpCodes.Ldc_I4, (int)(ObroVik.MSO.OBDELIXOfficeHostApp.ohaExcel | ObroVik.MSO.OBDELIXOfficeHostApp.ohaWord));
-            il.Emit(OpCodes.Call, baseType.GetProperty("SupportedApps").GetSetMethod());
+            if (baseType == typeof(ObroVik.MSO.OBDELIXAddinModule))
+            {
+                SetProperty(il, baseType, "AddinName", name);
+                SetProperty(il, baseType, "Description", name + " (built by VsHost)");
+                il.Emit(OpCodes.Ldarg_0);
+                il.Emit(OpCodes.Ldc_I4, (int)(ObroVik.MSO.OBDELIXOfficeHostApp.ohaExcel | ObroVik.MSO.OBDELIXOfficeHostApp.ohaWord));
+                il.Emit(OpCodes.Call, baseType.GetProperty("SupportedApps").GetSetMethod());
+            }
             il.Emit(OpCodes.Ret);
-            type.CreateType();
+            return type.CreateType();
         }
 
         private static void SetProperty(ILGenerator il, Type type, string property, string value)

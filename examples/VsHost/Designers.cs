@@ -184,7 +184,7 @@ namespace VsHost
 
             public void Open(string folder = null)
             {
-                folder = folder ?? MakeAddinProject();
+                folder = folder ?? MakeAddinProject(moduleType);
                 WriteModuleFile(Path.Combine(folder, "AddinModule.cs"));
                 dte = new Dte(VsVersion, Form.Handle);
                 // Visual Studio's edition: the module designers show the Register/Publish/Signing and

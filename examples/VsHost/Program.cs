@@ -17,14 +17,13 @@
 //   VsHost.exe publish clickonce|msi|show <project folder> ...    Create Web Setup, then publish (see Publish.cs)
 //   VsHost.exe xforms [<class to pick>]                         011's X-Forms class editor on a stand-in project (XForms.cs)
 //
-// Without a project folder VsHost makes one: <temp>/VsHost/MyAddin1 (MyAddin1.csproj referencing
-// ObroVik.MSO.2005, bin/Debug/MyAddin1.dll, Loader folder).
+// Without a project folder VsHost makes one as `addin` does: <temp>/VsHost/MyAddin1 (MyAddin1.csproj referencing
+// ObroVik.MSO.2005, bin/Debug/MyAddin1.dll, Loader folder with the loaders and manifest).
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Reflection.Emit;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Microsoft.VisualStudio.OLE.Interop;
@@ -263,25 +262,29 @@ namespace VsHost
             return string.Format("QueryStatus {0}: 0x{1:X8} {2}", name, hr, flags);
         }
 
-        // A C# add-in project as the product's new-project wizard leaves it, built.
-        private static string MakeAddinProject()
+        // A C# add-in project as the product's new-project wizard leaves it, built (Addins.cs), its module
+        // MyAddin1.AddinModule deriving from the given runtime module class (the add-in module by default).
+        private static string MakeAddinProject(Type moduleType = null)
         {
+            moduleType = moduleType ?? typeof(ObroVik.MSO.OBDELIXAddinModule);
             var folder = Path.Combine(Path.GetTempPath(), "VsHost", "MyAddin1");
-            Directory.CreateDirectory(Path.Combine(folder, "Loader"));
-            Directory.CreateDirectory(Path.Combine(folder, "bin", "Debug"));
-            WriteProjectFile(folder, "MyAddin1", "ObroVik.MSO.2005;System.Windows.Forms");
-            File.WriteAllText(Path.Combine(folder, "AddinModule.cs"),
+            string references = "ObroVik.MSO.2005;System.Windows.Forms";
+            if (moduleType == typeof(ObroVik.RTD.ADXRTDServerModule))
+                references += ";ObroVik.RTD.2005";
+            if (moduleType == typeof(ObroVik.SmartTag.OBDELIXSmartTagModule))
+                references += ";ObroVik.SmartTag.2005";
+            MakeProject(folder, "MyAddin1", references, moduleType,
 @"namespace MyAddin1
 {
-    public class AddinModule
+    public partial class AddinModule : " + moduleType.FullName + @"
     {
     }
 }
-");
-            var name = new AssemblyName("MyAddin1") { Version = new Version(1, 0, 0, 0) };
-            var builder = AppDomain.CurrentDomain.DefineDynamicAssembly(name, AssemblyBuilderAccess.Save, Path.Combine(folder, "bin", "Debug"));
-            builder.DefineDynamicModule("MyAddin1", "MyAddin1.dll").DefineType("MyAddin1.AddinModule", TypeAttributes.Public).CreateType();
-            builder.Save("MyAddin1.dll");
+", (module, addinModule) =>
+            {
+                if (moduleType == typeof(ObroVik.SmartTag.OBDELIXSmartTagModule))
+                    DefineSmartTagClasses(module, "MyAddin1", addinModule);
+            });
             return folder;
         }
     }

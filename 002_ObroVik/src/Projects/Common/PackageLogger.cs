@@ -29,13 +29,16 @@ namespace ObroVik.Projects.Common
     }
 
     /// <summary>
-    /// Writes the exception to the log and shows its message, owned by the given window.
+    /// Writes the exception to the log and shows its message, owned by the given window when it has
+    /// one (a designer's registrar has no window handle before it has a project).
     /// </summary>
     public static void LogAndMessage(IWin32Window owner, Exception ex)
     {
       Initialize();
       lock (sync)
         Write(string.Format("{0:u} {1}", DateTime.Now, ex));
+      if (owner == null || owner.Handle == IntPtr.Zero)
+        owner = null;
       MessageBox.Show(owner, ex.Message, "ObroVik for Microsoft Office and .NET", MessageBoxButtons.OK, MessageBoxIcon.Error);
     }
 
