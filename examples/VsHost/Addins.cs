@@ -16,9 +16,11 @@
 // Then: VsHost.exe run cmdRegisterInVisualStudio <folder>, VsHost.exe run cmdUnregisterFromVisualStudio <folder>.
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
 using System.Runtime.InteropServices;
+using System.Xml.Linq;
 
 namespace VsHost
 {
@@ -71,9 +73,18 @@ namespace VsHost
             return 0;
         }
 
+        // With its .dll.config, which a build copies as a related file, and on Linux the stand-ins for the
+        // Windows DLLs that its dllmap names, so that a process loading it from here (regasm) reaches them.
         private static void CopyLocal(Assembly assembly, string bin)
         {
             File.Copy(assembly.Location, Path.Combine(bin, Path.GetFileName(assembly.Location)), true);
+            string config = assembly.Location + ".config";
+            if (!File.Exists(config))
+                return;
+            File.Copy(config, Path.Combine(bin, Path.GetFileName(config)), true);
+            foreach (string target in XDocument.Load(config).Root.Elements("dllmap").Select(map => (string)map.Attribute("target")).Distinct())
+                if (File.Exists(Path.Combine(Path.GetDirectoryName(config), target)))
+                    File.Copy(Path.Combine(Path.GetDirectoryName(config), target), Path.Combine(bin, target), true);
         }
 
         // public class <name>.AddinModule : OBDELIXAddinModule, with its designer's settings in the constructor.
