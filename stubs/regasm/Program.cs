@@ -7,7 +7,8 @@
 // The work is the base library's COM registration (Utilities.RegisterAssembly / UnregisterAssembly, as the
 // Visual Studio stand-in's build calls it: HKCR, the 32-bit view of the 32-bit regasm, with the version key),
 // reached by reflection in the ObroVik.Projects.Common.dll beside the assembly, since the base library embeds
-// this program. Exit code 0, or 100 with the error on stderr, as regasm.
+// this program; on Linux its P/Invokes (kernel32, in the smart tag's registration) need its .dll.config and the
+// stubs/win32 files beside it, as VsHost's add-in output has them. Exit code 0, or 100 with the error on stderr.
 using System;
 using System.IO;
 using System.Reflection;
