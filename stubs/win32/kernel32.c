@@ -11,8 +11,14 @@
  * the first language), LoadResource/LockResource give its bytes, SizeofResource its size,
  * FreeResource does nothing, FreeLibrary frees the file.
  * GetCurrentThreadId (the module designers' thread hooks) gives the calling thread's id.
+ * Real work (the registrar's Excel bitness, Utilities.GetInstalledExcelVersions): GetBinaryTypeW
+ * gives SCS_32BIT_BINARY for a PE32 image and SCS_64BIT_BINARY for a PE32+ one, FALSE for a file
+ * that is no PE; it finds the file as Windows does (backslashes as '/', the name matched
+ * without regard to case in its folder).
  */
 #include <unistd.h>
+#include <dirent.h>
+#include <strings.h>
 #include <sys/syscall.h>
 #include "pe.h"
 
@@ -24,6 +30,7 @@
 #define ERROR_NOT_SUPPORTED 50u
 #define ERROR_INVALID_PARAMETER 87u
 #define ERROR_CALL_NOT_IMPLEMENTED 120u
+#define ERROR_BAD_EXE_FORMAT 193u
 #define ERROR_RESOURCE_NOT_FOUND 1814u
 
 static __thread uint32_t last_error;
@@ -245,16 +252,11 @@ struct data_module {
     struct found_resource *found;
 };
 
-/* path is UTF-16 (the caller marshals it as LPWStr). */
-void *LoadLibraryEx(const uint16_t *path, void *file, uint32_t flags)
+/* A UTF-16 path (the callers marshal it as LPWStr) in UTF-8, backslashes as '/'. */
+static void utf16_path(const uint16_t *path, char *utf8, size_t size)
 {
-    char utf8[4096];
     size_t n = 0;
-    struct data_module *m;
-    (void)file;
-    if (!(flags & LOAD_LIBRARY_AS_DATAFILE)) { last_error = ERROR_NOT_SUPPORTED; return NULL; }
-    if (!path) { last_error = ERROR_INVALID_PARAMETER; return NULL; }
-    for (; *path && n + 4 < sizeof utf8; path++) {
+    for (; *path && n + 4 < size; path++) {
         uint32_t c = *path;
         if (c >= 0xd800 && c < 0xdc00 && path[1] >= 0xdc00 && path[1] < 0xe000) { c = 0x10000 + ((c - 0xd800) << 10) + (path[1] - 0xdc00); path++; }
         if (c == '\\') c = '/';
@@ -264,6 +266,16 @@ void *LoadLibraryEx(const uint16_t *path, void *file, uint32_t flags)
         else { utf8[n++] = (char)(0xf0 | c >> 18); utf8[n++] = (char)(0x80 | (c >> 12 & 0x3f)); utf8[n++] = (char)(0x80 | (c >> 6 & 0x3f)); utf8[n++] = (char)(0x80 | (c & 0x3f)); }
     }
     utf8[n] = 0;
+}
+
+void *LoadLibraryEx(const uint16_t *path, void *file, uint32_t flags)
+{
+    char utf8[4096];
+    struct data_module *m;
+    (void)file;
+    if (!(flags & LOAD_LIBRARY_AS_DATAFILE)) { last_error = ERROR_NOT_SUPPORTED; return NULL; }
+    if (!path) { last_error = ERROR_INVALID_PARAMETER; return NULL; }
+    utf16_path(path, utf8, sizeof utf8);
     m = calloc(1, sizeof *m);
     if (!m) { last_error = ERROR_NOT_ENOUGH_MEMORY; return NULL; }
     if (access(utf8, R_OK) != 0) { free(m); last_error = ERROR_FILE_NOT_FOUND; return NULL; }
@@ -326,5 +338,43 @@ int FreeLibrary(void *module)
     for (r = m->found; r; r = next) { next = r->next; free(r); }
     free(m->pe.data);
     free(m);
+    return 1;
+}
+
+/*
+ * The kind of an executable (the registrar's Excel bitness). Where the file is not there by the
+ * name given, a name of its folder that differs only in case is taken, as on Windows
+ * (Excel's type library folder holds EXCEL.EXE, the code asks for excel.exe).
+ */
+#define SCS_32BIT_BINARY 0u
+#define SCS_64BIT_BINARY 6u
+
+int GetBinaryTypeW(const uint16_t *application, uint32_t *binary_type)
+{
+    char path[4096];
+    char *slash;
+    struct pe pe;
+    if (!application || !binary_type) { last_error = ERROR_INVALID_PARAMETER; return 0; }
+    utf16_path(application, path, sizeof path);
+    slash = strrchr(path, '/');
+    if (access(path, R_OK) != 0 && slash && slash[1]) {
+        DIR *dir;
+        struct dirent *e;
+        *slash = 0;
+        dir = opendir(slash == path ? "/" : path);
+        *slash = '/';
+        while (dir && (e = readdir(dir)) != NULL) {
+            if (strcasecmp(e->d_name, slash + 1) == 0 && (size_t)(slash + 1 - path) + strlen(e->d_name) < sizeof path) {
+                strcpy(slash + 1, e->d_name);
+                break;
+            }
+        }
+        if (dir) closedir(dir);
+    }
+    if (access(path, R_OK) != 0) { last_error = ERROR_FILE_NOT_FOUND; return 0; }
+    if (pe_read_file(path, &pe) != 0) { last_error = ERROR_BAD_EXE_FORMAT; return 0; }
+    *binary_type = pe_u16(&pe, pe.opt) == 0x20b ? SCS_64BIT_BINARY : SCS_32BIT_BINARY;
+    free(pe.data);
+    last_error = ERROR_SUCCESS;
     return 1;
 }

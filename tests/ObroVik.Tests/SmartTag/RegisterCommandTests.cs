@@ -1,4 +1,3 @@
-using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -154,38 +153,56 @@ namespace ObroVik.Tests.SmartTag
             Assert.False(Directory.Exists(Key(dir, false, "MyAddin.AddinModule")));
         }
 
-        // The registrar's XLL auto-open entries (VsHost builds no XLL project, so its step is called as the
-        // registrar calls it): each Excel takes the loader of its own bitness, the new entry the OPEN after the highest.
+        // The registrar's XLL auto-open entries (VsHost builds no XLL project, so its steps are called as
+        // RegisterXLLModule calls them), with two Excels laid out as installed: the type library is EXCEL.EXE, a PE32+
+        // image for one version and a PE32 one for the other (the loader stand-ins). Each takes the loader of its own
+        // bitness, the new entry the OPEN after the highest; the other add-ins keep their entries throughout.
         [Fact]
-        public void XllAutoOpenEntriesTakeEachExcelsLoaderAndTheNextOpenNumber()
+        public void XllAutoOpenEntriesTakeEachExcelsLoaderAndTheNextOpenNumber_TheOthersKeepTheirs()
         {
-            const string packages = @"ActivatableClasses\Package\Microsoft.Office.Desktop.Excel_";
+            const string typeLib = @"TypeLib\{00020813-0000-0000-C000-000000000046}";
             string x64 = @"Software\Microsoft\Office\41.0\Excel\Options", x86 = @"Software\Microsoft\Office\42.0\Excel\Options";
-            var dir = Repo.TempDir();
+            string dir = Repo.TempDir(), output = Path.Combine(dir, "MyXll.dll");
+            var registrar = new Registrator();
+            void Call(string step, params object[] args) => typeof(Registrator).GetMethod(step, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(registrar, args);
+            void AssertOthers()
+            {
+                for (int i = 0; i <= 10; i++)
+                    Assert.Equal("other" + i + ".xll", Registry.CurrentUser.OpenSubKey(x64).GetValue("OPEN" + (i == 0 ? "" : i.ToString())));
+            }
             try
             {
-                // Mono lists subkeys in directory order: new names, made in either order, until the 64-bit Excel is listed first.
-                for (int n = 0; !(Utilities.GetInstalledExcelVersions(true) is ArrayList v && v.Count == 2 && (int)v[0] >> 16 == 64); n++)
+                foreach (var (version, loader) in new[] { ("41", "adxloader64.dll"), ("42", "adxloader.dll") })
                 {
-                    Assert.True(n < 100);
-                    Registry.ClassesRoot.DeleteSubKeyTree("ActivatableClasses", false);
-                    foreach (var name in n % 2 == 0 ? new[] { "41000." + n + "_x64_t", "42000." + n + "_x86_t" } : new[] { "42000." + n + "_x86_t", "41000." + n + "_x64_t" })
-                        Registry.ClassesRoot.CreateSubKey(packages + name).Close();
+                    string excel = Path.Combine(dir, version, "EXCEL.EXE");
+                    Directory.CreateDirectory(Path.GetDirectoryName(excel));
+                    File.Copy(Path.Combine(Repo.Root, "stubs", "loader", loader), excel);
+                    using (var key = Registry.ClassesRoot.CreateSubKey(typeLib + @"\1." + version))
+                    using (var path = key.CreateSubKey(@"0\win32"))
+                    {
+                        key.SetValue("", "Microsoft Excel " + version + ".0 Object Library");
+                        path.SetValue("", excel);
+                    }
                 }
                 using (var key = Registry.CurrentUser.CreateSubKey(x64))
                     for (int i = 0; i <= 10; i++)
                         key.SetValue("OPEN" + (i == 0 ? "" : i.ToString()), "other" + i + ".xll");
                 Registry.CurrentUser.CreateSubKey(x86).Close();
 
-                typeof(Registrator).GetMethod("RegisterXLL", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(new Registrator(), new object[] { Path.Combine(dir, "MyXll.dll"), true });
-
+                Call("UnregisterXLL", output, "");
+                Call("RegisterXLL", output, true);
                 Assert.Equal("/R \"" + Path.Combine(dir, "adxloader64.MyXll.dll") + "\"", Registry.CurrentUser.OpenSubKey(x64).GetValue("OPEN11"));
-                Assert.Equal("other10.xll", Registry.CurrentUser.OpenSubKey(x64).GetValue("OPEN10"));
                 Assert.Equal("/R \"" + Path.Combine(dir, "adxloader.MyXll.dll") + "\"", Registry.CurrentUser.OpenSubKey(x86).GetValue("OPEN"));
+                AssertOthers();
+
+                Call("UnregisterXLL", output, "");
+                Assert.Equal(11, Registry.CurrentUser.OpenSubKey(x64).ValueCount);
+                Assert.Equal(0, Registry.CurrentUser.OpenSubKey(x86).ValueCount);
+                AssertOthers();
             }
             finally
             {
-                Registry.ClassesRoot.DeleteSubKeyTree("ActivatableClasses", false);
+                Registry.ClassesRoot.DeleteSubKeyTree(typeLib, false);
                 Registry.CurrentUser.DeleteSubKeyTree(@"Software\Microsoft\Office\41.0", false);
                 Registry.CurrentUser.DeleteSubKeyTree(@"Software\Microsoft\Office\42.0", false);
             }

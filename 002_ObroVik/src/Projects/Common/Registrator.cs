@@ -3359,9 +3359,8 @@ namespace ObroVik.Projects.Common {
 					using (OBDELIXRegistry reg = OBDELIXRegistry.CurrentUser.OpenKey(string.Format("Software\\Microsoft\\Office\\{0}.0\\Excel\\Options", excelVersion), true)) {
 						if (reg.CurrentKey != null) {
 							string[] values = reg.CurrentKey.GetValueNames();
-							// Shorter names sort first, so "OPEN9" comes before "OPEN10" and the last
-							// match carries the highest number.
-							Array.Sort<string>(values, (a, b) => a.Length != b.Length ? a.Length - b.Length : string.Compare(a, b, StringComparison.OrdinalIgnoreCase));
+							// Sorted by number, so the last match carries the highest one.
+							Array.Sort<string>(values, CompareOpenValueNames);
 							// Excel reads auto-open XLLs from the values OPEN, OPEN1, OPEN2 and so
 							// on, so the new entry takes the next free slot after the highest one
 							// found.
@@ -3400,6 +3399,11 @@ namespace ObroVik.Projects.Common {
 				}
 			}
 		}
+		// Orders Excel's value names by their number: shorter names first, so "OPEN9" comes before
+		// "OPEN10".
+		private static int CompareOpenValueNames(string a, string b) {
+			return a.Length != b.Length ? a.Length - b.Length : string.Compare(a, b, StringComparison.OrdinalIgnoreCase);
+		}
 		private void UnregisterXLL(string primaryOutput, string manifestAssemblyName) {
 			string dir = Path.GetDirectoryName(primaryOutput);
 			string fileName = manifestAssemblyName;
@@ -3414,7 +3418,8 @@ namespace ObroVik.Projects.Common {
 				using (OBDELIXRegistry reg = OBDELIXRegistry.CurrentUser.OpenKey(string.Format("Software\\Microsoft\\Office\\{0}.0\\Excel\\Options", excelVersion), true)) {
 					if (reg.CurrentKey != null) {
 						string[] values = reg.CurrentKey.GetValueNames();
-						Array.Sort<string>(values);
+						// Sorted by number, so the other add-ins keep their order.
+						Array.Sort<string>(values, CompareOpenValueNames);
 						ArrayList otherXLL = new ArrayList();
 						for (int j = 0; j < values.Length; j++) {
 							if (Utilities.IndexOfOBDELIXString(values[j], "OPEN") == 0) {

@@ -110,7 +110,9 @@ namespace ObroVik.Projects.Common
                                                                 // skipping it.
                                                                 int x64 = NORMAL_PRIORITY_CLASS;
                                                                 string excelExe = Path.Combine(Path.GetDirectoryName(tlbPath), "excel.exe");
-                                                                if (File.Exists(excelExe))
+                                                                // Found whatever the case of its name, as on Windows (an
+                                                                // installed Excel's file is EXCEL.EXE).
+                                                                if (Array.Exists(Directory.GetFiles(Path.GetDirectoryName(excelExe)), f => CompareOBDELIXStrings(Path.GetFileName(f), "excel.exe")))
                                                                 {
                                                                     // Starts at UInt32.MaxValue so an unset result can
                                                                     // never equal the 64-bit code.
