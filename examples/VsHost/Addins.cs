@@ -14,6 +14,7 @@
 //             (ObroVik.SmartTag.OBDELIXSmartTagModule, ...RecognizerImpl, ...ActionImpl)
 //
 // Then: VsHost.exe run cmdRegisterInVisualStudio <folder>, VsHost.exe run cmdUnregisterFromVisualStudio <folder>.
+// The project the other verbs make without a folder (MyAddin1, Program.MakeAddinProject) is made the same way.
 using System;
 using System.IO;
 using System.Linq;

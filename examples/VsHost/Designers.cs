@@ -131,7 +131,7 @@ namespace VsHost
                     {
                         seen[form] = DateTime.Now;
                         if (form != main)
-                            Console.WriteLine("window: " + form.GetType().FullName + " \"" + form.Text + "\"" + MessageText(form));
+                            Console.WriteLine("window: " + Describe(form));
                     }
                 }
                 if (CloseAfter() <= 0)
