@@ -9,6 +9,17 @@
 //   VsHost.exe designer <module> verb "<verb>"                   invokes one verb, then lists the module's components
 //   VsHost.exe designer <module> edit <component> <property>     adds a <component> to the module and opens the
 //                                                                editor of its <property>; prints the value it returns
+//   VsHost.exe designer <module> set <property> <value> ...      sets values in order as the Properties window does
+//                                                                when a value is typed (the property's converter's
+//                                                                ConvertFromString, then SetValue); prints each value
+//                                                                taken or the error that refused it, and the values
+//                                                                the change also changed. <property> is a module's
+//                                                                property; <component>.<property> adds a new
+//                                                                <component> (to the module's collection of such
+//                                                                items, as its collection editor does) and sets its
+//                                                                property; "file <name>" puts an empty file <name>
+//                                                                in the project's folder and adds it to the project
+//                                                                (Add Existing Item)
 //
 // <module> is a runtime class name (OBDELIXAddinModule, ADXXLLModule, ADXRTDServerModule ...), <component> a
 // runtime component class name (OBDELIXCommandBar, OBDELIXRibbonTab ...). VSHOST_CLOSE_AFTER=<seconds> closes
@@ -35,7 +46,7 @@ namespace VsHost
         {
             if (args.Length < 2)
             {
-                Console.WriteLine("usage: VsHost.exe designer <module> [verbs | verb \"<verb>\" | edit <component> <property>]");
+                Console.WriteLine("usage: VsHost.exe designer <module> [verbs | verb \"<verb>\" | edit <component> <property> | set <property> <value> ...]");
                 return 2;
             }
             var moduleType = RuntimeType(args[1]);
@@ -77,6 +88,9 @@ namespace VsHost
                                 break;
                             }
                             result = host.EditProperty(componentType, args[4]) ? 0 : 1;
+                            break;
+                        case "set":
+                            result = host.SetValues(args.Skip(3).ToArray()) ? 0 : 1;
                             break;
                         default:
                             Console.WriteLine("unknown designer action: " + action);
@@ -296,6 +310,62 @@ namespace VsHost
                     property.SetValue(component, newValue);
                 Console.WriteLine("value: " + Describe(newValue));
                 return true;
+            }
+
+            // Sets values as the Properties window does when a value is typed in: the property's converter
+            // makes the value of the text (ConvertFromString), then the property's SetValue sets it; the
+            // designers' ComponentChanging handlers refuse a value by throwing. Prints the property's value
+            // after each, and the other values of the component that changed with it.
+            public bool SetValues(string[] pairs)
+            {
+                bool allTaken = true;
+                for (int i = 0; i + 1 < pairs.Length; i += 2)
+                {
+                    string name = pairs[i], text = pairs[i + 1];
+                    if (name == "file")
+                    {
+                        var project = ((EnvDTE.ProjectItem)services.GetService(typeof(EnvDTE.ProjectItem))).ContainingProject;
+                        var fileName = Path.Combine(Path.GetDirectoryName(project.FullName), text);
+                        File.WriteAllText(fileName, "");
+                        Console.WriteLine("project item: " + project.ProjectItems.AddFromFile(fileName).Name);
+                        continue;
+                    }
+                    IComponent component = Host.RootComponent;
+                    if (name.Contains("."))
+                    {
+                        var componentType = RuntimeType(name.Substring(0, name.IndexOf('.')));
+                        name = name.Substring(name.IndexOf('.') + 1);
+                        component = Host.CreateComponent(componentType);
+                        foreach (PropertyDescriptor collection in TypeDescriptor.GetProperties(Host.RootComponent))
+                            if (collection.GetValue(Host.RootComponent) is IList list && collection.PropertyType.GetProperty("Item", new[] { typeof(int) })?.PropertyType.IsAssignableFrom(componentType) == true)
+                            {
+                                list.Add(component);
+                                Console.WriteLine("component: " + component.Site.Name + " in " + collection.Name);
+                            }
+                    }
+                    var property = TypeDescriptor.GetProperties(component)[name];
+                    if (property == null)
+                    {
+                        Console.WriteLine("no such property: " + name);
+                        return false;
+                    }
+                    var before = TypeDescriptor.GetProperties(component).Cast<PropertyDescriptor>().ToDictionary(p => p.Name, p => p.GetValue(component));
+                    try
+                    {
+                        property.SetValue(component, property.Converter.ConvertFromString(new TypeDescriptorContext(surface, component, property, null), System.Globalization.CultureInfo.CurrentCulture, text));
+                        Console.WriteLine("set " + component.Site.Name + "." + name + " \"" + text + "\": taken");
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine("set " + component.Site.Name + "." + name + " \"" + text + "\": refused: " + ex.Message);
+                        allTaken = false;
+                    }
+                    Console.WriteLine("  " + name + " = \"" + property.GetValue(component) + "\"");
+                    foreach (PropertyDescriptor other in TypeDescriptor.GetProperties(component))
+                        if (other.Name != name && !Equals(before[other.Name], other.GetValue(component)))
+                            Console.WriteLine("  " + other.Name + " = \"" + other.GetValue(component) + "\" (was \"" + before[other.Name] + "\")");
+                }
+                return allTaken;
             }
 
             private static string Describe(object value)

@@ -15,6 +15,7 @@ namespace ObroVik.MSO
 		}
 
 		[Editor("ObroVik.Design.OBDELIXProgIdEditor, ObroVik.Design.2005", "System.Drawing.Design.UITypeEditor, System.Drawing")]
+		[TypeConverter("ObroVik.Extensions.Design.OBDELIXForCheckingPurposesConverter, ObroVik.Design.2005")]
 		public string ModuleProgID { get; set; } = string.Empty;
 	}
 }

@@ -18,11 +18,14 @@ namespace ObroVik.MSO
 			container.Add(this);
 		}
 
+		[TypeConverter("ObroVik.Extensions.Design.OBDELIXForCheckingPurposesConverter, ObroVik.Design.2005")]
 		public string Document { get; set; } = string.Empty;
 
 		[Editor("ObroVik.Design.OBDELIXDocumentPropertiesEditor, ObroVik.Design.2005", "System.Drawing.Design.UITypeEditor, System.Drawing")]
+		[TypeConverter("ObroVik.Extensions.Design.OBDELIXForCheckingPurposesConverter, ObroVik.Design.2005")]
 		public string PropertyId { get; set; } = string.Empty;
 
+		[TypeConverter("ObroVik.Extensions.Design.OBDELIXForCheckingPurposesConverter, ObroVik.Design.2005")]
 		public string PropertyValue { get; set; } = string.Empty;
 
 		/// <summary>The document the module belongs to (empty when none is chosen yet).</summary>

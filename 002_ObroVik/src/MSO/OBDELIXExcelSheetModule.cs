@@ -16,6 +16,7 @@ namespace ObroVik.MSO
 		}
 
 		[Editor("ObroVik.Design.OBDELIXExcelWorkbookNameEditor, ObroVik.Design.2005", "System.Drawing.Design.UITypeEditor, System.Drawing")]
+		[TypeConverter("ObroVik.Extensions.Design.OBDELIXForCheckingPurposesConverter, ObroVik.Design.2005")]
 		public new string Document
 		{
 			get { return base.Document; }
@@ -23,6 +24,7 @@ namespace ObroVik.MSO
 		}
 
 		[Editor("ObroVik.Design.OBDELIXExcelWorksheetNameEditor, ObroVik.Design.2005", "System.Drawing.Design.UITypeEditor, System.Drawing")]
+		[TypeConverter("ObroVik.Extensions.Design.OBDELIXForCheckingPurposesConverter, ObroVik.Design.2005")]
 		public string Worksheet { get; set; } = string.Empty;
 	}
 }

@@ -15,9 +15,11 @@ namespace ObroVik.MSO
 		}
 
 		[Editor("ObroVik.Design.OBDELIXProgIdEditor, ObroVik.Design.2005", "System.Drawing.Design.UITypeEditor, System.Drawing")]
+		[TypeConverter("ObroVik.Extensions.Design.OBDELIXForCheckingPurposesConverter, ObroVik.Design.2005")]
 		public string PageProgID { get; set; } = string.Empty;
 
 		[Editor("ObroVik.Design.OBDELIXProgIdEditor, ObroVik.Design.2005", "System.Drawing.Design.UITypeEditor, System.Drawing")]
+		[TypeConverter("ObroVik.Extensions.Design.OBDELIXForCheckingPurposesConverter, ObroVik.Design.2005")]
 		public string PageType { get; set; } = string.Empty;
 	}
 }
