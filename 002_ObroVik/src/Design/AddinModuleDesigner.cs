@@ -156,6 +156,7 @@ namespace ObroVik.Design
         #endregion Related to VS Readiness
 
         private bool buildEventsConnected = false;
+        private EnvDTE.BuildEvents buildEvents = null;
         private bool buildStarted = false;
 
         private VisualDesigner visualDesigner;
@@ -862,8 +863,9 @@ namespace ObroVik.Design
                     EnvDTE.DTE dteObj = (item.DTE as EnvDTE.DTE);
                     if (dteObj != null)
                     {
-                        dteObj.Events.BuildEvents.OnBuildBegin += new _dispBuildEvents_OnBuildBeginEventHandler(BuildEvents_OnBuildBegin);
-                        dteObj.Events.BuildEvents.OnBuildDone += new _dispBuildEvents_OnBuildDoneEventHandler(BuildEvents_OnBuildDone);
+                        this.buildEvents = dteObj.Events.BuildEvents;
+                        this.buildEvents.OnBuildBegin += new _dispBuildEvents_OnBuildBeginEventHandler(BuildEvents_OnBuildBegin);
+                        this.buildEvents.OnBuildDone += new _dispBuildEvents_OnBuildDoneEventHandler(BuildEvents_OnBuildDone);
                         return true;
                     }
                 }
@@ -884,8 +886,9 @@ namespace ObroVik.Design
                         EnvDTE.DTE dteObj = (item.DTE as EnvDTE.DTE);
                         if (dteObj != null)
                         {
-                            dteObj.Events.BuildEvents.OnBuildBegin -= new _dispBuildEvents_OnBuildBeginEventHandler(BuildEvents_OnBuildBegin);
-                            dteObj.Events.BuildEvents.OnBuildDone -= new _dispBuildEvents_OnBuildDoneEventHandler(BuildEvents_OnBuildDone);
+                            this.buildEvents.OnBuildBegin -= new _dispBuildEvents_OnBuildBeginEventHandler(BuildEvents_OnBuildBegin);
+                            this.buildEvents.OnBuildDone -= new _dispBuildEvents_OnBuildDoneEventHandler(BuildEvents_OnBuildDone);
+                            this.buildEvents = null;
                         }
                     }
                     catch (Exception)
