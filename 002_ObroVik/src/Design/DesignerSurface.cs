@@ -152,6 +152,8 @@ namespace ObroVik.Design
 
 		protected override void Dispose(bool disposing)
 		{
+			Microsoft.Win32.SystemEvents.UserPreferenceChanged -= 
+				new Microsoft.Win32.UserPreferenceChangedEventHandler(this.OnUserPreferenceChanged);
 			if(disposing && (components != null)) 
 				components.Dispose();
 			base.Dispose(disposing);
