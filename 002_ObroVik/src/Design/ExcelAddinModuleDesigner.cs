@@ -464,9 +464,9 @@ namespace ObroVik.Design
 		/// <returns>true, if the command is supported; otherwise, false.</returns>
 		public bool QueryCommandStatus(uint commandId)
 		{
-            // helpPanelVerb is set only when Verbs is built. If Verbs has not been read yet, this
-            // line throws NullReferenceException.
-            if(visualDesigner != null)
+            // helpPanelVerb is set only when Verbs is built. If Verbs has not been read yet, the
+            // Checked state is not updated here.
+            if(visualDesigner != null && helpPanelVerb != null)
             {
                 helpPanelVerb.Checked = visualDesigner.IsHelpPanelVisible;
             }
@@ -491,11 +491,13 @@ namespace ObroVik.Design
                 {
                     // Copies the visual designer's auto-arrange state to the verb, then to the
                     // component tray, writing the tray only when the value differs.
-                    autoArrangeVerb.Checked = visualDesigner.IsAutoArrange;
+                    bool isAutoArrange = visualDesigner.IsAutoArrange;
+                    if (autoArrangeVerb != null)
+                        autoArrangeVerb.Checked = isAutoArrange;
                     ComponentTray ct = this.Control as ComponentTray;
-                    if (ct != null && ct.AutoArrange != autoArrangeVerb.Checked)
+                    if (ct != null && ct.AutoArrange != isAutoArrange)
                     {
-                        ct.AutoArrange = autoArrangeVerb.Checked;
+                        ct.AutoArrange = isAutoArrange;
                     }
 
                 }
@@ -530,7 +532,7 @@ namespace ObroVik.Design
 
 		void IHelpPanel.VisibleChanged(bool visible)
 		{
-            if(visualDesigner != null)
+            if(visualDesigner != null && helpPanelVerb != null)
             {
                 helpPanelVerb.Checked = visualDesigner.IsHelpPanelVisible;
             }			
