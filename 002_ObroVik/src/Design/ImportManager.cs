@@ -130,7 +130,28 @@ namespace ObroVik.Design
             }
             // The new line is inserted after the last import statement found; a file with no
             // import statements leaves ce null here.
-            if (!bMatch)
+            if (!bMatch && ce == null)
+            {
+                // No import statements yet: insert before the first element that is not an Option statement.
+                for (int k = 1; k <= collection.Count; k++)
+                {
+                    CodeElement first = collection.Item(k);
+                    if (first.Kind == vsCMElement.vsCMElementOptionStmt)
+                        continue;
+                    EditPoint fpoint = first.StartPoint.CreateEditPoint();
+                    switch (lang)
+                    {
+                        case DallaRenLang.CSharp:
+                            fpoint.Insert(string.Format("using {0};\r\n", Import));
+                            break;
+                        case DallaRenLang.VB:
+                            fpoint.Insert(string.Format("Imports {0}\r\n", Import));
+                            break;
+                    }
+                    break;
+                }
+            }
+            else if (!bMatch)
             {
                 TextPoint ep = ce.EndPoint;
                 EditPoint epoint = ep.CreateEditPoint();
