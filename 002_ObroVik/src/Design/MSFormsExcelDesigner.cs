@@ -548,7 +548,8 @@ namespace ObroVik.Design
 		public virtual bool QueryCommandStatus(uint commandId)
 		{
 			// helpPanelVerb is assigned while the Verbs getter builds the verb list.
-			this.helpPanelVerb.Checked = this.IsHelpPanelVisible();
+			if (this.helpPanelVerb != null)
+				this.helpPanelVerb.Checked = this.IsHelpPanelVisible();
 			switch (commandId)
 			{
 				case 0x0108: // cmdidAddCommandBar
@@ -641,11 +642,13 @@ namespace ObroVik.Design
 				case 0x0129:
 					if (this.visualDesigner != null)
 					{
-						this.autoArrangeVerb.Checked = this.visualDesigner.IsAutoArrange;
+						bool isAutoArrange = this.visualDesigner.IsAutoArrange;
+						if (this.autoArrangeVerb != null)
+							this.autoArrangeVerb.Checked = isAutoArrange;
 						System.Windows.Forms.Design.ComponentTray tray = this.Control as System.Windows.Forms.Design.ComponentTray;
-						if ((tray != null) && (tray.AutoArrange != this.autoArrangeVerb.Checked))
+						if ((tray != null) && (tray.AutoArrange != isAutoArrange))
 						{
-							tray.AutoArrange = this.autoArrangeVerb.Checked;
+							tray.AutoArrange = isAutoArrange;
 						}
 					}
 					break;
@@ -676,7 +679,7 @@ namespace ObroVik.Design
 		
 		void IHelpPanel.VisibleChanged(bool visible)
 		{
-			if (visualDesigner != null)
+			if (visualDesigner != null && this.helpPanelVerb != null)
 				this.helpPanelVerb.Checked = visualDesigner.IsHelpPanelVisible;
 		}
 		
@@ -2526,12 +2529,20 @@ namespace ObroVik.Design
 								}
 							}
 						}
+						catch
+						{
+							// A refused name changes nothing: the properties stay and the next change
+							// is checked again.
+							needClearProperty = false;
+							changingHandled = false;
+							throw;
+						}
 						finally
 						{
 							// A new Document invalidates PropertyId, PropertyValue and Worksheet,
 							// because they refer to the old workbook, so all three are cleared.
-							// They are kept only when the workbook name editor reports that it
-							// created the document.
+							// They are kept when the workbook name editor reports that it
+							// created the document, or when the new name is rejected.
 							if (needClearProperty)
 							{
 								System.ComponentModel.PropertyDescriptor pdId = System.ComponentModel.TypeDescriptor.GetProperties(e.Component)["PropertyId"];
