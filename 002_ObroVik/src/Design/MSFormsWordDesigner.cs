@@ -555,7 +555,8 @@ namespace ObroVik.Design
 		{
 			// The Help Panel check mark is refreshed on every status query, because the panel can
 			// be closed from elsewhere.
-			this.helpPanelVerb.Checked = this.IsHelpPanelVisible();
+			if (this.helpPanelVerb != null)
+				this.helpPanelVerb.Checked = this.IsHelpPanelVisible();
 
 			switch (commandId)
 			{
@@ -646,14 +647,16 @@ namespace ObroVik.Design
 				case 297:
 					if (this.visualDesigner != null)
 					{
-						this.autoArrangeVerb.Checked = this.visualDesigner.IsAutoArrange;
+						bool isAutoArrange = this.visualDesigner.IsAutoArrange;
+						if (this.autoArrangeVerb != null)
+							this.autoArrangeVerb.Checked = isAutoArrange;
 						ComponentTray tray = this.Control as ComponentTray;
 						if (tray != null)
 						{
 							// AutoArrange is written only when it differs, which avoids a needless
 							// re-layout of the tray.
-							if (tray.AutoArrange != this.autoArrangeVerb.Checked)
-								tray.AutoArrange = this.autoArrangeVerb.Checked;
+							if (tray.AutoArrange != isAutoArrange)
+								tray.AutoArrange = isAutoArrange;
 						}
 					}
 					break;
@@ -683,7 +686,7 @@ namespace ObroVik.Design
 
 		void IHelpPanel.VisibleChanged(bool visible)
 		{
-			if (this.visualDesigner != null)
+			if (this.visualDesigner != null && this.helpPanelVerb != null)
 				this.helpPanelVerb.Checked = this.visualDesigner.IsHelpPanelVisible;
 		}
 
@@ -2129,6 +2132,14 @@ namespace ObroVik.Design
                                     }
 
 								}
+							}
+							catch
+							{
+								// A refused name changes nothing: the properties stay and the next
+								// change is checked again.
+								removeProperties = false;
+								this.changingHandled = false;
+								throw;
 							}
 							finally
 							{
