@@ -463,6 +463,8 @@ namespace ObroVik.Design
 			{
 				if(this.tbFullName.Text != string.Empty)
 				{
+					try
+					{
 					string path = Path.GetDirectoryName(this.tbFullName.Text);
 					string fname = Path.GetFileNameWithoutExtension(this.tbFullName.Text);
 
@@ -474,6 +476,10 @@ namespace ObroVik.Design
 						if(this.ModuleType == "Word")
 					{
 						this.tbFullName.Text = Path.Combine(path, fname + ".doc");
+					}
+					}
+					catch(ArgumentException)
+					{
 					}
 				}
 			}
@@ -488,6 +494,8 @@ namespace ObroVik.Design
 			{
 				if(this.tbFullName.Text != string.Empty)
 				{
+					try
+					{
 					string path = Path.GetDirectoryName(this.tbFullName.Text);
 					string fname = Path.GetFileNameWithoutExtension(this.tbFullName.Text);
 
@@ -499,6 +507,10 @@ namespace ObroVik.Design
 						if(this.ModuleType == "Word")
 					{
 						this.tbFullName.Text = Path.Combine(path, fname + ".dot");
+					}
+					}
+					catch(ArgumentException)
+					{
 					}
 				}
 			}
@@ -567,7 +579,10 @@ namespace ObroVik.Design
 						catch{}
 					}
 					else
+					{
+						this.DialogResult = DialogResult.None;
 						return;
+					}
 				}
 
 				// Stays true only when this method starts the Office instance itself. Only such an
