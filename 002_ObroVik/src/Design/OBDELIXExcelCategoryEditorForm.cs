@@ -685,6 +685,10 @@ namespace ObroVik.Design
             // Successfully removed from parent
             this.listBox.SelectedNode.Remove();
             this.listBox.SelectedNode = null;
+            object[] newArray = new object[this.listBox.Nodes[0].Nodes.Count];
+            for (int i = 0; i < newArray.Length; i++)
+              newArray[i] = ((ListItem)this.listBox.Nodes[0].Nodes[i].Tag).Value;
+            this.Items = newArray;
           }
           else
           {
