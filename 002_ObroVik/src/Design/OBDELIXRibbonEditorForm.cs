@@ -2137,6 +2137,12 @@ namespace ObroVik.Design
                         this.createdItems.Remove(item.Value);
                         this.listBox.SelectedNode.Remove();
                         this.listBox.SelectedNode = null;
+                        object[] createdRemaining = new object[this.listBox.Nodes[0].Nodes.Count];
+                        for(int i = 0; i < createdRemaining.Length; i++)
+                        {
+                            createdRemaining[i] = ((ListItem)this.listBox.Nodes[0].Nodes[i].Tag).Value;
+                        }
+                        this.Items = createdRemaining;
                     }
                     else
                     {
