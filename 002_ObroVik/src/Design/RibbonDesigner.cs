@@ -293,6 +293,8 @@ namespace ObroVik.Design
                         if (this.ribbonDesigner == null)
                             break;
 
+                        this.newNestedControls.Remove(component);
+
                         // Top-level controls are deleted inside an update on the root, and nested
                         // ones inside an update on their parent. A nested control with no
                         // collection is not deleted from the preview.
