@@ -44,5 +44,23 @@ namespace ObroVik.Tests.Common
                 Assert.Equal(42L, received.Value);
             }
         }
+
+        [Fact]
+        public void OneStringOrByteArrayComesBackWhole()
+        {
+            using (IPC.IPCResponse sent = new IPC.IPCResponse((object)"Installing..."))
+            using (IPC.IPCResponse received = new IPC.IPCResponse(0))
+            {
+                received.SetResponseData(sent.PrepareResponseData());
+                Assert.Equal("Installing...", received.Value);
+            }
+            byte[] bytes = { 0, 0, 0, 0, 1 };
+            using (IPC.IPCResponse sent = new IPC.IPCResponse(bytes))
+            using (IPC.IPCResponse received = new IPC.IPCResponse(0))
+            {
+                received.SetResponseData(sent.PrepareResponseData());
+                Assert.Equal(bytes, (byte[])received.Value);
+            }
+        }
     }
 }

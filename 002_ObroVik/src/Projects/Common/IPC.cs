@@ -441,7 +441,7 @@ namespace ObroVik.Projects.Common
                 else if (DataType == MessageDataType.StringUni)
                 {
                     if (DataBuffer != null)
-                        return Encoding.Unicode.GetString(DataBuffer);
+                        return Encoding.Unicode.GetString(DataBuffer, sizeof(int), DataBuffer.Length - sizeof(int));
                 }
                 else if (DataType == MessageDataType.Array)
                 {
@@ -463,6 +463,7 @@ namespace ObroVik.Projects.Common
                                     int bytesLen = BitConverter.ToInt32(this.DataBuffer, index + sizeof(int));
                                     byte[] bytesData = new byte[bytesLen];
                                     Array.Copy(this.DataBuffer, index + sizeof(int) + sizeof(int), bytesData, 0, bytesLen);
+                                    data.Add(bytesData);
                                     index += sizeof(int) + sizeof(int) + bytesLen;
                                     break;
                                 case MessageDataType.Integer:
@@ -486,6 +487,9 @@ namespace ObroVik.Projects.Common
                                     Array.Copy(this.DataBuffer, index + sizeof(int) + sizeof(int), uniBuff, 0, uniStringLen);
                                     data.Add(Encoding.Unicode.GetString(uniBuff));
                                     index += sizeof(int) + sizeof(int) + uniStringLen;
+                                    break;
+                                default:
+                                    index = this.DataBuffer.Length;
                                     break;
                             }
                         }
@@ -545,6 +549,13 @@ namespace ObroVik.Projects.Common
                         return (int)ms.Length;
                     }
                 }
+                else if (valType == MessageDataType.Bytes)
+                {
+                    this.dataType = valType;
+                    this.dataBuffer = new byte[receivedData.Length - sizeof(int)];
+                    Array.Copy(receivedData, sizeof(int), this.dataBuffer, 0, this.dataBuffer.Length);
+                    return this.dataBuffer.Length;
+                }
                 else
                 {
                     int dataCnt = 0;
@@ -575,6 +586,9 @@ namespace ObroVik.Projects.Common
                             case MessageDataType.StringUni:
                                 dataCnt++;
 		                        i += sizeof(int) + sizeof(int) + (BitConverter.ToInt32(receivedData, i + sizeof(int))*2);
+                                break;
+                            default:
+                                i = receivedData.Length;
                                 break;
                         }
                     }
