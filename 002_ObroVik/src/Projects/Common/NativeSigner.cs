@@ -554,7 +554,7 @@ namespace ObroVik.Projects.Common
                     // Nested signatures are refused on version 6.1 and below. Only the
                     // SignerSignEx2 path sets SIGN_APPEND_SIGNATURE.
                     if (Environment.OSVersion.Version.Major < 6 || (Environment.OSVersion.Version.Major == 6
-                        && Environment.OSVersion.Version.Minor == 1))
+                        && Environment.OSVersion.Version.Minor <= 1))
                     {
                         throw new Win32Exception(0, "The operating system doesn't support adding nested digital signatures.");
                     }
