@@ -33,7 +33,7 @@ namespace ObroVik.Projects.Common
                 path.EndsWith(Convert.ToString(Path.AltDirectorySeparatorChar)))
             {
                 // Only one trailing separator is removed: C:\a\\ becomes C:\a\.
-                int index = path.LastIndexOf(Path.AltDirectorySeparatorChar);
+                int index = path.Length - 1;
                 if (index >= 0)
                     return path.Remove(index);
                 else
