@@ -860,7 +860,7 @@ namespace ObroVik.Projects.Common
 			byte[] buffer = null;
 			try
 			{
-				fs = new FileStream(filename, FileMode.Open); 
+				fs = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite); 
 				buffer = new byte[(int) fs.Length];
 				fs.Read(buffer, 0, buffer.Length);
 			}
