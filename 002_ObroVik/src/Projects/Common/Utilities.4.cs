@@ -766,7 +766,9 @@ namespace ObroVik.Projects.Common {
                 System.Security.AccessControl.AuthorizationRuleCollection rules = dSecurity.GetAccessRules(true, true, typeof(System.Security.Principal.SecurityIdentifier));
                 if (rules == null) return false;
 
+                System.Security.Principal.WindowsIdentity currentIdentity = System.Security.Principal.WindowsIdentity.GetCurrent();
                 foreach (System.Security.AccessControl.FileSystemAccessRule rule in rules) {
+                    if (!rule.IdentityReference.Equals(currentIdentity.User) && (currentIdentity.Groups == null || !currentIdentity.Groups.Contains(rule.IdentityReference))) continue;
                     if ((rule.FileSystemRights & System.Security.AccessControl.FileSystemRights.Write) == System.Security.AccessControl.FileSystemRights.Write) {
                         if (rule.AccessControlType == System.Security.AccessControl.AccessControlType.Allow) hasWrite = true;
                         else if (rule.AccessControlType == System.Security.AccessControl.AccessControlType.Deny) hasDeny = true;
