@@ -662,7 +662,8 @@ namespace ObroVik.Projects.Common
 					mBox.NativeForm.CustomCancelButton = mBox.AddButton(MessageBoxExButtons.Cancel, defaultButton == MessageBoxExButtons.Cancel);
 				}
 				else if ((buttons & MessageBoxExButtons.Yes) == MessageBoxExButtons.Yes &&
-					(buttons & MessageBoxExButtons.No) == MessageBoxExButtons.No)
+					(buttons & MessageBoxExButtons.No) == MessageBoxExButtons.No &&
+					(buttons & MessageBoxExButtons.Cancel) != MessageBoxExButtons.Cancel)
 				{
 					if (defaultButton == MessageBoxExButtons.Ok)
 					{
@@ -845,7 +846,8 @@ namespace ObroVik.Projects.Common
 					mBox.NativeForm.CustomCancelButton = mBox.AddButton(MessageBoxExButtons.Cancel, defaultButton == MessageBoxExButtons.Cancel);
 				}
 				else if ((buttons & MessageBoxExButtons.Yes) == MessageBoxExButtons.Yes && 
-					(buttons & MessageBoxExButtons.No) == MessageBoxExButtons.No)
+					(buttons & MessageBoxExButtons.No) == MessageBoxExButtons.No &&
+					(buttons & MessageBoxExButtons.Cancel) != MessageBoxExButtons.Cancel)
 				{
 					if (defaultButton == MessageBoxExButtons.Ok)
 					{
