@@ -1029,14 +1029,14 @@ namespace ObroVik.Projects.Common
                     {
                         int tMj;
                         int tMn;
-                        // Only one PIAInfo is created for all versions. If PIAInfo is a reference
-                        // type, every list entry shares the values of the last subkey read.
-                        Utilities.PIAInfo inf = new Utilities.PIAInfo();
+                        // A new PIAInfo is created for each version subkey.
+                        Utilities.PIAInfo inf;
                         string[] su = classesKeytypelibid.CurrentKey.GetSubKeyNames();
                         for (int i = 0; i < su.Length; i++)
                         {
                             tMj = 0;
                             tMn = 0;
+                            inf = new Utilities.PIAInfo();
                             // A version subkey with no dot gets ".0" added, so every key splits
                             // into major and minor. For example, "8" becomes "8.0".
                             if (IndexOfOBDELIXString(su[i], NumberFormatInfo.InvariantInfo.NumberDecimalSeparator) == -1)
@@ -1147,10 +1147,13 @@ namespace ObroVik.Projects.Common
                     SortedList sl = FindInterops(interopIDs[i], out tlbID);
                     if (sl.Count > 0)
                     {
-                        // Takes the last entry, which is the highest version by ordinal string
-                        // order. "9.0" sorts after "10.0", so this is not always the newest
-                        // numerically.
+                        // Takes the entry with the highest numeric major and minor version.
                         inf = (Utilities.PIAInfo)sl.GetValueList()[sl.Count - 1];
+                        foreach (Utilities.PIAInfo cand in sl.GetValueList())
+                        {
+                            if (cand.Major > inf.Major || (cand.Major == inf.Major && cand.Minor > inf.Minor))
+                                inf = cand;
+                        }
                         if (!IsNullOrEmpty(inf.PiaFullName))
                         {
                             string dispName = Utilities.GetDisplayName(inf.PiaFullName);
