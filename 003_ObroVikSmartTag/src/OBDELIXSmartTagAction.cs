@@ -145,6 +145,7 @@ namespace ObroVik.SmartTag {
       }
       module = OBDELIXSmartTagGlobal.SmartTagModule;
       if (module != null) {
+        System.Threading.Interlocked.Increment(ref OBDELIXSmartTagGlobal.ModuleRefCount);
         smartTags = new SortedList();
         if (module.GetContainer() != null) {
           for (int i = 0; i < module.GetContainer().Components.Count; i++) {
@@ -168,7 +169,12 @@ namespace ObroVik.SmartTag {
         disposed = true;
         if (module != null) {
           smartTags.Clear();
-          module.Dispose();
+          if (System.Threading.Interlocked.Decrement(ref OBDELIXSmartTagGlobal.ModuleRefCount) == 0) {
+            if (OBDELIXSmartTagGlobal.SmartTagModule == module) {
+              OBDELIXSmartTagGlobal.SmartTagModule = null;
+            }
+            module.Dispose();
+          }
         }
       }
       GC.SuppressFinalize(this);

@@ -12,5 +12,9 @@ namespace ObroVik.SmartTag
 		/// Set by the first recognizer created and shared by all later ones.
 		/// </summary>
 		public static OBDELIXSmartTagModule SmartTagModule;
+		/// <summary>
+		/// The recognizers and actions that use SmartTagModule; the last one disposed disposes it.
+		/// </summary>
+		public static int ModuleRefCount;
 	}
 }
