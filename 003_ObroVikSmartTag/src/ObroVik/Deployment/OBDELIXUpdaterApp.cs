@@ -513,33 +513,48 @@ namespace ObroVik.Deployment
 			// not deadlock. Because the lock is static, all instances share one lock.
 			lock (LockObject)
 			{
-				// The pipe is opened on first use and then reused until Dispose. OpenPipe either
-				// returns a connection or throws.
+				// The pipe is opened on first use and then reused until Dispose or a failed
+				// exchange. OpenPipe either returns a connection or throws.
 				if (this.m_pipe == null)
 				{
 					this.m_pipe = this.OpenPipe();
 				}
 				if (this.m_pipe != null)
 				{
-					byte[] buffer = request.GetRequestData();
-					this.m_pipe.Write(buffer, 0, buffer.Length);
-
-					// Read reply...
-					buffer = new byte[this.m_pipe.InBufferSize];
-					using (MemoryStream stream = new MemoryStream())
+					try
 					{
-						// A reply can be longer than InBufferSize. Reading continues until the
-						// whole message has arrived, and each chunk is appended in order.
-						do
+						byte[] buffer = request.GetRequestData();
+						this.m_pipe.Write(buffer, 0, buffer.Length);
+
+						// Read reply...
+						buffer = new byte[this.m_pipe.InBufferSize];
+						using (MemoryStream stream = new MemoryStream())
 						{
-							int readed = this.m_pipe.Read(buffer, 0, (int)this.m_pipe.InBufferSize);
-							if (readed > 0)
+							// A reply can be longer than InBufferSize. Reading continues until the
+							// whole message has arrived, and each chunk is appended in order.
+							do
 							{
-								stream.Write(buffer, 0, readed);
+								int readed = this.m_pipe.Read(buffer, 0, (int)this.m_pipe.InBufferSize);
+								if (readed > 0)
+								{
+									stream.Write(buffer, 0, readed);
+								}
 							}
+							while (!this.m_pipe.IsMessageComplete);
+							response.SetResponseData(stream.ToArray());
 						}
-						while (!this.m_pipe.IsMessageComplete);
-						response.SetResponseData(stream.ToArray());
+					}
+					catch (Exception)
+					{
+						try
+						{
+							this.m_pipe.Dispose();
+						}
+						catch (Exception)
+						{
+						}
+						this.m_pipe = null;
+						throw;
 					}
 				}
 			}
