@@ -489,7 +489,7 @@ namespace ObroVik.Deployment
                                 module, url, null, version, language, out md5Hashes, out deployCabFile);
                             if (URLsWithUpdaterFiles == null)
                             {
-                                new FileNotFoundException("Can't find the updater location.");
+                                throw new FileNotFoundException("Can't find the updater location.");
                             }
 
                             if (worker.CancellationPending)
