@@ -88,7 +88,7 @@ namespace ObroVik.SmartTag
 
 			public System.Drawing.Rectangle ToRectangle()
 			{
-				return new Rectangle(this.Left, this.Top, this.Right, this.Bottom - 1);
+				return new Rectangle(this.Left, this.Top, this.Right - this.Left, this.Bottom - this.Top);
 			}
 		}
 
