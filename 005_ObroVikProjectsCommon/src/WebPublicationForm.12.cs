@@ -442,6 +442,7 @@ namespace ObroVik.Projects.Common
                                     {
                                         msiEditionCmb.SelectedIndex = -1;
                                     }
+                                    editionSelectedIndex = msiEditionCmb.SelectedIndex;
 
                                     if (!string.IsNullOrEmpty(msiPreferences.supportedEditions))
                                     {
