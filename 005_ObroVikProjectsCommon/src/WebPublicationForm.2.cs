@@ -379,7 +379,7 @@ namespace ObroVik.Projects.Common {
 									FileStream fileStream = (FileStream)null;
 									try
 									{
-										fileStream = new FileStream(iconFile, FileMode.Open);
+										fileStream = new FileStream(iconFile, FileMode.Open, FileAccess.Read);
 										byte[] buffer = new byte[fileStream.Length];
 										// A single Read of the whole length is relied on to fill
 										// the buffer. The cast limits the icon to int.MaxValue
