@@ -604,6 +604,12 @@ namespace ObroVik.Projects.Common
                 process.StartInfo.CreateNoWindow = true;
                 process.StartInfo.RedirectStandardError = true;
                 process.Start();
+                string stdErr = String.Empty;
+                try
+                {
+                    stdErr = process.StandardError.ReadToEnd();
+                }
+                catch (Exception) { }
                 
                 process.WaitForExit();
                 
@@ -613,7 +619,7 @@ namespace ObroVik.Projects.Common
                     string error = String.Empty;
                     try
                     {
-                        error = process.StandardError.ReadToEnd();
+                        error = stdErr;
                     }
                     catch (Exception) { }
                     error = error.Trim();
