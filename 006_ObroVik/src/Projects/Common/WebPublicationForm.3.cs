@@ -83,7 +83,7 @@ namespace ObroVik.Projects.Common
                   if (xNode.Attributes["msiLocation"] != null)
                   {
                     // Languages 0 and 3072 both display as "(Neutral)". MsiSelectedVersionChanged
-                    // maps "Neutral" back to 0 only.
+                    // maps "Neutral" back to 0 first, then to 3072.
                     if (xAttrLanguage.Value == "0" || xAttrLanguage.Value == "3072")
                       msiVersionCmb.Items.Add(
                           string.Format("v{0} (Neutral)", xAttrVersion.Value));
@@ -241,7 +241,7 @@ namespace ObroVik.Projects.Common
               // A top-level iconPath is applied after the one inside signingOptions, so the
               // top-level value wins when both exist.
               hNode = msiFound["iconPath"];
-              if (hNode != null)
+              if (hNode != null && hNode.HasChildNodes)
                 this.msiIconFileText.Text = hNode.FirstChild.Value.Trim();
 
               hNode = msiFound["preferences"];
@@ -662,6 +662,8 @@ namespace ObroVik.Projects.Common
               if (ver != msiVersion || currMsiLanguage != msiLanguage)
               {
                 string path = GetMsiPath(ver, lang);
+                if (string.IsNullOrEmpty(path) && lang == "0")
+                  path = GetMsiPath(ver, "3072");
                 if (!string.IsNullOrEmpty(path) && File.Exists(path))
                 {
                   // Current settings are saved before the path changes, so the edits for the old
