@@ -493,7 +493,10 @@ namespace ObroVik.Projects.Common
                                     File.Copy(files[i], bootstrapperFilePath, true);
                                     networkFiles[Path.Combine(relativeFlatDir, Path.GetFileName(bootstrapperFilePath))] = bootstrapperFilePath;
                                 }
-                                catch { }
+                                catch (Exception ex)
+                                {
+                                    throw new ApplicationException("The '" + files[i] + "' file cannot be copied. " + ex.Message, ex);
+                                }
                             }
 
                             string[] items = dependencies.Split(new char[] { ';' });
@@ -513,7 +516,10 @@ namespace ObroVik.Projects.Common
                                             File.Copy(items[i], bootstrapperFilePath, true);
                                             networkFiles[Path.GetFileName(bootstrapperFilePath)] = bootstrapperFilePath;
                                         }
-                                        catch { }
+                                        catch (Exception ex)
+                                        {
+                                            throw new ApplicationException("The '" + items[i] + "' dependency cannot be copied. " + ex.Message, ex);
+                                        }
                                     }
                                 }
                             }
