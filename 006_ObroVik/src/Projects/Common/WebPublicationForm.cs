@@ -534,7 +534,13 @@ namespace ObroVik.Projects.Common
                 proc.StartInfo.CreateNoWindow = true;
                 proc.StartInfo.RedirectStandardError = true;
                 proc.Start();
-                // stderr is read only after exit, and only when the exit code is not zero.
+                // stderr is read while the process runs, and used only when the exit code is not zero.
+                string errorOutput = string.Empty;
+                try
+                {
+                    errorOutput = proc.StandardError.ReadToEnd();
+                }
+                catch (Exception) { }
                 proc.WaitForExit();
                 if (proc.ExitCode != 0)
                 {
@@ -542,7 +548,7 @@ namespace ObroVik.Projects.Common
                     string result = string.Empty;
                     try
                     {
-                        result = proc.StandardError.ReadToEnd();
+                        result = errorOutput;
                     }
                     catch (Exception) { }
 
