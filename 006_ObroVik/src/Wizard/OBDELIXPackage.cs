@@ -484,14 +484,15 @@ namespace ObroVik.Wizard
 
     /// <summary>
     /// versionInfo is the downloaded text. An empty string means a failed or empty download, so it
-    /// is ignored. A malformed version makes the Version constructor throw.
+    /// is ignored. A malformed version, or one without a build part, is ignored as well.
     /// </summary>
     private void CompareVersions(string versionInfo)
     {
       if (string.IsNullOrEmpty(versionInfo))
         return;
 
-      var currentVersion = new Version(versionInfo);
+      if (!Version.TryParse(versionInfo, out var currentVersion) || currentVersion.Build < 0)
+        return;
       var installedVersion = this.GetType().Assembly.GetName().Version;
 
       if (installedVersion < currentVersion)
