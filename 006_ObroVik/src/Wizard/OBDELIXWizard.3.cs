@@ -477,7 +477,7 @@ namespace ObroVik.Wizard {
                     {
                         // set the project class name
                         SetXllClassNameInManifest(xllManifest, projectNamespace + "." + 
-                            Path.GetFileNameWithoutExtension(newItemName));
+                            normalizedItemName);
                     }
                 }
                 return retvalLocal;
