@@ -251,10 +251,10 @@ namespace ObroVik.Wizard {
         wizardResult res = AddProjectItem(Path.Combine(newItemLocation, newItemName), project.ProjectItems, true, designerActivator);
         if (res == wizardResult.wizardResultSuccess) {
           // The manifest receives the full class name, built from the project namespace and the
-          // new file name without its extension. For example, namespace "MyAddin" and
+          // normalized item name. For example, namespace "MyAddin" and
           // "XLLModule1.jsl" give "MyAddin.XLLModule1". If adding the item fails, the manifest is
           // left untouched and the method returns failure at the end.
-          SetXllClassNameInManifest(Path.Combine(loaderFolder, "adxloader.dll.manifest"), namespaceOfProject + "." + Path.GetFileNameWithoutExtension(newItemName));
+          SetXllClassNameInManifest(Path.Combine(loaderFolder, "adxloader.dll.manifest"), namespaceOfProject + "." + itemName);
           return res;
         }
 
