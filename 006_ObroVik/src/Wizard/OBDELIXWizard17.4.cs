@@ -421,12 +421,12 @@ namespace ObroVik.Wizard
                     if (result == wizardResult.wizardResultSuccess)
                     {
                         // The manifest receives the fully qualified class, the root namespace plus
-                        // the item's base name; for example, "MyAddin.XLLModule1". This step runs
+                        // the item's normalised base name; for example, "MyAddin.XLLModule1". This step runs
                         // only after both files are added, and its outcome does not change the
-                        // returned result. Because it uses the raw file name rather than
-                        // safeModuleName, the manifest name may differ from the generated class
-                        // when normalisation changed it.
-                        SetXllClassNameInManifest(Path.Combine(loaderDir, "adxloader.dll.manifest"), rootNameSpace + "." + Path.GetFileNameWithoutExtension(newItemName));
+                        // returned result. Because it uses safeModuleName, the manifest name
+                        // matches the generated class even when normalisation changed the
+                        // file name.
+                        SetXllClassNameInManifest(Path.Combine(loaderDir, "adxloader.dll.manifest"), rootNameSpace + "." + safeModuleName);
                     }
                 }
 

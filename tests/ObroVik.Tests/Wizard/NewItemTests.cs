@@ -61,6 +61,24 @@ namespace ObroVik.Tests.Wizard
             }
         }
 
+        // The loader finds an XLL module by the class that the manifest names, which has the normalized item name.
+        [Fact]
+        public void XllModule_WhoseNameIsNormalized_IsNamedInTheLoaderManifestByItsClass()
+        {
+            foreach (var language in new[] { "cs" })
+            {
+                var dir = Repo.TempDir();
+                var project = AddinProject(dir, language + "proj");
+                var vsz = WizardHost.Vsz(dir, "ADXNET.ADXNETWizard.17", "WIZARD_NAME = XLLMODULEWIZ", "WIZARD_UI = FALSE");
+
+                var (code, output) = WizardHost.Run(dir, "newitem", vsz, "Xll-Module1." + language, project);
+
+                Assert.True(code == 0, output);
+                Assert.Contains(language == "cs" ? "class Xll_Module1 : " : "Class Xll_Module1", File.ReadAllText(Path.Combine(dir, "Xll-Module1." + language)));
+                Assert.Contains("xllClass=\"MyAddin1.Xll_Module1\"", File.ReadAllText(Path.Combine(dir, "Loader", "adxloader.dll.manifest")));
+            }
+        }
+
         // The old wizard (OBDELIXWizard, ADXNET.ADXNETWizard) from the .vsz that the package's registration writes.
         [Fact]
         public void RegisteredSmartTagModuleVsz_RunsTheOldWizard_AndAddsTheModule()
