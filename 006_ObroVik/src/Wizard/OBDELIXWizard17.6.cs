@@ -300,11 +300,10 @@ namespace ObroVik.Wizard {
 				wizardResult res = AddVCProjectItem(Path.Combine(newItemLocation, newItemNameN + ".h"), Path.Combine(newItemLocation, newItemNameN + ".cpp"), currentProject.ProjectItems, RegRootForProj, true);
 
 				if (res == wizardResult.wizardResultSuccess) {
-					// The manifest class name is built from the raw item name with only its
-					// extension removed, while the files use the normalized name. Namespace
-					// "Addin" with item "Module1.h" gives "Addin.Module1". The manifest is touched
-					// only after the item was added.
-					SetXllClassNameInManifest(Path.Combine(destinationLoaderFolder, "adxloader.dll.manifest"), NamespaceForProj + "." + Path.GetFileNameWithoutExtension(newItemName));
+					// The manifest class name is built from the normalized item name, as the
+					// files are. Namespace "Addin" with item "Module1.h" gives "Addin.Module1".
+					// The manifest is touched only after the item was added.
+					SetXllClassNameInManifest(Path.Combine(destinationLoaderFolder, "adxloader.dll.manifest"), NamespaceForProj + "." + newItemNameN);
 					return res;
 				}
 				
