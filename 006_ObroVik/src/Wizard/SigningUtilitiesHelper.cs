@@ -147,7 +147,7 @@ namespace ObroVik.Wizard
                         {
                             resultVersion = splitVersion[0] + "." + splitVersion[1];
 
-                            if (float.TryParse(resultVersion, NumberStyles.Float, null, out wk) &&
+                            if (float.TryParse(resultVersion, NumberStyles.Float, CultureInfo.InvariantCulture, out wk) &&
                                 !versions.ContainsKey(wk))
                                 if (installationPath.EndsWith(Path.DirectorySeparatorChar.ToString()))
                                     versions.Add(wk, installationPath.TrimEnd(Path.DirectorySeparatorChar));
