@@ -153,10 +153,8 @@ namespace ObroVik.ToolbarControls
                             System.IO.Path.GetDirectoryName(targetFile),
                             System.IO.Path.GetFileNameWithoutExtension(targetFile) + "." + Consts.cryptext);
                         ExtractFileFromResource(Consts.recourceOBDELIXOlFormsManager, index, tmpFile);
-                        // File.Copy without overwrite throws if targetFile already exists. The
-                        // throw is caught at the end of the method, so the temporary file is then
-                        // left behind.
-                        System.IO.File.Copy(tmpFile, targetFile);
+                        // File.Copy overwrites targetFile if it already exists.
+                        System.IO.File.Copy(tmpFile, targetFile, true);
                         DeleteFile(tmpFile);
                     }
                 }

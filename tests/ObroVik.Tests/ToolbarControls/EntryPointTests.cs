@@ -157,6 +157,17 @@ namespace ObroVik.Tests.ToolbarControls
         }
 
         [Fact]
+        public void ExtractCryptFile_ReplacesTheFileOfAnEarlierInstall()
+        {
+            var dir = Repo.TempDir();
+            var target = Path.Combine(dir, "ObroVik.OL.dll");
+            File.WriteAllText(target, "old");
+            Assert.Equal(0, Run("ADXOLFM", "Install", "ExtractCryptFile", "crypt2005", target, CopyingTool(dir)).Code);
+            Assert.NotEqual("old", File.ReadAllText(target));
+            Assert.False(File.Exists(Path.Combine(dir, "ObroVik.OL.crypt")));
+        }
+
+        [Fact]
         public void UncryptFiles_RunsTheToolInPlaceOnEachListedFile()
         {
             var dir = Repo.TempDir();
