@@ -496,7 +496,7 @@ namespace ObroVik.Deployment.Updater {
 
     private void DoPipeClosed(Microsoft.Win32.SafeHandles.SafePipeHandle handle, Boolean crashDetected) {
       WriteToLog(String.Format("The active pipe was closed (handle: {0}).", handle.DangerousGetHandle().ToString()));
-      if (this.ActiveConnections.Length == 0) {
+      if (Array.TrueForAll(this.ActiveConnections, c => c.PipeHandle == handle)) {
         if (this.updaterPipe != null) {
           this.updaterPipeName = String.Empty;
           this.updaterPipe.Close();

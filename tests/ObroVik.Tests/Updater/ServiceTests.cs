@@ -103,6 +103,51 @@ namespace ObroVik.Tests.Updater
             Assert.True(UpdaterHost.WaitFor(() => UpdaterHost.Log(log).Contains("Service stopped."), 20), UpdaterHost.Log(log));
         }
 
+        // The updater registers (3) and its pipe closes without the closing message (4): the update
+        // is over, so the service lets the next updater restart it (14) and stops at once.
+        [Fact]
+        public void Service_ends_the_update_when_the_updater_pipe_closes_unannounced()
+        {
+            var productCode = Guid.NewGuid();
+            var work = Repo.TempDir();
+            var log = Path.Combine(work, "log");
+            var lockFile = Path.Combine(work, "service.lock");
+            var exe = UpdaterHost.Install("008_ObroVikDeploymentUpdater", "ObroVik.Deployment.UpdaterService.exe", new Dictionary<string, string>
+            {
+                ["ProductCode"] = "{" + productCode.ToString().ToUpper() + "}",
+                ["ApplicationID"] = Guid.NewGuid().ToString(),
+                ["ProjectName"] = "TestAddin",
+                ["Version"] = "1.0.0",
+            }, log);
+            var servicePipe = productCode.ToString("N") + "_1_0_0_UpdaterService";
+            var updaterPipe = "TestUpdater_" + productCode.ToString("N");
+            var server = new IPCServer(updaterPipe, new FakeUpdater());
+            var restart = UpdaterHost.Table("Message", 14, "PipeName", updaterPipe, "UserName", "user");
+
+            UpdaterHost.Start("mono-service", "\"" + exe + "\" -l:" + lockFile + " \"" + work + "\"").WaitForExit();
+            try
+            {
+                var pipe = new NamedPipeClientStream(".", servicePipe, PipeDirection.InOut, PipeOptions.None);
+                Assert.True(UpdaterHost.WaitFor(() => { try { pipe.Connect(200); return true; } catch (Exception) { return false; } }, 30), UpdaterHost.Log(log));
+                Assert.Equal(1, UpdaterHost.Call(pipe, restart));
+                UpdaterHost.Call(pipe, UpdaterHost.Table("Message", 3, "Param1", @"\\.\pipe\" + servicePipe, "Param2", 42L, "Param3", 4242));
+                Assert.Equal(2, UpdaterHost.Call(pipe, restart));
+                pipe.Dispose();
+
+                var next = new NamedPipeClientStream(".", servicePipe, PipeDirection.InOut, PipeOptions.None);
+                next.Connect(5000);
+                Assert.True(UpdaterHost.WaitFor(() => (int)UpdaterHost.Call(next, restart) == 1, 5), UpdaterHost.Log(log));
+                next.Dispose();
+            }
+            finally
+            {
+                if (File.Exists(lockFile))
+                    Process.Start("kill", "-TERM " + File.ReadAllText(lockFile).Trim()).WaitForExit();
+                server.ServerStop();
+            }
+            Assert.True(UpdaterHost.WaitFor(() => UpdaterHost.Log(log).Contains("Service stopped."), 20), UpdaterHost.Log(log));
+        }
+
         // A silent administrator install: the service starts <ProjectName>.updater.exe from its own folder
         // (a stand-in here that writes its arguments) with the add-in's folder.
         [Fact]
