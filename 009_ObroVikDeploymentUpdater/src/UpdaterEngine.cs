@@ -1287,6 +1287,7 @@ namespace ObroVik.Deployment.Updater
                             (IntPtr)0,
                             Marshal.StringToCoTaskMemUni(
                                     "The updater application is running under another user.\r\nPlease try again later."));
+                        Interlocked.Exchange(ref installingUpdate, 0);
                         return;
                     }
 
@@ -1301,6 +1302,7 @@ namespace ObroVik.Deployment.Updater
                             (IntPtr)0,
                             Marshal.StringToCoTaskMemUni(
                                     "The updater service is busy.\r\nPlease try again later."));
+                        Interlocked.Exchange(ref installingUpdate, 0);
                         return;
                     }
 
@@ -1402,7 +1404,7 @@ namespace ObroVik.Deployment.Updater
             UpdaterEngine This = data["This"] as UpdaterEngine;
             if (This != null && This.AppForm != null)
             {
-                if (Interlocked.Read(ref cancelUpdateWorkerThread) == 1)
+                if (Interlocked.Read(ref cancelLaunchUpdateWorkerThread) == 1)
                     return; // The job is to be cancelled
 
                 Process downloaderProcess = null;
