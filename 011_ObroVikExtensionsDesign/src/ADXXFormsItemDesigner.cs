@@ -204,10 +204,8 @@ namespace ObroVik.Extensions.Design
 		/// </summary>
 		private bool ProcessBases(CodeClass classObj, Type baseType)
 		{
-            // Checks only the direct bases, not the whole chain. A base name must resolve through
-            // Type.GetType, which without an assembly-qualified name finds only types in mscorlib
-            // or the calling assembly. Unresolvable names throw into the empty catch and count as
-            // no match.
+            // Checks only the direct bases, not the whole chain. Each base's full name is compared
+            // as text with the full name of baseType, so the base may live in any assembly.
             CodeElements classBases = classObj.Bases;
 
             if (classBases != null)
@@ -223,7 +221,7 @@ namespace ObroVik.Extensions.Design
                                 try
                                 {
                                 //Only process Class elements.						
-                                if (Type.GetType(element.FullName).FullName == baseType.FullName)
+                                if (element.FullName == baseType.FullName)
                                         return true;
                                 }
                                 catch
@@ -400,9 +398,6 @@ namespace ObroVik.Extensions.Design
 					if (Marshal.IsComObject(objProject))
 						Marshal.ReleaseComObject(objProject);
 				}
-
-				if (Marshal.IsComObject(pi))
-					Marshal.ReleaseComObject(pi);
 			}
 		}
 
