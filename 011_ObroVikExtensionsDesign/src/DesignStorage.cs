@@ -43,10 +43,11 @@ namespace ObroVik.Extensions.Design
                     key = rk.CreateSubKey(form.Text);                    
                 if(key != null)
                 {
-                    key.SetValue("Top", form.Top);
-                    key.SetValue("Left", form.Left);
-                    key.SetValue("Width", form.Size.Width);
-                    key.SetValue("Height", form.Size.Height);
+                    Rectangle b = form.WindowState == FormWindowState.Normal ? form.Bounds : form.RestoreBounds;
+                    key.SetValue("Top", b.Top);
+                    key.SetValue("Left", b.Left);
+                    key.SetValue("Width", b.Width);
+                    key.SetValue("Height", b.Height);
                     key.Close();
                     key = null;
                 }
