@@ -354,12 +354,17 @@ namespace ObroVik.Design.BstgDesigner {
 			base.OnPaint (e);
 		}
 		/// <summary>
-		/// When the list exists, the new item is added with an empty caption rather than
-		/// newCaption.
+		/// When the list exists, the new item is added with newCaption and the control is
+		/// re-measured.
 		/// </summary>
 		public BstgControl AddBstgItem(string newCaption){
 			if (this.ControlsList != null){
-				return this.ControlsList.AddBstgItem("");
+				BstgControl newItem = this.ControlsList.AddBstgItem(newCaption);
+				SetControlMinimumSize();
+				if (this.ControlsList.IsMenuShown){
+					SetControlSize();
+				}
+				return newItem;
 			}else{
 				SetControlMinimumSize();
 				if (this.ControlsList.IsMenuShown){
