@@ -648,6 +648,7 @@ namespace ObroVik.Design.BstgDesigner
                         bm.Dispose();
                 }
             }
+			txtBrush.Dispose();
 			base.OnPaint(e);
 		}
 	}
