@@ -307,9 +307,10 @@ namespace ObroVik.Design.BstgDesigner
             }
             else if (CurrentControl is BstgRegularButton)
             {
-                // A regular button shows only the separator and returns, so it has no delete or
-                // move.
+                // A regular button adds nothing; like a primary menu it gets the separator and
+                // Delete, and no move.
                 CustomContextMenu.Items[31].Visible = true;
+                CustomContextMenu.Items[32].Visible = true;
                 return;
             }
             else if (CurrentControl is BstgSubMenu)

@@ -123,5 +123,29 @@ namespace ObroVik.Tests.Bstg
                 Assert.Equal(BstgResult.ParentControlNotFound, h.View.AddControl(BstgControlsTypes.CheckBox, 78, 999));
             }
         }
+
+        static object Get(object target, string name)
+        {
+            return target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+        }
+
+        [Fact]
+        public void ContextMenu_RegularButtonOffersDeleteButNoMove()
+        {
+            using (BstgHost h = new BstgHost("BstgView"))
+            {
+                h.Add(BstgControlsTypes.Tab, 1, -1, 0, "");
+                h.Add(BstgControlsTypes.Group, 2, 1, 0, "FirstColumn");
+                Assert.Equal(BstgResult.OK, h.View.AddControl(BstgControlsTypes.PrimaryItem, 20, 2));
+                Assert.Equal(BstgResult.OK, h.View.AddControl(BstgControlsTypes.RegularButton, 3, 20));
+                object menu = Get(h.View, "CustomContextMenu");
+                menu.GetType().GetField("CurrentControl", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(menu, h.View.GetControlByID(3));
+                menu.GetType().GetMethod("ShowItemsFor", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(menu, null);
+                ToolStripItemCollection items = ((ContextMenuStrip)Get(menu, "CustomContextMenu")).Items;
+                Assert.True(items[32].Available);
+                Assert.False(items[34].Available);
+                Assert.False(items[35].Available);
+            }
+        }
     }
 }
