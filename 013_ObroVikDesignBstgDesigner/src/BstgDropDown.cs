@@ -258,7 +258,12 @@ namespace ObroVik.Design.BstgDesigner {
 		}
 		public BstgControl AddBstgItem(string newCaption){
 			if (this.ControlsList != null){
-				return this.ControlsList.AddBstgItem("");
+				BstgControl newItem = this.ControlsList.AddBstgItem(newCaption);
+				SetControlMinimumSize();
+				if (this.ControlsList.IsMenuShown){
+					SetControlSize();
+				}
+				return newItem;
 			}else{
 				SetControlMinimumSize();
 				if (this.ControlsList.IsMenuShown){
