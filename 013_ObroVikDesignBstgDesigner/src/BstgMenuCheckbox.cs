@@ -100,7 +100,7 @@ namespace ObroVik.Design.BstgDesigner
                 // ParentGroup is re-read from the parent, since drag and drop may move the entry.
                 // A parent that is not a group leaves it null.
                 this.ParentGroup = this.Parent as BstgMenuGroup;
-                if (ParentGroup.ItemSize == ObroVik.Design.BstgDesigner.ItemSizesEnum.Large)
+                if (ParentGroup != null && ParentGroup.ItemSize == ObroVik.Design.BstgDesigner.ItemSizesEnum.Large)
                 {
                     j += 10;
                     if (this.Caption != null)
@@ -220,7 +220,7 @@ namespace ObroVik.Design.BstgDesigner
             int jw = 0;
             // iw and jw here are not an icon size. iw narrows the text area on the right, and jw
             // sets the check box's left inset.
-            if (ParentGroup.ItemSize == ObroVik.Design.BstgDesigner.ItemSizesEnum.Large)
+            if (ParentGroup != null && ParentGroup.ItemSize == ObroVik.Design.BstgDesigner.ItemSizesEnum.Large)
             {
                 iw = 7;
                 jw = 3;
@@ -247,7 +247,7 @@ namespace ObroVik.Design.BstgDesigner
             // tp builds the resource name suffix: "normal" or "large", plus "-enabled" when the
             // entry is disabled, plus ".bmp".
             string tp = "normal";
-            if (ParentGroup.ItemSize == ObroVik.Design.BstgDesigner.ItemSizesEnum.Large)
+            if (ParentGroup != null && ParentGroup.ItemSize == ObroVik.Design.BstgDesigner.ItemSizesEnum.Large)
             {
                 tp = "large";
                 InternalCaptionLeftInterspace += GetSizeFromDpiInt(10);
