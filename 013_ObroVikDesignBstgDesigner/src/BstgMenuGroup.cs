@@ -231,14 +231,17 @@ namespace ObroVik.Design.BstgDesigner
 			foreach (BstgControl obj in LeftControls)
 				if (obj.Visible)
 				{
-					// The parent must be a BstgControl here; with no parent these calls throw.
+					// The parent must be a BstgControl here; with no parent the parent calls are skipped.
 					obj.Location = new Point(DisplayRectangle.X + 1, pos);
 					pos += obj.Size.Height;
 				}
 
-			(this.Parent as BstgControl).BstgRecalcControls();
-			(this.Parent as BstgControl).SetControlMinimumSize();
-			(this.Parent as BstgControl).BstgResetControlsWidth();
+			if (this.Parent != null)
+			{
+				(this.Parent as BstgControl).BstgRecalcControls();
+				(this.Parent as BstgControl).SetControlMinimumSize();
+				(this.Parent as BstgControl).BstgResetControlsWidth();
+			}
 		}
 		#endregion
 

@@ -147,5 +147,16 @@ namespace ObroVik.Tests.Bstg
                 Assert.False(items[35].Available);
             }
         }
+
+        [Fact]
+        public void MenuGroup_TakesItemsBeforeItIsPlaced()
+        {
+            using (BstgHost h = new BstgHost("BstgView"))
+            {
+                Assert.Equal(BstgResult.OK, h.View.AddControl(BstgControlsTypes.MenuGroup, 10));
+                Assert.Equal(BstgResult.OK, h.View.AddControl(BstgControlsTypes.MenuButton, 11, 10));
+                Assert.NotNull(h.View.GetControlByID(11));
+            }
+        }
     }
 }
