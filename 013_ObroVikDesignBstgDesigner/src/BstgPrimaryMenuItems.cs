@@ -138,9 +138,9 @@ namespace ObroVik.Design.BstgDesigner {
             if(ParentMenu is BstgPrimaryMenu) {
                 // A primary menu opens the panel below the button, overlapping its bottom by 3
                 // pixels; a submenu opens it to the right of its item.
-                this.Location = ParentBstgView.PointToClient(ParentMenu.PointToScreen(new Point(ParentMenu.Left, ParentMenu.Bottom - 3)));
+                this.Location = ParentBstgView.PointToClient(ParentMenu.PointToScreen(new Point(0, ParentMenu.Height - 3)));
             } else {
-                this.Location = ParentBstgView.PointToClient(ParentMenu.PointToScreen(new Point(ParentMenu.Right, 0)));
+                this.Location = ParentBstgView.PointToClient(ParentMenu.PointToScreen(new Point(ParentMenu.Width, 0)));
             }
             foreach(BstgControl childControl in LeftControls) {
                 if(childControl is BstgMenuGroup) {
@@ -187,9 +187,9 @@ namespace ObroVik.Design.BstgDesigner {
             this.Invalidate();
 
             if(ParentMenu is BstgPrimaryMenu) {
-                this.Location = ParentBstgView.PointToClient(ParentMenu.PointToScreen(new Point(ParentMenu.Left, ParentMenu.Bottom - 3)));
+                this.Location = ParentBstgView.PointToClient(ParentMenu.PointToScreen(new Point(0, ParentMenu.Height - 3)));
             } else {
-                this.Location = ParentBstgView.PointToClient(ParentMenu.PointToScreen(new Point(ParentMenu.Right, 0)));
+                this.Location = ParentBstgView.PointToClient(ParentMenu.PointToScreen(new Point(ParentMenu.Width, 0)));
             }
 
             IsMenuShown = true;
