@@ -139,7 +139,7 @@ namespace ObroVik.Design.BstgDesigner
 			foreach (System.Windows.Forms.Control c in MainControl.Controls)
 				if (c.Visible)
 				{
-					if (OnlyTypes.Length == 0 || IsInArray(c.GetType().ToString(), OnlyTypes))
+					if (OnlyTypes.Length == 0 || IsInArray("BstgDesigner." + c.GetType().Name, OnlyTypes))
 					{
 						int Yt = c.Bottom;
 						// Tabs and fast command buttons sit inside a scrolling view. Subtracting
