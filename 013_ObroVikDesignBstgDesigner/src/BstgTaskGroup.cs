@@ -295,6 +295,7 @@ namespace ObroVik.Design.BstgDesigner
 
             if (ShowCaption)
             {
+                MainBrush.Dispose();
                 MainBrush = new SolidBrush(Color.FromArgb(94, 94, 94));
                 e.Graphics.DrawString(Caption, ControlFont, MainBrush, CaptionRectangle, CurrFormat);
 
@@ -307,6 +308,7 @@ namespace ObroVik.Design.BstgDesigner
             }
             if ((HelperText != null) && (HelperText != ""))
             {
+                MainBrush.Dispose();
                 MainBrush = new SolidBrush(Color.Black);
                 e.Graphics.DrawString(HelperText, DescriptionFont, MainBrush, HelperTextRectangle, CurrFormat);
             }
@@ -415,8 +417,8 @@ namespace ObroVik.Design.BstgDesigner
                 if (TaskGroupCategory != null)
                 {
                     // The category's Bottom is relative to this group while the view's Bottom is
-                    // relative to the view's own parent, so both are compared as plain numbers.
-                    if (TaskGroupCategory.Bottom >= ParentBstgView.Bottom)
+                    // relative to the view's own parent, so both are compared in screen coordinates.
+                    if (PointToScreen(new Point(0, TaskGroupCategory.Bottom)).Y >= ParentBstgView.PointToScreen(new Point(0, ParentBstgView.ClientSize.Height)).Y)
                     {
                         return true;
                     }
