@@ -181,7 +181,7 @@ namespace ObroVik.Design.BstgDesigner
       Rectangle rectangle = new Rectangle(this.DisplayRectangle.X + this.CaptionLeftInterspace, this.DisplayRectangle.Y + 5, this.DisplayRectangle.Width - this.CaptionLeftInterspace - 7, this.DisplayRectangle.Height - 10);
       // Helper text, when present at the large height, pushes the caption to the top. Otherwise
       // the caption is centered vertically.
-      if (this.HelperText != null && this.HelperText != "" && this.Size.Height == Convert.ToInt32((object) TaskSizesHeight.Large))
+      if (this.HelperText != null && this.HelperText != "" && this.Size.Height == Convert.ToInt32(this.GetSizeFromDpi((float) Convert.ToInt32((object) TaskSizesHeight.Large))))
         stringFormat1.LineAlignment = StringAlignment.Near;
       else
         stringFormat1.LineAlignment = StringAlignment.Center;
