@@ -878,11 +878,11 @@ namespace ObroVik.Design.BstgDesigner
                         if ((OverControl is BstgSubMenu) || (draggetControl is BstgSubMenu))
                         {
                             BstgMenuGroup draggedElementParent = draggetControl.Parent as BstgMenuGroup;
-                            if (draggedElementParent != null)
+                            if ((draggedElementParent != null) && (OverControl is BstgSubMenu))
                                 if ((OverControl as BstgSubMenu).IsIncludeParent(draggedElementParent))
                                     return DragDropEffects.None;
                             draggedElementParent = OverControl.Parent as BstgMenuGroup;
-                            if (draggedElementParent != null)
+                            if ((draggedElementParent != null) && (draggetControl is BstgSubMenu))
                                 if ((draggetControl as BstgSubMenu).IsIncludeParent(draggedElementParent))
                                     return DragDropEffects.None;
                         }

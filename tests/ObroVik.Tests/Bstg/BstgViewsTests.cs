@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Reflection;
+using System.Windows.Forms;
 using ObroVik.Design.BstgDesigner;
 using Xunit;
 
@@ -129,6 +131,43 @@ namespace ObroVik.Tests.Bstg
             return target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
         }
 
+        /// <summary>A tab with a group whose primary menu holds a menu group (ID 4).</summary>
+        static void BuildMenu(BstgHost h)
+        {
+            h.Add(BstgControlsTypes.Tab, 1, -1, 0, "");
+            h.Add(BstgControlsTypes.Group, 2, 1, 0, "FirstColumn");
+            Assert.Equal(BstgResult.OK, h.View.AddControl(BstgControlsTypes.PrimaryItem, 20, 2));
+            Assert.Equal(BstgResult.OK, h.View.AddControl(BstgControlsTypes.PrimaryMenu, 3, 20));
+            Assert.Equal(BstgResult.OK, h.View.AddControl(BstgControlsTypes.MenuGroup, 4, 3));
+        }
+
+        [Fact]
+        public void Drag_SubMenuOverASiblingMenuButtonIsAShuffle()
+        {
+            using (BstgHost h = new BstgHost("BstgView"))
+            {
+                ((BstgView)h.View).EnableDragAndDropPreviewLine = false;
+                BuildMenu(h);
+                Assert.Equal(BstgResult.OK, h.View.AddControl(BstgControlsTypes.MenuButton, 5, 4));
+                Assert.Equal(BstgResult.OK, h.View.AddControl(BstgControlsTypes.SubMenu, 6, 4));
+                BstgControl subMenu = h.View.GetControlByID(6);
+                DragEventArgs args = new DragEventArgs(new DataObject("ObroVik.Design.BstgDesigner.BstgSubMenu", subMenu), 0, 10, 10, DragDropEffects.Move, DragDropEffects.None);
+                typeof(Control).GetMethod("OnDragOver", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(h.View.GetControlByID(5), new object[] { args });
+                Assert.Equal(DragDropEffects.Move, args.Effect);
+            }
+        }
+
+        [Fact]
+        public void MenuGroup_TakesItemsBeforeItIsPlaced()
+        {
+            using (BstgHost h = new BstgHost("BstgView"))
+            {
+                Assert.Equal(BstgResult.OK, h.View.AddControl(BstgControlsTypes.MenuGroup, 10));
+                Assert.Equal(BstgResult.OK, h.View.AddControl(BstgControlsTypes.MenuButton, 11, 10));
+                Assert.NotNull(h.View.GetControlByID(11));
+            }
+        }
+
         [Fact]
         public void ContextMenu_RegularButtonOffersDeleteButNoMove()
         {
@@ -145,17 +184,6 @@ namespace ObroVik.Tests.Bstg
                 Assert.True(items[32].Available);
                 Assert.False(items[34].Available);
                 Assert.False(items[35].Available);
-            }
-        }
-
-        [Fact]
-        public void MenuGroup_TakesItemsBeforeItIsPlaced()
-        {
-            using (BstgHost h = new BstgHost("BstgView"))
-            {
-                Assert.Equal(BstgResult.OK, h.View.AddControl(BstgControlsTypes.MenuGroup, 10));
-                Assert.Equal(BstgResult.OK, h.View.AddControl(BstgControlsTypes.MenuButton, 11, 10));
-                Assert.NotNull(h.View.GetControlByID(11));
             }
         }
     }
