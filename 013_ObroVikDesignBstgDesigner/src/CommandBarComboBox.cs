@@ -298,11 +298,11 @@ namespace ObroVik.Design.BstgDesigner
             set
             {
                 this.items = value;
-                // The old entries are disposed here but are cleared from
-                // ControlsList.LeftControls. The new ones are added to ControlsList.Items.
-                foreach (BstgControl Item in this.ControlsList.LeftControls)
+                // The old entries are disposed here and are cleared from
+                // ControlsList.Items.LeftControls. The new ones are added to ControlsList.Items.
+                foreach (BstgControl Item in this.ControlsList.Items.LeftControls)
                     Item.Dispose();
-                this.ControlsList.LeftControls.Clear();
+                this.ControlsList.Items.LeftControls.Clear();
                 foreach (string CurrItem in this.Items)
                 {
                     CommandBarItem NewItem = new CommandBarItem(this.ParentCommandBarView);

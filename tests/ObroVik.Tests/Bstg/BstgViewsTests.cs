@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Reflection;
 using System.Windows.Forms;
 using ObroVik.Design.BstgDesigner;
@@ -184,6 +185,19 @@ namespace ObroVik.Tests.Bstg
                 Assert.True(items[32].Available);
                 Assert.False(items[34].Available);
                 Assert.False(items[35].Available);
+            }
+        }
+
+        [Fact]
+        public void CommandBarComboBox_NewItemsReplaceTheOldOnes()
+        {
+            using (BstgHost h = new BstgHost("CommandBarView"))
+            {
+                h.Add(BstgControlsTypes.CommandBarComboBox, 1, -1, 0, "");
+                CommandBarComboBox combo = (CommandBarComboBox)h.View.GetControlByID(1);
+                combo.Items = new StringCollection { "a", "b" };
+                combo.Items = new StringCollection { "c" };
+                Assert.Equal(1, ((BstgControl)Get(Get(combo, "ControlsList"), "Items")).ControlsCount);
             }
         }
     }
