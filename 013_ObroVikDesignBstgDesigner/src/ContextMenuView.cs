@@ -199,9 +199,9 @@ namespace ObroVik.Design.BstgDesigner
 					selectedControl = value;
 					if (ctrlPrev != null)
 						ctrlPrev.Invalidate();
-					// Selecting null throws here, because selectedControl has just been set to
-					// value.
-					selectedControl.Invalidate();
+					// Selecting null only clears the selection, so there is nothing new to repaint.
+					if (selectedControl != null)
+						selectedControl.Invalidate();
 				}
 			}
 		}

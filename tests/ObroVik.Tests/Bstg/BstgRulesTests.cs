@@ -104,6 +104,19 @@ namespace ObroVik.Tests.Bstg
             }
         }
 
+        [Theory]
+        [InlineData("ContextMenuView", BstgControlsTypes.CommandBarButton)]
+        public void Select_NullClearsTheSelection(string view, BstgControlsTypes kind)
+        {
+            using (BstgHost h = new BstgHost(view))
+            {
+                h.Add(kind, 1, -1, 0, "");
+                Assert.Equal(BstgResult.OK, h.View.SelectControl(1));
+                h.View.GetType().GetProperty("SelectedControl").SetValue(h.View, null, null);
+                Assert.Null(h.Selected);
+            }
+        }
+
         [Fact]
         public void Add_WithoutAnIDFromTheHostIsRefused()
         {
