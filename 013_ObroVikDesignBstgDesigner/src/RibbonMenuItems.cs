@@ -75,9 +75,10 @@ namespace ObroVik.Design.BstgDesigner
             }
             else
             {
-                // An entry has no items of its own, so the reset goes to the list it opens.
-                // ControlsList must be non-null on this path.
-                ControlsList.BstgResetItemSizes();
+                // An entry has no items of its own, so the reset goes to the list it opens, when
+                // one is attached.
+                if (ControlsList != null)
+                    ControlsList.BstgResetItemSizes();
             }
         }
 
@@ -658,7 +659,7 @@ namespace ObroVik.Design.BstgDesigner
                 if ((ParentMenu == null) || (ParentMenu is RibbonMenuView))
                     this.Location = new System.Drawing.Point(1, 1);
                 else
-                    this.Location = ParentRibbonView.PointToClient(ParentMenu.PointToScreen(new Point(ParentMenu.Right, 0)));
+                    this.Location = ParentRibbonView.PointToClient(ParentMenu.PointToScreen(new Point(ParentMenu.Width, 0)));
 
                 foreach (BstgControl child in LeftControls)
                     if (child is RibbonMenuSplitButton)
@@ -720,7 +721,7 @@ namespace ObroVik.Design.BstgDesigner
                 if ((ParentMenu == null) || (ParentMenu is RibbonMenuView))
                     this.Location = new Point(1, 1);
                 else
-                    this.Location = ParentRibbonView.PointToClient(ParentMenu.PointToScreen(new Point(ParentMenu.Right, 0)));
+                    this.Location = ParentRibbonView.PointToClient(ParentMenu.PointToScreen(new Point(ParentMenu.Width, 0)));
                 IsMenuShown = true;
             
 
@@ -885,6 +886,7 @@ namespace ObroVik.Design.BstgDesigner
         public BstgControl AddRibbonMenuButton(string newCaption)
         {
             RibbonMenuButton c1 = new RibbonMenuButton(ParentRibbonView);
+            c1.Caption = newCaption;
 
             LeftControls.Add(c1);
             this.Controls.Add(c1);
@@ -927,6 +929,8 @@ namespace ObroVik.Design.BstgDesigner
         {
             // A null ParentMenu makes the new control an entry, not a popup list.
             RibbonMenuItems c1 = new RibbonMenuItems(ParentRibbonView, null);
+            c1.ControlsList = new RibbonMenuItems(ParentRibbonView, c1);
+            c1.Caption = newCaption;
             LeftControls.Add(c1);
             this.Controls.Add(c1);
             this.BstgRecalcControls();

@@ -104,6 +104,37 @@ namespace ObroVik.Tests.Bstg
             }
         }
 
+        static BstgControlsTypes MenuKind(string view, bool entry)
+        {
+            if (view == "RibbonMenuView")
+                return entry ? BstgControlsTypes.RibbonMenu : BstgControlsTypes.RibbonMenuButton;
+            return entry ? BstgControlsTypes.RibbonOfficeMenu : BstgControlsTypes.RibbonOfficeMenuButton;
+        }
+
+        [Theory]
+        [InlineData("RibbonMenuView")]
+        public void Menu_SubmenuAddedThroughTheHostTakesItems(string view)
+        {
+            using (BstgHost h = new BstgHost(view))
+            {
+                h.Add(MenuKind(view, true), 1, -1, 0, "");
+                Assert.Equal(BstgResult.OK, h.View.AddControl(MenuKind(view, true), 2, 1));
+                h.Add(MenuKind(view, false), 3, 2, 0, "");
+                Assert.Equal(BstgResult.OK, h.View.UpdateControlProperty(2, "ItemSize", ItemSizesEnum.Large));
+            }
+        }
+
+        [Theory]
+        [InlineData("RibbonMenuView")]
+        public void Menu_ItemSizeIsSetOnASubmenuNotYetPlaced(string view)
+        {
+            using (BstgHost h = new BstgHost(view))
+            {
+                Assert.Equal(BstgResult.OK, h.View.AddControl(MenuKind(view, true), 1));
+                Assert.Equal(BstgResult.OK, h.View.UpdateControlProperty(1, "ItemSize", ItemSizesEnum.Large));
+            }
+        }
+
         [Theory]
         [InlineData("ContextMenuView", BstgControlsTypes.CommandBarButton)]
         public void Select_NullClearsTheSelection(string view, BstgControlsTypes kind)
