@@ -188,6 +188,8 @@ namespace ObroVik.Design.BstgDesigner
                     selectedControl = value;
                     if (oldSelectedControl != null)
                         oldSelectedControl.Invalidate();
+                    if (selectedControl == null)
+                        return;
                     selectedControl.Invalidate();
                     // A control that allows closing shuts the last opened menu and forgets it.
                     // Otherwise only sibling menus under the same parent are closed, so the path
@@ -494,7 +496,6 @@ namespace ObroVik.Design.BstgDesigner
                         {
                             BstgControl ToControl = NewControl as BstgControl;
                             BstgControl FromControl = ChangedControl.Parent as BstgControl;
-                            ChangedControl.Parent = ToControl;
                             int newChangapleIndexInList = 0;
                             if (IsInsert)
                                 newChangapleIndexInList = newIndex;
@@ -521,6 +522,7 @@ namespace ObroVik.Design.BstgDesigner
                                 this.ParentRibbonView.RaiseBstgBeforeControlChangedPosition(eg);
                             if (eg.Cancel)
                                 return;
+                            ChangedControl.Parent = ToControl;
                             if (FromControl != null)
                                 FromControl.LeftControls.Remove(ChangedControl);
                             if (ToControl != null)
@@ -559,6 +561,8 @@ namespace ObroVik.Design.BstgDesigner
                             int newChangapleIndexInList = 0;
                             if (ToControl != null)
                                 newChangapleIndexInList = ToControl.LeftControls.IndexOf(neighbourControl);
+                            if ((neighbourControl == null) || (newChangapleIndexInList < 0))
+                                return;
                             if (FromControl != null)
                                 FromControl.LeftControls.IndexOf(ChangedControl);
                             BstgBeforeControlChangedPositionEventArgs eg = new BstgBeforeControlChangedPositionEventArgs(ChangedControl, ToControl, newChangapleIndexInList);
@@ -569,7 +573,7 @@ namespace ObroVik.Design.BstgDesigner
                             if (FromControl != null)
                                 FromControl.LeftControls.Remove(ChangedControl);
 
-                            // neighbourControl is dereferenced without a null check. The parent is
+                            // neighbourControl is known to be set here. The parent is
                             // only reassigned when the control moves to a different container.
                             if (neighbourControl.Parent != ChangedControl.Parent)
                                 ChangedControl.Parent = ToControl;

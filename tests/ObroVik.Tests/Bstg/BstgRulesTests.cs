@@ -113,6 +113,24 @@ namespace ObroVik.Tests.Bstg
 
         [Theory]
         [InlineData("RibbonMenuView")]
+        public void Menu_CancelledMoveToAnotherSubmenuLeavesTheItemWhereItWas(string view)
+        {
+            using (BstgHost h = new BstgHost(view))
+            {
+                h.Add(MenuKind(view, true), 1, -1, 0, "");
+                h.Add(MenuKind(view, true), 2, -1, 1, "");
+                h.Add(MenuKind(view, false), 3, 1, 0, "");
+                Control list = h.View.GetControlByID(3).Parent;
+
+                h.On("BstgBeforeControlChangedPosition", new BstgBeforeControlChangedPosition_EventHandler((s, e) => e.Cancel = true));
+                h.View.SetParentControl(2, 3, 0, "");
+                Assert.Same(list, h.View.GetControlByID(3).Parent);
+                Assert.Equal(new List<int> { 3 }, h.SiblingIds(3));
+            }
+        }
+
+        [Theory]
+        [InlineData("RibbonMenuView")]
         public void Menu_SubmenuAddedThroughTheHostTakesItems(string view)
         {
             using (BstgHost h = new BstgHost(view))
@@ -136,6 +154,7 @@ namespace ObroVik.Tests.Bstg
         }
 
         [Theory]
+        [InlineData("RibbonMenuView", BstgControlsTypes.RibbonMenuButton)]
         [InlineData("ContextMenuView", BstgControlsTypes.CommandBarButton)]
         public void Select_NullClearsTheSelection(string view, BstgControlsTypes kind)
         {
