@@ -188,9 +188,9 @@ namespace ObroVik.Design.BstgDesigner
 				{
 					CurrIndex -= Columns;
 				}
-				// If the result is before the first row, the scroll position stays where it was.
-				// Nothing here checks the index against the end of the list.
-				if (CurrIndex < 0)
+				// If the result is before the first row or past the last item, the scroll position
+				// stays where it was.
+				if (CurrIndex < 0 || CurrIndex >= LeftControls.Count)
 				{
 					se.NewValue = se.OldValue;
 					this.VerticalScroll.Value = se.NewValue;
