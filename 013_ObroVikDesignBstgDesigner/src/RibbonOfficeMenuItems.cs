@@ -50,9 +50,11 @@ namespace ObroVik.Design.BstgDesigner
           }
           else
           {
-              // In the item role the call is forwarded to the pop-up list. ControlsList must be
-              // assigned before ItemSize is changed on an item, or this line throws.
-              this.ControlsList.BstgResetItemSizes();
+              // In the item role the call is forwarded to the pop-up list, when one is attached.
+              if (this.ControlsList != null)
+              {
+                  this.ControlsList.BstgResetItemSizes();
+              }
           }
       }
       
@@ -474,8 +476,9 @@ namespace ObroVik.Design.BstgDesigner
                   Points = new Point[2];
                   Points[0] = new Point(this.DisplayRectangle.Left, ((RibbonOfficeMenuGallery)this.ParentMenu).ItemsContainer.Bottom);
                   Points[1] = new Point(this.DisplayRectangle.Right, ((RibbonOfficeMenuGallery)this.ParentMenu).ItemsContainer.Bottom);
-                  // This reuses p, which is set only when the icon column was drawn just above. In
-                  // large size it is still the disposed border pen.
+                  // A fresh pen in the icon column colour is used for the divider line.
+                  p.Dispose();
+                  p = new Pen(Color.FromArgb(197, 197, 197), 1);
                   e.Graphics.DrawLine(p, Points[0], Points[1]);
                }
 
@@ -800,7 +803,7 @@ namespace ObroVik.Design.BstgDesigner
                }
                if (IsChild)
                {
-                  this.Location = this.ParentOfficeMenuView.PointToClient(this.ParentMenu.PointToScreen(new Point(this.ParentMenu.Right, 0)));
+                  this.Location = this.ParentOfficeMenuView.PointToClient(this.ParentMenu.PointToScreen(new Point(this.ParentMenu.Width, 0)));
                }
                else
                {
@@ -903,7 +906,7 @@ namespace ObroVik.Design.BstgDesigner
             {
                // A nested pop-up opens at the right edge of its item. The position is converted
                // through screen coordinates, because the item and the view have different parents.
-               this.Location = this.ParentOfficeMenuView.PointToClient(this.ParentMenu.PointToScreen(new Point(this.ParentMenu.Right, 0)));
+               this.Location = this.ParentOfficeMenuView.PointToClient(this.ParentMenu.PointToScreen(new Point(this.ParentMenu.Width, 0)));
             }
             else
             {
@@ -1142,8 +1145,9 @@ namespace ObroVik.Design.BstgDesigner
       public BstgControl AddRibbonMenu(string newCaption)
       {
          // A nested menu is created with a null ParentMenu, so it takes the item role; its pop-up
-         // list must be attached separately through ControlsList.
+         // list is attached through ControlsList.
          RibbonOfficeMenuItems NewControl = new RibbonOfficeMenuItems(this.ParentOfficeMenuView, null);
+         NewControl.ControlsList = new RibbonOfficeMenuItems(this.ParentOfficeMenuView, NewControl);
          this.LeftControls.Add(NewControl);
          this.Controls.Add(NewControl);
          this.BstgRecalcControls();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -131,6 +132,7 @@ namespace ObroVik.Tests.Bstg
 
         [Theory]
         [InlineData("RibbonMenuView")]
+        [InlineData("RibbonOfficeMenuView")]
         public void Menu_SubmenuAddedThroughTheHostTakesItems(string view)
         {
             using (BstgHost h = new BstgHost(view))
@@ -144,6 +146,7 @@ namespace ObroVik.Tests.Bstg
 
         [Theory]
         [InlineData("RibbonMenuView")]
+        [InlineData("RibbonOfficeMenuView")]
         public void Menu_ItemSizeIsSetOnASubmenuNotYetPlaced(string view)
         {
             using (BstgHost h = new BstgHost(view))
@@ -164,6 +167,22 @@ namespace ObroVik.Tests.Bstg
                 Assert.Equal(BstgResult.OK, h.View.SelectControl(1));
                 h.View.GetType().GetProperty("SelectedControl").SetValue(h.View, null, null);
                 Assert.Null(h.Selected);
+            }
+        }
+
+        [Fact]
+        public void Menu_LargeGalleryPopupWithItemsPaints()
+        {
+            using (BstgHost h = new BstgHost("RibbonOfficeMenuView"))
+            {
+                h.Add(BstgControlsTypes.RibbonOfficeMenuGallery, 1, -1, 0, "");
+                Assert.Equal(BstgResult.OK, h.View.AddControl(BstgControlsTypes.Item, 2, 1));
+                h.Add(BstgControlsTypes.RibbonOfficeMenuButton, 3, 1, 0, "");
+                RibbonOfficeMenuItems popup = (RibbonOfficeMenuItems)typeof(RibbonOfficeMenuGallery).GetField("ControlsList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(h.View.GetControlByID(1));
+                popup.ItemSize = ItemSizesEnum.Large;
+                using (Bitmap bmp = new Bitmap(popup.Width, popup.Height))
+                using (Graphics g = Graphics.FromImage(bmp))
+                    typeof(RibbonOfficeMenuItems).GetMethod("OnPaint", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(popup, new object[] { new PaintEventArgs(g, new Rectangle(0, 0, bmp.Width, bmp.Height)) });
             }
         }
 
