@@ -183,6 +183,8 @@ namespace ObroVik.Design.BstgDesigner
                     // leaving a trace.
                     if (oldSelectedControl != null)
                         oldSelectedControl.Invalidate();
+                    if (this.selectedControl == null)
+                        return;
                     this.selectedControl.Invalidate();
 
                     // Selecting a control that allows closing shuts the last opened menu;
@@ -594,8 +596,6 @@ namespace ObroVik.Design.BstgDesigner
                         BstgControl ntab = NewControl;
                         BstgControl otab = ChangedControl.Parent as BstgControl;
 
-                        ChangedControl.Parent = ntab;
-
                         int ins = 0;
                         if (controlWasDroppedSpecialPos)
                             ins = newIndex;
@@ -617,6 +617,8 @@ namespace ObroVik.Design.BstgDesigner
                         if (this.ParentOfficeMenuView != null)
                             this.ParentOfficeMenuView.RaiseBstgBeforeControlChangedPosition(e2);
                         if (e2.Cancel) return;
+
+                        ChangedControl.Parent = ntab;
 
                         if (otab != null)
                             otab.LeftControls.Remove(ChangedControl);
@@ -656,6 +658,8 @@ namespace ObroVik.Design.BstgDesigner
                         int ins = 0;
                         if (newParentType != null)
                             ins = newParentType.LeftControls.IndexOf(NewControlPrevious);
+                        if ((NewControlPrevious == null) || (ins < 0))
+                            return;
 
                         if (otab != null)
                             otab.LeftControls.IndexOf(ChangedControl);

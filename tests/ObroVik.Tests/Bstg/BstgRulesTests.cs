@@ -114,6 +114,7 @@ namespace ObroVik.Tests.Bstg
 
         [Theory]
         [InlineData("RibbonMenuView")]
+        [InlineData("RibbonOfficeMenuView")]
         public void Menu_CancelledMoveToAnotherSubmenuLeavesTheItemWhereItWas(string view)
         {
             using (BstgHost h = new BstgHost(view))
@@ -158,6 +159,7 @@ namespace ObroVik.Tests.Bstg
 
         [Theory]
         [InlineData("RibbonMenuView", BstgControlsTypes.RibbonMenuButton)]
+        [InlineData("RibbonOfficeMenuView", BstgControlsTypes.RibbonOfficeMenuButton)]
         [InlineData("ContextMenuView", BstgControlsTypes.CommandBarButton)]
         public void Select_NullClearsTheSelection(string view, BstgControlsTypes kind)
         {
