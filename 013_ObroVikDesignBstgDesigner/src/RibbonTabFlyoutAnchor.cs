@@ -307,8 +307,8 @@ namespace ObroVik.Design.BstgDesigner
                     int width = widthRequired + 1 + GetSizeFromDpiInt(CaptionIndentPopupMenu32) +
                                                         GetSizeFromDpiInt(CaptionRightIndentMenu) + GetSizeFromDpiInt(ImageSizeMenu32);
 
-                    // The minimum height applied here is the fixed popup height.
-                    MinimumSize = new Size(width, GetSizeFromDpiInt(HeightPopupMenu32));
+                    // The minimum height applied here is the required height computed above.
+                    MinimumSize = new Size(width, heightRequired);
                 }
             }
 
