@@ -87,8 +87,8 @@ namespace ObroVik.Design.BstgDesigner
 			// ten squares plus the border spacing.
 			int Width = GetSizeFromDpiInt(BorderSize) * 12 + SquaresCount * GetSizeFromDpiInt(SquareSize);
 			MinimumSize = new Size(
-				GetSizeFromDpiInt(Width),
-				GetSizeFromDpiInt(Width));
+				Width,
+				Width);
 
 			// re-calculating of the minimum size of the instance
 			SetControlSize();
