@@ -103,12 +103,12 @@ namespace ObroVik.Design.BstgDesigner
 		{
 			// this gets the Graphics used to paint.
 			Graphics g = CreateGraphics();
-			// Caption-only labels are sized to a fixed icon-width square-ish box. Their caption is
-			// not drawn in that mode, only the image.
+			// Caption-only labels are sized to fit their caption plus the interspace on both sides.
 			if (DisplayMode == RibbonTabDisplayMode.CaptionOnly)
 			{
 				// size of only label DefaultHeight is DefaultHeight is enougth
-				MinimumSize = new Size(GetSizeFromDpiInt(SmallImageSize), 
+				SizeF captionSize = g.MeasureString(Caption, ControlFont);
+				MinimumSize = new Size(Convert.ToInt32(captionSize.Width) + 1 + GetSizeFromDpiInt(CaptionInterspace) * 2, 
 					GetSizeFromDpiInt(DefaultHeight));
 			}
 			else if (DisplayMode == RibbonTabDisplayMode.Image16AndCaption)
@@ -170,12 +170,17 @@ namespace ObroVik.Design.BstgDesigner
 			// painting the icon and the caption if neccessary
 			if (DisplayMode == RibbonTabDisplayMode.CaptionOnly)
 			{
-				// In caption-only mode the image is centered in a square the size of a small icon.
-				int textPadding = GetSizeFromDpiInt(SmallImageSize);
-				Rectangle imagePlace = new Rectangle(this.DisplayRectangle.X + Convert.ToInt32((this.DisplayRectangle.Width - textPadding) / 2),
-						this.DisplayRectangle.Y + Convert.ToInt32((this.DisplayRectangle.Height - textPadding) / 2), textPadding, textPadding);
-				if (image != null)
-					e.Graphics.DrawImageUnscaledAndClipped(image, imagePlace);
+				// In caption-only mode the caption is drawn centered in the whole display area.
+				Rectangle captionPlace = new Rectangle(this.DisplayRectangle.X,
+					this.DisplayRectangle.Y + 1, this.DisplayRectangle.Width,
+					this.DisplayRectangle.Height);
+				SolidBrush br = new SolidBrush(Color.FromArgb(35, 39, 44));
+				// display in ClearType
+				e.Graphics.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
+				e.Graphics.DrawString(Caption, ControlFont, br, captionPlace, CurrFormat);
+				if (br != null)
+					br.Dispose();
+				br = null;
 
 			}
 			else if (DisplayMode == RibbonTabDisplayMode.Image16AndCaption)

@@ -189,6 +189,20 @@ namespace ObroVik.Tests.Bstg
         }
 
         [Fact]
+        public void Label_CaptionOnlyIsAsWideAsItsCaption()
+        {
+            using (BstgHost h = new BstgHost("RibbonTabView"))
+            {
+                h.Add(BstgControlsTypes.RibbonTabGroup, 1, -1, 0, "");
+                h.Add(BstgControlsTypes.RibbonTabLabel, 2, 1, 0, "");
+                Assert.Equal(BstgResult.OK, h.View.UpdateControlProperty(2, "Caption", "Table of contents"));
+                int withoutImage = h.View.GetControlByID(2).Width;
+                Assert.Equal(BstgResult.OK, h.View.UpdateControlProperty(2, "DisplayMode", RibbonTabDisplayMode.CaptionOnly));
+                Assert.Equal(withoutImage, h.View.GetControlByID(2).Width);
+            }
+        }
+
+        [Fact]
         public void Add_WithoutAnIDFromTheHostIsRefused()
         {
             using (BstgHost h = new BstgHost("RibbonQATView"))
