@@ -477,7 +477,7 @@ namespace ObroVik.Design.BstgDesigner
                 }
                 // Подпись
                 Rectangle CaptionRect = new Rectangle(this.DisplayRectangle.X,
-                    this.ButtonRectangle.Y + this.GetSizeFromDpiInt(ImageSizeLargeValue) + this.GetSizeFromDpiInt(5)
+                    this.ButtonRectangle.Y + ImageSizeLargeValue + this.GetSizeFromDpiInt(5)
                     + this.GetSizeFromDpiInt(CaptionIndentLarge),
                     this.DisplayRectangle.Width, this.ButtonRectangle.Height);
                 SolidBrush sbText = new SolidBrush(Color.FromArgb(35, 39, 44));
