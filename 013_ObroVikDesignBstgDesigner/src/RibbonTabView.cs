@@ -419,8 +419,9 @@ namespace ObroVik.Design.BstgDesigner
 
             int iTradeWidth = 0;
             if (this.Caption != null && this.Caption != string.Empty)
-                iTradeWidth = System.Convert.ToInt32(this.CreateGraphics().MeasureString(this.Caption, this.ControlFont).Width + 1) +
-                    (GetSizeFromDpiInt(RibbonTabView.CaptionInterspace) * 2);
+                using (Graphics g = this.CreateGraphics())
+                    iTradeWidth = System.Convert.ToInt32(g.MeasureString(this.Caption, this.ControlFont).Width + 1) +
+                        (GetSizeFromDpiInt(RibbonTabView.CaptionInterspace) * 2);
             else
                 iTradeWidth = GetSizeFromDpiInt(35);
             this.TabRectangle = new Rectangle(this.DisplayRectangle.X + GetSizeFromDpiInt(RibbonTabView.TabInterspace),
@@ -1575,13 +1576,13 @@ namespace ObroVik.Design.BstgDesigner
                             {
                                 oldIndexCont = oldParentControl.LeftControls.IndexOf(ChangedControl);
                             }
-                            // An index one past the old one means the same position, so nothing is
-                            // done. This compares indexes that may belong to different parents.
-                            if (newIndexCont - oldIndexCont == 1)
+                            // An index one past the old one in the same parent means the same
+                            // position, so nothing is done.
+                            if (newParentControl == oldParentControl && newIndexCont - oldIndexCont == 1)
                             {
                                 return;
                             }
-                            if (newParentControl != null && newIndexCont > newParentControl.LeftControls.Count)
+                            if (newParentControl != null && newParentControl == oldParentControl && newIndexCont > oldIndexCont)
                             {
                                 newIndexCont--;
                             }
