@@ -122,7 +122,28 @@ namespace ObroVik.OL
 			if (!bFound)
 			{
 				// obj is the last import statement visited; when the file has no import statements
-				// obj is null and this throws.
+				// obj is null and the import is written before the first element that is not an
+				// Option statement instead.
+				if (obj == null)
+				{
+					for (i = 1; i <= collection.Count; i++)
+					{
+						if (collection.Item(i).Kind == vsCMElement.vsCMElementOptionStmt)
+							continue;
+						EditPoint objStartPnt = collection.Item(i).StartPoint.CreateEditPoint();
+						switch (lang)
+						{
+							case DallaRenLang.CSharp:
+								objStartPnt.Insert(string.Concat("using ", Import, ";\r\n"));
+								break;
+							case DallaRenLang.VB:
+								objStartPnt.Insert(string.Concat("Imports ", Import, "\r\n"));
+								break;
+						}
+						break;
+					}
+					return;
+				}
 				TextPoint objTxtPnt = obj.EndPoint;
 				EditPoint objEditPnt = objTxtPnt.CreateEditPoint();
 
