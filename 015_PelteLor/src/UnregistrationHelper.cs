@@ -154,7 +154,7 @@ namespace PelteLor
                         using (OBDELIXRegistry k = OBDELIXRegistry.LocalMachine.OpenKey("SOFTWARE\\ObroVik\\InstalledProducts\\", true))
                         {
                             if (k.CurrentKey != null)
-                                k.CurrentKey.DeleteSubKey("ObroVik for Microsoft Office and .NET", false);
+                                k.CurrentKey.DeleteSubKey("ObroVik 9 for Microsoft Office and .NET", false);
                         }
                     }
                     catch

@@ -127,6 +127,17 @@ namespace ObroVik.Tests.PelteLor
         }
 
         [Fact]
+        public void UnregisteringTheLastAssemblyRemovesTheProductKey()
+        {
+            var asm = typeof(PelteLorTests).Assembly;
+            Registry.LocalMachine.CreateSubKey(Product + @"\" + asm.FullName).Close();
+
+            new global::PelteLor.UnregistrationHelper().AssemblyUnregister(asm.Location, false);
+
+            Assert.False(Exists(Registry.LocalMachine, Product));
+        }
+
+        [Fact]
         public void OtherModesDoNothing()
         {
             var run = Repo.Run(Exe, "Repair", dir, "1", "0", "1", "0", "1", "0");
