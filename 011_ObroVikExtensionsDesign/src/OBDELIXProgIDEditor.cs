@@ -189,12 +189,10 @@ namespace ObroVik.Extensions.Design
                                                         }
                                                                                                 
                                                     }
-                                                    // On the successful return above, project and pi are
-                                                    // not released.
+                                                    // On the successful return above, project is not
+                                                    // released. pi is the host's own item and stays.
                                                     Marshal.ReleaseComObject(project);
                                                 }
-
-                                                Marshal.ReleaseComObject(pi);
                                             }
                                         }
                                     }
