@@ -102,6 +102,7 @@ namespace ObroVik.SmartTag
 
             if (module != null)
             {
+                System.Threading.Interlocked.Increment(ref OBDELIXSmartTagGlobal.ModuleRefCount);
                 smartTags = new System.Collections.SortedList();
                 if (module.GetContainer() != null)
                 {
@@ -151,7 +152,12 @@ namespace ObroVik.SmartTag
 				{
 					this.module.DoRecognizerFinalize(this);
 					this.smartTags.Clear();
-					this.module.Dispose();
+					if (System.Threading.Interlocked.Decrement(ref OBDELIXSmartTagGlobal.ModuleRefCount) == 0)
+					{
+						if (OBDELIXSmartTagGlobal.SmartTagModule == this.module)
+							OBDELIXSmartTagGlobal.SmartTagModule = null;
+						this.module.Dispose();
+					}
 					this.module = null;
 				}
 			}

@@ -49,5 +49,18 @@ namespace ObroVik.Tests.SmartTag
             Assert.Contains("Recognize2: 0 committed", empty.Out);
             Assert.DoesNotContain("Click", empty.Out);
         }
+
+        // Office may release the action before the recognizer: the module they share lives on.
+        [Fact]
+        public void ReleasingTheActionKeepsTheModuleThatTheRecognizerShares()
+        {
+            var recognizer = new global::SmartTagHost.SampleRecognizer();
+            var action = new global::SmartTagHost.SampleAction();
+            bool disposed = false;
+            recognizer.SmartTagModule.Disposed += (s, e) => disposed = true;
+            action.Dispose();
+            Assert.False(disposed);
+            recognizer.Dispose();
+        }
     }
 }
