@@ -443,8 +443,7 @@ namespace ObroVik.Projects.Common
 
                         string sourceDir = Path.GetDirectoryName(customActionFilePath);
                         // The whole folder of the assembly is copied recursively, without .ilk and
-                        // .metagen files. A file that fails to copy is skipped and left out of
-                        // actionFiles.
+                        // .metagen files.
                         foreach (string file in Directory.GetFiles(sourceDir, "*", SearchOption.AllDirectories))
                         {
                             string extension = Path.GetExtension(file);
@@ -474,8 +473,9 @@ namespace ObroVik.Projects.Common
                                 File.Copy(file, targetFile, true);
                                 actionFiles[Path.Combine(relativeDir, Path.GetFileName(targetFile))] = targetFile;
                             }
-                            catch
+                            catch (Exception ex)
                             {
+                                throw new ApplicationException("The '" + file + "' file cannot be copied. " + ex.Message, ex);
                             }
                         }
 
@@ -494,8 +494,9 @@ namespace ObroVik.Projects.Common
                                 File.Copy(dependency, targetFile, true);
                                 actionFiles[Path.GetFileName(targetFile)] = targetFile;
                             }
-                            catch
+                            catch (Exception ex)
                             {
+                                throw new ApplicationException("The '" + dependency + "' dependency cannot be copied. " + ex.Message, ex);
                             }
                         }
                     }
