@@ -706,6 +706,7 @@ namespace ObroVik.Projects.Common
 										else
 											msiEditionCmb.SelectedIndex = -1;
 									}
+									editionSelectedIndex = msiEditionCmb.SelectedIndex;
 									// Supported editions are a comma-separated list of names;
 									// names that no longer exist are dropped.
 									if (!string.IsNullOrEmpty(msiPreferences.supportedEditions))
