@@ -430,10 +430,10 @@ namespace ObroVik.Wizard
                         Path.Combine(newItemLocation, designerFileName), true, isThirdPartyDesignerSupported);
                     if (result == wizardResult.wizardResultSuccess)
                     {
-                        // The manifest records the full class name, namespace plus base file name,
+                        // The manifest records the full class name, namespace plus normalized base file name,
                         // so "MyAddin" with "XllModule1.vb" gives "MyAddin.XllModule1". This
                         // happens only after both the module and its designer file were added.
-                        SetXllClassNameInManifest(Path.Combine(xllProjLoaderPath, "adxloader.dll.manifest"), projNamespace + "." + Path.GetFileNameWithoutExtension(newItemName));
+                        SetXllClassNameInManifest(Path.Combine(xllProjLoaderPath, "adxloader.dll.manifest"), projNamespace + "." + fileName);
                     }
                 }
                 return result;
