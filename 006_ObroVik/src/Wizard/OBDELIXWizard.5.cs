@@ -370,11 +370,10 @@ namespace ObroVik.Wizard
 
 				if (res == EnvDTE.wizardResult.wizardResultSuccess)
 				{
-					// The manifest gets the namespace plus the raw file name without its
-					// extension, not the normalized sClassName. For namespace "Acme" and item
-					// "XllModule1.cpp" the value is "Acme.XllModule1". These two names differ
-					// whenever NormalizeItemName changes the name.
-					SetXllClassNameInManifest(Path.Combine(loaderDir, "adxloader.dll.manifest"), sProjectNS + "." + Path.GetFileNameWithoutExtension(newItemName));
+					// The manifest gets the namespace plus the normalized sClassName, the name of
+					// the generated class. For namespace "Acme" and item "XllModule1.cpp" the
+					// value is "Acme.XllModule1".
+					SetXllClassNameInManifest(Path.Combine(loaderDir, "adxloader.dll.manifest"), sProjectNS + "." + sClassName);
 					// If adding the files fails, the manifest is left unchanged and control
 					// reaches the final failure return.
 					return res;
