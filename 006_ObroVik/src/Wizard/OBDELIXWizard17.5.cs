@@ -482,13 +482,13 @@ namespace ObroVik.Wizard
 						Path.Combine(newItemLocation, designerName),
 						true, isConnectClassRequired);
 					// The manifest is updated only when both module files were added. It gets the
-					// namespace plus the file name without extension, e.g. "MyAddin" and
+					// namespace plus the normalized item name, e.g. "MyAddin" and
 					// "XLLModule1.vb" give "MyAddin.XLLModule1".
 					if (addItemResult == EnvDTE.wizardResult.wizardResultSuccess)
 					{
 						this.SetXllClassNameInManifest(
 							Path.Combine(xllLoaderPath, "adxloader.dll.manifest"),
-							projNamespace + "." + Path.GetFileNameWithoutExtension(newItemName)
+							projNamespace + "." + itemName
 						);
 					}
 				}

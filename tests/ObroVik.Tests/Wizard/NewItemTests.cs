@@ -65,7 +65,7 @@ namespace ObroVik.Tests.Wizard
         [Fact]
         public void XllModule_WhoseNameIsNormalized_IsNamedInTheLoaderManifestByItsClass()
         {
-            foreach (var language in new[] { "cs" })
+            foreach (var language in new[] { "cs", "vb" })
             {
                 var dir = Repo.TempDir();
                 var project = AddinProject(dir, language + "proj");
