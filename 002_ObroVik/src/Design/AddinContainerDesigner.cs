@@ -548,9 +548,10 @@ namespace ObroVik.Design{
         public virtual bool QueryCommandStatus(uint commandId)
 		{
             // The Help Panel verb's check mark is refreshed on every status query, so it follows
-            // the panel's state. This also means the Verbs property must have been read before
-            // this call, because helpPanelVerb is created there.
-            this.helpPanelVerb.Checked = this.IsHelpPanelVisible();
+            // the panel's state. helpPanelVerb is created when the Verbs property is read; before
+            // that the check mark is not updated here.
+            if (this.helpPanelVerb != null)
+                this.helpPanelVerb.Checked = this.IsHelpPanelVisible();
 			switch (commandId)
 			{
                 // These IDs are the ones dispatched by VerbCommandExecute and are reported as
@@ -641,12 +642,14 @@ namespace ObroVik.Design{
 						// The command syncs state only: the verb check and the component tray's
 						// AutoArrange are copied from the visual designer. It does not toggle
 						// anything.
-						this.autoArrangeVerb.Checked = this.visualDesigner.IsAutoArrange;
+						bool isAutoArrange = this.visualDesigner.IsAutoArrange;
+						if (this.autoArrangeVerb != null)
+							this.autoArrangeVerb.Checked = isAutoArrange;
 						ComponentTray iComponentTray = this.Control as ComponentTray;
 						if (iComponentTray != null)
 						{
-							if (iComponentTray.AutoArrange != this.autoArrangeVerb.Checked)
-								iComponentTray.AutoArrange = this.autoArrangeVerb.Checked;
+							if (iComponentTray.AutoArrange != isAutoArrange)
+								iComponentTray.AutoArrange = isAutoArrange;
 						}
 					}
 					break;
@@ -1245,7 +1248,7 @@ namespace ObroVik.Design{
 
 		void IHelpPanel.VisibleChanged(bool visible)
 		{
-			if (this.visualDesigner != null)
+			if (this.visualDesigner != null && this.helpPanelVerb != null)
 			{
 				// The check mark is read back from the designer, not from the visible argument, so
 				// it matches the panel's actual state.
