@@ -380,7 +380,7 @@ namespace ObroVik.Design
         /// </summary>
         public bool QueryCommandStatus(uint commandId)
         {
-            if (visualDesigner != null)
+            if (visualDesigner != null && helpPanelVerb != null)
             {
                 helpPanelVerb.Checked = visualDesigner.IsHelpPanelVisible;
             }
@@ -402,11 +402,13 @@ namespace ObroVik.Design
                 case 297:
                     if (visualDesigner != null)
                     {
-                        autoArrangeVerb.Checked = visualDesigner.IsAutoArrange;
+                        bool isAutoArrange = visualDesigner.IsAutoArrange;
+                        if (autoArrangeVerb != null)
+                            autoArrangeVerb.Checked = isAutoArrange;
                         ComponentTray compArea = this.Control as ComponentTray;
-                        if (compArea != null && compArea.AutoArrange != autoArrangeVerb.Checked)
+                        if (compArea != null && compArea.AutoArrange != isAutoArrange)
                         {
-                            compArea.AutoArrange = autoArrangeVerb.Checked;
+                            compArea.AutoArrange = isAutoArrange;
                         }
                     }
                     break;
@@ -441,7 +443,7 @@ namespace ObroVik.Design
         }
         void IHelpPanel.VisibleChanged(bool visible)
         {
-            if (visualDesigner != null)
+            if (visualDesigner != null && helpPanelVerb != null)
             {
                 helpPanelVerb.Checked = visualDesigner.IsHelpPanelVisible;
             }
