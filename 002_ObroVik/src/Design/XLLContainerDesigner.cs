@@ -515,7 +515,7 @@ namespace ObroVik.Design
             // each status query also syncs the help panel verb's check mark.
             const uint ID_HELP_OVERVIEW_BAR = 297;
 
-            if (this.visualDesigner != null)
+            if (this.visualDesigner != null && this.helpPanelVerb != null)
             {
                 this.helpPanelVerb.Checked = visualDesigner.IsHelpPanelVisible;
             }
@@ -536,12 +536,14 @@ namespace ObroVik.Design
                 // Both the verb check mark and the component tray follow the visual designer's
                 // auto-arrange state. The tray is updated only when they differ, which avoids a
                 // needless re-layout.
-                autoArrangeVerb.Checked = visualDesigner.IsAutoArrange;
+                bool isAutoArrange = visualDesigner.IsAutoArrange;
+                if (autoArrangeVerb != null)
+                    autoArrangeVerb.Checked = isAutoArrange;
                 ComponentTray componentTray = this.Control as ComponentTray;
                 if (componentTray != null)
                 {
-                    if (componentTray.AutoArrange != autoArrangeVerb.Checked)
-                        componentTray.AutoArrange = autoArrangeVerb.Checked;
+                    if (componentTray.AutoArrange != isAutoArrange)
+                        componentTray.AutoArrange = isAutoArrange;
                 }
             }
         }
@@ -1133,7 +1135,7 @@ namespace ObroVik.Design
 
         void IHelpPanel.VisibleChanged(bool visible)
         {
-            if (this.visualDesigner != null)
+            if (this.visualDesigner != null && this.helpPanelVerb != null)
                 this.helpPanelVerb.Checked = this.visualDesigner.IsHelpPanelVisible;
         }
 
