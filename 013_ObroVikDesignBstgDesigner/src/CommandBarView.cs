@@ -200,9 +200,9 @@ namespace ObroVik.Design.BstgDesigner
 					this.selectedControl = value;
 					// selected control must not be null
 					if (prevSelectedControl != null) prevSelectedControl.Invalidate();
-					// This dereferences the new value, so assigning null to SelectedControl throws
-					// here.
-					selectedControl.Invalidate();
+					// Selecting null only clears the selection, so there is nothing new to repaint.
+					if (selectedControl != null)
+						selectedControl.Invalidate();
 					// An open combo-box menu is closed when the selection moves to a different
 					// control, so its drop-down does not stay open for an unselected item.
 					if ((this.LatestOpenedMenu != null) && 

@@ -161,6 +161,7 @@ namespace ObroVik.Tests.Bstg
         [InlineData("RibbonMenuView", BstgControlsTypes.RibbonMenuButton)]
         [InlineData("RibbonOfficeMenuView", BstgControlsTypes.RibbonOfficeMenuButton)]
         [InlineData("ContextMenuView", BstgControlsTypes.CommandBarButton)]
+        [InlineData("CommandBarView", BstgControlsTypes.CommandBarButton)]
         public void Select_NullClearsTheSelection(string view, BstgControlsTypes kind)
         {
             using (BstgHost h = new BstgHost(view))
