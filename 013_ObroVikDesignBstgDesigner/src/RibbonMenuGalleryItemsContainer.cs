@@ -185,8 +185,9 @@ namespace ObroVik.Design.BstgDesigner
         {
           currConrtolIndex = currConrtolIndex - mamMenuColumns;
         }
-        // Stepping back past the first row leaves the scroll position unchanged.
-        if (currConrtolIndex < 0)
+        // Stepping back past the first row or on past the last item leaves the scroll position
+        // unchanged.
+        if (currConrtolIndex < 0 || currConrtolIndex >= LeftControls.Count)
         {
           se.NewValue = se.OldValue;
           VerticalScroll.Value = se.NewValue;
