@@ -185,9 +185,8 @@ namespace ObroVik.Design.BstgDesigner
 				return;
 			}
 
-			// The owner's Right is in its parent's coordinates but is passed to the owner's own
-			// PointToScreen. This keeps that offset.
-			this.Location = ParentRibbonTabView.PointToClient(ParentMenu.PointToScreen(new Point(ParentMenu.Right, 0)));
+			// Other owners open the menu at their right edge, given in the owner's own coordinates.
+			this.Location = ParentRibbonTabView.PointToClient(ParentMenu.PointToScreen(new Point(ParentMenu.Width, 0)));
 		}
 
 		internal void ShowMenu()
