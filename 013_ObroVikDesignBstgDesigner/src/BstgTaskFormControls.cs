@@ -388,7 +388,7 @@ namespace ObroVik.Design.BstgDesigner
             if(this.LeftControls.Count != 0)
             {
                 BstgTaskFormGroupCategory localBstgTaskFormGroupCategory = this.LeftControls[this.LeftControls.Count - 1] as BstgTaskFormGroupCategory;
-                if ((localBstgTaskFormGroupCategory != null) && (localBstgTaskFormGroupCategory.Bottom >= this.ParentBstgView.Bottom))
+                if ((localBstgTaskFormGroupCategory != null) && (this.PointToScreen(new Point(0, localBstgTaskFormGroupCategory.Bottom)).Y >= this.ParentBstgView.PointToScreen(new Point(0, this.ParentBstgView.ClientSize.Height)).Y))
                 {
                     return true;
                 }
