@@ -125,10 +125,10 @@ namespace ObroVik.Design.BstgDesigner
             SizeF sz1 = new SizeF(0, 0);
 			if (this.Parent != null)
 			{
-				// This fails if the parent is not a BstgMenuGroup, because the cast gives null and
-				// ItemSize is then read.
+				// A parent that is not a BstgMenuGroup gives null, and the item is then sized as
+				// normal.
 				ParentGroup = this.Parent as BstgMenuGroup;
-				if (ParentGroup.ItemSize == ItemSizesEnum.Large)
+				if (ParentGroup != null && ParentGroup.ItemSize == ItemSizesEnum.Large)
 				{
 					h += 10;
 					if (Caption != null)
@@ -237,7 +237,7 @@ namespace ObroVik.Design.BstgDesigner
 			Rectangle imgBox = default(Rectangle);
 			int ImageOffset = 0;
 
-			if (ParentGroup.ItemSize == ItemSizesEnum.Large)
+			if (ParentGroup != null && ParentGroup.ItemSize == ItemSizesEnum.Large)
 			{
 				ImageSize = this.GetSizeFromDpiInt(32);
 				ImageOffset = 7;
@@ -269,7 +269,7 @@ namespace ObroVik.Design.BstgDesigner
 			// The alignment is reset on every paint, because the helper-text branch changes the
 			// shared format to Near.
 			CurrFormat.LineAlignment = StringAlignment.Center;
-            if (ParentGroup.ItemSize == ItemSizesEnum.Large)
+            if (ParentGroup != null && ParentGroup.ItemSize == ItemSizesEnum.Large)
 			{
 				// Large items move the text 10 more scaled pixels right to clear the 32-pixel
 				// icon.
