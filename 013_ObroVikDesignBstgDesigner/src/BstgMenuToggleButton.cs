@@ -127,10 +127,10 @@ namespace ObroVik.Design.BstgDesigner
 			if (Parent != null) 
 			{
 				// The group is re-read from the real Parent, which overrides the one given to the
-				// constructor; a parent that is not a menu group gives null and then throws on the
-				// next line.
+				// constructor; a parent that is not a menu group gives null, and the item is then
+				// sized as normal.
 				ParentGroup = Parent as BstgMenuGroup;
-				if (ParentGroup.ItemSize == ItemSizesEnum.Large)
+				if (ParentGroup != null && ParentGroup.ItemSize == ItemSizesEnum.Large)
 				{
 					// Large items reserve 10 more pixels beside the image for the wider caption
 					// offset used when painting.
@@ -248,7 +248,7 @@ namespace ObroVik.Design.BstgDesigner
 			int imageSize = 0;
 			int imageLeftOffset = 0;
 			int captionNormalLeftOffset = 0;
-			if (ParentGroup.ItemSize == ItemSizesEnum.Large)
+			if (ParentGroup != null && ParentGroup.ItemSize == ItemSizesEnum.Large)
 			{
 				imageSize = this.GetSizeFromDpiInt(32);
 				imageLeftOffset = 7;
@@ -277,7 +277,7 @@ namespace ObroVik.Design.BstgDesigner
 			//draw caption
 			CurrFormat.LineAlignment = StringAlignment.Center;
 			string imageNamePostfix = "normal";
-			if (ParentGroup.ItemSize == ItemSizesEnum.Large)
+			if (ParentGroup != null && ParentGroup.ItemSize == ItemSizesEnum.Large)
 			{
 				imageNamePostfix = "large";
 				// Large items push the caption 10 more units right, which the 10 pixels in
@@ -336,7 +336,7 @@ namespace ObroVik.Design.BstgDesigner
 				if (image != null)
 				{
 					// This change to captionNormalLeftOffset is not read again after this point.
-					if (ParentGroup.ItemSize == ItemSizesEnum.Large) captionNormalLeftOffset +=1 ;
+					if (ParentGroup != null && ParentGroup.ItemSize == ItemSizesEnum.Large) captionNormalLeftOffset +=1 ;
 					// A custom image is centred inside the checkbox frame in place of the check
 					// mark.
 					checkBoxRect = new Rectangle(checkBoxRect.Left + Convert.ToInt32((checkBoxRect.Width - imageSize) / 2), checkBoxRect.Top + Convert.ToInt32((checkBoxRect.Height - imageSize) / 2), imageSize, imageSize);
