@@ -222,7 +222,7 @@ namespace ObroVik.Design.BstgDesigner
                 // move this entry to another group. A parent that is not a BstgMenuGroup leaves
                 // ParentGroup null.
                 this.ParentGroup = this.Parent as BstgMenuGroup;
-                if (ParentGroup.ItemSize == ObroVik.Design.BstgDesigner.ItemSizesEnum.Large)
+                if (ParentGroup != null && ParentGroup.ItemSize == ObroVik.Design.BstgDesigner.ItemSizesEnum.Large)
                 {
                     j += 10;
                     if (this.Caption != null)
@@ -363,7 +363,7 @@ namespace ObroVik.Design.BstgDesigner
             int jw = 0;
             // Icon size and left inset are 32 and 7 for large items and 16 and 4 for normal ones.
             // The icon is centered vertically.
-            if (ParentGroup.ItemSize == ObroVik.Design.BstgDesigner.ItemSizesEnum.Large)
+            if (ParentGroup != null && ParentGroup.ItemSize == ObroVik.Design.BstgDesigner.ItemSizesEnum.Large)
             {
                 iw = GetSizeFromDpiInt(32);
                 jw = 7;
@@ -400,7 +400,7 @@ namespace ObroVik.Design.BstgDesigner
                 b_up = new SolidBrush(Color.FromArgb(59, 59, 59));
             }
             CurrFormat.LineAlignment = System.Drawing.StringAlignment.Center;
-            if (ParentGroup.ItemSize == ObroVik.Design.BstgDesigner.ItemSizesEnum.Large)
+            if (ParentGroup != null && ParentGroup.ItemSize == ObroVik.Design.BstgDesigner.ItemSizesEnum.Large)
             {
                 InternalCaptionLeftInterspace += GetSizeFromDpiInt(10);
                 if (this.HelperText != null && this.HelperText != "")
