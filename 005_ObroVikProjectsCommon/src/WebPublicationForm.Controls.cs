@@ -1,7 +1,7 @@
 namespace ObroVik.Projects.Common
 {
     /// <summary>
-    /// The controls and components that InitializeComponent (006 WebPublicationForm.7) creates and
+    /// The controls and components that InitializeComponent (006 WebPublicationForm.Designer) creates and
     /// no other piece of the form declares.
     /// </summary>
     public partial class WebPublicationForm

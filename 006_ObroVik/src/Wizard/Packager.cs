@@ -1,4 +1,4 @@
-// The namespace ObroVik.Projects.Packager, which OBDELIXWizard.3.cs imports with `using` and uses
+// The namespace ObroVik.Projects.Packager, which OBDELIXWizard.CSharpItems.cs imports with `using` and uses
 // no type of.
 namespace ObroVik.Projects.Packager
 {

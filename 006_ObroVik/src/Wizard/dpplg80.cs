@@ -1,4 +1,4 @@
-// The namespace dpplg80 (the Delphi Prism language interop), which OBDELIXWizard.8.cs imports with
+// The namespace dpplg80 (the Delphi Prism language interop), which OBDELIXWizard.Templates.cs imports with
 // `using` and uses no type of.
 namespace dpplg80
 {
