@@ -1476,9 +1476,9 @@ namespace ObroVik.Design
 
                     // Left and right modifier keys are checked separately. For example, Ctrl is
                     // pressed when either the left or the right Control key is down.
-                    bool isControlPressed = ((Win32.GetKeyState(162) & 0x8000) == 0x8000) || ((Win32.GetKeyState(163) & 0x8000) == 0x8000);
-                    bool isShiftPressed = ((Win32.GetKeyState(160) & 0x8000) == 0x8000) || ((Win32.GetKeyState(161) & 0x8000) == 0x8000);
-                    bool isAltPressed = ((Win32.GetKeyState(164) & 0x8000) == 0x8000) || ((Win32.GetKeyState(165) & 0x8000) == 0x8000);
+                    bool isControlPressed = ((Win32.GetKeyState((int)Keys.LControlKey) & 0x8000) == 0x8000) || ((Win32.GetKeyState((int)Keys.RControlKey) & 0x8000) == 0x8000);
+                    bool isShiftPressed = ((Win32.GetKeyState((int)Keys.LShiftKey) & 0x8000) == 0x8000) || ((Win32.GetKeyState((int)Keys.RShiftKey) & 0x8000) == 0x8000);
+                    bool isAltPressed = ((Win32.GetKeyState((int)Keys.LMenu) & 0x8000) == 0x8000) || ((Win32.GetKeyState((int)Keys.RMenu) & 0x8000) == 0x8000);
 
                     //DELETE
                     if (!isControlPressed && !isShiftPressed && !isAltPressed && context == 0 && transition == 0 && key == 46)
