@@ -169,12 +169,7 @@ namespace ObroVik.SmartTag {
         disposed = true;
         if (module != null) {
           smartTags.Clear();
-          if (System.Threading.Interlocked.Decrement(ref OBDELIXSmartTagGlobal.ModuleRefCount) == 0) {
-            if (OBDELIXSmartTagGlobal.SmartTagModule == module) {
-              OBDELIXSmartTagGlobal.SmartTagModule = null;
-            }
-            module.Dispose();
-          }
+          OBDELIXSmartTagGlobal.ReleaseModule(module);
         }
       }
       GC.SuppressFinalize(this);

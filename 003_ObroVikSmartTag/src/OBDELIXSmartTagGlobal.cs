@@ -16,5 +16,18 @@ namespace ObroVik.SmartTag
 		/// The recognizers and actions that use SmartTagModule; the last one disposed disposes it.
 		/// </summary>
 		public static int ModuleRefCount;
+
+		/// <summary>
+		/// Releases one user's hold on module; the last release disposes it and clears SmartTagModule.
+		/// </summary>
+		public static void ReleaseModule(OBDELIXSmartTagModule module)
+		{
+			if (System.Threading.Interlocked.Decrement(ref ModuleRefCount) == 0)
+			{
+				if (SmartTagModule == module)
+					SmartTagModule = null;
+				module.Dispose();
+			}
+		}
 	}
 }

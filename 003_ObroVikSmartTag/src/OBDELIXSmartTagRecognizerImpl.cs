@@ -152,12 +152,7 @@ namespace ObroVik.SmartTag
 				{
 					this.module.DoRecognizerFinalize(this);
 					this.smartTags.Clear();
-					if (System.Threading.Interlocked.Decrement(ref OBDELIXSmartTagGlobal.ModuleRefCount) == 0)
-					{
-						if (OBDELIXSmartTagGlobal.SmartTagModule == this.module)
-							OBDELIXSmartTagGlobal.SmartTagModule = null;
-						this.module.Dispose();
-					}
+					OBDELIXSmartTagGlobal.ReleaseModule(this.module);
 					this.module = null;
 				}
 			}
