@@ -220,8 +220,8 @@ namespace ObroVik.Design.BstgDesigner
 			this.ParentContextMenuView = this;
 			this.IsDragAndDropAllowed = false;
 			this.AutoScroll = true;
-			// MainItems must exist before the first resize, because OnSizeChanged calls it without
-			// a null check.
+			// The base constructor's first resize comes before MainItems exists; OnSizeChanged
+			// skips it until then.
 			this.MainItems = new CommandBarPopupItems(this, this);
 			this.MainItems.IsSelectedAllowed = true;
 			this.MainItems.ShowMenu();
@@ -278,7 +278,8 @@ namespace ObroVik.Design.BstgDesigner
 		}
 		protected override void OnSizeChanged(EventArgs e)
 		{
-			MainItems.SetControlMinimumSize();
+			if (MainItems != null)
+				MainItems.SetControlMinimumSize();
 			base.OnSizeChanged(e);
 		}
 		#endregion

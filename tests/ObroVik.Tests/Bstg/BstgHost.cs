@@ -21,8 +21,7 @@ namespace ObroVik.Tests.Bstg
 
         static BstgHost()
         {
-            // Under Mono the context menu view's OnSizeChanged meets its list before it is made;
-            // a host reports window-message exceptions and goes on.
+            // A host reports window-message exceptions and goes on.
             Application.ThreadException += delegate { };
         }
 

@@ -64,6 +64,17 @@ namespace ObroVik.Tests.Bstg
             }
         }
 
+        [Fact]
+        public void ContextMenuView_IsBuiltWithoutAnError()
+        {
+            int errors = 0;
+            System.Threading.ThreadExceptionEventHandler count = delegate { errors++; };
+            Application.ThreadException += count;
+            try { using (new BstgHost("ContextMenuView")) { } }
+            finally { Application.ThreadException -= count; }
+            Assert.Equal(0, errors);
+        }
+
         [Theory]
         [InlineData("BstgView")]
         [InlineData("RibbonTabView")]
