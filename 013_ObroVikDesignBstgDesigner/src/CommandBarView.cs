@@ -719,7 +719,6 @@ namespace ObroVik.Design.BstgDesigner
 					{
 						BstgControl baseNewParent = NewControl;
 						BstgControl baseOldParent = ChangedControl.Parent as BstgControl;
-						ChangedControl.Parent = baseNewParent;
 						int indexOfNew = 0;
 						if (Insert)
 						{
@@ -746,6 +745,7 @@ namespace ObroVik.Design.BstgDesigner
 						if (this.ParentCommandBarView != null)
 							this.ParentCommandBarView.RaiseBstgBeforeControlChangedPosition(BstgBeforeControlChangedPosition_Event);
 						if (BstgBeforeControlChangedPosition_Event.Cancel) return;
+						ChangedControl.Parent = baseNewParent;
 						if (baseOldParent != null)
 							baseOldParent.LeftControls.Remove(ChangedControl);
 						if (baseNewParent != null)

@@ -105,6 +105,33 @@ namespace ObroVik.Tests.Bstg
             }
         }
 
+        [Theory]
+        [InlineData("CommandBarView")]
+        public void Cancel_MoveOntoAnotherAllowedParentLeavesTheHost(string view)
+        {
+            using (BstgHost h = new BstgHost(view))
+            {
+                int to = -1;
+                if (view == "BstgView")
+                {
+                    h.Add(BstgControlsTypes.Tab, 1, -1, 0, "");
+                    h.Add(BstgControlsTypes.Group, 2, 1, 0, "FirstColumn");
+                    h.Add(BstgControlsTypes.CheckBox, 3, 2, 0, "TopItems");
+                    Assert.Equal(BstgResult.OK, h.View.AddControl(BstgControlsTypes.BottomItems, to = 50, 2));
+                }
+                else
+                {
+                    h.Add(BstgControlsTypes.CommandBarPopup, 1, -1, 0, "");
+                    h.Add(BstgControlsTypes.CommandBarButton, 3, 1, 0, "");
+                }
+                Control host = h.View.GetControlByID(3).Parent;
+
+                h.On("BstgBeforeControlChangedPosition", new BstgBeforeControlChangedPosition_EventHandler((s, e) => e.Cancel = true));
+                h.View.SetParentControl(to, 3, 0, "");
+                Assert.Same(host, h.View.GetControlByID(3).Parent);
+            }
+        }
+
         static BstgControlsTypes MenuKind(string view, bool entry)
         {
             if (view == "RibbonMenuView")
