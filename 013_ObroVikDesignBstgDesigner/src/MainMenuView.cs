@@ -542,7 +542,6 @@ namespace ObroVik.Design.BstgDesigner
                     {
                         BstgControl newParentControl = NewControl as BstgControl;
                         BstgControl changedParentControl = ChangedControl.Parent as BstgControl;
-                        ChangedControl.Parent = newParentControl;
                         int i = 0;
                         if (bOnlyOne)
                         {
@@ -577,6 +576,7 @@ namespace ObroVik.Design.BstgDesigner
                             ParentMainMenuView.RaiseBstgBeforeControlChangedPosition(BstgBeforeControlChangedPositionE);
                         if (BstgBeforeControlChangedPositionE.Cancel)
                             return;
+                        ChangedControl.Parent = newParentControl;
 
                         if (changedParentControl != null)
                             changedParentControl.LeftControls.Remove(ChangedControl);

@@ -107,6 +107,7 @@ namespace ObroVik.Tests.Bstg
 
         [Theory]
         [InlineData("CommandBarView")]
+        [InlineData("MainMenuView")]
         public void Cancel_MoveOntoAnotherAllowedParentLeavesTheHost(string view)
         {
             using (BstgHost h = new BstgHost(view))
