@@ -541,7 +541,6 @@ namespace ObroVik.Design.BstgDesigner
 					{
 						BstgControl NewParent = NewControl;
 						BstgControl OldParent = ChangedControl.Parent as BstgControl;
-						ChangedControl.Parent = NewParent;
 
 						int newControlIndex = 0;
 						if (indexGiven)
@@ -573,6 +572,7 @@ namespace ObroVik.Design.BstgDesigner
 							ParentRibbonQATView.RaiseBstgBeforeControlChangedPosition(e);
 						if (e.Cancel)
 							return;
+						ChangedControl.Parent = NewParent;
 
 						if (OldParent != null)
 						{
