@@ -397,7 +397,6 @@ namespace ObroVik.Design.BstgDesigner
 					{
 						oldParent = NewControl;
 						Parent = ChangedControl.Parent as BstgControl;
-						ChangedControl.Parent = NewControl;
 						int index = 0;
 						if (needDel)
 						{
@@ -429,6 +428,7 @@ namespace ObroVik.Design.BstgDesigner
 							this.ParentContextMenuView.RaiseBstgBeforeControlChangedPosition(ev3);
 						if (ev3.Cancel)
 							return;
+						ChangedControl.Parent = NewControl;
 
 						if (Parent != null)
 							Parent.LeftControls.Remove(ChangedControl);

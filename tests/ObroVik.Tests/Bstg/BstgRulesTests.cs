@@ -108,6 +108,7 @@ namespace ObroVik.Tests.Bstg
         [Theory]
         [InlineData("CommandBarView")]
         [InlineData("MainMenuView")]
+        [InlineData("ContextMenuView")]
         public void Cancel_MoveOntoAnotherAllowedParentLeavesTheHost(string view)
         {
             using (BstgHost h = new BstgHost(view))
