@@ -547,7 +547,8 @@ namespace ObroVik.Design
 		/// <summary>
 		/// Creates the file chosen in the dialog, tags it with one custom string property, and
 		/// saves it in the format the Document/Template switch selects. Every failure ends in a
-		/// message box rather than an exception, so the dialog result stays OK.
+		/// message box rather than an exception; when Office fails to create or save the file,
+		/// the dialog also stays open.
 		/// </summary>
 		private void btnOK_Click(object sender, System.EventArgs e)
 		{
@@ -685,6 +686,7 @@ namespace ObroVik.Design
 						{
 							MessageBox.Show(exc.Message, 
 								"Fabrikam Tools .NET", MessageBoxButtons.OK, MessageBoxIcon.Error);
+							this.DialogResult = DialogResult.None;
 						}
 					}
 					finally
@@ -811,6 +813,7 @@ namespace ObroVik.Design
 						{
 							MessageBox.Show(exc.Message, 
 								"Fabrikam Tools .NET", MessageBoxButtons.OK, MessageBoxIcon.Error);
+							this.DialogResult = DialogResult.None;
 						}
 
 					}
