@@ -1217,7 +1217,6 @@ namespace ObroVik.Design.BstgDesigner
                     {
                         BstgControl newControlParent = NewControl;
                         BstgControl changedControlParent = ChangedControl.Parent as BstgControl;
-                        ChangedControl.Parent = newControlParent;
                         int newIndex4 = 0;
                         if (fromIndentToForward)
                         {
@@ -1259,6 +1258,7 @@ namespace ObroVik.Design.BstgDesigner
                             this.ParentBstgView.RaiseBstgBeforeControlChangedPosition(e);
                         if (e.Cancel)
                             return;
+                        ChangedControl.Parent = newControlParent;
 
                         if (changedControlParent != null)
                             changedControlParent.LeftControls.Remove(ChangedControl);

@@ -109,6 +109,7 @@ namespace ObroVik.Tests.Bstg
         [InlineData("CommandBarView")]
         [InlineData("MainMenuView")]
         [InlineData("ContextMenuView")]
+        [InlineData("BstgView")]
         public void Cancel_MoveOntoAnotherAllowedParentLeavesTheHost(string view)
         {
             using (BstgHost h = new BstgHost(view))
