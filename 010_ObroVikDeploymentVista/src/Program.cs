@@ -110,8 +110,9 @@ namespace ObroVik.Deployment.Vista
                             try
                             {
                                 // Only FolderForm rows are read. Column 1 is the control, column 2
-                                // the action and column 3 the condition.
-                                string sqlControlCondition = "SELECT `Control_`, `Action`, `Condition` FROM `ControlCondition` WHERE `Dialog_`='FolderForm'";
+                                // the action and column 3 the condition. Column 4, the dialog, is
+                                // read only because the replace needs all of the table's keys.
+                                string sqlControlCondition = "SELECT `Control_`, `Action`, `Condition`, `Dialog_` FROM `ControlCondition` WHERE `Dialog_`='FolderForm'";
                                 if (MsiInterop.MsiDatabaseOpenView(hDatabaseHandle, sqlControlCondition, out hViewHandle) == 0)
                                 {
                                     if (MsiInterop.MsiViewExecute(hViewHandle, IntPtr.Zero) == 0)

@@ -419,7 +419,8 @@ static unsigned reinsert_row(struct view *v, struct rec *r, LibmsiRecord *names,
 
 /* MSIMODIFY_REPLACE: writes the record back to the row it was fetched from, found by the
  * fetched values of the view's columns and by the view's own condition. Changed columns are
- * updated; when a primary key column changed, the row is deleted and inserted anew. */
+ * updated; when a primary key column changed, the row is deleted and inserted anew. As in
+ * msi.dll, it fails when the view lacks a primary key column of its table. */
 static unsigned modify_replace(struct view *v, struct rec *r, LibmsiRecord *names, LibmsiRecord *types)
 {
     unsigned n = libmsi_record_get_field_count(names), i, p = 0, w = 0, nset = 0, res;
@@ -429,6 +430,12 @@ static unsigned modify_replace(struct view *v, struct rec *r, LibmsiRecord *name
     LibmsiRecord *params, *wherep, *keys;
     if (!r->fetched) return ERROR_FUNCTION_FAILED;
     keys = libmsi_database_get_primary_keys(v->db, v->table, NULL);
+    for (i = 1; keys && i <= libmsi_record_get_field_count(keys); i++) {
+        gchar *key = libmsi_record_get_string(keys, i);
+        int in_view = key && name_in(names, key);
+        g_free(key);
+        if (!in_view) { g_object_unref(keys); return ERROR_FUNCTION_FAILED; }
+    }
     params = libmsi_record_new(2 * n);
     wherep = libmsi_record_new(n);
     append(&sql, &len, "UPDATE `"); append(&sql, &len, v->table); append(&sql, &len, "` SET ");
