@@ -505,7 +505,7 @@ namespace ObroVik.Deployment.Vista
                                                         hUpdate = BeginUpdateResource(filePath, false);
                                                         if (hUpdate == IntPtr.Zero)
                                                         {
-                                                            Win32Exception ex = new Win32Exception((int)GetLastError(), "Could not open file for writing.");
+                                                            throw new Win32Exception((int)GetLastError(), "Could not open file for writing.");
                                                         }
                                                         // Type 16 is RT_VERSION and ID 1 is the usual
                                                         // version resource. The language is the first
