@@ -515,13 +515,13 @@ namespace ObroVik.Deployment.Vista
 
                                                         if (!ret)
                                                         {
-                                                            Win32Exception ex = new Win32Exception((int)GetLastError(), "Could not add resource.");
+                                                            throw new Win32Exception((int)GetLastError(), "Could not add resource.");
                                                         }
 
                                                         // false makes the update take effect on disk.
                                                         if (!EndUpdateResource(hUpdate, false))
                                                         {
-                                                            Win32Exception ex = new Win32Exception((int)GetLastError(), "Could not write changes to file.");
+                                                            throw new Win32Exception((int)GetLastError(), "Could not write changes to file.");
                                                         }
                                                         Console.WriteLine("Change file version action: The version of file is set to '" + productVersion + "'.");
                                                     }
