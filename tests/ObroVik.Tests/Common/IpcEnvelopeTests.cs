@@ -1,4 +1,6 @@
+using System;
 using System.Collections;
+using System.Runtime.Serialization;
 using ObroVik.Projects.Common;
 using Xunit;
 
@@ -43,6 +45,17 @@ namespace ObroVik.Tests.Common
                 received.SetResponseData(sent.PrepareResponseData());
                 Assert.Equal(42L, received.Value);
             }
+        }
+
+        // A table from the other end that holds a type no message carries is refused.
+        [Fact]
+        public void ATableWithAnotherTypeIsRefused()
+        {
+            Hashtable data = new Hashtable();
+            data["Message"] = 5;
+            data["Param2"] = new Version(1, 0);
+            byte[] wire = new IPC.IPCRequest(data).GetRequestData();
+            Assert.Throws<SerializationException>(() => new IPC.IPCRequest(wire, wire.Length));
         }
 
         [Fact]

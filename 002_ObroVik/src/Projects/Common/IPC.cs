@@ -4,6 +4,7 @@ using System.IO;
 using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace ObroVik.Projects.Common
@@ -24,6 +25,21 @@ namespace ObroVik.Projects.Common
       Bytes,
       Hashtable,
       Array
+    }
+
+    // A table read from the other end of the pipe may name only the types the messages carry:
+    // the Hashtable (with its comparer fields) and the values put in it.
+    private class MessageBinder : SerializationBinder
+    {
+      private static readonly string[] typeNames = { "System.Collections.Hashtable", "System.Collections.IComparer", "System.Collections.IHashCodeProvider",
+        "System.String", "System.Int32", "System.Int64", "System.Boolean", "System.Byte[]", "System.Object[]" };
+
+      public override Type BindToType(string assemblyName, string typeName)
+      {
+        if (Array.IndexOf(typeNames, typeName) < 0)
+          throw new SerializationException("The type '" + typeName + "' is not allowed in a message.");
+        return typeof(Hashtable).Assembly.GetType(typeName);
+      }
     }
 
     public class IPCRequest : IDisposable
@@ -64,6 +80,7 @@ namespace ObroVik.Projects.Common
             using (MemoryStream input = new MemoryStream(buffer, i, dataLength - i))
             {
               BinaryFormatter formatter = new BinaryFormatter();
+              formatter.Binder = new MessageBinder();
               this.data = formatter.Deserialize(input) as Hashtable;
             }
             else if (this.dataType == MessageDataType.Bytes)
@@ -130,6 +147,7 @@ namespace ObroVik.Projects.Common
             try
             {
               BinaryFormatter formatter = new BinaryFormatter();
+              formatter.Binder = new MessageBinder();
               this.data = formatter.Deserialize(stream) as Hashtable;
             }
             finally
