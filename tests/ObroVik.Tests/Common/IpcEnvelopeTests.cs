@@ -47,7 +47,7 @@ namespace ObroVik.Tests.Common
             }
         }
 
-        // A table from the other end that holds a type no message carries is refused.
+        // A table from the other end that holds a type no message carries is refused, as a request and as a reply.
         [Fact]
         public void ATableWithAnotherTypeIsRefused()
         {
@@ -56,6 +56,8 @@ namespace ObroVik.Tests.Common
             data["Param2"] = new Version(1, 0);
             byte[] wire = new IPC.IPCRequest(data).GetRequestData();
             Assert.Throws<SerializationException>(() => new IPC.IPCRequest(wire, wire.Length));
+            using (IPC.IPCResponse received = new IPC.IPCResponse(0))
+                Assert.Throws<SerializationException>(() => received.SetResponseData(wire));
         }
 
         [Fact]

@@ -563,6 +563,7 @@ namespace ObroVik.Projects.Common
                     using (MemoryStream ms = new MemoryStream(receivedData, sizeof(int), receivedData.Length - sizeof(int)))
                     {
                         BinaryFormatter formatter = new BinaryFormatter();
+                        formatter.Binder = new MessageBinder();
                         this.data = formatter.Deserialize(ms) as Hashtable;
                         return (int)ms.Length;
                     }
