@@ -80,6 +80,32 @@ namespace ObroVik.Tests.Updater
             }
         }
 
+        // A client made by a server constructor (no add-in module) starts the updater as well.
+        [Fact]
+        public void Server_client_starts_the_updater_and_registers()
+        {
+            var log = Path.Combine(Repo.TempDir(), "log");
+            var appId = Guid.NewGuid().ToString();
+            var productCode = "{" + Guid.NewGuid() + "}";
+            var appData = Repo.TempDir();
+            UpdaterHost.Install("009_ObroVikDeploymentUpdater", "ObroVik.Deployment.Updater.exe", new Dictionary<string, string>
+            {
+                ["ApplicationID"] = appId, ["ProductCode"] = productCode, ["ProjectName"] = "TestAddin", ["Version"] = "1.0.0", ["Privileges"] = "user",
+            }, log, Path.Combine(appData, "TestAddin", appId, "1.0.0"), "TestAddin.updater.exe");
+            using (var app = new OBDELIXUpdaterApp("TestAddin", "http://127.0.0.1:1/", "1033", "1.0.0", productCode, appId, true, false,
+                string.Empty, appData, Window, null, true, false))
+            {
+                int self = Process.GetCurrentProcess().Id;
+                Assert.True(app.RegisterInstance(self), UpdaterHost.Log(log));
+                app.UnregisterInstance(self);
+                var pid = app.SendData(UpdaterHost.Table("Message", 8));
+                var closed = UpdaterHost.WaitFor(() => UpdaterHost.Log(log).Contains("Updater closed."), 20);
+                if (!closed)
+                    UpdaterHost.Stop(Process.GetProcessById((int)pid));
+                Assert.True(closed, UpdaterHost.Log(log));
+            }
+        }
+
         // The downloader (started with /showRunningAppWarning) waits while the add-in is connected, then installs once.
         [Fact]
         public void Update_waits_for_the_addin_and_installs_once_it_unregisters()

@@ -101,6 +101,8 @@ namespace ObroVik.Deployment
 		public OBDELIXUpdaterApp(string application, string url, string language, string version, string productCode, string appId, bool autoUpdatesEnabled, bool allUsers,
 			string appContainerId, string appDataDir, IntPtr nativeWindowHandle, BackgroundWorker thread, bool startUpdater, bool silent)
 		{
+			// A server has no add-in module: the installation folder is the one this library is loaded from.
+			this.module = this;
 			this.application = application;
 			this.url = url;
 			this.language = language;
@@ -148,6 +150,8 @@ namespace ObroVik.Deployment
 		public OBDELIXUpdaterApp(string application, string url, string language, string version, string productCode, string appId, bool autoUpdatesEnabled, bool allUsers,
 			string appContainerId, string appDataDir, IntPtr nativeWindowHandle, BackgroundWorker thread, bool startUpdater, bool supportService, bool silent)
 		{
+			// A server has no add-in module: the installation folder is the one this library is loaded from.
+			this.module = this;
 			this.application = application;
 			this.url = url;
 			this.language = language;
