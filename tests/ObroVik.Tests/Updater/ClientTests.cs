@@ -36,11 +36,9 @@ namespace ObroVik.Tests.Updater
         static readonly IntPtr Window = (IntPtr)0x5150;
 
         // The updater with the settings installed where OBDELIXUpdaterApp looks for "<application>.updater.exe"
-        // (<appData>\<application>\<id>\<version>), and the client of an add-in module in moduleDir.
-        static OBDELIXUpdaterManager Client(string appId, string log, string moduleDir, Dictionary<string, string> settings)
+        // (<appData>\<application>\<id>\<version>).
+        static void InstallUpdater(string appId, Guid productCode, string appData, string log, Dictionary<string, string> settings)
         {
-            var productCode = Guid.NewGuid();
-            var appData = Repo.TempDir();
             settings["ApplicationID"] = appId;
             settings["ProductCode"] = "{" + productCode + "}";
             settings["ProjectName"] = "TestAddin";
@@ -48,6 +46,14 @@ namespace ObroVik.Tests.Updater
             settings["Privileges"] = "user";
             UpdaterHost.Install("009_ObroVikDeploymentUpdater", "ObroVik.Deployment.Updater.exe", settings,
                 log, Path.Combine(appData, "TestAddin", appId, "1.0.0"), "TestAddin.updater.exe");
+        }
+
+        // The installed updater and the client of an add-in module in moduleDir.
+        static OBDELIXUpdaterManager Client(string appId, string log, string moduleDir, Dictionary<string, string> settings)
+        {
+            var productCode = Guid.NewGuid();
+            var appData = Repo.TempDir();
+            InstallUpdater(appId, productCode, appData, log, settings);
             return new OBDELIXUpdaterManager(MakeModule(moduleDir, appId, productCode, appData), false, string.Empty, Window);
         }
 
@@ -86,13 +92,10 @@ namespace ObroVik.Tests.Updater
         {
             var log = Path.Combine(Repo.TempDir(), "log");
             var appId = Guid.NewGuid().ToString();
-            var productCode = "{" + Guid.NewGuid() + "}";
+            var productCode = Guid.NewGuid();
             var appData = Repo.TempDir();
-            UpdaterHost.Install("009_ObroVikDeploymentUpdater", "ObroVik.Deployment.Updater.exe", new Dictionary<string, string>
-            {
-                ["ApplicationID"] = appId, ["ProductCode"] = productCode, ["ProjectName"] = "TestAddin", ["Version"] = "1.0.0", ["Privileges"] = "user",
-            }, log, Path.Combine(appData, "TestAddin", appId, "1.0.0"), "TestAddin.updater.exe");
-            using (var app = new OBDELIXUpdaterApp("TestAddin", "http://127.0.0.1:1/", "1033", "1.0.0", productCode, appId, true, false,
+            InstallUpdater(appId, productCode, appData, log, new Dictionary<string, string>());
+            using (var app = new OBDELIXUpdaterApp("TestAddin", "http://127.0.0.1:1/", "1033", "1.0.0", "{" + productCode + "}", appId, true, false,
                 string.Empty, appData, Window, null, true, false))
             {
                 int self = Process.GetCurrentProcess().Id;
